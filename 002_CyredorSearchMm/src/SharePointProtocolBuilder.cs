@@ -1,0 +1,58 @@
+using Pellenex.Diagnostics;
+using ValvaRo.Search;
+using System;
+
+namespace Cyredor.Search.Mm
+{
+	/// <summary>
+	/// Protocol builder for mail items held in SharePoint.
+	/// </summary>
+	public class SharePointProtocolBuilder : MapiProtocolBuilder
+	{
+		/// <summary>
+		/// Construct with the index to be built
+		/// </summary>
+		/// <param name="indexData">the index to be built</param>
+		public SharePointProtocolBuilder(Index indexData) : base(indexData)
+		{}
+
+		#region ProtocolBuilder Overrides.
+
+		/// <summary>
+		/// Accepts only paths ending in .msg or .eml, in any letter case; "mail.MSG" passes,
+		/// "mail.msg.bak" fails.
+		/// </summary>
+		public virtual bool Acceptable(ScannedLocation item)
+		{
+			string announcementText = "Checking acceptability";
+			// The report is raised before the check, so every path examined is announced, whether
+			// or not it is accepted.
+			OnAnnounce(new Report(ReportLevelType.FullReport, this, announcementText, item.Path));
+			string path = item.Path;
+			// The path is matched on its suffix, so a null path throws here, after the
+			// announcement has been made.
+			return path.EndsWith(".msg", StringComparison.OrdinalIgnoreCase) ||
+					path.EndsWith(".eml", StringComparison.OrdinalIgnoreCase);
+		} // public virtual bool Acceptable(ScannedLocation item)
+
+
+		#endregion
+
+
+		#region Relayed events
+
+		/// <summary>
+		/// This is the handler for the Protocol builder announcements
+		/// </summary>
+		/// <param name="sender">the protocol builder that announced</param>
+		/// <param name="e">event args with the announcement details</param>
+		protected void RelayAnnounce(object sender, ReportEventArgs e)
+		{
+			// Just publish
+			raise_Announce(sender, e);
+		} // protected void RelayAnnounce(object sender, ReportEventArgs e)
+
+
+		#endregion
+	} // public class SharePointProtocolBuilder : MapiProtocolBuilder
+}

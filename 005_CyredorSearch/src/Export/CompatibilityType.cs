@@ -1,0 +1,12 @@
+namespace Cyredor.Search.Export
+{
+    /// <summary>
+    /// Target formats for export.
+    /// </summary>
+    public enum CompatibilityType
+    {
+        Solr,
+        Excel,
+        Access
+    }
+}

@@ -1,0 +1,68 @@
+using System;
+using System.Globalization;
+using Lucene.Net.Analysis;
+using Lucene.Net.Index;
+using Lucene.Net.QueryParsers;
+using Lucene.Net.Search;
+using Lucene.Net.Util;
+
+
+namespace Cyredor.Search
+{
+	/// <summary>
+	/// Query parser over several fields that turns numeric and date fields into numeric term and
+	/// range queries.
+	/// </summary>
+	public class MultiFieldQueryParser : global::Lucene.Net.QueryParsers.MultiFieldQueryParser
+	{
+		private FieldConfigurationDictionary m_fieldConfigurations;
+
+		public MultiFieldQueryParser(FieldConfigurationDictionary fieldConfigurations, global::Lucene.Net.Util.Version matchVersion, String[] fields, Analyzer analyser)
+		: base(matchVersion, fields, analyser)
+		{
+			m_fieldConfigurations = fieldConfigurations;
+		}
+
+		/// <summary>
+		/// Fields missing from the configuration are rejected with a ParseException. A range whose
+		/// type is not numeric, or whose bounds fail to parse, falls back to the base text range.
+		/// </summary>
+		protected override Query NewRangeQuery(String field, String part1, String part2, Boolean inclusive)
+		{
+			String format;
+			Query query;
+			if (m_fieldConfigurations[field] == null)
+			{
+				format = "Unknown field: \"{0}\"";
+				throw new ParseException(String.Format(CultureInfo.CurrentCulture, format, field));
+			}
+			query = NumericQueryFactory.Create(m_fieldConfigurations, field, part1, part2, inclusive);
+			if (query == null)
+			{
+				query = base.NewRangeQuery(field, part1, part2, inclusive);
+			}
+			return query;
+		}
+
+		/// <summary>
+		/// Unknown fields throw. A term whose field type is not numeric, or whose text fails to
+		/// parse, becomes an ordinary text term query.
+		/// </summary>
+		protected override Query NewTermQuery(Term term)
+		{
+			String format;
+			Query query;
+			if (m_fieldConfigurations[term.Field] == null)
+			{
+				format = "Unknown field: \"{0}\"";
+				throw new ParseException(String.Format(CultureInfo.CurrentCulture, format, term.Field));
+			}
+			query = NumericQueryFactory.Create(m_fieldConfigurations, term);
+			if (query == null)
+			{
+				query = base.NewTermQuery(term);
+			}
+			return query;
+		}
+	}
+}

@@ -1,0 +1,9 @@
+namespace ValvaRo.SharePointSiteCollections
+{
+    /// <summary>
+    /// The class SPDocument Library.
+    /// </summary>
+    internal class SPDocumentLibrary
+    {
+    }
+}

@@ -1,0 +1,26 @@
+namespace Pellenex.ValvaRo.Indexer.Communication {
+  /// <summary>
+  /// Client types accepted by the server.
+  /// </summary>
+  public enum ClientType {
+    /// <summary>
+    /// Indicates that the client is a searcher.
+    /// </summary>
+    Searcher = 0,
+
+    /// <summary>
+    /// Indicates that the client is a configuration controller.
+    /// </summary>
+    Controller = 1,
+
+    /// <summary>
+    /// Indicates that the client is a monitor.
+    /// </summary>
+    Monitor = 2,
+
+    /// <summary>
+    /// Indicates that the client is neither of the above.
+    /// </summary>
+    Other = 3
+  }
+}

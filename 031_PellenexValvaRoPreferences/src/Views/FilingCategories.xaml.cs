@@ -1,0 +1,16 @@
+using System.Windows;
+using Pellenex.ValvaRo.Preferences.ViewModels;
+
+namespace Pellenex.ValvaRo.Preferences.Views
+{
+    public partial class FilingCategories
+    {
+        /// <summary>
+        /// Loads the page's markup; this file adds no logic beyond it.
+        /// </summary>
+        public FilingCategories()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,19 @@
+using System.Windows.Controls;
+using Pellenex.ValvaRo.Preferences.ViewModels;
+
+namespace Pellenex.ValvaRo.Preferences.Views
+{
+    /// <summary>
+    /// Interaction logic for SynergyPreferences.xaml
+    /// </summary>
+    public partial class SynergyPreferences : UserControl
+    {
+        /// <summary>
+        /// Loads the page's markup; this file adds no logic beyond it.
+        /// </summary>
+        public SynergyPreferences()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,68 @@
+using ValvaRo.Quatator;
+using Common.Registry;
+using System;
+using System.Collections.Generic;
+using Newtonsoft.Json.Linq;
+
+namespace ValvaRo.AutoDiscoveryLocations
+{
+    public class QuatatorAutoDiscovery : AutoDiscoveryBase
+    {
+        public QuatatorAutoDiscovery() : base(Protocol.Quatator)
+        {
+            ResolveCollectionsUpdateRule(Common.Registry.UserSettings.QuatatorAutoDiscoveryCollectionsUpdateRule, "QuatatorAutoDiscoveryCollectionsUpdateRule", Common.Registry.UserSettings.AutoDiscoveryCollectionsUpdateRule);
+            ResolveLocationsUpdateRule(Common.Registry.UserSettings.QuatatorAutoDiscoveryLocationsUpdateRule, "QuatatorAutoDiscoveryLocationsUpdateRule", Common.Registry.UserSettings.AutoDiscoveryLocationsUpdateRule);
+        }
+
+        public override bool IsDiscoveryEnabled()
+        {
+            return UserSettings.DiscoverQuatatorLocations;
+        }
+
+        /// <summary>
+        /// Always returns one "Quatator" collection holding every email folder.
+        /// </summary>
+        public override IEnumerable<Collection> GetCollections()
+        {
+            var collections = new List<Collection>();
+            const bool isSearchOnly = false;
+            const bool isUnloaded = false;
+
+            var cabinetList = new Collection("Quatator", Protocol.Quatator, isSearchOnly, isUnloaded);
+            var locations = GetLocations();
+            var locationList = new List<Location>();
+
+            foreach(var quatatorLocationDetails in locations)
+            {
+                locationList.Add(new Location(quatatorLocationDetails.Item1, quatatorLocationDetails.Item2, quatatorLocationDetails.Item3, Protocol.Quatator));
+            }
+
+            cabinetList.Locations = locationList;
+            collections.Add(cabinetList);
+
+            return collections;
+        }
+
+        public IEnumerable<Tuple<string, string, string>> GetLocations()
+        {
+            var locationDetailsList = new List<Tuple<string,string,string>>();
+
+            var folders = Utilities.GetEmailFolders().Result;
+
+            foreach (var folder in folders)
+            {
+                // Throws if a folder id is not an integer. The parsed value is not used
+                // afterwards.
+                var folderId = long.Parse(folder.FolderId);
+                var description = folder.Description;
+                // The format string applies to the string id, which string formatting ignores, so
+                // the raw id text is appended after the fixed prefix.
+                var id = $"006c2971-5fff-10eb-b000-{folder.FolderId:x12}";
+                // Tuple order is id, description, path, matching how GetCollections reads it.
+                locationDetailsList.Add(new Tuple<string,string,string>(id, description, folder.FolderPath));
+            }
+
+            return locationDetailsList;
+        }
+    }
+}

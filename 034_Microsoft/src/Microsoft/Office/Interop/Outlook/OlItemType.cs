@@ -1,0 +1,25 @@
+namespace Microsoft.Office.Interop.Outlook
+{
+    using System.Runtime.InteropServices;
+
+    /// <summary>
+    /// The values must match Outlook's, since the value is passed to CreateItem.
+    /// </summary>
+    [TypeIdentifier("00062fff-0000-0000-c000-000000000046", "Microsoft.Office.Interop.Outlook.OlItemType")]
+    public enum OlItemType
+    {
+        olAppointmentItem = 1,
+        olContactItem = 2,
+        olDistributionListItem = 7,
+        olJournalItem = 4,
+        /// <summary>
+        /// The only member used, and zero is the value Outlook gives to mail items.
+        /// </summary>
+        olMailItem = 0,
+        olMobileItemMMS = 12,
+        olMobileItemSMS = 11,
+        olNoteItem = 5,
+        olPostItem = 6,
+        olTaskItem = 3
+    }
+}

@@ -1,0 +1,17 @@
+using System;
+
+namespace Pellenex.ValvaRo.Collections.Utilities.Model
+{
+    /// <summary>
+    /// Event data naming the collection panel item the event concerns.
+    /// </summary>
+    public class CollectionEventArgs : EventArgs
+    {
+        public CollectionPanelItem Collection { get; set; }
+    }
+
+    public delegate void CollectionEventHandler(
+        object sender,
+        CollectionEventArgs eve
+    );
+}

@@ -1,0 +1,17 @@
+using Pellenex.Wpf.Themes;
+using System.Diagnostics.CodeAnalysis;
+
+namespace Pellenex.ValvaRo.Collections.Workflow
+{
+    /// <summary>
+    /// Interaction logic for SharePointWindow.xaml
+    /// </summary>
+    [ExcludeFromCodeCoverage]
+    public partial class SharePointWindow : CustomWindow.PellenexWindow
+    {
+        public SharePointWindow()
+        {
+            InitializeComponent();
+        }
+    }
+}

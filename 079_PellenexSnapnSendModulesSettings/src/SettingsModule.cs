@@ -1,0 +1,44 @@
+using Microsoft.Practices.Composite.Events;
+using Microsoft.Practices.Composite.Modularity;
+using Microsoft.Practices.Composite.Presentation.Events;
+using Microsoft.Practices.Composite.Regions;
+using Microsoft.Practices.Unity;
+using Pellenex.SnapnSend.Infrastructure.GlobalEvents;
+using Pellenex.SnapnSend.Infrastructure.Properties;
+using Pellenex.SnapnSend.Modules.Settings.Views;
+using Pellenex.SnapnSend.Modules.Settings.ViewModels;
+
+namespace Pellenex.SnapnSend.Modules.Settings
+{
+    /// <summary>
+    /// Prism module that shows the settings view when a RequestEditSettingsEvent is published.
+    /// </summary>
+    public class SettingsModule : IModule
+    {
+        private readonly IEventAggregator _eventAggregator;
+        private readonly IRegionManager _regionManager;
+
+        /// <summary>
+        /// The container is accepted but not kept; only the region manager and event aggregator are
+        /// used.
+        /// </summary>
+        public SettingsModule(IUnityContainer container, IRegionManager regionManager, IEventAggregator eventAggregator)
+        {
+            _regionManager = regionManager;
+            _eventAggregator = eventAggregator;
+        }
+
+        public void Initialize()
+        {
+            // Runs on the UI thread because it touches regions, and holds a strong reference so
+            // the subscription lives as long as the module.
+            _eventAggregator.GetEvent<RequestEditSettingsEvent>().Subscribe(OnEditSettings, ThreadOption.UIThread, true);
+        }
+
+        private void OnEditSettings(object parameter)
+        {
+            // Each publish registers the view type with the shell region again.
+            _regionManager.RegisterViewWithRegion("ShellWindowRegion", typeof(SettingsView));
+        }
+    }
+}

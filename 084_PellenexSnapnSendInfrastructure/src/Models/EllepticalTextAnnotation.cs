@@ -1,0 +1,25 @@
+using System;
+using System.CodeDom.Compiler;
+using System.ComponentModel;
+using System.Xml.Serialization;
+
+namespace Pellenex.SnapnSend.Infrastructure.Models
+{
+    /// <summary>
+    /// A text annotation that conforms to elliptical rendering
+    /// </summary>
+    [Serializable]
+    [GeneratedCodeAttribute("xsd", "2.0.50727.3038")]
+    [DesignerCategory("code")]
+    public class EllepticalTextAnnotation : TextAnnotation
+    {
+        public EllepticalTextAnnotation() { }
+        public EllepticalTextAnnotation(string text, 
+                                         Font font, 
+                                         Color fontBackgroundColor,
+                                         LineStyle borderStyle, 
+                                         Color borderColor,
+                                         Point position, 
+                                         ModificationInfo modificationInfo) : base(text, font, fontBackgroundColor, borderStyle, borderColor, position, modificationInfo) { }
+    }
+}
