@@ -113,6 +113,59 @@ namespace Cyredor.Search.Mm
         }
       } // TerminateMapi
 
+      /// <summary>
+      /// Initialises MAPI on the calling thread. A thread already in the set makes no native call
+      /// and raises only DuplicateMapiInitialisation.
+      /// </summary>
+      public static void InitialiseMapi()
+      {
+        OnInitialisingMapi ();
+
+        lock (m_mapiInitialisedThreads)
+        {
+          uint threadId = GetCurrentThreadId();
+
+          if (m_mapiInitialisedThreads.Contains (threadId))
+            OnDuplicateMapiInitialisation ();
+          else
+          {
+            // A failed initialisation throws and leaves the thread out of the set.
+            Marshal.ThrowExceptionForHR (MAPIInitialize (IntPtr.Zero));
+            m_mapiInitialisedThreads.Add (threadId);
+            OnInitialisedMapi ();
+          }
+        }
+      } // InitialiseMapi
+
+      /// <summary>
+      /// Opens the shared session and its address book; one already open is kept.
+      /// </summary>
+      public static void InitialiseSession()
+      {
+        OnInitialisingSession ();
+
+        if (m_mapiSession == null)
+        {
+          m_mapiSession = new Cyredor.Mapi.CMapiSession ();
+          m_addressBook = new Cyredor.Mapi.CCachedAddressBook ();
+        }
+
+        OnInitialisedSession ();
+      } // InitialiseSession
+
+      /// <summary>
+      /// Closes the shared session and its address book.
+      /// </summary>
+      public static void TerminateSession()
+      {
+        OnTerminatingSession ();
+
+        m_addressBook = null;
+        m_mapiSession = null;
+
+        OnTerminatedSession ();
+      } // TerminateSession
+
       #region Event raisers
       private static void Initialise()
       {
@@ -227,7 +280,7 @@ namespace Cyredor.Search.Mm
       #endregion Event raisers
 
       #region Properties
-      public static unsafe Cyredor.Mapi.CCachedAddressBook* AddressBook
+      public static Cyredor.Mapi.CCachedAddressBook AddressBook
       {
         get
         {
@@ -235,7 +288,7 @@ namespace Cyredor.Search.Mm
         } // get
       } // AddressBook
 
-      public static unsafe Cyredor.Mapi.CMapiSession* Session
+      public static Cyredor.Mapi.CMapiSession Session
       {
         get
         {
@@ -249,6 +302,9 @@ namespace Cyredor.Search.Mm
       private static extern uint GetCurrentThreadId();
 
       [DllImport("mapi32.dll")]
+      private static extern int MAPIInitialize(IntPtr lpMapiInit);
+
+      [DllImport("mapi32.dll")]
       private static extern void MAPIUninitialize();
       #endregion Native methods
 
@@ -260,8 +316,8 @@ namespace Cyredor.Search.Mm
       /// Number of constructed instances not yet disposed.
       /// </summary>
       static int                  m_References;
-      static unsafe Cyredor.Mapi.CCachedAddressBook* m_addressBook;
-      static unsafe Cyredor.Mapi.CMapiSession* m_mapiSession;
+      static Cyredor.Mapi.CCachedAddressBook m_addressBook;
+      static Cyredor.Mapi.CMapiSession m_mapiSession;
 
       bool                        m_disposed;
 

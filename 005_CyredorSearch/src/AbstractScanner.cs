@@ -5,7 +5,6 @@ using System.Runtime.CompilerServices;
 
 using ValvaRo.Search;
 
-using Pellenex.Collections;
 using Pellenex.Diagnostics;
 
 namespace Cyredor.Search
@@ -299,6 +298,9 @@ namespace Cyredor.Search
 		/// </summary>
 		/// <param name="folder">The folder that is being scanned.</param>
 		protected abstract void ScanProtocolFolder(string folder);
+
+		/// <seealso cref="IScanner.RescanPath" />
+		public abstract void RescanPath(PathInformation path);
 
 		/// <summary>
 		/// Provides a snapshot of the sub folders.<para/>

@@ -1,5 +1,7 @@
 using System.Collections.Generic;
 using Lucene.Net.Analysis;
+using Lucene.Net.Analysis.Core;
+using Lucene.Net.Analysis.Miscellaneous;
 using Lucene.Net.Documents;
 
 namespace Cyredor.Search
@@ -131,15 +133,17 @@ namespace Cyredor.Search
 		// Builds an analyzer for all the fields in the dictionary
 		public virtual Analyzer BuildAnalyzer()
 		{
-			// Fields without an entry here fall back to the text analyzer.
-			var result = new PerFieldAnalyzerWrapper(DefaultAnalyzer);
+			var analyzers = new Dictionary<string, Analyzer>();
 
 			foreach (string key in m_fieldConfigurations.Keys)
 			{
 				Analyzer analyzer = this[key].Analyzer;
 
-				result.AddAnalyzer(key, analyzer);
+				analyzers[key] = analyzer;
 			}
+
+			// Fields without an entry here fall back to the text analyzer.
+			var result = new PerFieldAnalyzerWrapper(DefaultAnalyzer, analyzers);
 
 			return result;
 		}

@@ -11,11 +11,11 @@ namespace Cyredor.Search
 	internal sealed class FieldTermDataQueue : PriorityQueue<FieldTermDatum>
 	{
 		public FieldTermDataQueue(Int32 size)
+			: base(size)
 		{
-			Initialize(size);
 		}
 
-		public sealed override Boolean LessThan(FieldTermDatum a, FieldTermDatum b)
+		protected sealed override Boolean LessThan(FieldTermDatum a, FieldTermDatum b)
 		{
 			Boolean lessThan = a.DocFreq < b.DocFreq;
 			GC.KeepAlive(this);

@@ -34,6 +34,21 @@ namespace Cyredor.Search {
          m_length = info.m_length;
       }
 
+      /// <summary>
+      /// Takes one entry of a FileFinder listing. The parent is given with its trailing separator;
+      /// a directory's full name gets one too, so it can be scanned as a folder.
+      /// </summary>
+      internal unsafe FindInfo(_WIN32_FIND_DATAW* data, String parentFullName) {
+         m_parentFullName = parentFullName;
+         m_name = new String(data->cFileName);
+         m_extension = Path.GetExtension(m_name);
+         m_directory = IsDirectory(data);
+         m_dots = m_name == "." || m_name == "..";
+         m_fullName = m_parentFullName + m_name + (m_directory ? new String(Path.DirectorySeparatorChar, 1) : String.Empty);
+         m_lastWriteTimeUtc = BuildTimeUtc(data->ftLastWriteTime.dwHighDateTime, data->ftLastWriteTime.dwLowDateTime);
+         m_length = (long) ToUInt64(data->nFileSizeHigh, data->nFileSizeLow);
+      }
+
       public String FullName {
          get {
             return m_fullName;

@@ -248,6 +248,19 @@ namespace Cyredor.Search
          return result;
       }
 
+      /// <summary>
+      /// Starts an empty folder under the parent (null for a root), with names compared
+      /// case-insensitively like its items.
+      /// </summary>
+      internal FolderDictionary(FolderDictionary parent, string folderSeparator)
+         : base(StringComparer.OrdinalIgnoreCase)
+      {
+         m_parent = parent;
+         m_folderSeparator = folderSeparator;
+         m_items = new ItemDictionary();
+         m_normalisedFolderNames = new Dictionary<string, string>();
+      }
+
       private string m_folderSeparator;
       private ItemDictionary m_items;
       private byte[] m_compressedItems;

@@ -5,7 +5,6 @@ using Lucene.Net.Analysis;
 using Lucene.Net.Index;
 using Lucene.Net.Search;
 using Lucene.Net.Store;
-using Lucene.Net.Support;
 using Pellenex.Diagnostics;
 using Directory = Lucene.Net.Store.Directory;
 
@@ -64,7 +63,8 @@ namespace Cyredor.Search
 
             if (FIPSComplianceEnabled())
             {
-                Cryptography.FIPSCompliant = true;
+                // Lucene.Net 3 hashed with MD5 unless switched to SHA1 here; Lucene.Net 4.8
+                // uses neither, so a FIPS-only machine needs no switch.
             }
            
             //See MA-906
@@ -183,7 +183,7 @@ namespace Cyredor.Search
                 // garbage collection.
                 indexReader.DecRef();
             }
-            catch (Lucene.Net.Store.AlreadyClosedException)
+            catch (ObjectDisposedException)
             {
                 //GC will pick this up
             }
@@ -422,7 +422,7 @@ namespace Cyredor.Search
 
                 // IsCurrent is false once a writer has committed changes after this reader was
                 // opened.
-                if (!reader.IsCurrent())
+                if (!((DirectoryReader)reader).IsCurrent())
                 {
                     ReopenReader();
 
@@ -448,11 +448,8 @@ namespace Cyredor.Search
             {
                 searcher = m_searcher;
 
-                if (searcher != null)
-                {
-                    searcher.Dispose();
-                }
-
+                // A searcher holds nothing of its own to close; the reader under it is closed by
+                // CloseReader.
                 m_searcher = null;
             }
 
@@ -684,7 +681,7 @@ namespace Cyredor.Search
 
             // The reader is opened read-only. Reading Directory opens the directory first if
             // needed.
-            Reader = IndexReader.Open(Directory, true);
+            Reader = DirectoryReader.Open(Directory);
 
             OnReaderCreated();
         }
@@ -717,13 +714,19 @@ namespace Cyredor.Search
                     throw new InvalidOperationException("Cannot reopen reader, if it doesn't already exist.");
                 }
             
-                // Reopen(true) gives a read-only reader over the latest commit. It is obtained
-                // before the current reader is disposed, so m_reader never points at a closed
-                // reader while the lock is held. Here earlierReader holds the new reader and
-                // laterReader the old one.
-                earlierReader = laterReader.Reopen(true);
+                // OpenIfChanged gives a read-only reader over the latest commit, or null when
+                // nothing changed. It is obtained before the current reader is released, so
+                // m_reader never points at a closed reader while the lock is held. Here
+                // earlierReader holds the new reader and laterReader the old one.
+                earlierReader = DirectoryReader.OpenIfChanged((DirectoryReader)laterReader);
+                if (earlierReader == null)
+                {
+                    return;
+                }
                 laterReader   = m_reader;
 
+                // Dispose only drops this Index's reference: readers handed out by LockReader keep
+                // the old reader open until each is given back to ReleaseReader.
                 if (laterReader != null)
                 {
                     laterReader.Dispose();
@@ -752,10 +755,8 @@ namespace Cyredor.Search
                     throw new InvalidOperationException("Cannot reopen searcher, if it doesn't already exist.");
                 }
 
-                // The old searcher is disposed before a new one is built over Reader, which was
+                // The old searcher is dropped before a new one is built over Reader, which was
                 // already replaced by RefreshReader under the reader lock.
-                laterSearcher.Dispose();
-
                 m_searcher = new IndexSearcher(Reader);
 
                 OnSearcherReopened();
@@ -854,6 +855,15 @@ namespace Cyredor.Search
             }
 
             GC.KeepAlive(this);
+        }
+
+        /// <summary>
+        /// True when the machine allows only FIPS-validated algorithms (the Lsa
+        /// FipsAlgorithmPolicy setting).
+        /// </summary>
+        private static bool FIPSComplianceEnabled()
+        {
+            return System.Security.Cryptography.CryptoConfig.AllowOnlyFipsAlgorithms;
         }
 
         private void CheckDisposed()

@@ -74,9 +74,12 @@ namespace Cyredor.Search {
     public DateTime RetrieveIndexLastUpdatedTime() {
       var reader = this.m_index.Reader;
       // The time comes from the index metadata in the directory, not from the file system
-      // timestamps of the folder.
-      long lastTimestampMilliseconds = IndexReader.LastModified(this.m_index.Directory);
+      // timestamps of the folder: the write time of the current segments file, as Lucene.Net 3's
+      // IndexReader.LastModified read it.
+      var directory = (Lucene.Net.Store.FSDirectory)this.m_index.Directory;
+      string segmentsFile = Path.Combine(directory.Directory.FullName, SegmentInfos.GetLastCommitSegmentsFileName(directory));
       DateTime epoch = new DateTime(1970, 1, 1);
+      long lastTimestampMilliseconds = (long)(File.GetLastWriteTimeUtc(segmentsFile) - epoch).TotalMilliseconds;
       // Lucene reports the modification time as milliseconds since the Unix epoch; for example
       // 86400000 gives 1970-01-02 00:00 UTC. The kind is set to Utc so callers do not read it as
       // local time.
@@ -105,6 +108,25 @@ namespace Cyredor.Search {
             }
           }
         }
+      }
+    }
+
+    /// <summary>
+    /// Tidies the root of the given location, keeping its index directory.
+    /// </summary>
+    /// <returns>
+    /// False when a directory could not be deleted.
+    /// </returns>
+    private static bool TidyIndexDirectory(IndexLocation location) {
+      try {
+        TidyIndexDirectory(location.RootDirectory, location.IndexDirectory);
+        return true;
+      }
+      catch (IOException) {
+        return false;
+      }
+      catch (UnauthorizedAccessException) {
+        return false;
       }
     }
 
@@ -181,18 +203,18 @@ namespace Cyredor.Search {
         // reader.
         var checkIndex = new CheckIndex(Lucene.Net.Store.FSDirectory.Open(new DirectoryInfo(indexPath)));
 
-        checkIndexStatus = checkIndex.CheckIndex_Renamed_Method();
+        checkIndexStatus = checkIndex.DoCheckIndex();
         // Healthy only when the status reports clean; a null status leaves the result false.
         if (checkIndexStatus != null) {
           // At most one of these two messages is reported, with unreadable segments taking
           // priority over missing ones.
-          if (checkIndexStatus.cantOpenSegments) {
+          if (checkIndexStatus.CantOpenSegments) {
             this.OnAnnounce(new Report(this, "Cannot open segements"));
           }
-          else if (checkIndexStatus.missingSegments) {
+          else if (checkIndexStatus.MissingSegments) {
             this.OnAnnounce(new Report(this, "Missing segements"));
           }
-          returnValue = checkIndexStatus.clean;
+          returnValue = checkIndexStatus.Clean;
         }
       }
       catch (Exception ce) {

@@ -40,10 +40,8 @@ namespace Cyredor.Search
             CheckDisposed();
             try
             {
-                // The WaitOne call before ReleaseMutex lets the release succeed on any thread, and
-                // raises the recursion count before it is lowered. All exceptions are swallowed,
-                // including the one thrown when Obtain was never called.
-                m_indexMutex.WaitOne();
+                // ReleaseMutex must run on the thread that called Obtain. All exceptions are
+                // swallowed, including the one thrown when Obtain was never called.
                 m_indexMutex.ReleaseMutex();
             }
             catch (Exception)

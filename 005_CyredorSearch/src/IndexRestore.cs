@@ -8,11 +8,13 @@ using ValvaRo.Search;
 namespace Cyredor.Search
 {
 	/// <summary>
-	/// Restores the index by scanning the backup directory and importing every CSV file found.
+	/// Restores the index by scanning the backup directory and importing every CSV file found
+	/// back into the index, committed when the work ends.
 	/// </summary>
 	public sealed class IndexRestore : IndexRecovery
 	{
 		private FileProtocolScanner m_scanner;
+		private Writer m_writer;
 
 		public IndexRestore(Index indexData)
 		: base(indexData)
@@ -37,6 +39,7 @@ namespace Cyredor.Search
 			String protocol = "File";
 			m_scanner = new FileProtocolScanner(IndexData[protocol]);
 			m_scanner.ItemScan += FileFound;
+			m_writer = IndexData.BuildIndexWriter();
 			GC.KeepAlive(this);
 		}
 
@@ -51,6 +54,14 @@ namespace Cyredor.Search
 						disposable.Dispose();
 				}
 				m_scanner = null;
+				// What was imported is committed, even after a stop.
+				Writer writer = m_writer;
+				m_writer = null;
+				if (writer != null)
+				{
+						writer.Commit();
+						writer.Dispose();
+				}
 			}
 			finally
 			{
@@ -81,7 +92,8 @@ namespace Cyredor.Search
 			// imported.
 			if (path.EndsWith(".csv", StringComparison.Ordinal))
 			{
-				CsvImporter.Import(path, IndexData, CompatibilityType.Access);
+				Metadata document = CsvImporter.Import(path, IndexData, CompatibilityType.Access);
+				m_writer.AddDocument(document.Document);
 			}
 			GC.KeepAlive(this);
 		}

@@ -52,5 +52,42 @@ namespace Cyredor.Search
 			m_commonFieldTerms = new Dictionary<String, List<String>>();
 			BuildMostCommonTerms();
 		}
+
+		/// <summary>
+		/// Ranks the terms of every configured field by document frequency and keeps the
+		/// m_numberOfTerms most common ones, most common first.
+		/// </summary>
+		private void BuildMostCommonTerms()
+		{
+			IndexReader reader = m_indexData.LockReader();
+			try
+			{
+				foreach (String fieldName in m_indexData.FieldConfigurations.Keys)
+				{
+					// The queue drops the least frequent term once it holds m_numberOfTerms.
+					FieldTermDataQueue queue = new FieldTermDataQueue(m_numberOfTerms);
+					Terms terms = MultiFields.GetTerms(reader, fieldName);
+					if (terms != null)
+					{
+						TermsEnum termsEnum = terms.GetEnumerator();
+						while (termsEnum.MoveNext())
+						{
+							queue.InsertWithOverflow(new FieldTermDatum(new Term(fieldName, BytesRef.DeepCopyOf(termsEnum.Term)), termsEnum.DocFreq));
+						}
+					}
+					// Pop gives the least frequent first, so each term goes in at the front.
+					List<String> fieldTerms = new List<String>(queue.Count);
+					while (queue.Count > 0)
+					{
+						fieldTerms.Insert(0, queue.Pop().FieldTerm.Text);
+					}
+					m_commonFieldTerms[fieldName] = fieldTerms;
+				}
+			}
+			finally
+			{
+				Index.ReleaseReader(reader);
+			}
+		}
 	}
 }

@@ -12,7 +12,6 @@
   using ValvaRo.Search;
 
   using Pellenex.Diagnostics;
-  using Pellenex.Generic;
 
   namespace Cyredor.Search {
     /// <summary>
@@ -25,7 +24,7 @@
       private Writer m_writer;
       private IndexMutex m_indexMutex;
       private List<Location> m_locations;
-      private FieldSelector m_selector;
+      private ISet<string> m_selector;
       private ProtocolDictionary m_indexedItemsOld;
       private Dictionary<Location, int> m_deletedDuplicateItems;
       private ManualResetEvent m_startupCompleted;
@@ -54,7 +53,7 @@
         list.Add("Size");
         // Only these four stored fields are loaded when existing hits are read back; any field the
         // read path needs must be added here.
-        this.m_selector = new MapFieldSelector(list);
+        this.m_selector = new HashSet<string>(list);
       }
 
       /// <summary>

@@ -12,6 +12,7 @@ using Pellenex.Diagnostics;
 
 using Lucene.Net.Documents;
 using Lucene.Net.Index;
+using Lucene.Net.Util;
 
 using ValvaRo.Search;
 
@@ -77,17 +78,19 @@ namespace Cyredor.Search {
 
         public void LoadDocument(ISet<string> alwaysLoaded, ISet<string> lazyLoaded) {
 
-            var selector = new SetBasedFieldSelector(alwaysLoaded, lazyLoaded);
+            // Lucene.Net 4.8 loads stored fields eagerly, so lazy fields load with the others.
+            var selector = new HashSet<string>(alwaysLoaded);
+            selector.UnionWith(lazyLoaded);
             LoadDocument(selector);
         }
 
         public void LoadDocument(IList<string> fields) {
 
-            var selector = new MapFieldSelector(fields);
+            var selector = new HashSet<string>(fields);
             LoadDocument(selector);
         }
 
-        public void LoadDocument(FieldSelector selector) {
+        public void LoadDocument(ISet<string> selector) {
 
             // Reads from the reader using the current DocumentId, so DocumentId must be set before
             // any lazy load. The constructor that takes only an Index has no reader but starts
@@ -98,12 +101,15 @@ namespace Cyredor.Search {
 
         public void LoadDocument() {
 
-            var selector = new SetBasedFieldSelector(m_indexData.AlwaysLoadedFields, m_indexData.LazyLoadedFields);
-            LoadDocument(selector);
+            LoadDocument(m_indexData.AlwaysLoadedFields, m_indexData.LazyLoadedFields);
             GC.KeepAlive(this);
         }
 
-        public void ChangeFields(string key, string contents) {
+        /// <summary>
+        /// Replaces every field under the key with the one value, unlike Set, which appends.
+        /// </summary>
+        public void ChangeFields(string key, object contents) {
+            Remove(key);
             Set(key, contents);
         }
 
@@ -272,7 +278,7 @@ namespace Cyredor.Search {
             }
         }
 
-        private static void Clone(IFieldable source, Metadata destination) {
+        private static void Clone(IIndexableField source, Metadata destination) {
 
             if (source == null) {
                 throw new ArgumentNullException("source");
@@ -329,7 +335,7 @@ namespace Cyredor.Search {
             }
 
             Metadata destination = new Metadata(indexData);
-            foreach (IFieldable fieldable in input.GetFields()) {
+            foreach (IIndexableField fieldable in input.Fields) {
                 Clone(fieldable, destination);
             }
 
@@ -423,7 +429,7 @@ namespace Cyredor.Search {
 
         protected void Set(string field, byte[] contents, FieldConfiguration fieldConfiguration) {
 
-            Field destination = new Field(field, contents, Field.Store.YES);
+            Field destination = new StoredField(field, contents);
             AddFieldable(destination);
         }
 
@@ -433,39 +439,34 @@ namespace Cyredor.Search {
                 throw new ArgumentOutOfRangeException("contents", contents, "Non-UTC date/time passed");
             }
 
-            NumericField destination = new NumericField(field, fieldConfiguration.Store, true);
             // Dates are stored as whole seconds since year 1, so sub-second ticks are dropped;
             // 12:00:00.750 UTC reads back as 12:00:00 UTC.
             long value = contents.Ticks / TimeSpan.TicksPerSecond;
-            destination.SetLongValue(value);
+            Int64Field destination = new Int64Field(field, value, fieldConfiguration.Store);
             AddFieldable(destination);
         }
 
         protected void Set(string field, long contents, FieldConfiguration fieldConfiguration) {
 
-            NumericField destination = new NumericField(field, fieldConfiguration.Store, true);
-            destination.SetLongValue(contents);
+            Int64Field destination = new Int64Field(field, contents, fieldConfiguration.Store);
             AddFieldable(destination);
         }
 
         protected void Set(string field, int contents, FieldConfiguration fieldConfiguration) {
 
-            NumericField destination = new NumericField(field, fieldConfiguration.Store, true);
-            destination.SetIntValue(contents);
+            Int32Field destination = new Int32Field(field, contents, fieldConfiguration.Store);
             AddFieldable(destination);
         }
 
         protected void Set(string field, float contents, FieldConfiguration fieldConfiguration) {
 
-            NumericField destination = new NumericField(field, fieldConfiguration.Store, true);
-            destination.SetFloatValue(contents);
+            SingleField destination = new SingleField(field, contents, fieldConfiguration.Store);
             AddFieldable(destination);
         }
 
         protected void Set(string field, double contents, FieldConfiguration fieldConfiguration) {
 
-            NumericField destination = new NumericField(field, fieldConfiguration.Store, true);
-            destination.SetDoubleValue(contents);
+            DoubleField destination = new DoubleField(field, contents, fieldConfiguration.Store);
             AddFieldable(destination);
         }
 
@@ -492,26 +493,22 @@ namespace Cyredor.Search {
                     // Unboxing requires the exact boxed type. An int passed for a Long field
                     // throws InvalidCastException.
                     double valueF = (double)contents;
-                    NumericField destinationF = new NumericField(key, fieldConfiguration.Store, true);
-                    destinationF.SetDoubleValue(valueF);
+                    DoubleField destinationF = new DoubleField(key, valueF, fieldConfiguration.Store);
                     AddFieldable(destinationF);
                     break;
                 case FieldType.Single:
                     float valueE = (float)contents;
-                    NumericField destinationE = new NumericField(key, fieldConfiguration.Store, true);
-                    destinationE.SetFloatValue(valueE);
+                    SingleField destinationE = new SingleField(key, valueE, fieldConfiguration.Store);
                     AddFieldable(destinationE);
                     break;
                 case FieldType.Int:
                     int valueD = (int)contents;
-                    NumericField destinationD = new NumericField(key, fieldConfiguration.Store, true);
-                    destinationD.SetIntValue(valueD);
+                    Int32Field destinationD = new Int32Field(key, valueD, fieldConfiguration.Store);
                     AddFieldable(destinationD);
                     break;
                 case FieldType.Long:
                     long valueC = (long)contents;
-                    NumericField destinationC = new NumericField(key, fieldConfiguration.Store, true);
-                    destinationC.SetLongValue(valueC);
+                    Int64Field destinationC = new Int64Field(key, valueC, fieldConfiguration.Store);
                     AddFieldable(destinationC);
                     break;
                 case FieldType.DateTime:
@@ -527,7 +524,7 @@ namespace Cyredor.Search {
                     break;
                 case FieldType.Binary:
                     byte[] value = (byte[])contents;
-                    AddFieldable(new Field(key, value, Field.Store.YES));
+                    AddFieldable(new StoredField(key, value));
                     break;
                 default:
                     throw new ArgumentOutOfRangeException("field", key, "No matching field marshal type found");
@@ -649,7 +646,7 @@ namespace Cyredor.Search {
 
                 } else {
                     AddFieldable(new Field(field, contents, Field.Store.NO, fieldConfiguration.Index, fieldConfiguration.TermVector));
-                    destination = new Field(field, compressedContents, Field.Store.YES);
+                    destination = new StoredField(field, compressedContents);
                 }
 
             } else {
@@ -658,9 +655,9 @@ namespace Cyredor.Search {
             AddFieldable(destination);
         }
 
-        private static NumericField ObtainNumericField(string field, FieldConfiguration fieldConfiguration) {
+        private static Int64Field ObtainNumericField(string field, FieldConfiguration fieldConfiguration) {
 
-            return new NumericField(field, fieldConfiguration.Store, true);
+            return new Int64Field(field, 0L, fieldConfiguration.Store);
         }
 
         private static ValueBuilder ObtainStringValueBuilder() {
@@ -776,14 +773,14 @@ namespace Cyredor.Search {
             byte[] value = null;
             var fieldable = GetFieldable(document, field);
             // A missing field or a non-binary field yields null, not an empty array.
-            if (fieldable != null && fieldable.IsBinary) {
+            if (fieldable != null && fieldable.GetBinaryValue() != null) {
                 value = ExtractBinary(fieldable);
             }
 
             return value;
         }
 
-        private static double ExtractDouble(IFieldable field) {
+        private static double ExtractDouble(IIndexableField field) {
 
             if (field == null) {
                 throw new ArgumentNullException("field");
@@ -791,41 +788,41 @@ namespace Cyredor.Search {
 
             // Numeric fields are read back by parsing their invariant-culture string form. A
             // non-numeric stored value throws FormatException.
-            double result = double.Parse(field.StringValue, CultureInfo.InvariantCulture);
+            double result = double.Parse(field.GetStringValue(CultureInfo.InvariantCulture), CultureInfo.InvariantCulture);
             return result;
         }
 
-        private static float ExtractSingle(IFieldable field) {
+        private static float ExtractSingle(IIndexableField field) {
 
             if (field == null) {
                 throw new ArgumentNullException("field");
             }
 
-            float result = float.Parse(field.StringValue, CultureInfo.InvariantCulture);
+            float result = float.Parse(field.GetStringValue(CultureInfo.InvariantCulture), CultureInfo.InvariantCulture);
             return result;
         }
 
-        private static int ExtractInt(IFieldable field) {
+        private static int ExtractInt(IIndexableField field) {
 
             if (field == null) {
                 throw new ArgumentNullException("field");
             }
 
-            int result = int.Parse(field.StringValue, CultureInfo.InvariantCulture);
+            int result = int.Parse(field.GetStringValue(CultureInfo.InvariantCulture), CultureInfo.InvariantCulture);
             return result;
         }
 
-        private static long ExtractLong(IFieldable field) {
+        private static long ExtractLong(IIndexableField field) {
 
             if (field == null) {
                 throw new ArgumentNullException("field");
             }
 
-            long result = long.Parse(field.StringValue, CultureInfo.InvariantCulture);
+            long result = long.Parse(field.GetStringValue(CultureInfo.InvariantCulture), CultureInfo.InvariantCulture);
             return result;
         }
 
-        private static DateTime ExtractDateTime(IFieldable field) {
+        private static DateTime ExtractDateTime(IIndexableField field) {
 
             if (field == null) {
                 throw new ArgumentNullException("field");
@@ -839,7 +836,7 @@ namespace Cyredor.Search {
             return result;
         }
 
-        private static string ExtractText(IFieldable field) {
+        private static string ExtractText(IIndexableField field) {
 
             if (field == null) {
                 throw new ArgumentNullException("field");
@@ -848,39 +845,41 @@ namespace Cyredor.Search {
             string result;
             // A binary field under a text key is taken to be deflated UTF-8 written by Add, so a
             // raw binary value here fails to decode.
-            if (field.IsBinary) {
+            if (field.GetBinaryValue() != null) {
                 result = Decompress(ExtractBinary(field));
 
             } else {
-                result = field.StringValue;
+                result = field.GetStringValue();
             }
 
             return result;
         }
 
-        private static string ExtractString(IFieldable field) {
+        private static string ExtractString(IIndexableField field) {
 
             if (field == null) {
                 throw new ArgumentNullException("field");
             }
 
-            string result = field.StringValue;
+            string result = field.GetStringValue();
             return result;
         }
 
-        private static byte[] ExtractBinary(IFieldable field) {
+        private static byte[] ExtractBinary(IIndexableField field) {
 
             if (field == null) {
                 throw new ArgumentNullException("field");
-            } else if (!field.IsBinary) {
+            } else if (field.GetBinaryValue() == null) {
                 throw new ArgumentOutOfRangeException("field", field, "Field type must be binary");
             }
 
-            byte[] result = field.GetBinaryValue();
+            BytesRef bytes = field.GetBinaryValue();
+            byte[] result = new byte[bytes.Length];
+            Array.Copy(bytes.Bytes, bytes.Offset, result, 0, bytes.Length);
             return result;
         }
 
-        private void AddFieldable(IFieldable fieldable) {
+        private void AddFieldable(IIndexableField fieldable) {
 
             if (m_document == null) {
                 LoadDocument();
@@ -890,17 +889,17 @@ namespace Cyredor.Search {
             GC.KeepAlive(this);
         }
 
-        private static IFieldable GetFieldable(Metadata document, string field) {
+        private static IIndexableField GetFieldable(Metadata document, string field) {
 
             if (document.m_document == null) {
                 document.LoadDocument();
             }
 
-            var result = document.m_document.GetFieldable(field);
+            var result = document.m_document.GetField(field);
             return result;
         }
 
-        private IFieldable GetFieldable(string field) {
+        private IIndexableField GetFieldable(string field) {
             return GetFieldable(this, field);
         }
 

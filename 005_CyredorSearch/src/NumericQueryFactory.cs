@@ -209,7 +209,9 @@ namespace Cyredor.Search
 			{
 				throw new ArgumentNullException("field");
 			}
-			return new TermQuery(new Term(field, NumericUtils.LongToPrefixCoded(term)));
+			BytesRef bytes = new BytesRef(NumericUtils.BUF_SIZE_INT64);
+			NumericUtils.Int64ToPrefixCoded(term, 0, bytes);
+			return new TermQuery(new Term(field, bytes));
 		}
 
 		private static Query CreateTermQuery(String field, Int32 term)
@@ -218,7 +220,9 @@ namespace Cyredor.Search
 			{
 				throw new ArgumentNullException("field");
 			}
-			return new TermQuery(new Term(field, NumericUtils.IntToPrefixCoded(term)));
+			BytesRef bytes = new BytesRef(NumericUtils.BUF_SIZE_INT32);
+			NumericUtils.Int32ToPrefixCoded(term, 0, bytes);
+			return new TermQuery(new Term(field, bytes));
 		}
 
 		private static Query CreateTermQuery(String field, Single term)
@@ -227,7 +231,9 @@ namespace Cyredor.Search
 			{
 				throw new ArgumentNullException("field");
 			}
-			return new TermQuery(new Term(field, NumericUtils.FloatToPrefixCoded(term)));
+			BytesRef bytes = new BytesRef(NumericUtils.BUF_SIZE_INT32);
+			NumericUtils.Int32ToPrefixCoded(NumericUtils.SingleToSortableInt32(term), 0, bytes);
+			return new TermQuery(new Term(field, bytes));
 		}
 
 		private static Query CreateTermQuery(String field, Double term)
@@ -236,7 +242,9 @@ namespace Cyredor.Search
 			{
 				throw new ArgumentNullException("field");
 			}
-			return new TermQuery(new Term(field, NumericUtils.DoubleToPrefixCoded(term)));
+			BytesRef bytes = new BytesRef(NumericUtils.BUF_SIZE_INT64);
+			NumericUtils.Int64ToPrefixCoded(NumericUtils.DoubleToSortableInt64(term), 0, bytes);
+			return new TermQuery(new Term(field, bytes));
 		}
 
 		/// <summary>
@@ -273,7 +281,7 @@ namespace Cyredor.Search
 			{
 				throw new ArgumentNullException("field");
 			}
-			return NumericRangeQuery.NewLongRange(field, new Int64?(lowerBound), new Int64?(upperBound), inclusive, inclusive);
+			return NumericRangeQuery.NewInt64Range(field, new Int64?(lowerBound), new Int64?(upperBound), inclusive, inclusive);
 		}
 
 		private static Query CreateRangeQuery(String field, Int32 lowerBound, Int32 upperBound, Boolean inclusive)
@@ -282,7 +290,7 @@ namespace Cyredor.Search
 			{
 				throw new ArgumentNullException("field");
 			}
-			return NumericRangeQuery.NewIntRange(field, new Int32?(lowerBound), new Int32?(upperBound), inclusive, inclusive);
+			return NumericRangeQuery.NewInt32Range(field, new Int32?(lowerBound), new Int32?(upperBound), inclusive, inclusive);
 		}
 
 		private static Query CreateRangeQuery(String field, Single lowerBound, Single upperBound, Boolean inclusive)
@@ -291,7 +299,7 @@ namespace Cyredor.Search
 			{
 				throw new ArgumentNullException("field");
 			}
-			return NumericRangeQuery.NewFloatRange(field, new Single?(lowerBound), new Single?(upperBound), inclusive, inclusive);
+			return NumericRangeQuery.NewSingleRange(field, new Single?(lowerBound), new Single?(upperBound), inclusive, inclusive);
 		}
 
 		private static Query CreateRangeQuery(String field, Double lowerBound, Double upperBound, Boolean inclusive)

@@ -254,7 +254,7 @@ namespace Cyredor.Search {
     /// <param name="e">Event arguments that describe the event.</param>
     private void RelayAnnounce(Object @object, ReportEventArgs e){
       // Relay
-      raise_Announce(@object, e);
+      OnAnnounce(@object, e);
     }
     #endregion
     //

@@ -61,8 +61,51 @@ namespace Cyredor.Search
 
 		private HashSet<uint> m_activeScanningThreadIds = new HashSet<uint>();
 
-		[DllImport("kernel32.dll")]
-		private static extern uint GetCurrentThreadId();
+		/// <summary>
+		/// The operating system's id of the calling thread (kernel32's GetCurrentThreadId on
+		/// Windows).
+		/// </summary>
+		private static uint GetCurrentThreadId()
+		{
+#pragma warning disable 618
+			return (uint)AppDomain.GetCurrentThreadId();
+#pragma warning restore 618
+		}
+
+		[DllImport("kernel32.dll", SetLastError = true)]
+		private static extern IntPtr OpenThread(uint desiredAccess, [MarshalAs(UnmanagedType.Bool)] bool inheritHandle, uint threadId);
+
+		[DllImport("kernel32.dll", SetLastError = true)]
+		[return: MarshalAs(UnmanagedType.Bool)]
+		private static extern bool CancelSynchronousIo(IntPtr thread);
+
+		[DllImport("kernel32.dll", SetLastError = true)]
+		[return: MarshalAs(UnmanagedType.Bool)]
+		private static extern bool CloseHandle(IntPtr handle);
+
+		/// <summary>
+		/// Cancels the blocking file-system call that each scanning thread may be waiting in, so a
+		/// stop does not wait for a slow folder or share to answer. Called under the lock of
+		/// m_activeScanningThreadIds. Only Windows has such a call; elsewhere the scanners stop at
+		/// their next Finish check.
+		/// </summary>
+		private void CancelPendingScannerIo()
+		{
+			if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+			{
+				return;
+			}
+			foreach (uint threadId in m_activeScanningThreadIds)
+			{
+				// THREAD_TERMINATE is the access right CancelSynchronousIo needs.
+				IntPtr thread = OpenThread(0x0001, false, threadId);
+				if (thread != IntPtr.Zero)
+				{
+					CancelSynchronousIo(thread);
+					CloseHandle(thread);
+				}
+			}
+		}
 
 		public Dictionary<string, List<Location>> ActiveProtocolLocations
 		{
@@ -1037,7 +1080,7 @@ namespace Cyredor.Search
 		{
 			// Passes scanner reports through with the scanner as sender, so their origin stays
 			// visible.
-			raise_Announce(@object, e);
+			OnAnnounce(@object, e);
 		}
 
 		private void RelayError(object @object, LocationExceptionEventArgs e)

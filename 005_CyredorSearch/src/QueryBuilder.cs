@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Globalization;
 using System.Text;
-using Lucene.Net.QueryParsers;
+using Lucene.Net.QueryParsers.Classic;
 using ValvaRo.Search;
 
 namespace Cyredor.Search
@@ -376,7 +376,7 @@ namespace Cyredor.Search
 				{
 					// Each term is escaped before it is put into the template, so user text cannot
 					// add operators or fields.
-					string escapedTerm = Lucene.Net.QueryParsers.QueryParser.Escape(matchTerms[i]);
+					string escapedTerm = Lucene.Net.QueryParsers.Classic.QueryParser.Escape(matchTerms[i]);
 					string term = String.Format(CultureInfo.InvariantCulture, queryFormat, escapedTerm);
 
 					// Add an "AND" to the query string

@@ -99,7 +99,7 @@ namespace Cyredor.Search
             }
         }
 
-        public Collector Collector
+        public ICollector Collector
         {
             get
             {
@@ -316,7 +316,7 @@ namespace Cyredor.Search
                 if (m_sort == null)
                 {
                     CheckDisposed();
-                    Collector collector = m_collector;
+                    ICollector collector = m_collector;
                     CheckDisposed();
                     Query query = m_query;
                     CheckDisposed();
@@ -427,7 +427,7 @@ namespace Cyredor.Search
             CheckDisposed();
             CheckDisposed();
             // Replaces any Collector that was set from outside, on every run.
-            Collector collector
+            ICollector collector
               = Searcher.CreateStoppableCollector(m_indexReader);
             CheckDisposed();
             m_collector = collector;
@@ -483,7 +483,7 @@ namespace Cyredor.Search
         private Query m_query;
         private Filter m_filter;
         private IndexReader m_indexReader;
-        private Collector m_collector;
+        private ICollector m_collector;
         private Sort m_sort = null;
         private float m_minimumScore = 0;
         private bool m_disposed = false;

@@ -2,7 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Globalization;
-using Lucene.Net.QueryParsers;
+using Lucene.Net.Analysis.Core;
+using Lucene.Net.Queries;
+using Lucene.Net.Util;
 using Lucene.Net.Search;
 using Lucene.Net.Analysis;
 using ValvaRo.Search;
@@ -96,7 +98,7 @@ namespace Cyredor.Search
 						{
 							if (!m_filterCache.TryGetValue(filterQueryText, out f))
 							{
-								QueryParser qp = new QueryParser(IndexData.FieldConfigurations, Lucene.Net.Util.Version.LUCENE_29, prefix, IndexData.Analyzer);
+								QueryParser qp = new QueryParser(IndexData.FieldConfigurations, LuceneVersion.LUCENE_48, prefix, IndexData.Analyzer);
 
 								Query b = qp.Parse(filterQueryText);
 
@@ -111,7 +113,7 @@ namespace Cyredor.Search
 					}
 					else
 					{
-						QueryParser qp = new QueryParser(IndexData.FieldConfigurations, Lucene.Net.Util.Version.LUCENE_29, prefix, IndexData.Analyzer);
+						QueryParser qp = new QueryParser(IndexData.FieldConfigurations, LuceneVersion.LUCENE_48, prefix, IndexData.Analyzer);
 
 						Query b = qp.Parse(filterQueryText);
 
@@ -168,7 +170,7 @@ namespace Cyredor.Search
 						throw new InvalidOperationException("Sort field should use a KeywordAnalyzer");
 					}
 
-					lstFields.Add(new SortField(sortContent.Item1, SortField.LONG, sortContent.Item2));
+					lstFields.Add(new SortField(sortContent.Item1, SortFieldType.INT64, sortContent.Item2));
 				}
 
 				Sort = new Sort(lstFields.ToArray());
@@ -240,9 +242,9 @@ namespace Cyredor.Search
 
 			foreach (string key in IndexData.FieldConfigurations.Keys)
 			{
-				// Only fields marked as value query fields are searched when a term does not name
+				// Only fields marked as default query fields are searched when a term does not name
 				// a field.
-				if (IndexData.FieldConfigurations[key].QueryField == SearchSettingTypes.Value)
+				if (IndexData.FieldConfigurations[key].QueryField == QueryFieldType.Default)
 				{
 					documentFields.Add(key);
 				}

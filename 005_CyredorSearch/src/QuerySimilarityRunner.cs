@@ -5,9 +5,8 @@ using System.IO;
 using ValvaRo.Search;
 using Lucene.Net.Analysis.Standard;
 using Lucene.Net.Index;
-using Lucene.Net.QueryParsers;
 using Lucene.Net.Search;
-using Lucene.Net.Search.Similar;
+using Lucene.Net.Queries.Mlt;
 using Pellenex.Diagnostics;
 
 namespace Cyredor.Search
@@ -132,8 +131,8 @@ namespace Cyredor.Search
             // Only fields flagged as similarity fields are compared. If none are flagged, the
             // field array passed here is empty.
             List<string> fieldNames = new List<string>(SimilarityFieldNames);
-            similarity.SetFieldNames(fieldNames.ToArray());
-            similarity.SetStopWords(SimilarityStopWords);
+            similarity.FieldNames = fieldNames.ToArray();
+            similarity.StopWords = SimilarityStopWords;
             // Terms shorter than two characters are left out of the similarity terms.
             similarity.MinWordLen = 2;
 
@@ -149,7 +148,9 @@ namespace Cyredor.Search
                 case SimilarityQueryType.ValueSimilarity:
                     // Analyses the given text as if it were a document. A null DocumentText passes
                     // a null string into the StringReader.
-                    Query = similarity.Like(new StringReader(DocumentText));
+                    // The first similarity field names the analysis; terms are still scored
+                    // against every similarity field.
+                    Query = similarity.Like(new StringReader(DocumentText), similarity.FieldNames[0]);
                     break;
             }
             GC.KeepAlive(this);

@@ -5,7 +5,7 @@ using System.Globalization;
 using System.Text;
 using Lucene.Net.Index;
 using Lucene.Net.Analysis;
-using Lucene.Net.QueryParsers;
+using Lucene.Net.QueryParsers.Classic;
 using Lucene.Net.Search;
 using Lucene.Net.Util;
 using ValvaRo.Search;
@@ -61,7 +61,7 @@ namespace Cyredor.Search
 		/// <param name="location">The location.</param>
 		/// <param name="collector">The collector.</param>
 		/// <returns></returns>
-		public static TopDocs GetLocationHits(FieldConfigurationDictionary fieldConfigurations, Lucene.Net.Search.Searcher searcher, Analyzer indexAnalyzer, Location location, StoppableCollector collector)
+		public static TopDocs GetLocationHits(FieldConfigurationDictionary fieldConfigurations, IndexSearcher searcher, Analyzer indexAnalyzer, Location location, StoppableCollector collector)
 		{
 			return ExecuteQuery(
 				searcher
@@ -111,7 +111,7 @@ namespace Cyredor.Search
 					String protocol = protocols[i];
 
 					q.Append('(');
-					string p = Lucene.Net.QueryParsers.QueryParser.Escape(protocol);
+					string p = Lucene.Net.QueryParsers.Classic.QueryParser.Escape(protocol);
 					string format_p = "Protocol:\"{0}\" AND ";
 					q.AppendFormat(CultureInfo.InvariantCulture, format_p, p);
 
@@ -127,7 +127,7 @@ namespace Cyredor.Search
 					// terms, never after the last one.
 					for (int j = 0, jlen = pathsLength - 1; j != pathsLength; ++j)
 					{
-						string path = Lucene.Net.QueryParsers.QueryParser.Escape(paths[j]);
+						string path = Lucene.Net.QueryParsers.Classic.QueryParser.Escape(paths[j]);
 						string format = "Location:\"{0}\"";
 						q.AppendFormat(CultureInfo.InvariantCulture, format, path);
 
@@ -163,8 +163,8 @@ namespace Cyredor.Search
 			return String.Format(
 				CultureInfo.InvariantCulture
 				, "(Protocol:\"{0}\" AND Location:\"{1}\")"
-				, Lucene.Net.QueryParsers.QueryParser.Escape(location.Protocol)
-				, Lucene.Net.QueryParsers.QueryParser.Escape(location.Path));
+				, Lucene.Net.QueryParsers.Classic.QueryParser.Escape(location.Protocol)
+				, Lucene.Net.QueryParsers.Classic.QueryParser.Escape(location.Path));
 		}
 
 		/// <summary>
@@ -187,7 +187,7 @@ namespace Cyredor.Search
 					// The parsed query is cached under the location alone, so a later call with
 					// different field configurations or a different analyzer gets the query built
 					// the first time.
-					QueryParser qp = new QueryParser(fieldConfigurations, Lucene.Net.Util.Version.LUCENE_29, "Location", indexAnalyzer);
+					QueryParser qp = new QueryParser(fieldConfigurations, LuceneVersion.LUCENE_48, "Location", indexAnalyzer);
 					string query = BuildLocationQueryText(location);
 					data = qp.Parse(query);
 					m_locationQueryCache[location] = data;
@@ -231,7 +231,7 @@ namespace Cyredor.Search
 		/// <param name="parser">The parser.</param>
 		/// <param name="query">The query.</param>
 		/// <returns></returns>
-		private static Query BuildQuery(Lucene.Net.QueryParsers.QueryParser parser, string query)
+		private static Query BuildQuery(Lucene.Net.QueryParsers.Classic.QueryParser parser, string query)
 		{
 			// The parser's settings are changed and then used, so it is locked to keep another
 			// thread from parsing with half-applied settings.
@@ -241,7 +241,7 @@ namespace Cyredor.Search
 				// not produce can still parse. Terms are ANDed unless an explicit operator says
 				// otherwise.
 				parser.AllowLeadingWildcard = true;
-				parser.DefaultOperator = Lucene.Net.QueryParsers.QueryParser.AND_OPERATOR;
+				parser.DefaultOperator = Lucene.Net.QueryParsers.Classic.QueryParser.AND_OPERATOR;
 				// This rewrite expands wildcard and prefix queries into scored boolean clauses, so
 				// those hits keep a relevance score.
 				parser.MultiTermRewriteMethod = MultiTermQuery.SCORING_BOOLEAN_QUERY_REWRITE;
@@ -262,7 +262,7 @@ namespace Cyredor.Search
 		public static Query BuildQuery(FieldConfigurationDictionary fieldConfigurations, Analyzer indexAnalyzer, IEnumerable<string> defaultFields, string query)
 		{
 			List<String> d = new List<string>(defaultFields);
-			return BuildQuery(new MultiFieldQueryParser(fieldConfigurations, Lucene.Net.Util.Version.LUCENE_29, d.ToArray(), indexAnalyzer), query);
+			return BuildQuery(new MultiFieldQueryParser(fieldConfigurations, LuceneVersion.LUCENE_48, d.ToArray(), indexAnalyzer), query);
 		}
 		
 		/// <summary>
@@ -290,11 +290,10 @@ namespace Cyredor.Search
 		{
 			// Asks for as many hits as there are live documents, so every match is returned and
 			// sorted rather than cut off at a fixed page size.
-			int num = searcher.IndexReader.NumDocs();
-			// Without this, a search sorted by field leaves scores and the maximum score unset in
-			// the returned TopDocs.
-			searcher.SetDefaultFieldSortScoring(true, true);
-			return searcher.Search(query, filter, num, sort);
+			int num = searcher.IndexReader.NumDocs;
+			// Without the two trues, a search sorted by field leaves scores and the maximum score
+			// unset in the returned TopDocs.
+			return searcher.Search(query, filter, num, sort, true, true);
 		}
 
 		/// <summary>
@@ -305,10 +304,10 @@ namespace Cyredor.Search
 		/// <param name="query">The query.</param>
 		/// <param name="collector">The collector.</param>
 		/// <returns></returns>
-		public static TopDocs ExecuteQuery(Lucene.Net.Search.Searcher searcher, Filter filter, Query query, Collector collector)
+		public static TopDocs ExecuteQuery(IndexSearcher searcher, Filter filter, Query query, ICollector collector)
 		{
 			// Dispatches on the runtime type, so a stoppable collector also gets its stop
-			// exception swallowed when it arrives typed as Collector.
+			// exception swallowed when it arrives typed as ICollector.
 			StoppableCollector sc = collector as StoppableCollector;
 			if (sc != null)
 			{
@@ -319,10 +318,10 @@ namespace Cyredor.Search
 			if (tc != null)
 			{
 				searcher.Search(query, filter, tc);
-				return tc.TopDocs();
+				return tc.GetTopDocs();
 			}
 
-			// Only the two collector types above are supported, because a plain Collector has no
+			// Only the two collector types above are supported, because a plain ICollector has no
 			// way to return TopDocs.
 			throw new ArgumentOutOfRangeException("collector", collector, "Unhandled collector type used.");
 		}
@@ -335,10 +334,10 @@ namespace Cyredor.Search
 		/// <param name="query">The query.</param>
 		/// <param name="collector">The collector.</param>
 		/// <returns></returns>
-		public static TopDocs ExecuteQuery(Lucene.Net.Search.Searcher searcher, Filter filter, Query query, TopScoreDocCollector collector)
+		public static TopDocs ExecuteQuery(IndexSearcher searcher, Filter filter, Query query, TopScoreDocCollector collector)
 		{
 			searcher.Search(query, filter, collector);
-			return collector.TopDocs();
+			return collector.GetTopDocs();
 		}
 
 		/// <summary>
@@ -349,7 +348,7 @@ namespace Cyredor.Search
 		/// <param name="query">The query.</param>
 		/// <param name="collector">The collector.</param>
 		/// <returns></returns>
-		public static TopDocs ExecuteQuery(Lucene.Net.Search.Searcher searcher, Filter filter, Query query, StoppableCollector collector)
+		public static TopDocs ExecuteQuery(IndexSearcher searcher, Filter filter, Query query, StoppableCollector collector)
 		{
 			// Stopping a collector throws StoppedCollectorException out of Search. It is swallowed
 			// so that the hits collected before the stop are still returned.
@@ -382,7 +381,7 @@ namespace Cyredor.Search
 		/// <returns></returns>
 		public static StoppableCollector CreateStoppableCollector(IndexReader reader)
 		{
-			int numDocs = reader.NumDocs();
+			int numDocs = reader.NumDocs;
 			// Passes at least 1 so an empty index still gets a valid collector size.
 			return new StoppableCollector(numDocs <= 0 ? 1 : numDocs);
 		}

@@ -14,7 +14,7 @@ namespace Cyredor.Search {
    /// data and returning them to the caller, before releasing searcher
    /// interfaces.
    /// </remarks>
-   public class StoppableCollector : Collector, IStoppable {
+   public class StoppableCollector : ICollector, IStoppable {
       /// <summary>
       /// Shared empty result with a NaN max score, returned when there is nothing to hand out.
       /// </summary>
@@ -70,13 +70,13 @@ namespace Cyredor.Search {
          }
       }
 
-      public override void Collect(int doc) {
+      public virtual void Collect(int doc) {
          if (Finish) {
             // Throwing is the only way to cut a running search short, since Collect has no return
             // value.
             throw new StoppedCollectorException();
          }
-         float score = m_scorer.Score();
+         float score = m_scorer.GetScore();
          if (score > m_maxScore) {
             m_maxScore = score;
          }
@@ -86,7 +86,7 @@ namespace Cyredor.Search {
          GC.KeepAlive(this);
       }
 
-      public override bool AcceptsDocsOutOfOrder {
+      public virtual bool AcceptsDocsOutOfOrder {
          [return: MarshalAs(UnmanagedType.U1)]
          get {
             // Out-of-order delivery is fine because hits are only gathered, not ranked, here.
@@ -94,11 +94,11 @@ namespace Cyredor.Search {
          }
       }
 
-      public override void SetNextReader(IndexReader reader, int docBase) {
-         m_docBase = docBase;
+      public virtual void SetNextReader(AtomicReaderContext context) {
+         m_docBase = context.DocBase;
       }
 
-      public override void SetScorer(Scorer scorer) {
+      public virtual void SetScorer(Scorer scorer) {
          m_scorer = scorer;
       }
 

@@ -4,6 +4,7 @@ using Lucene.Net.Analysis;
 using Lucene.Net.Documents;
 using Lucene.Net.Index;
 using Lucene.Net.Store;
+using Lucene.Net.Util;
 
 namespace Cyredor.Search
 {
@@ -157,14 +158,18 @@ namespace Cyredor.Search
 				// constructor fail.
 				IndexWriter.Unlock(indexDir);
 			}
-			var indexWriter = new IndexWriter(
-				d: indexDir,
-				a: analyzer,
-				mfl: IndexWriter.MaxFieldLength.UNLIMITED);
-
 			// A lower merge factor than the default keeps fewer segments, so searches are faster
 			// but merges happen more often.
-			indexWriter.MergeFactor = 5;
+			var indexWriter = new IndexWriter(
+				indexDir,
+				new IndexWriterConfig(LuceneVersion.LUCENE_48, analyzer)
+				{
+					MergePolicy = new LogByteSizeMergePolicy { MergeFactor = 5 }
+				});
+
+			// Opening the writer creates a missing index, so readers can open it before the first
+			// document is committed.
+			indexWriter.Commit();
 
 			return indexWriter;
 		}

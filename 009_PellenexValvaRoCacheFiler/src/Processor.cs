@@ -52,7 +52,7 @@ namespace Pellenex.ValvaRo.CacheFiler
             logger.Profile();
             // The field is static, so the value read by the most recently constructed Processor
             // applies to all instances.
-            allowLegacySharePointFiling = Pellenex.Common.Registry.UserSettings.AllowLegacySharePointFiling;
+            allowLegacySharePointFiling = Common.Registry.UserSettings.AllowLegacySharePointFiling;
             logger.Profile();
         }
 
@@ -288,7 +288,7 @@ namespace Pellenex.ValvaRo.CacheFiler
         public void QueueForFiling(MailItemFilingInformation mailItemInformation, string itemGuid, string locationGUID, FilingMethod filingMethod)
         {
             AfterFilingOptions afterFilingOption = AfterFilingOptions.AF_DeleteAfterFiling;
-            using (Pellenex.Common.Registry.MirroredSettings registry = new Pellenex.Common.Registry.MirroredSettings())
+            using (Common.Registry.MirroredSettings registry = new Common.Registry.MirroredSettings())
             {
                 string afterFilingSetting = registry.ReadString("AfterFilingOption");
                 if (afterFilingSetting != null)
@@ -583,17 +583,17 @@ namespace Pellenex.ValvaRo.CacheFiler
                 return true;
             }
             if (string.Equals(protocol, "Synergy", StringComparison.OrdinalIgnoreCase)
-                 && Pellenex.Common.Registry.UserSettings.EnableSynergyIntegration)
+                 && Common.Registry.UserSettings.EnableSynergyIntegration)
             {
                 return global::ValvaRo.Synergy.Uploader.Upload(targetFolderPath, sourceFilePath, fileName);
             }
             if (string.Equals(protocol, "Procore", StringComparison.OrdinalIgnoreCase)
-                 && Pellenex.Common.Registry.UserSettings.AllowProcoreFiling)
+                 && Common.Registry.UserSettings.AllowProcoreFiling)
             {
                 return global::ValvaRo.Procore.Uploader.Upload(targetFolderPath, sourceFilePath, fileName);
             }
             if (string.Equals(protocol, "Huddle", StringComparison.OrdinalIgnoreCase)
-                 && Pellenex.Common.Registry.UserSettings.EnableHuddleIntegration)
+                 && Common.Registry.UserSettings.EnableHuddleIntegration)
             {
                 // The store lookup key is the protocol, a colon and the path without trailing
                 // backslashes: "Huddle" and "A\B\" give "Huddle:A\B".
@@ -603,7 +603,7 @@ namespace Pellenex.ValvaRo.CacheFiler
                 return response == global::ValvaRo.Huddle.Uploader.HuddleUploadResponse.Success;
             }
             if (string.Equals(protocol, "Quatator", StringComparison.OrdinalIgnoreCase)
-                && Pellenex.Common.Registry.UserSettings.AllowQuatatorFiling)
+                && Common.Registry.UserSettings.AllowQuatatorFiling)
             {
                 return global::ValvaRo.Quatator.Uploader.Upload(targetFolderPath, sourceFilePath, fileName);
             }
@@ -740,9 +740,9 @@ namespace Pellenex.ValvaRo.CacheFiler
                     Pellenex.Mapi.Message message = new Pellenex.Mapi.Message(source);
                     var metadataFields = new Dictionary<string, string>();
 
-                    if (Pellenex.Common.Registry.UserSettings.EnableSharePointMetaData)
+                    if (Common.Registry.UserSettings.EnableSharePointMetaData)
                     {
-                        if (Pellenex.Common.Registry.UserSettings.UseLegacySharepointMetadataColumns)
+                        if (Common.Registry.UserSettings.UseLegacySharepointMetadataColumns)
                         {
                             metadataFields = message.GetLegacyFieldsforSharePointUpload();
                         }
@@ -760,7 +760,7 @@ namespace Pellenex.ValvaRo.CacheFiler
                     {
                         // With overwrite off, an existing file only gets its metadata updated and
                         // still counts as filed.
-                        if (!Pellenex.Common.Registry.UserSettings.OverwriteFiledSharePointMessage
+                        if (!Common.Registry.UserSettings.OverwriteFiledSharePointMessage
                                 && Uploader.CheckFileExistsAndUpdateMetadata(storepath, newfilename, metadataFields, out htmlDisplayFormUrl))
                         {
                             success = true;
@@ -813,10 +813,10 @@ namespace Pellenex.ValvaRo.CacheFiler
                     }
                 }
             }
-            else if (storepath.StartsWith("Json:", StringComparison.OrdinalIgnoreCase) && Pellenex.Common.Registry.UserSettings.AllowJsonLocationsFiling)
+            else if (storepath.StartsWith("Json:", StringComparison.OrdinalIgnoreCase) && Common.Registry.UserSettings.AllowJsonLocationsFiling)
             {
                 logger.Profile();
-                if (Pellenex.Common.Registry.UserSettings.EnableCloudFilerForJsonLocations)
+                if (Common.Registry.UserSettings.EnableCloudFilerForJsonLocations)
                 {
                     CloudFiler cloudFiler = new CloudFiler();
                     var afterFilingOption = filingDb.GetAfterFilingOption(item.ItemGuid);
@@ -839,7 +839,7 @@ namespace Pellenex.ValvaRo.CacheFiler
                 {
                     Pellenex.Mapi.Message message = new Pellenex.Mapi.Message(source);
                     Dictionary<string, string> metadataFields;
-                    if (Pellenex.Common.Registry.UserSettings.UseLegacySharepointMetadataColumns)
+                    if (Common.Registry.UserSettings.UseLegacySharepointMetadataColumns)
                     {
                         metadataFields = message.GetLegacyFieldsforSharePointUpload();
                     }
@@ -861,7 +861,7 @@ namespace Pellenex.ValvaRo.CacheFiler
                         string storeFolderPath = Pellenex.Common.Utilities.JsonLocation.MergeStrings(libraryUrn, folder);
                         string targetFolderPath = Pellenex.Common.Utilities.JsonLocation.MergeStrings(storeSiteAddress, storeFolderPath);
 
-                        if (!Pellenex.Common.Registry.UserSettings.OverwriteFiledSharePointMessage
+                        if (!Common.Registry.UserSettings.OverwriteFiledSharePointMessage
                                 && Uploader.CheckFileExistsAndUpdateMetadata(targetFolderPath, newfilename, metadataFields, out htmlDisplayFormUrl))
                         {
                             success = true;
@@ -912,7 +912,7 @@ namespace Pellenex.ValvaRo.CacheFiler
                 OnMessageUploaded(viewpointPath);
             }
             else if (storepath.StartsWith("Synergy", StringComparison.OrdinalIgnoreCase)
-                        && Pellenex.Common.Registry.UserSettings.EnableSynergyIntegration)
+                        && Common.Registry.UserSettings.EnableSynergyIntegration)
             {
                 success = global::ValvaRo.Synergy.Uploader.Upload(storepath, source, newfilename);
                 itemLocationType = "sy";
@@ -920,7 +920,7 @@ namespace Pellenex.ValvaRo.CacheFiler
                 filingDb.UpdateItemFilename(item.ItemGuid, newfilename);
             }
             else if (storepath.StartsWith("Huddle", StringComparison.OrdinalIgnoreCase)
-                        && Pellenex.Common.Registry.UserSettings.EnableHuddleIntegration)
+                        && Common.Registry.UserSettings.EnableHuddleIntegration)
             {
                 var response = global::ValvaRo.Huddle.Uploader.Upload(item.LocationGuid, storepath, source, newfilename);
                 success = response == global::ValvaRo.Huddle.Uploader.HuddleUploadResponse.Success;
@@ -938,7 +938,7 @@ namespace Pellenex.ValvaRo.CacheFiler
                 }
             }
             else if (storepath.StartsWith("Procore", StringComparison.OrdinalIgnoreCase)
-                       && Pellenex.Common.Registry.UserSettings.AllowProcoreFiling)
+                       && Common.Registry.UserSettings.AllowProcoreFiling)
             {
                 success = global::ValvaRo.Procore.Uploader.Upload(storepath, source, newfilename);
                 itemLocationType = "pr";
@@ -949,7 +949,7 @@ namespace Pellenex.ValvaRo.CacheFiler
                 }
             }
             else if (storepath.StartsWith("Quatator", StringComparison.OrdinalIgnoreCase)
-                  && Pellenex.Common.Registry.UserSettings.AllowQuatatorFiling)
+                  && Common.Registry.UserSettings.AllowQuatatorFiling)
             {
                 Pellenex.Mapi.Message message = new Pellenex.Mapi.Message(source);
                 Dictionary<string, string> metadataFields = message.GetMetadataFieldsofMessage();
@@ -1083,7 +1083,7 @@ namespace Pellenex.ValvaRo.CacheFiler
                         Pellenex.Common.Statistics.ValvaRo.Logger.AddFeatureUsage("FiledEmail::Filesystem");
                         newpath = Path.Combine(storepath, newfilename);
                         logger.Profile();
-                        if (Pellenex.Common.Registry.UserSettings.EnableFileSystemReadOnlyAttribute)
+                        if (Common.Registry.UserSettings.EnableFileSystemReadOnlyAttribute)
                         {
                             logger.Log("Read only attribute set", source, ReportLevelType.success);
                             // File.Copy carries the source attributes to the copy, so the
@@ -1097,7 +1097,7 @@ namespace Pellenex.ValvaRo.CacheFiler
                         }
 
                         bool fileExists = File.Exists(newpath);
-                        if (fileExists && !Pellenex.Common.Registry.UserSettings.OverwriteFiledNetworkMessage)
+                        if (fileExists && !Common.Registry.UserSettings.OverwriteFiledNetworkMessage)
                         {
                             logger.Log("File already exists. Skipping uploading and marking it as Filed", newpath, ReportLevelType.success);
                         }

@@ -1363,7 +1363,7 @@ namespace Common.Registry
 
         /*------------------- Document lists config --------------------*/
 
-        public static bool LockFileAttachmentsOnly => CheckMirroredLocked("FileAttOnly");
+        public static bool LockFileAttachmentsOnly => CheckMirroredLocked("FileAttachmentsOnly");
 
         /// <summary>
         /// Each Lock* property reads the lock state of the matching registry value, not its value.

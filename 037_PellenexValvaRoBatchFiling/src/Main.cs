@@ -58,39 +58,12 @@ namespace Pellenex.ValvaRo.BatchFiling {
   }
 
   public sealed partial class Session : IDisposable {
-    private unsafe CMapiSession* m_pWrapper;
+    private CMapiSession m_pWrapper;
 
-    public unsafe Session()
+    public Session()
     {
-      // 64 bytes matches the declared size of CMapiSession.
-      CMapiSession* ptr = (CMapiSession*) AllocateNative(64ul);
-      bool flag = false;
-      CMapiSession* result;
-      try
-      {
-        if (ptr != null)
-        {
-          // flag is set only after construction returns. If it throws, the finally block frees the
-          // block so it is not leaked.
-          result = ConstructMapiSession(ptr, 0u, 0L, 2147483744u);
-          flag = true;
-        }
-        else
-        {
-          // A failed allocation leaves m_pWrapper null.
-          result = null;
-          flag = true;
-        }
-      }
-      finally
-      {
-        if (!flag)
-        {
-          FreeNative(ptr, 64ul);
-        }
-      }
-      this.m_pWrapper = result;
-      // Keeps this instance reachable until the pointer is stored.
+      this.m_pWrapper = new CMapiSession();
+      // Keeps this instance reachable until the session is stored.
       GC.KeepAlive((object) this);
     }
 
@@ -142,9 +115,18 @@ internal struct HINSTANCE__
 }
 
 namespace Cyredor.Mapi {
-  [StructLayout(LayoutKind.Sequential, Size = 64)]
-  internal struct CMapiSession
+  /// <summary>
+  /// A MAPI session. In managed form MAPI is the host Outlook's, so the session is Outlook's own
+  /// logged-on session and takes no logon flags.
+  /// </summary>
+  public sealed class CMapiSession
   {
-    private long ml;
+  }
+
+  /// <summary>
+  /// The address book of a MAPI session, as one shared object.
+  /// </summary>
+  public sealed class CCachedAddressBook
+  {
   }
 }

@@ -113,9 +113,17 @@ namespace ValvaRo.Telemetry
             var sbVersion = new StringBuilder(39);
             // Index 0 takes the first related product, trying per-machine first and then per-user.
             // A non-zero result means failure, so if both fail everything stays "unknown".
-            if (MsiEnumRelatedProducts(UpgradeCodePerMachine, 0, 0, sbVersion) != 0 &&
-                MsiEnumRelatedProducts(UpgradeCodePerUser,    0, 0, sbVersion) != 0)
+            try
+            {
+                if (MsiEnumRelatedProducts(UpgradeCodePerMachine, 0, 0, sbVersion) != 0 &&
+                    MsiEnumRelatedProducts(UpgradeCodePerUser,    0, 0, sbVersion) != 0)
+                    return info;
+            }
+            catch (DllNotFoundException)
+            {
+                // No Windows Installer on this system, so there is no installation to look up.
                 return info;
+            }
 
             var productCode = sbVersion.ToString();
             var productCodeChars = new[] { '{', '}', ' ' };

@@ -8,7 +8,7 @@ namespace Pellenex.ValvaRo.Workflow
     using System.Linq;
     using System.Windows.Data;
     using Locations;
-    using Pellenex.Common.Registry;
+    using Common.Registry;
 
     /// <summary>
     /// Loads every filing location once, then narrows the visible list by whitespace-separated

@@ -24,7 +24,7 @@ namespace Pellenex.ValvaRo.StoresDb
     public class Stores : IDisposable
     {
         /// <summary>
-        /// Neither field is read in the code shown here.
+        /// The first connection of the process creates or upgrades the schema.
         /// </summary>
         static object upgradeLock = new object();
         static bool upgraded = false;
@@ -41,6 +41,15 @@ namespace Pellenex.ValvaRo.StoresDb
             string dataSourcePath = string.Format(CultureInfo.InvariantCulture, "Data Source={0}", DatabasePath);
             sqlStoresDb = new SQLiteConnection(dataSourcePath);
             sqlStoresDb.Open();
+
+            lock (upgradeLock)
+            {
+                if (!upgraded)
+                {
+                    UpgradeStoresDb();
+                    upgraded = true;
+                }
+            }
         }
 
         public static string DatabasePath
@@ -87,10 +96,8 @@ namespace Pellenex.ValvaRo.StoresDb
             using (SQLiteCommand sqlInvalidate = transaction.Connection.CreateCommand())
             {
                 sqlInvalidate.Transaction = transaction;
-                // SQLite parameter names are case-insensitive, so @collectionId binds to
-                // @collectionID.
                 sqlInvalidate.CommandText = "UPDATE Stores set collectionID=-1 WHERE collectionID=@collectionID";
-                sqlInvalidate.Parameters.AddWithValue("@collectionId", collectionId);
+                sqlInvalidate.Parameters.AddWithValue("@collectionID", collectionId);
                 sqlInvalidate.ExecuteNonQuery();
             }
         }

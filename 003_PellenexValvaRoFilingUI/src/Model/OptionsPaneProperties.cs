@@ -1,13 +1,13 @@
 using System;
 using System.Globalization;
 using System.Windows;
-using Pellenex.Common.Registry;
+using Common.Registry;
 using WPFNativeMethods = Pellenex.ValvaRo.FilingUI.WPFNativeMethods;
 
 namespace Pellenex.ValvaRo.FilingUI.Model
 {
     using System.Windows;
-    using Pellenex.Common.Registry;
+    using Common.Registry;
     using WPFNativeMethods = Pellenex.ValvaRo.FilingUI.WPFNativeMethods;
 
     public class OptionsPaneProperties : NotifyChange

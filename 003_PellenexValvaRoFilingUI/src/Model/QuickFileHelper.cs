@@ -7,7 +7,7 @@ using System.Runtime.InteropServices;
 using System.Xml;
 using Cyredor.DmLibCLR;
 using ValvaRo.Telemetry;
-using Pellenex.Common.Registry;
+using Common.Registry;
 using Pellenex.Diagnostics;
 using Pellenex.ValvaRo.CacheFiler;
 using Pellenex.ValvaRo.FilingUI.WPFNativeMethods;

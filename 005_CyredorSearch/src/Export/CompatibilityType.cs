@@ -7,6 +7,8 @@ namespace Cyredor.Search.Export
     {
         Solr,
         Excel,
-        Access
+        Access,
+        Lotus,
+        V2
     }
 }

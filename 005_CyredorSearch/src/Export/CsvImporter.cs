@@ -307,8 +307,9 @@ namespace Cyredor.Search.Export
                 case FieldType.DateTime:
                 {
                     // The date must match the compatibility date format exactly; the exporter
-                    // writes with the same format, keeping the two in step.
-                    DateTime binary = DateTime.ParseExact(value, this.CompatibleDateFormat, DateTimeFormatInfo.InvariantInfo);
+                    // writes with the same format, keeping the two in step. The exporter writes
+                    // UTC only, so the value is read back as UTC, which Metadata requires.
+                    DateTime binary = DateTime.ParseExact(value, this.CompatibleDateFormat, DateTimeFormatInfo.InvariantInfo, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal);
                     document[field] = binary;
                     break;
                 }

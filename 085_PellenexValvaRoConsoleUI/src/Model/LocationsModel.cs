@@ -1,6 +1,6 @@
 namespace Pellenex.ValvaRo.ConsoleUI.Model
 {
-	using Pellenex.Common.Registry;
+	using Common.Registry;
 	using Pellenex.ValvaRo.ConsoleUI.Utilities;
 
 	using System;

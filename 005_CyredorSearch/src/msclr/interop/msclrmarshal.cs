@@ -6,7 +6,7 @@ namespace msclr.interop
 {
 	//
 	// Holds an unmanaged wide-character copy of a managed string until disposed
-	internal class WideStringContextNode : context_node_base, IDisposable
+	internal class WideStringContextNode : IDisposable
 	{
 		//
 		// Unmanaged buffer holding the copied string
