@@ -5,7 +5,7 @@ namespace ValvaRo.Qeep
     using System.Linq;
     using System.Net;
     using System.Threading.Tasks;
-    using Common.Registry;
+    using global::Common.Registry;
     using ValvaRo.Authentication;
     using Newtonsoft.Json;
 

@@ -358,7 +358,7 @@ namespace ValvaRo.ElectronSearch.Core
             // When the registry limit is on, a selection of more than 20 items counts as over the
             // limit. When it is off, the comparison against int.MaxValue is never true.
             bool hasSelectionLimit =
-                totalCount > (Common.Registry.UserSettings.EnableSearchMoveAndCopyLimit ? 20 : int.MaxValue);
+                totalCount > (global::Common.Registry.UserSettings.EnableSearchMoveAndCopyLimit ? 20 : int.MaxValue);
 
             // This counts File items whose filing location has Qeep set. When any such item is
             // present, the MoveToLocation rule for File-only selections is disabled.
@@ -406,8 +406,8 @@ namespace ValvaRo.ElectronSearch.Core
             // and the export commands stay enabled even when nothing is selected.
             var hasSelectedDocuments = cachedResults.DocumentsAll.Any();
             var disableMoveRightClickMenu =
-                Common.Registry.UserSettings.DisableSearchMoveToRightClickMenu;
-            var disableDeleteRightClickMenu = Common.Registry.UserSettings.DisableSearchDeleteRightClickMenu;
+                global::Common.Registry.UserSettings.DisableSearchMoveToRightClickMenu;
+            var disableDeleteRightClickMenu = global::Common.Registry.UserSettings.DisableSearchDeleteRightClickMenu;
 
             return new Dictionary<DocumentsCommandCode, bool>
             {

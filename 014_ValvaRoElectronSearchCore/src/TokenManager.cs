@@ -17,7 +17,7 @@ namespace ValvaRo.ElectronSearch.Core
 
             // The Uri constructor throws UriFormatException when the setting is empty or not
             // absolute. The caller turns that into an error response.
-            var hybridSearchEndpoint = new Uri(Common.Registry.UserSettings.HybridSearchTenantUrl);
+            var hybridSearchEndpoint = new Uri(global::Common.Registry.UserSettings.HybridSearchTenantUrl);
             // Only the host name identifies the tenant. Scheme, path and port are dropped.
             var hybridSearchTenant = hybridSearchEndpoint.Host;
             var info = AuthenticationInfoProvider.Instance.GetAuthenticationInfo(hybridSearchTenant, "graph");

@@ -11,7 +11,7 @@ namespace ValvaRo.SharePoint.SearchUtilities
     using System.Text.RegularExpressions;
     using Cyredor.DmLibCLR;
     using Cyredor.Search;
-    using Common.Registry;
+    using global::Common.Registry;
     using Microsoft.SharePoint.Client;
     using Microsoft.SharePoint.Client.Utilities;
     using ValvaRo.Authentication;

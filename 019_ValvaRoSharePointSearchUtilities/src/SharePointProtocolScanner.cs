@@ -78,7 +78,7 @@ namespace ValvaRo.SharePoint.SearchUtilities
             scanStatusDictionary = new Dictionary<string, bool>();
             processingTimer = false;
             isScanSuccessful = false;
-            useGraphFileFinder = Common.Registry.UserSettings.GraphSharepointScanningEnabled;
+            useGraphFileFinder = global::Common.Registry.UserSettings.GraphSharepointScanningEnabled;
 
             // Cached database and site information are cleared on every construction, so each
             // scanner starts without state from a previous session.
@@ -321,7 +321,7 @@ namespace ValvaRo.SharePoint.SearchUtilities
                             // A 403 resets sign-in only when the setting allows it and the root
                             // site itself is also forbidden; a forbidden subfolder alone keeps the
                             // current sign-in.
-                            if (Common.Registry.UserSettings.AllowSharePointForbiddenReset && Utilities.IsRootSiteForbidden(url))
+                            if (global::Common.Registry.UserSettings.AllowSharePointForbiddenReset && Utilities.IsRootSiteForbidden(url))
                             {
                                 SharePointLogger.Instance.Log("Rootsite Forbidden. Resetting the authentication", folder);
                                 UserProfile.ResetAuthentication(folder);

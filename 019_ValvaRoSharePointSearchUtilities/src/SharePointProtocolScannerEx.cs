@@ -189,7 +189,7 @@ namespace ValvaRo.SharePoint.SearchUtilities
 
               // Needs both the user setting and a forbidden root site. A 403 on this folder alone
               // leaves the credentials unchanged.
-              if (Common.Registry.UserSettings.AllowSharePointForbiddenReset && Utilities.IsRootSiteForbidden(rootUrl))
+              if (global::Common.Registry.UserSettings.AllowSharePointForbiddenReset && Utilities.IsRootSiteForbidden(rootUrl))
               {
                 #region :: LOGGER ::
                 SharePointLogger.Instance.Log("ScanProtocolFolder root site forbidden. About to reset authentication", string.Empty);

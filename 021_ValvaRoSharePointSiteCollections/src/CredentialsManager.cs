@@ -58,7 +58,7 @@ namespace ValvaRo.SharePointSiteCollections
                     string onlineCookie = string.Empty;
                     // With the credential manager enabled, online sign-in yields a cookie;
                     // otherwise it yields SharePoint Online credentials.
-                    if (Common.Registry.UserSettings.EnableCredentialManager)
+                    if (global::Common.Registry.UserSettings.EnableCredentialManager)
                     {
                         if (ValvaRo.SharePoint.REST.UserProfile.Authenticate(sharePointPath, out onlineCookie))
                         {

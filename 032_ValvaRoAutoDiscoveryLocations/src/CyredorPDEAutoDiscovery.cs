@@ -63,7 +63,7 @@ namespace ValvaRo.AutoDiscoveryLocations
             }
 
             string response = string.Empty;
-            string apiUrl = Common.Registry.UserSettings.CyredorPDEFavoritesAPI;
+            string apiUrl = global::Common.Registry.UserSettings.CyredorPDEFavoritesAPI;
             AutoDiscoveryLocationsLogger.Instance.Log("Cyredor PDE API ", apiUrl);
             // call the API
             System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls | System.Net.SecurityProtocolType.Tls11 | System.Net.SecurityProtocolType.Tls12;

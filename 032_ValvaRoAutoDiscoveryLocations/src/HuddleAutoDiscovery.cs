@@ -13,7 +13,7 @@ namespace ValvaRo.AutoDiscoveryLocations
         /// </summary>
         public HuddleAutoDiscovery() : base(Protocol.Huddle)
         {
-            ResolveCollectionsUpdateRule(null, null, Common.Registry.UserSettings.AutoDiscoveryCollectionsUpdateRule);
+            ResolveCollectionsUpdateRule(null, null, global::Common.Registry.UserSettings.AutoDiscoveryCollectionsUpdateRule);
             MarkLocationsUpdateRuleUnconfigurable();
         }
 

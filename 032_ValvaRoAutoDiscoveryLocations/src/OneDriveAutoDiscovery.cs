@@ -14,8 +14,8 @@ namespace ValvaRo.AutoDiscoveryLocations
     {
         public OneDriveAutoDiscovery() : base(Protocol.OneDrive)
         {
-            ResolveCollectionsUpdateRule(Common.Registry.UserSettings.OneDriveAutoDiscoveryCollectionsUpdateRule, "OneDriveAutoDiscoveryCollectionsUpdateRule", Common.Registry.UserSettings.AutoDiscoveryCollectionsUpdateRule);
-            ResolveLocationsUpdateRule(Common.Registry.UserSettings.OneDriveAutoDiscoveryLocationsUpdateRule, "OneDriveAutoDiscoveryLocationsUpdateRule", Common.Registry.UserSettings.AutoDiscoveryLocationsUpdateRule);
+            ResolveCollectionsUpdateRule(global::Common.Registry.UserSettings.OneDriveAutoDiscoveryCollectionsUpdateRule, "OneDriveAutoDiscoveryCollectionsUpdateRule", global::Common.Registry.UserSettings.AutoDiscoveryCollectionsUpdateRule);
+            ResolveLocationsUpdateRule(global::Common.Registry.UserSettings.OneDriveAutoDiscoveryLocationsUpdateRule, "OneDriveAutoDiscoveryLocationsUpdateRule", global::Common.Registry.UserSettings.AutoDiscoveryLocationsUpdateRule);
         }
 
         public override bool IsDiscoveryEnabled()

@@ -20,7 +20,7 @@ namespace ValvaRo.AutoDiscoveryLocations
             AutoDiscoveryLocationsLogger.Instance.Log("Starting AutoDiscovery", string.Empty, ReportLevelType.Processing);
             AutoDiscoveryLocationsLogger.Instance.Flush();
 
-            if (Common.Registry.UserSettings.AutodiscoveryInstanceCheck)
+            if (global::Common.Registry.UserSettings.AutodiscoveryInstanceCheck)
             {
                 // The mutex is requested as initially owned. WaitOne then confirms ownership
                 // without blocking, and it fails if another process already holds the mutex.
@@ -81,7 +81,7 @@ namespace ValvaRo.AutoDiscoveryLocations
                     AutoDiscoveryLocationsLogger.Instance.Log("Stopping AutoDiscovery", "ValvaRo not running", ReportLevelType.Critical);
                     // The mutex is released before Environment.Exit so another instance can
                     // acquire it later.
-                    if (Common.Registry.UserSettings.AutodiscoveryInstanceCheck && _singleton != null) _singleton.ReleaseMutex();
+                    if (global::Common.Registry.UserSettings.AutodiscoveryInstanceCheck && _singleton != null) _singleton.ReleaseMutex();
                     System.Environment.Exit(0);
                 }
                 else

@@ -10,8 +10,8 @@ namespace ValvaRo.AutoDiscoveryLocations
     {
         public QuatatorAutoDiscovery() : base(Protocol.Quatator)
         {
-            ResolveCollectionsUpdateRule(Common.Registry.UserSettings.QuatatorAutoDiscoveryCollectionsUpdateRule, "QuatatorAutoDiscoveryCollectionsUpdateRule", Common.Registry.UserSettings.AutoDiscoveryCollectionsUpdateRule);
-            ResolveLocationsUpdateRule(Common.Registry.UserSettings.QuatatorAutoDiscoveryLocationsUpdateRule, "QuatatorAutoDiscoveryLocationsUpdateRule", Common.Registry.UserSettings.AutoDiscoveryLocationsUpdateRule);
+            ResolveCollectionsUpdateRule(global::Common.Registry.UserSettings.QuatatorAutoDiscoveryCollectionsUpdateRule, "QuatatorAutoDiscoveryCollectionsUpdateRule", global::Common.Registry.UserSettings.AutoDiscoveryCollectionsUpdateRule);
+            ResolveLocationsUpdateRule(global::Common.Registry.UserSettings.QuatatorAutoDiscoveryLocationsUpdateRule, "QuatatorAutoDiscoveryLocationsUpdateRule", global::Common.Registry.UserSettings.AutoDiscoveryLocationsUpdateRule);
         }
 
         public override bool IsDiscoveryEnabled()

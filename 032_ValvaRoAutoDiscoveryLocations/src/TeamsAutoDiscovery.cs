@@ -136,9 +136,9 @@ namespace ValvaRo.AutoDiscoveryLocations
 
             // A configured value of 0 yields a zero timeout. Only a missing setting falls back to
             // five minutes.
-            if (Common.Registry.UserSettings.GraphAPITimeOutSeconds != null)
+            if (global::Common.Registry.UserSettings.GraphAPITimeOutSeconds != null)
             {
-                graphClient.HttpProvider.OverallTimeout = TimeSpan.FromSeconds(Common.Registry.UserSettings.GraphAPITimeOutSeconds.Value);
+                graphClient.HttpProvider.OverallTimeout = TimeSpan.FromSeconds(global::Common.Registry.UserSettings.GraphAPITimeOutSeconds.Value);
             }
             else
             {

@@ -1,8 +1,8 @@
 namespace ValvaRo.BatchCloudFiler
 {
     using Authentication;
-    using Common.Registry;
-    using Common.Utilities;
+    using global::Common.Registry;
+    using global::Common.Utilities;
     using Microsoft.Exchange.WebServices.Data;
     using Microsoft.Graph;
     using Microsoft.Win32;

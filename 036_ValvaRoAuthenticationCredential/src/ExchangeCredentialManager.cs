@@ -1,6 +1,6 @@
 namespace ValvaRo.Authentication.Credential
 {
-    using Common.Registry;
+    using global::Common.Registry;
 
     /// <summary>
     /// Handles authentication for Exchange; obtains an Exchange-scoped token.

@@ -1,6 +1,6 @@
 namespace ValvaRo.LocationsStatus.Utilities
 {
-    using Common.Locations;
+    using global::Common.Locations;
     using System;
     using System.Collections.Generic;
     using System.Data;

@@ -1,7 +1,7 @@
 namespace ValvaRo.LocationsStatus.Utilities
 {
-    using Common.Locations;
-    using Common.Registry;
+    using global::Common.Locations;
+    using global::Common.Registry;
     using System;
     using System.Collections.Generic;
     using System.Data;

@@ -1,6 +1,6 @@
 namespace ValvaRo.LocationsStatus.Utilities
 {
-    using Common.Registry;
+    using global::Common.Registry;
     using System;
     using System.Windows;
 

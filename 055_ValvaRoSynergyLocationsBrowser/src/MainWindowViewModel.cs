@@ -23,7 +23,7 @@ namespace ValvaRo.SynergyLocationsBrowser
         ListCollectionView itemsTreeView;
         readonly List<SynergyLocation> itemsList = new List<SynergyLocation>();
         private string AccessToken = string.Empty;
-        private static readonly string apiURL = Common.Registry.UserSettings.SynergyAPIBaseUrl;
+        private static readonly string apiURL = global::Common.Registry.UserSettings.SynergyAPIBaseUrl;
 
         #region Constructor
 

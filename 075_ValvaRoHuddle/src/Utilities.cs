@@ -21,7 +21,7 @@ namespace ValvaRo.Huddle
 {
     public class Utilities
     {
-        public static string apiURL = Common.Registry.UserSettings.HuddleApiEndPoint;
+        public static string apiURL = global::Common.Registry.UserSettings.HuddleApiEndPoint;
         public static string uidprefix = "cae8ac11-4f77-1033-b110-";
         /// <summary>
         /// These static caches are plain dictionaries with no locking. Concurrent scans of
@@ -48,7 +48,7 @@ namespace ValvaRo.Huddle
             locationManager.Refresh();
             _ = locationManager.AllLocations;
 
-            string emailsFolder = Common.Registry.UserSettings.HuddleEmailsFolderName;
+            string emailsFolder = global::Common.Registry.UserSettings.HuddleEmailsFolderName;
 
             Dictionary<string, List<HuddleFolder>> workspaceFoldersMap = new Dictionary<string, List<HuddleFolder>>();
 
@@ -178,7 +178,7 @@ namespace ValvaRo.Huddle
             if (ThrottledTimes.ContainsKey(apiEndpoint))
             {
                 var timepassed = DateTime.UtcNow - ThrottledTimes[apiEndpoint];
-                if (Common.Registry.UserSettings.HuddleApiRetrySeconds > timepassed.TotalSeconds)
+                if (global::Common.Registry.UserSettings.HuddleApiRetrySeconds > timepassed.TotalSeconds)
                 {
                     throw new Exception("Api throttled. Will be retried later");
                 }
@@ -242,7 +242,7 @@ namespace ValvaRo.Huddle
             if (ThrottledTimes.ContainsKey(apiEndpoint))
             {
                 var timepassed = DateTime.UtcNow - ThrottledTimes[apiEndpoint];
-                if (Common.Registry.UserSettings.HuddleApiRetrySeconds > timepassed.TotalSeconds)
+                if (global::Common.Registry.UserSettings.HuddleApiRetrySeconds > timepassed.TotalSeconds)
                 {
                     throw new Exception("Folder scan api throttled. Will be retried later");
                 }

@@ -323,7 +323,7 @@ namespace ValvaRo.Mmo365
             List<string> rootSites = new List<string>();
 
             // Split comma-separated URLs and iterate over each URL
-            var urls = Common.Registry.UserSettings.TenantSiteForSharePointBrowser.Split(new[] { "," }, StringSplitOptions.RemoveEmptyEntries);
+            var urls = global::Common.Registry.UserSettings.TenantSiteForSharePointBrowser.Split(new[] { "," }, StringSplitOptions.RemoveEmptyEntries);
             foreach (var url in urls)
             {
                 string rootSite; // declare rootSite here

@@ -167,7 +167,7 @@ namespace ValvaRo.SharePointLocationsBrowser.ViewModel
         /// </summary>
         private void GetSharePointSites()
         {
-            string storedSites = Common.Registry.UserSettings.SharePointBrowserSites;
+            string storedSites = global::Common.Registry.UserSettings.SharePointBrowserSites;
 
             if (!string.IsNullOrEmpty(storedSites))
             {

@@ -428,7 +428,7 @@ namespace ValvaRo.AutoDiscoveryLocations.Implementations.SharePointAutoDiscovery
                     // The user setting chooses the id form. When it is on, the id is built from
                     // the library's web address. When it is off, the Graph drive id is used as the
                     // id. The same switch is used again when locations are recorded.
-                    if (Common.Registry.UserSettings.UseSharePointAutoDiscoveryV2Ids)
+                    if (global::Common.Registry.UserSettings.UseSharePointAutoDiscoveryV2Ids)
                     {
                         targetLocationData.AddPathAndID(match.WebUrl, SetupUtilities.ConstructIdFromFilingLocationPath((match as Drive).WebUrl));
                     }
@@ -548,7 +548,7 @@ namespace ValvaRo.AutoDiscoveryLocations.Implementations.SharePointAutoDiscovery
                 {
                     foreach (var doclib in docLibs.List)
                     {
-                        if (Common.Registry.UserSettings.UseSharePointAutoDiscoveryV2Ids)
+                        if (global::Common.Registry.UserSettings.UseSharePointAutoDiscoveryV2Ids)
                         {
                             collection.Locations.Add(new Location(site.WebUrl, doclib.WebUrl, null, SetupUtilities.ConstructIdFromFilingLocationPath((doclib as Drive).WebUrl), doclib.Name, doclib.WebUrl));
                         }

@@ -281,7 +281,7 @@ namespace ValvaRo.AutoDiscoveryLocations.Implementations.SharePointAutoDiscovery
         {
             // The user-wide setting and this level's own flag both switch to followed sites only.
             // Either one is enough.
-            if (Common.Registry.UserSettings.DiscoverOnlyFollowedSites || DiscoverOnlyFollowedSites)
+            if (global::Common.Registry.UserSettings.DiscoverOnlyFollowedSites || DiscoverOnlyFollowedSites)
             {
                 SitesCollection followedSites = await RequestFollowedSites();
                 // An incomplete result is returned untouched so the caller sees the flag and

@@ -2,7 +2,7 @@ namespace ValvaRo.Authentication.UI
 {
 	using System.Windows;
 
-	using Common.Registry;
+	using global::Common.Registry;
 	using System;
 	using System.Threading.Tasks;
 }
@@ -11,7 +11,7 @@ namespace ValvaRo.AuthenticationUI
 {
 	using System.Windows;
 
-	using Common.Registry;
+	using global::Common.Registry;
 	using System;
 	using System.Threading.Tasks;
 

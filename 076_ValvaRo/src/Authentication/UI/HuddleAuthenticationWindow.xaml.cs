@@ -6,7 +6,7 @@ namespace ValvaRo.Authentication.UI
 	using System;
 	using System.Threading.Tasks;
 
-	using Common.Registry;
+	using global::Common.Registry;
 
 	public partial class HuddleAuthenticationWindow : Pellenex.Wpf.Themes.CustomWindow.PellenexWindow
 	{

@@ -45,7 +45,7 @@ namespace ValvaRo.Now.Filer
 
         public PubSub(string tenant)
         {
-            _apiBaseUrl = Common.Registry.UserSettings.NowFilerApiUrl;
+            _apiBaseUrl = global::Common.Registry.UserSettings.NowFilerApiUrl;
 
             _tenant = tenant ?? throw new ArgumentNullException(nameof(tenant));
             _graphEngine = new GraphEngine(tenant);
@@ -141,7 +141,7 @@ namespace ValvaRo.Now.Filer
         /// </summary>
         private void WaitForExit()
         {
-            var diagnosticsEnabled = Common.Registry.UserSettings.EnableNowFilerDiagnostics;
+            var diagnosticsEnabled = global::Common.Registry.UserSettings.EnableNowFilerDiagnostics;
 
             while (true)
             {
@@ -151,7 +151,7 @@ namespace ValvaRo.Now.Filer
                     break;
                 }
 
-                var currentDiagnostics = Common.Registry.UserSettings.EnableNowFilerDiagnostics;
+                var currentDiagnostics = global::Common.Registry.UserSettings.EnableNowFilerDiagnostics;
                 if (currentDiagnostics != diagnosticsEnabled)
                 {
                     Util.Log($"Exiting: diagnostic mode changed from {diagnosticsEnabled} to {currentDiagnostics} — restarting to apply visibility");
@@ -429,7 +429,7 @@ namespace ValvaRo.Now.Filer
         /// </summary>
         private string ResolvePrimaryEmail()
         {
-            var regEmail = Common.Utilities.Features.GetPrimaryEmailAddress();
+            var regEmail = global::Common.Utilities.Features.GetPrimaryEmailAddress();
             if (!string.IsNullOrEmpty(regEmail))
             {
                 Util.Log("SMTP retrieved from pea registry");
@@ -441,7 +441,7 @@ namespace ValvaRo.Now.Filer
             var stmpEmail = _graphEngine.GetPrimaryStmpEmail();
             if (!string.IsNullOrEmpty(stmpEmail))
             {
-                Common.Utilities.Features.SetPrimaryEmailAddress(stmpEmail);
+                global::Common.Utilities.Features.SetPrimaryEmailAddress(stmpEmail);
             }
             return stmpEmail;
         }
