@@ -1,8 +1,5 @@
 using System.Reflection;
 using Cyredor.Mapi;
-using Cyredor.ValvaRo.Utilities;
-using Pellenex.FileOperations;
-using Pellenex.IO;
 
 namespace Cyredor.Search.Mm
 {
@@ -17,9 +14,22 @@ namespace Cyredor.Search.Mm
         /// </summary>
         /// <param name="indexData"> The index data instance that provides storage for the extracted data. </param>
         /// <param name="addressBook"> A reference to the cached address book instance that should be used to resolve addresses. </param>
-        public unsafe EmailMetadata_File(Index indexData, CCachedAddressBook* addressBook)
+        public EmailMetadata_File(Index indexData, CCachedAddressBook addressBook)
             : base(indexData, addressBook, null)
         {
+        }
+
+        /// <summary>
+        ///   Extracts the data of the MAPI message file (.msg) at the path.
+        /// </summary>
+        public void Construct(string filePath)
+        {
+            using (MsgFileMessage message = new MsgFileMessage(filePath))
+            {
+                SetMessage(message);
+                AddAllProperties();
+                BuildEncryptedProperty();
+            }
         }
     }
 }

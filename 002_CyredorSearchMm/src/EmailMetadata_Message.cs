@@ -4,10 +4,7 @@ using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Text;
 using Cyredor.Mapi;
-using Cyredor.ValvaRo.Utilities;
 using Pellenex.Diagnostics;
-using Pellenex.FileOperations;
-using Pellenex.IO;
 using InternetAddressList = MimeKit.InternetAddressList;
 using MimeMessage = MimeKit.MimeMessage;
 using MailboxAddress = MimeKit.MailboxAddress;
@@ -28,8 +25,8 @@ namespace Cyredor.Search.Mm
         private uint m_ulCategoriesPropertyTag;
         private uint m_ulFiledByPropertyTag;
         private bool m_bFiledBySet;
-        private unsafe IMessage* m_Message;
-        private unsafe CCachedAddressBook* m_addressBook;
+        private IMessage m_Message;
+        private CCachedAddressBook m_addressBook;
         private readonly List<string> m_Attachments;
         private long m_EmbeddedAttachments;
         private long m_NonEmbeddedAttachments;
@@ -48,8 +45,8 @@ namespace Cyredor.Search.Mm
         /// <param name="addressBook"> A reference to the cached address book instance that should be used to resolve addresses. </param>
         /// <param name="message"> An optional reference to an unmanaged <c>IMessage</c> instance that should be used to read the message properties. </param>
         /// <exception cref="ArgumentNullException"> <paramref name="addressBook"/> is <b>nullptr</b>. </exception>
-        protected unsafe EmailMetadata_Message(Index indexData, CCachedAddressBook* addressBook,
-            IMessage* message)
+        protected EmailMetadata_Message(Index indexData, CCachedAddressBook addressBook,
+            IMessage message)
             : base(indexData)
         {
             m_ulCategoriesPropertyTag = 0;
@@ -265,7 +262,7 @@ namespace Cyredor.Search.Mm
         ///   the IMessage instance to access for other purposes.
         /// </remarks>
         /// <exception cref="ArgumentNullException"> <paramref name="message"/> is <b>nullptr</b>. </exception>
-        protected unsafe void SetMessage(IMessage* message)
+        protected void SetMessage(IMessage message)
         {
             if (message == null)
             {
@@ -651,7 +648,7 @@ namespace Cyredor.Search.Mm
         ///   Gets a class that stores recipient data.
         /// </summary>
         /// <returns> The class that stores recipient data. </returns>
-        private unsafe Dictionary<uint, List<EmailRecipient>> getRecipients()
+        private Dictionary<uint, List<EmailRecipient>> getRecipients()
         {
             Dictionary<uint, List<EmailRecipient>> returnValue = getRecipients(m_Message);
             GC.KeepAlive(this);

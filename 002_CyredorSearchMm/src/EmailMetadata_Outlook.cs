@@ -1,10 +1,7 @@
 using System;
 using System.Reflection;
 using Cyredor.Mapi;
-using Cyredor.ValvaRo.Utilities;
 using Pellenex.Diagnostics;
-using Pellenex.FileOperations;
-using Pellenex.IO;
 
 namespace Cyredor.Search.Mm
 {
@@ -23,9 +20,19 @@ namespace Cyredor.Search.Mm
         /// </summary>
         /// <param name="indexData"> The index data instance that provides storage for the extracted data. </param>
         /// <param name="addressBook"> An end reference to the cached address book instance that should be used to resolve addresses. </param>
-        public unsafe EmailMetadata_Outlook(Index indexData, CCachedAddressBook* addressBook)
+        public EmailMetadata_Outlook(Index indexData, CCachedAddressBook addressBook)
             : base(indexData, addressBook, null)
         {
+        }
+
+        /// <summary>
+        ///   Extracts the data of a message opened in the MAPI session.
+        /// </summary>
+        public void Construct(IMessage message)
+        {
+            SetMessage(message);
+            AddAllProperties();
+            BuildEncryptedProperty();
         }
     }
 }

@@ -1,11 +1,7 @@
-using Cyredor.File.MIP.Infrastructure;
-using Cyredor.MIP;
 using ValvaRo.Search;
 using Pellenex.Diagnostics;
-using Pellenex.FileOperations;
 using System;
 using System.Collections.Generic;
-using ValvaRo.FileServices;
 
 namespace Cyredor.Search.Mm
 {
@@ -36,7 +32,7 @@ namespace Cyredor.Search.Mm
                     const string file = "File";
                     // The folder separator for the "File" protocol is fixed here when the scanner
                     // is created.
-                    QueueScanner.Add(new FileProtocolScanner(IndexData.get_FolderSeparator(file)));
+                    QueueScanner.Add(new FileProtocolScanner(IndexData[file]));
                 }
             }
             finally

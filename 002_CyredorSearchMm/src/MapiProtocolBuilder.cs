@@ -1,6 +1,7 @@
 namespace Cyredor.Search.Mm
 {
   using System;
+  using System.IO;
   using Microsoft.Win32;
   using Pellenex.Diagnostics;
 
@@ -10,22 +11,22 @@ namespace Cyredor.Search.Mm
   /// </summary>
   public class MapiProtocolBuilder : AbstractBuilder
   {
-    protected unsafe Cyredor.Mapi.CCachedAddressBook* AddressBook
+    protected Cyredor.Mapi.CCachedAddressBook AddressBook
     {
       get
       {
-        Cyredor.Mapi.CCachedAddressBook* result = StartupController.AddressBook;
+        Cyredor.Mapi.CCachedAddressBook result = StartupController.AddressBook;
         // Keeps this builder reachable until the static pointer has been read.
         GC.KeepAlive (this);
         return result;
       } // get
     } // AddressBook
 
-    protected unsafe Cyredor.Mapi.CMapiSession* Session
+    protected Cyredor.Mapi.CMapiSession Session
     {
       get
       {
-        Cyredor.Mapi.CMapiSession* result = StartupController.Session;
+        Cyredor.Mapi.CMapiSession result = StartupController.Session;
         GC.KeepAlive (this);
         return result;
       } // get
@@ -51,6 +52,43 @@ namespace Cyredor.Search.Mm
 
     public virtual void Terminate()
     {
+    }
+
+    /// <summary>
+    /// Builds the metadata of the item from the mail file at its path.
+    /// </summary>
+    public virtual Metadata Build (
+      ScannedLocation item)
+    {
+      return Build (item.Path, item);
+    }
+
+    /// <summary>
+    /// Builds the metadata of the item from a mail file, which may be a local copy of it: a .msg
+    /// file is read as a MAPI message, any other as a MIME (.eml) message. The item gives the
+    /// protocol, location, time and size.
+    /// </summary>
+    protected Metadata Build (
+      string filePath,
+      ScannedLocation item)
+    {
+      OnAnnounce (new Report (ReportLevelType.Debug, this, "Building", filePath));
+
+      Metadata metadata;
+      if (string.Compare (Path.GetExtension (filePath), ".MSG", StringComparison.OrdinalIgnoreCase) == 0)
+      {
+        EmailMetadata_File email = new EmailMetadata_File (IndexData, AddressBook);
+        email.Construct (filePath);
+        metadata = email;
+      }
+      else
+      {
+        EmailMetadata_MimeKitFile email = new EmailMetadata_MimeKitFile (IndexData, Session, AddressBook);
+        email.Construct (filePath);
+        metadata = email;
+      }
+      AddScannedInformation (metadata, item);
+      return metadata;
     }
     #endregion Operations
 

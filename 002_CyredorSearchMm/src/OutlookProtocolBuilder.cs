@@ -1,11 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 using Cyredor.Mapi;
-using Cyredor.ValvaRo.Utilities;
 using Pellenex.Diagnostics;
-using Pellenex.FileOperations;
-using Pellenex.IO;
-using Cyredor.ValvaRo.Common;
 using ValvaRo.Search;
 
 namespace Cyredor.Search.Mm
@@ -46,6 +42,17 @@ namespace Cyredor.Search.Mm
             GC.KeepAlive(this);
             // Every item is accepted without checking its type or path.
             return (true);
+        }
+
+        /// <summary>
+        ///   Builds the metadata of an Outlook item, opened in the session by its entry ID (the item name of its location).
+        /// </summary>
+        public override Metadata Build(ScannedLocation item)
+        {
+            EmailMetadata_Outlook email = new EmailMetadata_Outlook(IndexData, AddressBook);
+            email.Construct(Session.OpenEntry(item.ItemName));
+            AddScannedInformation(email, item);
+            return email;
         }
 
         /// <summary>

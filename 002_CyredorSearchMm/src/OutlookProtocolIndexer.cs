@@ -1,11 +1,7 @@
-using Cyredor.File.MIP.Infrastructure;
-using Cyredor.MIP;
 using ValvaRo.Search;
 using Pellenex.Diagnostics;
-using Pellenex.FileOperations;
 using System;
 using System.Collections.Generic;
-using ValvaRo.FileServices;
 
 namespace Cyredor.Search.Mm
 {
@@ -34,7 +30,7 @@ namespace Cyredor.Search.Mm
                 if (!Finish)
                 {
                     const string outlook = "Outlook";
-                    QueueScanner.Add(new OutlookProtocolScanner(IndexData.get_FolderSeparator(outlook)));
+                    QueueScanner.Add(new OutlookProtocolScanner(IndexData[outlook]));
                 }
             }
             finally

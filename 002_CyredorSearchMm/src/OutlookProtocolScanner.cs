@@ -1,10 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 using Cyredor.Mapi;
-using Cyredor.ValvaRo.Utilities;
 using Pellenex.Diagnostics;
-using Pellenex.FileOperations;
-using ValvaRo.FileServices;
 
 namespace Cyredor.Search.Mm
 {
@@ -13,7 +10,7 @@ namespace Cyredor.Search.Mm
     /// </summary>
     public sealed partial class OutlookProtocolScanner : AbstractScanner
     {
-        private unsafe CMapiSession* m_mapiSession;
+        private CMapiSession m_mapiSession;
 
         /// <summary>
         ///   Conveys whether or not the queries have yet been constructed.
@@ -27,7 +24,7 @@ namespace Cyredor.Search.Mm
         ///   Calling this constructor has the side effect of constructing a static set of queries.  For this reason
         ///   it is only appropriate to have a single instance of <c>OutlookProtocolScanner</c> in an application.
         /// </remarks>
-        public unsafe OutlookProtocolScanner(string folderSeparator) : base("Outlook", folderSeparator)
+        public OutlookProtocolScanner(string folderSeparator) : base("Outlook", folderSeparator)
         {
             m_mapiSession = null;
             // The static flag is not locked, so two scanners built at once on different threads
@@ -48,43 +45,15 @@ namespace Cyredor.Search.Mm
         ///   initialise it when the tool starts, so this method must be used to ensure that MAPI is initialised
         ///   before any scanning activities are attempted.  
         /// </remarks>
-        public sealed override unsafe void Initialise()
+        public sealed override void Initialise()
         {
             base.Initialise();
 
             // MAPI must be initialised before the session is created below.
             StartupController.InitialiseMapi();
 
-            // Unmanaged memory that the session is built into; it is freed only if construction
-            // throws.
-            CMapiSession* tmp = (CMapiSession*)Marshal.AllocHGlobal(sizeof(CMapiSession));
-            bool bFullyConstructed = false;
-            CMapiSession* temp;
-
-            try
-            {
-                if (tmp != null)
-                {
-                    temp = CMapiSession.ut(tmp, 0, null, 0x80008060);
-                    bFullyConstructed = true;
-                }
-                else
-                {
-                    // If allocation returned null the session stays null and no exception is
-                    // raised here.
-                    temp = null;
-                    bFullyConstructed = true;
-                }
-            }
-            finally
-            {
-                if (!bFullyConstructed)
-                {
-                    Marshal.FreeHGlobal((IntPtr)tmp);
-                }
-            }
-
-            m_mapiSession = temp;
+            // The session of the default profile, as logon with MAPI_USE_DEFAULT gives.
+            m_mapiSession = new CMapiSession();
             GC.KeepAlive(this);
         }
 

@@ -3,13 +3,10 @@ using System.IO;
 using System.Runtime.InteropServices;
 
 using Cyredor.Mapi;
-using Cyredor.ValvaRo.Utilities;
 
 using ValvaRo.Search;
 
 using Pellenex.Diagnostics;
-using Pellenex.FileOperations;
-using Pellenex.IO;
 
 namespace Cyredor.Search.Mm
 {

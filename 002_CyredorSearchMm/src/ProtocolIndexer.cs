@@ -2,14 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 
-using Cyredor.File.MIP.Infrastructure;
-using Cyredor.MIP;
 
 using ValvaRo.Search;
-using ValvaRo.FileServices;
 
 using Pellenex.Diagnostics;
-using Pellenex.FileOperations;
 
 namespace Cyredor.Search.Mm
 {
@@ -40,9 +36,9 @@ public class ProtocolIndexer: Indexer
         const string outlook = "Outlook";
         // Creating this scanner builds the static query columns, so only one indexer of this kind
         // should run per process.
-        QueueScanner.Add(new OutlookProtocolScanner(IndexData.get_FolderSeparator(outlook)));
+        QueueScanner.Add(new OutlookProtocolScanner(IndexData[outlook]));
         const string file = "File";
-        QueueScanner.Add(new FileProtocolScanner(IndexData.get_FolderSeparator(file)));
+        QueueScanner.Add(new FileProtocolScanner(IndexData[file]));
       }
     }
     finally

@@ -124,27 +124,11 @@ public sealed class QueryBuilder : Cyredor.Search.QueryBuilder
 
     if (bSizeLowerBound || bSizeUpperBound)
     {
-      string sizeLowerBound;
-      if (bSizeLowerBound)
-      {
-        // Sizes are padded so that text ranges in the index sort in numeric order.
-        sizeLowerBound = Writer.ToPaddedString(m_sizeLowerBound);
-      }
-      else
-      {
-        // "*" leaves that end of the range open.
-        sizeLowerBound = "*";
-      }
-
-      string sizeUpperBound;
-      if (bSizeUpperBound)
-      {
-        sizeUpperBound = Writer.ToPaddedString(m_sizeUpperBound);
-      }
-      else
-      {
-        sizeUpperBound = "*";
-      }
+      // Sizes are padded so that text ranges in the index sort in numeric order. An open end
+      // keeps its default, the widest bound: Size is a number field, where a "*" end would not
+      // parse as a number and would fall back to a text range.
+      string sizeLowerBound = Writer.ToPaddedString(m_sizeLowerBound);
+      string sizeUpperBound = Writer.ToPaddedString(m_sizeUpperBound);
 
       AppendAndClause(queryContents, BuildRangeClause("Size", sizeLowerBound, sizeUpperBound));
     }

@@ -114,27 +114,24 @@ namespace Cyredor.Search.Mm
 			// including when enumeration throws.
 			try
 			{
-				// Terms() starts before the first term, so Next() must be called before Term is
-				// read.
-				using (TermEnum terms = reader.Terms())
+				// Terms are walked field by field; a field with no terms in the index has none.
+				foreach (string field in targetFields)
 				{
-					// Go through all of the values in the index
-					while (terms.Next())
+					Terms terms = MultiFields.GetTerms(reader, field);
+					if (terms == null)
+						continue;
+
+					TermsEnum termsEnum = terms.GetEnumerator();
+					while (termsEnum.MoveNext())
 					{
-						Term term = terms.Term;
+						// Get the actual string
+						string stopWord = termsEnum.Term.Utf8ToString();
 
-						// With a view to only looking at person fields, since we aren't interrogating other field types
-						if (targetFields.Contains(term.Field))
-						{
-							// Get the actual string
-							string stopWord = term.Text;
-
-							// If it doesn't currently exist, add it
-							if (!stopWords.Contains(stopWord))
-								stopWords.Add(stopWord);
-						}
-					} // while (terms.Next())
-				} // using (TermEnum terms = reader.Terms())
+						// If it doesn't currently exist, add it
+						if (!stopWords.Contains(stopWord))
+							stopWords.Add(stopWord);
+					}
+				} // foreach (string field in targetFields)
 			} // try
 			finally
 			{

@@ -147,7 +147,7 @@ namespace Cyredor.Search.Mm
         if (m_mapiSession == null)
         {
           m_mapiSession = new Cyredor.Mapi.CMapiSession ();
-          m_addressBook = new Cyredor.Mapi.CCachedAddressBook ();
+          m_addressBook = new Cyredor.Mapi.CCachedAddressBook (m_mapiSession);
         }
 
         OnInitialisedSession ();
@@ -301,11 +301,17 @@ namespace Cyredor.Search.Mm
       [DllImport("kernel32.dll")]
       private static extern uint GetCurrentThreadId();
 
-      [DllImport("mapi32.dll")]
-      private static extern int MAPIInitialize(IntPtr lpMapiInit);
+      // MAPI is the host Outlook's and is loaded with it, so a thread has no MAPI library of its
+      // own to load or unload: initialising succeeds (S_OK) and the per-thread bookkeeping above
+      // is what remains.
+      private static int MAPIInitialize(IntPtr lpMapiInit)
+      {
+        return 0;
+      }
 
-      [DllImport("mapi32.dll")]
-      private static extern void MAPIUninitialize();
+      private static void MAPIUninitialize()
+      {
+      }
       #endregion Native methods
 
       /// <summary>

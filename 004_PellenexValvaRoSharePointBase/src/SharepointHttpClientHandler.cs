@@ -169,9 +169,13 @@ namespace Pellenex.ValvaRo.SharePoint.Base
                 request.Headers.Add("Accept", "application/json;odata=nometadata");
             }
 
-            // The current Windows user's credentials are offered to the server. A new WebProxy
-            // with the same credentials is created only when no proxy was set.
-            Credentials = CredentialCache.DefaultCredentials;
+            // The current Windows user's credentials are offered to the server. They are set before
+            // the first request only, since the handler refuses changes once it has sent one. A new
+            // WebProxy with the same credentials is created only when no proxy was set.
+            if (Credentials != CredentialCache.DefaultCredentials)
+            {
+                Credentials = CredentialCache.DefaultCredentials;
+            }
 
             if(Proxy == null)
             {

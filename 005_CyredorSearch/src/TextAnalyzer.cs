@@ -40,13 +40,20 @@ namespace Cyredor.Search
 		{
 			// The chain is cached per thread by the base Analyzer; later calls only reset the
 			// tokenizer onto the new reader.
+			// The 3.0 grammar keeps e-mail addresses and host names whole, as the index always had.
 			StandardTokenizer tokenizer = new StandardTokenizer(
-				LuceneVersion.LUCENE_48,
+#pragma warning disable 612, 618
+				LuceneVersion.LUCENE_30,
+#pragma warning restore 612, 618
 				reader);
 
 			tokenizer.MaxTokenLength = this.MaxTokenLength;
 
-			TokenStream tokenStream = new StandardFilter(LuceneVersion.LUCENE_48, tokenizer);
+			TokenStream tokenStream = new StandardFilter(
+#pragma warning disable 612, 618
+				LuceneVersion.LUCENE_30,
+#pragma warning restore 612, 618
+				tokenizer);
 			tokenStream = new LowerCaseFilter(LuceneVersion.LUCENE_48, tokenStream);
 			// With position increments enabled, a removed stop word leaves a gap, so phrase
 			// queries do not match across it.

@@ -1,7 +1,7 @@
 using Pellenex.ValvaRo.Collections.Utilities;
 using Pellenex.ValvaRo.Collections.Utilities.IO;
 using Pellenex.ValvaRo.Collections.Utilities.Locations;
-using Pellenex.ValvaRo.Collections.Workflow;
+using Pellenex.ValvaRo.Collections.Utilities.Model;
 using System;
 
 namespace ValvaRo.AppendLocation
@@ -46,13 +46,13 @@ namespace ValvaRo.AppendLocation
             System.Collections.Generic.List<EditableFilingLocation> locations = new System.Collections.Generic.List<EditableFilingLocation>();
             locations.Add(EditableFilingLocation.Build(locationPath, description, usageType));
 
-            WindowServices service = null;
+            CollectionsManager service = null;
             try
             {
-                service = new WindowServices();
+                service = new CollectionsManager();
                 // The location is always written as the staging collection type, whatever the file
                 // holds.
-                service.Add(collectionPath, locations, CollectionType.Staging);
+                service.AddTo(collectionPath, locations, CollectionType.Staging);
                 // This is set only after the add returns, so any exception below leaves the result
                 // false.
                 hasTransferSucceed = true;

@@ -7,12 +7,11 @@ using System.Net.Http.Headers;
 using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading.Tasks;
-using Cyredor.DmLibCLR;
+using Cyredor.DmLib.Clr;
 using Cyredor.Search;
 using Common.Registry;
 using Ionic.Zip;
 using ValvaRo.ElectronSearch.Core.Models;
-using ValvaRo.ElectronSearch.Core.Utilities;
 using ValvaRo.Search;
 using Microsoft.Graph;
 using MmSearch;
@@ -21,6 +20,7 @@ using Pellenex.Diagnostics;
 using Pellenex.ValvaRo.Indexer.Communication;
 using Directory = System.IO.Directory;
 using File = System.IO.File;
+using ZipFile = Ionic.Zip.ZipFile;
 using Location = ValvaRo.Search.Location;
 using ReportLevelType = Pellenex.Diagnostics.ReportLevelType;
 
@@ -179,7 +179,7 @@ namespace ValvaRo.ElectronSearch.Core
                             {
                                 // Each COM object is released explicitly so that Outlook does not
                                 // keep the file or session references open.
-                                Marshal.ReleaseComObject(pa);
+                                if (Marshal.IsComObject(pa)) Marshal.ReleaseComObject(pa);
                             }
                         }
                     }
@@ -187,7 +187,7 @@ namespace ValvaRo.ElectronSearch.Core
                     {
                         if (outlookItem != null)
                         {
-                            Marshal.ReleaseComObject(outlookItem);
+                            if (Marshal.IsComObject(outlookItem)) Marshal.ReleaseComObject(outlookItem);
                         }
                     }
                 }
@@ -205,8 +205,8 @@ namespace ValvaRo.ElectronSearch.Core
             finally
             {
                 // The namespace is released before the application that owns it.
-                Marshal.ReleaseComObject(ns);
-                Marshal.ReleaseComObject(app);
+                if (Marshal.IsComObject(ns)) Marshal.ReleaseComObject(ns);
+                if (Marshal.IsComObject(app)) Marshal.ReleaseComObject(app);
             }
 
             return string.Empty;
@@ -255,7 +255,7 @@ namespace ValvaRo.ElectronSearch.Core
                     {
                         if (outlookItem != null)
                         {
-                            Marshal.ReleaseComObject(outlookItem);
+                            if (Marshal.IsComObject(outlookItem)) Marshal.ReleaseComObject(outlookItem);
                         }
                     }
                 }
@@ -270,8 +270,8 @@ namespace ValvaRo.ElectronSearch.Core
             }
             finally
             {
-                Marshal.ReleaseComObject(ns);
-                Marshal.ReleaseComObject(app);
+                if (Marshal.IsComObject(ns)) Marshal.ReleaseComObject(ns);
+                if (Marshal.IsComObject(app)) Marshal.ReleaseComObject(app);
             }
 
             return String.Empty;
@@ -734,7 +734,7 @@ namespace ValvaRo.ElectronSearch.Core
                                 }
                                 finally
                                 {
-                                    Marshal.ReleaseComObject(pa);
+                                    if (Marshal.IsComObject(pa)) Marshal.ReleaseComObject(pa);
                                 }
                             }
                         }
@@ -742,7 +742,7 @@ namespace ValvaRo.ElectronSearch.Core
                         {
                             if (outlookItem != null)
                             {
-                                Marshal.ReleaseComObject(outlookItem);
+                                if (Marshal.IsComObject(outlookItem)) Marshal.ReleaseComObject(outlookItem);
                             }
                         }
 
@@ -774,8 +774,8 @@ namespace ValvaRo.ElectronSearch.Core
             }
             finally
             {
-                Marshal.ReleaseComObject(ns);
-                Marshal.ReleaseComObject(app);
+                if (Marshal.IsComObject(ns)) Marshal.ReleaseComObject(ns);
+                if (Marshal.IsComObject(app)) Marshal.ReleaseComObject(app);
             }
         }
         
@@ -830,7 +830,7 @@ namespace ValvaRo.ElectronSearch.Core
                         {
                             if (outlookItem != null)
                             {
-                                Marshal.ReleaseComObject(outlookItem);
+                                if (Marshal.IsComObject(outlookItem)) Marshal.ReleaseComObject(outlookItem);
                             }
                         }
 
@@ -858,8 +858,8 @@ namespace ValvaRo.ElectronSearch.Core
             }
             finally
             {
-                Marshal.ReleaseComObject(ns);
-                Marshal.ReleaseComObject(app);
+                if (Marshal.IsComObject(ns)) Marshal.ReleaseComObject(ns);
+                if (Marshal.IsComObject(app)) Marshal.ReleaseComObject(app);
             }
         }
 
@@ -1273,10 +1273,28 @@ namespace ValvaRo.ElectronSearch.Core
                     // succeed, the header carries an empty bearer token and the call fails on the
                     // server.
                     var accessToken = GetSharePointGraphToken(baseUrl);
-                    requestMessage.Headers.Authorization = new AuthenticationHeaderValue("Bearer", accessToken);
+                    requestMessage.Headers.Add("Authorization", new AuthenticationHeaderValue("Bearer", accessToken).ToString());
                     return Task.FromResult(0);
                 }));
             return graphServiceClient;
+        }
+
+        /// <summary>
+        /// Lets each Graph request be signed by the given delegate before it is sent.
+        /// </summary>
+        private class DelegateAuthenticationProvider : Microsoft.Kiota.Abstractions.Authentication.IAuthenticationProvider
+        {
+            private readonly Func<Microsoft.Kiota.Abstractions.RequestInformation, Task> authenticate;
+
+            public DelegateAuthenticationProvider(Func<Microsoft.Kiota.Abstractions.RequestInformation, Task> authenticate)
+            {
+                this.authenticate = authenticate;
+            }
+
+            public Task AuthenticateRequestAsync(Microsoft.Kiota.Abstractions.RequestInformation request, Dictionary<string, object> additionalAuthenticationContext = null, System.Threading.CancellationToken cancellationToken = default)
+            {
+                return authenticate(request);
+            }
         }
         private static string GetSharePointGraphToken(string url)
         {
@@ -1311,10 +1329,9 @@ namespace ValvaRo.ElectronSearch.Core
             // This builds a Graph sharing token: "u!" followed by URL-safe base64 of the absolute
             // item URL, with padding removed, '/' changed to '_' and '+' changed to '-'.
             var sharingUrl = "u!" + encodedUrl.TrimEnd('=').Replace('/', '_').Replace('+', '-');
-            var queryOptions = new List<Microsoft.Graph.QueryOption> { new Microsoft.Graph.QueryOption("select", "Id,WebUrl,SharepointIds,Name,ParentReference") };
             // Graph calls here block on .Result, so any failure comes out wrapped in an
             // AggregateException.
-            var shareItem = graphServiceClient.Shares[sharingUrl].DriveItem.Request(queryOptions).GetAsync().Result;
+            var shareItem = graphServiceClient.Shares[sharingUrl].DriveItem.GetAsync(r => r.QueryParameters.Select = new[] { "Id", "WebUrl", "SharepointIds", "Name", "ParentReference" }).Result;
             siteId = shareItem.SharepointIds.SiteId;
             driveId = shareItem.ParentReference.DriveId;
             driveItemId = shareItem.Id;
@@ -1366,7 +1383,7 @@ namespace ValvaRo.ElectronSearch.Core
         {
             Directory.CreateDirectory(Path.GetDirectoryName(destinationFilePath));
 
-            var streamRequested = graphServiceClient.Sites[siteId].Drives[driveId].Items[driveItemId].Content.Request(null).GetAsync().Result;
+            var streamRequested = graphServiceClient.Drives[driveId].Items[driveItemId].Content.GetAsync().Result;
 
             using (var fileStream = new FileStream(destinationFilePath, FileMode.Create, FileAccess.Write))
             {
@@ -1389,8 +1406,8 @@ namespace ValvaRo.ElectronSearch.Core
             // file.
             using (FileStream fileStream = System.IO.File.OpenRead(localFilePath))
             {
-                var fileUploaded = graphServiceClient.Sites[siteId].Drives[driveId].Items[driveItemId].Content.Request(null)
-                                .PutAsync<DriveItem>(fileStream).Result;
+                var fileUploaded = graphServiceClient.Drives[driveId].Items[driveItemId].Content
+                                .PutAsync(fileStream).Result;
             }
         }
 

@@ -383,7 +383,7 @@ namespace ValvaRo.ElectronSearch.Core
 
             List<DisplayDocument> documentsTopTemp = new List<DisplayDocument>();
             // The size is read once because every Pop shrinks the queue.
-            int documentsTopCount = documentsPriorityQueue.Size();
+            int documentsTopCount = documentsPriorityQueue.Count;
             for (int i = 0; i < documentsTopCount; i++)
             {
                 // NOTE: Inserting in the beginning to get a descending sorted order because we popped off from the end

@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json;
-using MmSearch.Utilities;
 using System.Diagnostics.Contracts;
 using Pellenex.ValvaRo.CacheFiler;
 using ValvaRo.ElectronSearch.Core.Models;

@@ -6,14 +6,12 @@ using System.Net;
 using System.Reflection;
 using System.Security.Cryptography;
 using Cyredor.Search;
-using DmLibCLR;
+using Cyredor.DmLib.Clr;
 using ValvaRo.ElectronSearch.Core.Models;
 using Microsoft.Win32;
 using MmSearch;
-using MmSearchUtilities;
 using Newtonsoft.Json;
 using Pellenex.ValvaRo.Indexer.Communication;
-using SearchUtilities;
 
 namespace ValvaRo.ElectronSearch.Core
 {

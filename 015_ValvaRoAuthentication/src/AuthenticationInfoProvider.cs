@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Common.Native;
 using ValvaRo.Common.Native;
 using Pellenex.Diagnostics;
 

@@ -49,6 +49,14 @@ namespace ValvaRo.Authentication
         }
 
         /// <summary>
+        /// Logs a message that carries no data.
+        /// </summary>
+        public void Log(string message)
+        {
+            this.Log(message, string.Empty);
+        }
+
+        /// <summary>
         /// Releases the current instance.
         /// </summary>
         /// <remarks>

@@ -277,7 +277,7 @@ namespace ValvaRo.SharePoint.SearchUtilities
 
         internal void ScanDocumentsList(Uri documentLibraryUrl, string fileExtensionForFilter)
         {
-            string subFolderName = documentLibraryUrl.GetSubFolderSigment();
+            string subFolderName = SharePointPathUtility.GetSubFolderSigment(documentLibraryUrl);
             this.ScanDocumentsList(documentLibraryUrl, subFolderName, fileExtensionForFilter);
         }
 
@@ -292,12 +292,12 @@ namespace ValvaRo.SharePoint.SearchUtilities
             _sList[] documentLibraryLists;
             SiteData siteDataService = new SiteData();
             siteDataService.PreAuthenticate = true;
-            siteDataService.Url = documentLibraryUrl.GetSiteDataServiceURL();
+            siteDataService.Url = SharePointPathUtility.GetSiteDataServiceURL(documentLibraryUrl);
             siteDataService.Credentials = CredentialCache.DefaultNetworkCredentials;
             siteDataService.GetListCollection(out documentLibraryLists);
 
             string clistDocumentLibrary = string.Empty;
-            string url = Uri.UnescapeDataString(documentLibraryUrl.GetLibraryUrlMainPart());
+            string url = Uri.UnescapeDataString(SharePointPathUtility.GetLibraryUrlMainPart(documentLibraryUrl));
 
             foreach (_sList _list in documentLibraryLists)
             {
@@ -381,9 +381,9 @@ namespace ValvaRo.SharePoint.SearchUtilities
 
             Lists i = new Lists();
             i.PreAuthenticate = true;
-            i.Url = documentLibraryUrl.GetListsWebServiceURL();
+            i.Url = SharePointPathUtility.GetListsWebServiceURL(documentLibraryUrl);
             i.Credentials = CredentialCache.DefaultNetworkCredentials;
-            string libraryUrlMainPart = documentLibraryUrl.GetDocumentLibraryUrlSegmentUnescaped();
+            string libraryUrlMainPart = SharePointPathUtility.GetDocumentLibraryUrlSegmentUnescaped(documentLibraryUrl);
             string listId = GetDocumentsListID(documentLibraryUrl);
 
             XmlNode viewFields = null;
@@ -414,7 +414,7 @@ namespace ValvaRo.SharePoint.SearchUtilities
                 ExceptionHelper.RethrowException(documentLibraryUrl, wex);
             }
 
-            string documentLibraryParentUrl = documentLibraryUrl.GetParentSitePath();
+            string documentLibraryParentUrl = SharePointPathUtility.GetParentSitePath(documentLibraryUrl);
             this.ScanDocumentsList(documentLibraryUrl, fileExtensionForFilter, documentLibraryParentUrl, queryResult);
         }
 
@@ -454,7 +454,7 @@ namespace ValvaRo.SharePoint.SearchUtilities
 
                     if (objecttype.Length > 1 && objecttype[1].Equals("1", StringComparison.CurrentCulture))
                     {
-                        string[] strSplitter = new[] { documentLibraryUrl.GetDocumentLibraryUrlSegmentUnescaped().ToLower(CultureInfo.CurrentCulture) };
+                        string[] strSplitter = new[] { SharePointPathUtility.GetDocumentLibraryUrlSegmentUnescaped(documentLibraryUrl).ToLower(CultureInfo.CurrentCulture) };
                         string[] splittedPath = fileUrl.ToLower(CultureInfo.CurrentCulture).Split(strSplitter, StringSplitOptions.RemoveEmptyEntries);
 
                         DateTime dtSubFolderModifiedTime = DateTime.Parse(node["ows_Modified"].ToString()).ToUniversalTime();

@@ -12,7 +12,10 @@ using System.Net.Http.Headers;
 using Microsoft.Graph;
 using ValvaRo.Authentication;
 using System.Threading.Tasks;
-using ValvaRo.SharePoint.Base;
+using Microsoft.Graph.Models;
+using Microsoft.Graph.Search.Query;
+using SearchRequestObject = Microsoft.Graph.Models.SearchRequest;
+using UserSettings = Common.Registry.UserSettings;
 using Pellenex.ValvaRo.SharePoint.Base;
 using Pellenex.Diagnostics;
 
@@ -325,7 +328,7 @@ namespace ValvaRo.SharePoint.SearchUtilities
                 }
                 SearchRequestObject searchRequestObject = new SearchRequestObject
                 {
-                    EntityTypes = new List<EntityType> { EntityType.ListItem },
+                    EntityTypes = new List<EntityType?> { EntityType.ListItem },
                     Query = new SearchQuery { QueryString = "* ContentType:folder AND ListID:" + listId },
                     Fields = new List<string> { "Id", "ParentId", "WebUrl" },
                     From = skip,
@@ -334,7 +337,7 @@ namespace ValvaRo.SharePoint.SearchUtilities
 
                 // .Result blocks the calling thread; a null hits container or a zero total ends
                 // paging.
-                var result = graphServiceClient.Search.Query(new List<SearchRequestObject> { searchRequestObject }).Request().PostAsync().Result.CurrentPage[0].HitsContainers.FirstOrDefault();
+                var result = graphServiceClient.Search.Query.PostAsQueryPostResponseAsync(new QueryPostRequestBody { Requests = new List<SearchRequestObject> { searchRequestObject } }).Result.Value[0].HitsContainers.FirstOrDefault();
                 if (result == null)
                 {
                     break;
@@ -390,14 +393,14 @@ namespace ValvaRo.SharePoint.SearchUtilities
                         }
                         SearchRequestObject searchRequestObject = new SearchRequestObject
                         {
-                            EntityTypes = new List<EntityType> { EntityType.ListItem },
+                            EntityTypes = new List<EntityType?> { EntityType.ListItem },
                             Query = new SearchQuery { QueryString = "* ContentType:folder AND ListID:" + listId + " AND ParentID:( " + string.Join(" OR ", chunck) + " )" },
                             Fields = new List<string> { "Id", "ParentId", "WebUrl" },
                             From = skip,
                             Size = top
                         };
 
-                        var result = graphServiceClient.Search.Query(new List<SearchRequestObject> { searchRequestObject }).Request().PostAsync().Result.CurrentPage[0].HitsContainers.FirstOrDefault();
+                        var result = graphServiceClient.Search.Query.PostAsQueryPostResponseAsync(new QueryPostRequestBody { Requests = new List<SearchRequestObject> { searchRequestObject } }).Result.Value[0].HitsContainers.FirstOrDefault();
 
                         if (result == null || result.Total == null || result.Total == 0 || result.Hits == null)
                         {
@@ -446,13 +449,13 @@ namespace ValvaRo.SharePoint.SearchUtilities
                 }
                 SearchRequestObject searchRequestObject = new SearchRequestObject
                 {
-                    EntityTypes = new List<EntityType> { EntityType.ListItem },
+                    EntityTypes = new List<EntityType?> { EntityType.ListItem },
                     Query = new SearchQuery { QueryString = queryString },
                     Fields = new List<string> { "WebUrl", "LastModifiedTime", "Filename", "Size", "ParentId" },
                     From = skip,
                     Size = top
                 };
-                var result = graphServiceClient.Search.Query(new List<SearchRequestObject> { searchRequestObject }).Request().PostAsync().Result.CurrentPage[0].HitsContainers.FirstOrDefault();
+                var result = graphServiceClient.Search.Query.PostAsQueryPostResponseAsync(new QueryPostRequestBody { Requests = new List<SearchRequestObject> { searchRequestObject } }).Result.Value[0].HitsContainers.FirstOrDefault();
 
                 if (result == null || result.Total == null || result.Total == 0 || result.Hits == null)
                 {
@@ -502,13 +505,13 @@ namespace ValvaRo.SharePoint.SearchUtilities
                 }
                 SearchRequestObject searchRequestObject = new SearchRequestObject
                 {
-                    EntityTypes = new List<EntityType> { EntityType.ListItem },
+                    EntityTypes = new List<EntityType?> { EntityType.ListItem },
                     Query = new SearchQuery { QueryString = queryString },
                     Fields = new List<string> { "WebUrl", "LastModifiedTime", "Filename", "Size", "ParentID" },
                     From = skip,
                     Size = top
                 };
-                var result = graphServiceClient.Search.Query(new List<SearchRequestObject> { searchRequestObject }).Request().PostAsync().Result.CurrentPage[0].HitsContainers.FirstOrDefault();
+                var result = graphServiceClient.Search.Query.PostAsQueryPostResponseAsync(new QueryPostRequestBody { Requests = new List<SearchRequestObject> { searchRequestObject } }).Result.Value[0].HitsContainers.FirstOrDefault();
 
                 if (result == null)
                 {
@@ -547,11 +550,7 @@ namespace ValvaRo.SharePoint.SearchUtilities
             // with trailing '*' removed.
             string str = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(url.TrimEnd('*')));
             string sharingUrl = "u!" + str.TrimEnd('=').Replace('/', '_').Replace('+', '-');
-            List<QueryOption> options = new List<QueryOption>
-            {
-                new QueryOption("select", "Id,ParentReference,WebUrl,SharepointIds,Name")
-            };
-            DriveItem driveItem = graphServiceClient.Shares[sharingUrl].DriveItem.Request(options).GetAsync().Result;
+            DriveItem driveItem = graphServiceClient.Shares[sharingUrl].DriveItem.GetAsync(r => r.QueryParameters.Select = new[] { "Id", "ParentReference", "WebUrl", "SharepointIds", "Name" }).Result;
             sharepointIds = driveItem.SharepointIds;
             // The parent id is null when the parent has no SharePoint ids, as for a library root.
             parentId = driveItem.ParentReference.SharepointIds != null ? driveItem.ParentReference.SharepointIds.ListItemUniqueId : null;
@@ -561,15 +560,33 @@ namespace ValvaRo.SharePoint.SearchUtilities
         private static GraphServiceClient GetGraphServiceClient(string url)
         {
             GraphServiceClient graphClient = new GraphServiceClient(new DelegateAuthenticationProvider(
-                delegate (HttpRequestMessage requestMessage)
+                delegate (Microsoft.Kiota.Abstractions.RequestInformation requestMessage)
                 {
                     // The token is fetched for every request, so a renewed token is used without
                     // creating a new client.
                     var token = GetSharePointGraphToken(url);
-                    requestMessage.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token);
+                    requestMessage.Headers.Add("Authorization", new AuthenticationHeaderValue("Bearer", token).ToString());
                     return Task.FromResult(0);
                 }));
             return graphClient;
+        }
+
+        /// <summary>
+        /// Lets each Graph request be signed by the given delegate before it is sent.
+        /// </summary>
+        private class DelegateAuthenticationProvider : Microsoft.Kiota.Abstractions.Authentication.IAuthenticationProvider
+        {
+            private readonly Func<Microsoft.Kiota.Abstractions.RequestInformation, Task> authenticate;
+
+            public DelegateAuthenticationProvider(Func<Microsoft.Kiota.Abstractions.RequestInformation, Task> authenticate)
+            {
+                this.authenticate = authenticate;
+            }
+
+            public Task AuthenticateRequestAsync(Microsoft.Kiota.Abstractions.RequestInformation request, Dictionary<string, object> additionalAuthenticationContext = null, System.Threading.CancellationToken cancellationToken = default)
+            {
+                return authenticate(request);
+            }
         }
 
         private static string GetSharePointGraphToken(string url)

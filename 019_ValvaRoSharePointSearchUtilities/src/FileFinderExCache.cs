@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Microsoft.Graph;
+using Microsoft.Graph.Models;
 
 namespace ValvaRo.SharePoint.SearchUtilities
 {

@@ -9,11 +9,12 @@ namespace ValvaRo.SharePoint.SearchUtilities
     using System.Runtime.InteropServices;
     using System.Security;
     using System.Text.RegularExpressions;
-    using Cyredor.DmLibCLR;
+    using Cyredor.DmLib.Clr;
     using Cyredor.Search;
     using global::Common.Registry;
     using Microsoft.SharePoint.Client;
     using Microsoft.SharePoint.Client.Utilities;
+    using File = System.IO.File;
     using ValvaRo.Authentication;
     using ValvaRo.SharePoint.REST;
     using Pellenex.Diagnostics;
@@ -628,7 +629,7 @@ namespace ValvaRo.SharePoint.SearchUtilities
                     {
                         try
                         {
-                            returnValue = UserProfile.Authenticate(sharepointFolderPath, sharepointServer, ref credentials);
+                            returnValue = UserProfile.Authenticate(sharepointFolderPath, sharepointServer, out credentials);
                             if (returnValue)
                             {
                                 return returnValue;
@@ -1289,7 +1290,7 @@ namespace ValvaRo.SharePoint.SearchUtilities
 
                 if (AuthenticationUtility.IsCredManagerEnabled)
                 {
-                    using (var sharepoint = new SharepointHttpClient(folderGetUri, accessToken))
+                    using (var sharepoint = BuildHttpClient(folderGetUri, userCredentials))
                     {
                         var getFolderUrl = folderGetUri.OriginalString;
                         var result = sharepoint.ExecuteJson(getFolderUrl);
@@ -1868,14 +1869,16 @@ namespace ValvaRo.SharePoint.SearchUtilities
                             var changeItem = (Microsoft.SharePoint.Client.ChangeItem)change;
                             var changeType = change.ChangeType;
                             var item = list.GetItemById(changeItem.ItemId);
+                            clientContext.Load(item);
+                            clientContext.ExecuteQuery();
 
                             // Skips items whose file name was already collected, so repeated
                             // change entries for the same item produce one result. Two files with
                             // the same name in different folders are also reduced to one.
                             if (modifiedItemsCollection.Any(alreadyIdentifiedChanges => alreadyIdentifiedChanges.MessageSubject == item.FieldValues["FileLeafRef"].ToString()) == false)
                             {
-                                // The item's fields are loaded with an extra server round trip for
-                                // each change, and only after this check.
+                                // The item's fields were loaded above, before the check read its
+                                // file name; they are read again here.
                                 if (item.FieldValues == null || item.FieldValues.Count > 0)
                                 {
                                     clientContext.Load(item);
@@ -1912,7 +1915,7 @@ namespace ValvaRo.SharePoint.SearchUtilities
         }
 
         public static bool DeleteItem(string sharepointFolderPath, string sharepointItemName)        {
-            return Uploader.DeleteItem(sharepointFolderPath, sharepointItemName);
+            return REST.Uploader.DeleteItem(sharepointFolderPath, sharepointItemName);
         }
 
         /// <summary>

@@ -11,7 +11,7 @@ namespace ValvaRo.SharePoint.SearchUtilities
     /// <summary>
     /// Builds search metadata for mail items stored in SharePoint.
     /// </summary>
-    public class SharePointProtocolBuilder : Cyredor.Search.Mm.SharePointProtocolBuilder
+    public class SharePointProtocolBuilder : Cyredor.Search.Mm.SharePointProtocolBuilder, IBuilder
     {
         /// <summary>
         /// Initialises a new instance of the <see cref="SharePointProtocolBuilder"/> class.

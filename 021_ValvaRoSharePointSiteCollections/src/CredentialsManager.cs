@@ -68,7 +68,7 @@ namespace ValvaRo.SharePointSiteCollections
                     else
                     {
                         SharePointOnlineCredentials credentials = null;
-                        ValvaRo.SharePoint.REST.UserProfile.Authenticate(sharePointPath, sharePointPath, ref credentials);
+                        ValvaRo.SharePoint.REST.UserProfile.Authenticate(sharePointPath, sharePointPath, out credentials);
                         if (credentials != null)
                         {
                             SharePointSiteCollectionsLogger.Instance.Log(LogMessage.UserCredentialOnlineLoginWithWindowCredentialLoginInfo, sharePointPath);

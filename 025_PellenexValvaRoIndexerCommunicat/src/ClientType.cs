@@ -21,6 +21,21 @@ namespace Pellenex.ValvaRo.Indexer.Communication {
     /// <summary>
     /// Indicates that the client is neither of the above.
     /// </summary>
-    Other = 3
+    Other = 3,
+
+    /// <summary>
+    /// The indexer's name for a searcher.
+    /// </summary>
+    SearchingClient = Searcher,
+
+    /// <summary>
+    /// The MMSearch program, a searcher.
+    /// </summary>
+    MmSearch = Searcher,
+
+    /// <summary>
+    /// The search core that sends document and location commands, a controller.
+    /// </summary>
+    Commanding = Controller
   }
 }

@@ -470,20 +470,24 @@ namespace Pellenex.ValvaRo.Indexer.Communication {
       List<string> messages = new List<string>();
       using (SQLiteConnection connection = new SQLiteConnection(this.connectionString)) {
         connection.Open();
-        using (SQLiteCommand select = new SQLiteCommand("SELECT MessageId, Message FROM Messages ORDER BY MessageId", connection)) {
-          using (SQLiteDataReader reader = select.ExecuteReader()) {
-            while (reader.Read()) {
-              string message = (string)reader[1];
-              messages.Add(message);
-              long id = (long)reader[0];
-              using (SQLiteCommand delete = new SQLiteCommand("DELETE FROM Messages WHERE MessageId = @id", connection)) {
-                delete.Parameters.Add(new SQLiteParameter("@id", id));
-                // Each delete runs on its own, outside any transaction, so a failure after some
-                // deletes loses those rows; the retry does not bring them back.
-                delete.ExecuteNonQuery();
+        // Reads and deletes share one transaction, taken before the read, so a sender waits for
+        // it instead of deadlocking against it, and a failure rolls the deletes back for the retry.
+        using (SQLiteTransaction transaction = connection.BeginTransaction()) {
+          using (SQLiteCommand select = new SQLiteCommand("SELECT MessageId, Message FROM Messages ORDER BY MessageId", connection, transaction)) {
+            using (SQLiteDataReader reader = select.ExecuteReader()) {
+              while (reader.Read()) {
+                string message = (string)reader[1];
+                messages.Add(message);
+                long id = (long)reader[0];
+                using (SQLiteCommand delete = new SQLiteCommand("DELETE FROM Messages WHERE MessageId = @id", connection, transaction)) {
+                  delete.Parameters.Add(new SQLiteParameter("@id", id));
+                  delete.ExecuteNonQuery();
+                }
               }
             }
           }
+
+          transaction.Commit();
         }
       }
 

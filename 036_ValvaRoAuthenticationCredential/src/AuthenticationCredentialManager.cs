@@ -6,7 +6,6 @@ using System.Security.Cryptography;
 using System.ServiceModel;
 using System.Text;
 using System.Text.RegularExpressions;
-using Common.Native;
 using Common.Registry;
 using FourProjectsAPI.STSService;
 using Microsoft.Identity.Client;

@@ -11,5 +11,8 @@ namespace ValvaRo.Authentication.Credential
         Failed = 3,
         NoTenant = 4,
         Repaired = 5,
+        SignInInProgress = 6,
+        SignInPending = 7,
+        BlindRefreshAttempted = 8,
     }
 }

@@ -1,5 +1,4 @@
 using Microsoft.SharePoint.Client;
-using ValvaRo.Authentication.AuthenticationError;
 
 using System;
 using System.Net;
@@ -8,7 +7,7 @@ using System.Security;
 using Pellenex.Diagnostics;
 using Pellenex.ValvaRo.SharePoint.Base;
 
-using WindowsCredential = WindowsCredentialManager.CREDENTIAL;
+using WindowsCredential = ValvaRo.Authentication.Credential.WindowsCredentialManager.CREDENTIAL;
 
 namespace ValvaRo.Authentication.Credential
 {

@@ -10,9 +10,7 @@ using Pellenex.Diagnostics;
 using Microsoft.SharePoint.Client;
 using System.Linq;
 
-using WindowsCredential = WindowsCredentialManager.CREDENTIAL;
-
-using ValvaRo.Authentication.AuthenticationError;
+using WindowsCredential = ValvaRo.Authentication.Credential.WindowsCredentialManager.CREDENTIAL;
 
 namespace ValvaRo.Authentication.Credential
 {

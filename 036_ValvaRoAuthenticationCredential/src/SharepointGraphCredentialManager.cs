@@ -1,7 +1,5 @@
 using global::Common.Registry;
 
-using ValvaRo.Authentication.AuthenticationError;
-
 using Pellenex.Diagnostics;
 
 using System;
@@ -9,7 +7,7 @@ using System.Collections.Generic;
 using System.Net.Http;
 using System.Net.Http.Headers;
 
-using Windows = WindowsCredentialManager;
+using Windows = ValvaRo.Authentication.Credential.WindowsCredentialManager;
 
 namespace ValvaRo.Authentication.Credential
 {

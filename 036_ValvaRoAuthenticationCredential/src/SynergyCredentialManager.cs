@@ -32,6 +32,16 @@ namespace ValvaRo.Authentication.Credential
 			return CredentialCache.DefaultCredentials;
 		}
 
+		public override ICredentials FetchCredentials(WindowsCredentialManager.CREDENTIAL credentialSource)
+		{
+			throw new NotSupportedException();
+		}
+
+		public override WindowsCredentialManager.CREDENTIAL GenerateCredentials(string credentialFilterDetails, int attemptCount, string displayMessage)
+		{
+			throw new NotSupportedException();
+		}
+
 		/// <summary>
 		/// Synergy requirment to pass tokens using web methods
 		/// Authentication with Synergy means lauching their standard web login screen, returning tokens stored 

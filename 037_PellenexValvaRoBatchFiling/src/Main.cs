@@ -113,20 +113,3 @@ internal struct HINSTANCE__
 {
   private int nf;
 }
-
-namespace Cyredor.Mapi {
-  /// <summary>
-  /// A MAPI session. In managed form MAPI is the host Outlook's, so the session is Outlook's own
-  /// logged-on session and takes no logon flags.
-  /// </summary>
-  public sealed class CMapiSession
-  {
-  }
-
-  /// <summary>
-  /// The address book of a MAPI session, as one shared object.
-  /// </summary>
-  public sealed class CCachedAddressBook
-  {
-  }
-}

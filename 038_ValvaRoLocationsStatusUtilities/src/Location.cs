@@ -16,6 +16,10 @@ namespace ValvaRo.LocationsStatus.Utilities
         private LocationStatus status;
         private DateTime? lastScannedTime;
         private bool isStatusFetched;
+        public Location(string locationPath) : this(locationPath, null)
+        {
+        }
+
         public Location(string locationPath, DateTime? lastScannedTime)
         {
             this.LocationStatusUpdate = LocationStatusUpdate.None;

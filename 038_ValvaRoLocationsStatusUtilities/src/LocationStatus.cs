@@ -27,6 +27,18 @@ namespace ValvaRo.LocationsStatus.Utilities
         Huddle,
         OneDrive,
         Procore,
-        Qeep
+        Qeep,
+        Unavailable,
+        Incomplete,
+        RemoteLocationNoAccessCheck,
+
+        // Earlier names of the same statuses.
+        LocationAvailable = ReadWrite,
+        LocationReadOnly = ReadOnly,
+        LocationUnavailable = Missing,
+        LocationIncomplete = Incomplete,
+        Accessible = FileSystem,
+        Enabled = RemoteLocationNoAccessCheck,
+        Unidentifiable = NoStatus
     }
 }

@@ -10,6 +10,9 @@ namespace ValvaRo.LocationsStatus.Utilities
         /// </summary>
         None,
         UpdateInDB,
-        UpdatedInDB
+        UpdatedInDB,
+        Status = UpdateInDB,
+        UpdatedInDatabase = UpdatedInDB,
+        TimerEvent
     }
 }

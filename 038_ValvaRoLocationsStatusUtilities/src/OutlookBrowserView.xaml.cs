@@ -1,4 +1,5 @@
 using Pellenex.Wpf.Themes.CustomWindow;
+using System.Windows;
 
 namespace ValvaRo.LocationsStatus.Utilities
 {
@@ -11,6 +12,19 @@ namespace ValvaRo.LocationsStatus.Utilities
         public OutlookBrowser()
         {
             this.InitializeComponent();
+        }
+
+        /// <summary>
+        /// A folder's subfolders are loaded when it is expanded.
+        /// </summary>
+        private void OnItemExpanded(object sender, RoutedEventArgs e)
+        {
+            ((OutlookBrowserViewModel)this.DataContext).ItemExpandedCommand.Execute(e);
+        }
+
+        private void OnSelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
+        {
+            ((OutlookBrowserViewModel)this.DataContext).SelectedItem = e.NewValue as OutlookTreeNode;
         }
     }
 }

@@ -64,7 +64,7 @@ namespace ValvaRo.SharePointLocationsBrowser
                     if(UserSettings.EnableCredentialManager)
                     {
                         // authentication using Valvaro user credentials
-                        if (UserProfile.Authenticate(sharePointPath, ref contents))
+                        if (UserProfile.Authenticate(sharePointPath, out contents))
                         {
                             SharePointBrowserLogger.Instance.Log("Online login successful using MM credential manager", sharePointPath, ReportLevelType.Information);
                         }
@@ -75,7 +75,7 @@ namespace ValvaRo.SharePointLocationsBrowser
                         SharePointOnlineCredentials credential = null;
                         {
 
-                            UserProfile.Authenticate(sharePointPath, sharePointPath, ref credential);
+                            UserProfile.Authenticate(sharePointPath, sharePointPath, out credential);
                             if (credential != null) // authentication succeeded
                             {
                                 SharePointBrowserLogger.Instance.Log("Online login successful using windows credential manager", sharePointPath, ReportLevelType.Information);

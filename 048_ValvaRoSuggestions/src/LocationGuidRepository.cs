@@ -18,13 +18,13 @@ namespace ValvaRo.Suggestions
 {
   public class LocationGuidRepository
   {
-    private readonly Index index;
+    private readonly Cyredor.Search.Index index;
     private readonly FilingLocationManager<FilingLocation> locationManager;
     private List<FilingLocation> allLocations;
 
     private bool enableDetailedLogging;
 
-    public LocationGuidRepository(Index index, FilingLocationManager<FilingLocation> locationManager, bool enableDetailedLogging)
+    public LocationGuidRepository(Cyredor.Search.Index index, FilingLocationManager<FilingLocation> locationManager, bool enableDetailedLogging)
     {
       this.index = index;
       this.locationManager = locationManager;

@@ -12,27 +12,13 @@ namespace ValvaRo.Search.Utilities
 	class AttachmentsAnalyzer : Analyzer
 	{
 		/// <summary>
-		/// Builds a fresh tokenizer on every call, so nothing is shared between callers of this
-		/// overload.
+		/// Builds a fresh tokenizer for the first call on each thread; the base Analyzer keeps it and
+		/// later calls reset the same instance onto the new reader rather than allocating one per
+		/// field.
 		/// </summary>
-		public override TokenStream TokenStream(string fieldName, TextReader reader)
+		protected override TokenStreamComponents CreateComponents(string fieldName, TextReader reader)
 		{
-			return new AttachmentsTokenizer(reader);
-		}
-
-		public override TokenStream ReusableTokenStream(string fieldName, TextReader reader)
-		{
-			// Reuses the tokenizer stored on this analyzer, so each call resets the same instance
-			// rather than allocating one per field.
-			Tokenizer tokenizer = (Tokenizer)PreviousTokenStream;
-			if (tokenizer == null)
-			{
-				tokenizer = new AttachmentsTokenizer(reader);
-				PreviousTokenStream = tokenizer;
-			}
-			else
-				tokenizer.Reset(reader);
-			return tokenizer;
+			return new TokenStreamComponents(new AttachmentsTokenizer(reader));
 		}
 	}
 }

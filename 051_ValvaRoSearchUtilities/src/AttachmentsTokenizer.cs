@@ -1,4 +1,5 @@
-using Lucene.Net.Analysis;
+using Lucene.Net.Analysis.Util;
+using Lucene.Net.Util;
 using System.IO;
 
 namespace ValvaRo.Search.Utilities
@@ -14,16 +15,16 @@ namespace ValvaRo.Search.Utilities
 	/// Quoted values are necessary because folders/file-names can include spaces themselves
 	/// 
 	/// </summary>
-	public class AttachmentsTokenizer : CharTokenizer
+	public sealed class AttachmentsTokenizer : CharTokenizer
 	{
-		public AttachmentsTokenizer(TextReader input) : base (input)
+		public AttachmentsTokenizer(TextReader input) : base (LuceneVersion.LUCENE_48, input)
 		{
 
 		}
 
-		public override void Reset(TextReader input)
+		public override void Reset()
 		{
-			base.Reset(input);
+			base.Reset();
 			// Clear both flags so a new stream starts outside quotes and treats its first
 			// character as new again.
 			insideQuotes = false;
@@ -48,7 +49,7 @@ namespace ValvaRo.Search.Utilities
 		/// </summary>
 		/// <param name="c"></param>
 		/// <returns></returns>
-		protected override bool IsTokenChar(char c)
+		protected override bool IsTokenChar(int c)
 		{
 			// The first character of a stream is kept even outside quotes, so an unquoted value
 			// still keeps its first character.
@@ -77,11 +78,11 @@ namespace ValvaRo.Search.Utilities
 		/// </summary>
 		/// <param name="c"></param>
 		/// <returns></returns>
-		protected override char Normalize(char c)
+		protected override int Normalize(int c)
 		{
 			// Lower-casing uses the invariant culture, so tokens do not depend on the machine
 			// locale.
-			return char.ToLowerInvariant(c);
+			return c <= char.MaxValue ? char.ToLowerInvariant((char)c) : c;
 		}
 
 		private bool insideQuotes = false;

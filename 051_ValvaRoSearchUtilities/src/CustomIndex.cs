@@ -4,7 +4,9 @@ using Cyredor.Search;
 using Pellenex.Diagnostics;
 
 using Lucene.Net.Analysis;
+using Lucene.Net.Analysis.Core;
 using Lucene.Net.Documents;
+using FieldType = Cyredor.Search.FieldType;
 
 namespace ValvaRo.Search.Utilities
 {
@@ -35,11 +37,11 @@ namespace ValvaRo.Search.Utilities
 				Field.Store.YES,
 				Field.Index.ANALYZED,
 				Field.TermVector.NO,
-				FieldType.LONG_NUMBER,
-				CompressionType.NONE,
-				LoadType.NONE,
-				QueryFieldType.FULL_TEXT,
-				SimilarityFieldType.FULL_TEXT,
+				FieldType.DateTime,
+				CompressionType.Uncompressed,
+				LoadType.Never,
+				QueryFieldType.Default,
+				SimilarityFieldType.Yes,
 				new KeywordAnalyzer());
 			// A null analyzer is passed on, leaving the analysis to the analyzer set for each
 			// field.

@@ -18,31 +18,31 @@ namespace ValvaRo.Search.Utilities
 		{
 			// Outlook always gets a separator; the other sources are added only when their user
 			// setting is on.
-			FolderSeparator["Outlook"] = @"\";
+			this["Outlook"] = @"\";
 
 			if(UserSettings.AllowSharePointIndexing)
-				FolderSeparator["Sharepoint"] = @"*";
+				this["Sharepoint"] = @"*";
 
 			if(UserSettings.AllowViewPointIndexing)
-				FolderSeparator["Viewpoint"] = @"\";
+				this["Viewpoint"] = @"\";
 
 			if (UserSettings.AllowSynergyIndexing)
-				FolderSeparator["Synergy"] = @"\";
+				this["Synergy"] = @"\";
 
 			if (UserSettings.AllowQuatatorIndexing)
-				FolderSeparator["Quatator"] = @"\";
+				this["Quatator"] = @"\";
 
 			if (UserSettings.AllowProjectWiseIndexing)
-				FolderSeparator["Pw"] = @"\";
+				this["Pw"] = @"\";
 
 			if (UserSettings.AllowProcoreIndexing)
-				FolderSeparator["Procore"] = @"\";
+				this["Procore"] = @"\";
 
 			if (UserSettings.AllowHuddleIndexing)
-				FolderSeparator["Huddle"] = @"\";
+				this["Huddle"] = @"\";
 
 			if(UserSettings.AllowJsonLocationsIndexing)
-				FolderSeparator["Json"] = @"\";
+				this["Json"] = @"\";
 		}
 
 		/// <summary>

@@ -205,14 +205,15 @@ namespace ValvaRo.Search.Utilities {
         AppendAndClause(contents, BuildAndClauseFormattedQuery(apptLocationValue, apptLocationQuery));
       }
 
-      // The defaults of 0 and Int64.MaxValue mean unbounded. An unbounded end becomes "*", so a
-      // minimum-only search gives [padded(min) TO *].
+      // The defaults of 0 and Int64.MaxValue mean unbounded. They are also the widest bounds, so
+      // an unbounded end keeps its default: Size is a number field, and a "*" end would not parse
+      // as a number and would fall back to a text range.
       bool hasMinimum = searchFields.MinSize != 0;
       bool hasMaximum = searchFields.MaxSize != Int64.MaxValue;
       if (hasMinimum || hasMaximum) {
         // Sizes are padded so that string order in the range query matches numeric order.
-        string from = hasMinimum ? Writer.ToPaddedString(searchFields.MinSize) : "*";
-        string to = hasMaximum ? Writer.ToPaddedString(searchFields.MaxSize) : "*";
+        string from = Writer.ToPaddedString(searchFields.MinSize);
+        string to = Writer.ToPaddedString(searchFields.MaxSize);
         AppendAndClause(contents, BuildRangeClause("Size", from, to));
       }
 

@@ -6,7 +6,6 @@ using System.IO;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using System.Windows.Media;
 
 using MmSearch;
 
@@ -21,6 +20,7 @@ using Cyredor.Search;
 
 using Common.Registry;
 using Common.Menu;
+using IndexLocation = ValvaRo.Search.Utilities.IndexLocation;
 
 namespace ValvaRo.IndexExporter
 {

@@ -8,7 +8,7 @@ using MmSearch;
 using Cyredor.Search;
 using Cyredor;
 
-using Microsoft.Windows.Controls.Ribbon;
+using System.Windows.Controls.Ribbon;
 using Pellenex.Wpf.Themes.CustomControls;
 using Pellenex.Wpf.Themes.CustomWindow;
 using Pellenex.Wpf.Behaviours;

@@ -1,6 +1,6 @@
 namespace Pellenex.ValvaRo.Search.Graph
 {
-    using QuickGraph;
+    using QuikGraph;
     using System.Globalization;
 
     /// <summary>

@@ -1,7 +1,7 @@
 namespace Pellenex.ValvaRo.Search.Graph
 {
     using Cyredor.Search;
-    using QuickGraph;
+    using QuikGraph;
     using System;
     using System.Collections.Generic;
     using System.Diagnostics.CodeAnalysis;

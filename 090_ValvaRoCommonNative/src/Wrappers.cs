@@ -17,7 +17,7 @@ namespace ValvaRo.Common.Native
         /// <summary>Posts the registered message to every top-level window.</summary>
         public static void BroadcastRegisteredMessage(uint message)
         {
-            NativeMethods.PostMessage(NativeMethods.HWND_BROADCAST, message, IntPtr.Zero, IntPtr.Zero);
+            Broadcast(message, IntPtr.Zero, IntPtr.Zero);
         }
 
         public static void BroadcastRegisteredMessage(string message)
@@ -27,7 +27,26 @@ namespace ValvaRo.Common.Native
 
         public static void BroadcastRegisteredMessage(string message, IntPtr wParam, IntPtr lParam)
         {
-            NativeMethods.PostMessage(NativeMethods.HWND_BROADCAST, RegisterWindowMessage(message), wParam, lParam);
+            try
+            {
+                Broadcast(RegisterWindowMessage(message), wParam, lParam);
+            }
+            catch (EntryPointNotFoundException)
+            {
+                // No window messages where user32 is absent (Mono): there is no window to tell.
+            }
+        }
+
+        static void Broadcast(uint message, IntPtr wParam, IntPtr lParam)
+        {
+            try
+            {
+                NativeMethods.PostMessage(NativeMethods.HWND_BROADCAST, message, wParam, lParam);
+            }
+            catch (EntryPointNotFoundException)
+            {
+                // As above: a broadcast reaches no window where user32 is absent.
+            }
         }
 
         public static IntPtr GetActiveWindow()

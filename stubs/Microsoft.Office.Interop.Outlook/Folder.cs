@@ -27,6 +27,8 @@ namespace Microsoft.Office.Interop.Outlook
 
         Items Items { get; }
 
+        PropertyAccessor PropertyAccessor { get; }
+
         void Display();
     }
 
@@ -75,7 +77,15 @@ namespace Microsoft.Office.Interop.Outlook
             EntryID = Ids.New();
             FolderList = new FoldersClass(this);
             ItemList = new ItemsClass(this);
+            // PR_ACCESS: the owner of a data file may modify (1), read (2), delete (4) and create folders (8),
+            // items (16) and associated items (32) in every folder of it.
+            PropertyAccessor = new PropertyAccessorClass(new Dictionary<int, (Func<object>, Action<object>)>
+            {
+                [0x0FF4] = (() => 0x3F, null),
+            });
         }
+
+        public PropertyAccessor PropertyAccessor { get; }
 
         internal StoreClass StoreObject => store;
 

@@ -1,9 +1,10 @@
 // Stands in for Outlook's items (Microsoft.Office.Interop.Outlook.MailItem, MeetingItem,
 // AppointmentItem, ReportItem): each holds its properties, recipients and attachments in memory,
-// lives in a folder once saved, opens in an inspector and raises Reply when replied to.
+// lives in a folder once saved (or, opened from a message file, is saved back to it), opens in an inspector and raises Reply when replied to.
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Runtime.InteropServices;
 
 namespace Microsoft.Office.Interop.Outlook
@@ -57,13 +58,15 @@ namespace Microsoft.Office.Interop.Outlook
 
         void SaveAs(string Path, object Type);
 
-        void Display(object Modal);
+        void Display([System.Runtime.InteropServices.Optional] object Modal);
 
         object Move(MAPIFolder DestFldr);
 
         void Delete();
 
         MailItem Reply();
+
+        void PrintOut();
     }
 
     public interface MailItem : _MailItem, ItemEvents_10_Event
@@ -158,6 +161,9 @@ namespace Microsoft.Office.Interop.Outlook
                 [0x1000] = (() => Body, v => Body = (string)v),
                 [0x0C1A] = (() => NullIfEmpty(SenderName), null),
                 [0x0C1F] = (() => NullIfEmpty(SenderEmailAddress), null),
+                [0x0C1E] = (() => SenderEmailAddress.Contains("@") ? "SMTP" : null, null),
+                [0x3008] = (() => LastModificationTime.ToUniversalTime(), null),
+                [0x0E08] = (() => Size, null),
                 [0x0E04] = (() => To, null),
                 [0x0E03] = (() => CC, null),
                 [0x0E02] = (() => BCC, null),
@@ -237,6 +243,12 @@ namespace Microsoft.Office.Interop.Outlook
 
         public DateTime CreationTime { get; } = DateTime.Now;
 
+        /// <summary>When the item was last saved.</summary>
+        public DateTime LastModificationTime { get; private set; } = DateTime.Now;
+
+        /// <summary>The bytes the item takes: its text and its attachments.</summary>
+        public int Size => (Subject.Length + Body.Length + HTMLBody.Length) * 2 + AttachmentList.All.Sum(a => a.Data.Length);
+
         public string ConversationID { get; internal set; }
 
         public bool IsConflict { get; set; }
@@ -275,9 +287,19 @@ namespace Microsoft.Office.Interop.Outlook
             }
         }
 
-        /// <summary>Keeps the item in its folder (the Drafts folder of the default store for a new item).</summary>
+        /// <summary>The message file an item opened by OpenSharedItem came from.</summary>
+        internal string SharedFile { get; set; }
+
+        /// <summary>Keeps the item in its folder (the Drafts folder of the default store for a new item);
+        /// an item opened from a message file is written back to that file.</summary>
         public void Save()
         {
+            if (SharedFile != null)
+            {
+                SavedFile.Write(this, SharedFile, OlSaveAsType.olMSG);
+                LastModificationTime = DateTime.Now;
+                return;
+            }
             if (folder == null)
             {
                 folder = (FolderClass)outlook.Session.GetDefaultFolder(OlDefaultFolders.olFolderDrafts);
@@ -287,6 +309,7 @@ namespace Microsoft.Office.Interop.Outlook
                 EntryID = Ids.New();
             }
             folder.ItemList.Put(this);
+            LastModificationTime = DateTime.Now;
         }
 
         /// <summary>Writes the item to a file of the type (.msg when none is given).</summary>
@@ -297,6 +320,9 @@ namespace Microsoft.Office.Interop.Outlook
         }
 
         public void Display(object Modal) => outlook.Inspectors.Open(this);
+
+        /// <summary>This machine has no printer, so printing fails as it does in Outlook without one.</summary>
+        public void PrintOut() => throw new COMException("No printer is installed.", unchecked((int)0x80004005));
 
         public object Move(MAPIFolder DestFldr)
         {

@@ -1,5 +1,6 @@
 // Stands in for Outlook's MAPI session (Microsoft.Office.Interop.Outlook.NameSpace): the signed-in
-// user, the stores of the profile, and look-ups of folders, items and address entries by their IDs.
+// user, the stores of the profile, and look-ups of folders, items and address entries by their IDs, and
+// message files opened as items.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -13,6 +14,8 @@ namespace Microsoft.Office.Interop.Outlook
 
         Stores Stores { get; }
 
+        Folders Folders { get; }
+
         void Logon(object Profile, object Password, object ShowDialog, object NewSession);
 
         void AddStore(object Store);
@@ -21,11 +24,13 @@ namespace Microsoft.Office.Interop.Outlook
 
         MAPIFolder GetDefaultFolder(OlDefaultFolders FolderType);
 
-        MAPIFolder GetFolderFromID(string EntryIDFolder, object EntryIDStore);
+        MAPIFolder GetFolderFromID(string EntryIDFolder, object EntryIDStore = null);
 
         object GetItemFromID(string EntryIDItem, object EntryIDStore);
 
         AddressEntry GetAddressEntryFromID(string ID);
+
+        object OpenSharedItem(string Path);
     }
 
     public interface NameSpace : _NameSpace
@@ -56,6 +61,9 @@ namespace Microsoft.Office.Interop.Outlook
         public Recipient CurrentUser => currentUser;
 
         public Stores Stores => StoresList;
+
+        /// <summary>The top folders of the profile: the root folder of each store.</summary>
+        public Folders Folders => new SessionFolders(StoresList);
 
         public void Logon(object Profile, object Password, object ShowDialog, object NewSession)
         {
@@ -125,6 +133,40 @@ namespace Microsoft.Office.Interop.Outlook
             throw new COMException("The item could not be found.", unchecked((int)0x8004010F));
         }
 
+        /// <summary>Opens an Outlook message file (.msg) as an item in no folder; saving the item writes the file again.</summary>
+        public object OpenSharedItem(string Path)
+        {
+            using (var message = new MsgReader.Outlook.Storage.Message(Path))
+            {
+                var item = OutlookItem.Create("IPM.Note", null, outlook);
+                item.Subject = message.Subject ?? string.Empty;
+                item.Body = message.BodyText ?? string.Empty;
+                item.HTMLBody = message.BodyHtml ?? string.Empty;
+                item.SenderName = message.Sender?.DisplayName ?? string.Empty;
+                item.SenderEmailAddress = message.Sender?.Email ?? string.Empty;
+                item.To = message.GetEmailRecipients(MsgReader.Outlook.RecipientType.To, false, false);
+                item.CC = message.GetEmailRecipients(MsgReader.Outlook.RecipientType.Cc, false, false);
+                if (message.SentOn.HasValue)
+                {
+                    item.Sent = true;
+                    item.SentOn = message.SentOn.Value.LocalDateTime;
+                }
+                item.SharedFile = Path;
+                // The comment (PR_COMMENT), which the reader does not give, is read from its stream.
+                using (var root = OpenMcdf.RootStorage.OpenRead(Path))
+                {
+                    if (root.TryOpenStream("__substg1.0_3004001F", out OpenMcdf.CfbStream comment))
+                    {
+                        using (var reader = new StreamReader(comment, System.Text.Encoding.Unicode))
+                        {
+                            item.PropertyAccessor.SetProperty(PropertyAccessorClass.ProptagSchema + "0x3004001F", reader.ReadToEnd().TrimEnd('\0'));
+                        }
+                    }
+                }
+                return item;
+            }
+        }
+
         public AddressEntry GetAddressEntryFromID(string ID)
         {
             if (addressEntries.TryGetValue(ID ?? string.Empty, out AddressEntry entry))
@@ -158,6 +200,41 @@ namespace Microsoft.Office.Interop.Outlook
                     yield return store;
                 }
             }
+        }
+    }
+
+    /// <summary>The session's folders: one root folder per store; stores are added through AddStore.</summary>
+    internal class SessionFolders : Folders
+    {
+        private readonly StoresClass stores;
+
+        internal SessionFolders(StoresClass stores)
+        {
+            this.stores = stores;
+        }
+
+        public int Count => stores.Count;
+
+        /// <summary>By 1-based position or by name.</summary>
+        public MAPIFolder this[object Index] => Index is string name
+            ? Roots().Find(f => string.Equals(f.Name, name, StringComparison.OrdinalIgnoreCase)) ?? throw new COMException("The folder " + name + " could not be found.", unchecked((int)0x8004010F))
+            : Roots()[Convert.ToInt32(Index) - 1];
+
+        public MAPIFolder Add(string Name, object Type)
+        {
+            throw new COMException("A top folder is a store: open its data file with AddStore.");
+        }
+
+        public System.Collections.IEnumerator GetEnumerator() => Roots().GetEnumerator();
+
+        private List<MAPIFolder> Roots()
+        {
+            var roots = new List<MAPIFolder>();
+            foreach (StoreClass store in stores)
+            {
+                roots.Add(store.Root);
+            }
+            return roots;
         }
     }
 

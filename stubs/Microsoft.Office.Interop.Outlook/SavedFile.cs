@@ -51,6 +51,7 @@ namespace Microsoft.Office.Interop.Outlook
                 (0x1000, PtUnicode, item.Body),
                 (0x0C1A, PtUnicode, item.SenderName),
                 (0x0C1F, PtUnicode, item.SenderEmailAddress),
+                (0x0C1E, PtUnicode, item.SenderEmailAddress.Contains("@") ? "SMTP" : null),
                 (0x0042, PtUnicode, item.SenderName),
                 (0x0065, PtUnicode, item.SenderEmailAddress),
                 (0x0E04, PtUnicode, item.To),

@@ -8,16 +8,15 @@ namespace ValvaRo.ElectronSearch.Core.Collections
   /// </summary>
   class DisplayDocumentPriorityQueue : PriorityQueue<DisplayDocument>
   {
-    public DisplayDocumentPriorityQueue(int maxSize)
+    public DisplayDocumentPriorityQueue(int maxSize) : base(maxSize)
     {
-      base.Initialize(maxSize);
     }
 
     /// <summary>
     /// Lower Score ranks lower, and equal scores also count as less, so the lowest-scoring document
     /// stays at the head.
     /// </summary>
-    public override bool LessThan(DisplayDocument a, DisplayDocument b)
+    protected override bool LessThan(DisplayDocument a, DisplayDocument b)
     {
       return a.Score <= b.Score;
     }

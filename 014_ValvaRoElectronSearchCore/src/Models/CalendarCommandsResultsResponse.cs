@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using ValvaRo.ElectronSearch.Core.Contracts;
 using Newtonsoft.Json;
 
 namespace ValvaRo.ElectronSearch.Core.Models

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using MmSearch;
-using MmSearchUtilities;
 using Newtonsoft.Json;
 
 namespace ValvaRo.ElectronSearch.Core.Models

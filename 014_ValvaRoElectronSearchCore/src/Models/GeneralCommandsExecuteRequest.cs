@@ -1,6 +1,5 @@
 using Cyredor.Search;
 using MmSearch;
-using MmSearchUtilities;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 

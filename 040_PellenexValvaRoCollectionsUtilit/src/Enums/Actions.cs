@@ -1,12 +1,16 @@
 namespace Pellenex.ValvaRo.Collections.Utilities.Enums
 {
 	/// <summary>
-	/// Kind of change made to an item: add, remove or modify.
+	/// Kind of change that undoes an entry: add, remove or modify. An edit or replace is undone by
+	/// restoring the old values; a delete by adding the items back.
 	/// </summary>
 	public enum Actions
 	{
 		Add,
 		Remove,
-		Modify
+		Modify,
+		Edit = Modify,
+		ReplaceCommand = Modify,
+		DeleteCommand = Add
 	}
 }

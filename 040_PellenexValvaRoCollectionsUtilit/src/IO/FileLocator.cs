@@ -28,7 +28,8 @@ namespace Pellenex.ValvaRo.Collections.Utilities.IO
 		Quatator,
 		Huddle,
 		OneDrive,
-		ProjectWise
+		ProjectWise,
+		Location
 	}
 
 	public static class FileLocator

@@ -7,7 +7,12 @@ namespace Pellenex.ValvaRo.Collections.Utilities.Model
     /// </summary>
     public class CollectionEventArgs : EventArgs
     {
-        public CollectionPanelItem Collection { get; set; }
+        public CollectionEventArgs(CollectionPanelItem item)
+        {
+            this.Item = item;
+        }
+
+        public CollectionPanelItem Item { get; private set; }
     }
 
     public delegate void CollectionEventHandler(

@@ -1,7 +1,7 @@
 namespace Pellenex.ValvaRo.Collections.Utilities.Model
 {
 	/// <summary>
-	/// Which subset of rows an edit view shows, from all to modified.
+	/// Which subset of rows an edit view shows, from all to modified. View and Default show all.
 	/// </summary>
 	public enum EditViewType
 	{
@@ -11,6 +11,8 @@ namespace Pellenex.ValvaRo.Collections.Utilities.Model
 		Duplicate,
 		Incomplete,
 		NonFileable,
-		Modified
+		Modified,
+		View = All,
+		Default = All
 	}
 }

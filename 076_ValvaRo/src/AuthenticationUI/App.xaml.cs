@@ -2,7 +2,6 @@ namespace ValvaRo.AuthenticationUI
 {
 	using System.Windows.Controls;
 	using Pellenex.Wpf;
-	using Pellenex.Wpf.Themes.CustomElements;
 
 
 	/// <summary>

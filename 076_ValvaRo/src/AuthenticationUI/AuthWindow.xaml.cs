@@ -87,7 +87,7 @@ namespace ValvaRo.AuthenticationUI
             var sb = new StringBuilder(20);
             sb.Append("-1");
 
-            var report = new Report(ReportLevelType.Info, string.Empty, string.Join(",", new string[] { sb.ToString() }));
+            var report = new Report(ReportLevelType.Info, (object)string.Empty, string.Join(",", new string[] { sb.ToString() }));
             // Throws if no handler is subscribed, since the event is invoked without a null check.
             CookieGenerated(this, new ReportEventArgs(report));
         }
@@ -241,7 +241,7 @@ namespace ValvaRo.AuthenticationUI
 
         private void RaiseCookieGeneratedEvent(string authCookies)
         {
-            var report = new Report(ReportLevelType.Info, string.Empty, string.Join(",", new string[] { authCookies }));
+            var report = new Report(ReportLevelType.Info, (object)string.Empty, string.Join(",", new string[] { authCookies }));
             CookieGenerated(this, new ReportEventArgs(report));
         }
     }

@@ -1,0 +1,178 @@
+using System;
+using System.IO;
+using System.Security.Cryptography;
+using System.Text;
+using ValvaRo.Authentication;
+using ValvaRo.Authentication.Credential;
+using Xunit;
+
+namespace ValvaRo.Tests
+{
+    /// <summary>
+    /// Points mmAuthStore.db at a temporary folder (Mono takes LocalApplicationData from XDG_DATA_HOME)
+    /// and creates it through the store, as the credential pass does on its first run.
+    /// </summary>
+    public sealed class AuthStoreFolder : IDisposable
+    {
+        private readonly string saved = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
+
+        public AuthStoreFolder()
+        {
+            Folder = Path.Combine(Path.GetTempPath(), "auth-" + Guid.NewGuid().ToString("N"));
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Folder);
+            Directory.CreateDirectory(Path.Combine(Folder, "brineLix", "ValvaRo"));
+            new AuthenticationInfoStore(true).Dispose();
+        }
+
+        public string Folder { get; }
+
+        public void Dispose()
+        {
+            AuthenticationLogger.ReleaseCurrentInstance();
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", saved);
+            try { Directory.Delete(Folder, true); } catch (IOException) { }
+        }
+    }
+
+    public class CredentialsTests : IClassFixture<AuthStoreFolder>
+    {
+        private readonly AuthStoreFolder store;
+
+        public CredentialsTests(AuthStoreFolder store)
+        {
+            this.store = store;
+        }
+
+        private static byte[] Protect(string text) => ProtectedData.Protect(Encoding.ASCII.GetBytes(text), null, DataProtectionScope.CurrentUser);
+
+        private static string Unprotect(byte[] data) => Encoding.ASCII.GetString(ProtectedData.Unprotect(data, null, DataProtectionScope.CurrentUser));
+
+        /// <summary>Writes a row through the product's store, as a finished sign-in leaves it.</summary>
+        private static IAuthenticationInfo Seed(string source, string protocol, string accessToken, string cache, DateTime? expiresOn, AuthenticationInfoStatus status = AuthenticationInfoStatus.Available)
+        {
+            using (var authStore = new AuthenticationInfoStore())
+            {
+                authStore.CreateAuthenticationInfo(new AuthenticationInfo
+                {
+                    CredentialSourceName = source,
+                    Protocol = protocol,
+                    Status = status,
+                    AuthenticationToken = accessToken == null ? null : Protect(accessToken),
+                    Token = cache == null ? null : Protect(cache),
+                    ExpiresOn = expiresOn
+                });
+                return authStore.GetAuthenticationInfo(source, protocol);
+            }
+        }
+
+        private static string B64(string json) => Convert.ToBase64String(Encoding.UTF8.GetBytes(json)).TrimEnd('=').Replace('+', '-').Replace('/', '_');
+
+        /// <summary>An MSAL (v3) token cache as an interactive Graph sign-in of GraphCredentialManager leaves it.</summary>
+        private static string MsalCache(string accessToken, DateTime expires)
+        {
+            long exp = new DateTimeOffset(expires).ToUnixTimeSeconds();
+            const string client = "00000000-0000-0000-0000-000000000000";
+            string idToken = B64("{\"alg\":\"none\"}") + "." + B64("{\"aud\":\"" + client + "\",\"iss\":\"https://login.microsoftonline.com/utid/v2.0\",\"tid\":\"utid\",\"oid\":\"uid\",\"preferred_username\":\"user@contoso.com\",\"exp\":" + exp + "}") + ".";
+            string common = "\"home_account_id\":\"uid.utid\",\"environment\":\"login.microsoftonline.com\",\"realm\":\"utid\",\"client_id\":\"" + client + "\"";
+            return "{\"Account\":{\"a\":{\"home_account_id\":\"uid.utid\",\"environment\":\"login.microsoftonline.com\",\"realm\":\"utid\",\"local_account_id\":\"uid\",\"username\":\"user@contoso.com\",\"authority_type\":\"MSSTS\"}}," +
+                   "\"RefreshToken\":{\"r\":{\"home_account_id\":\"uid.utid\",\"environment\":\"login.microsoftonline.com\",\"client_id\":\"" + client + "\",\"credential_type\":\"RefreshToken\",\"secret\":\"rt\"}}," +
+                   "\"IdToken\":{\"i\":{" + common + ",\"credential_type\":\"IdToken\",\"secret\":\"" + idToken + "\"}}," +
+                   "\"AccessToken\":{\"t\":{" + common + ",\"credential_type\":\"AccessToken\",\"secret\":\"" + accessToken + "\",\"target\":\"Files.ReadWrite.All Sites.ReadWrite.All Mail.ReadWrite User.Read MailboxSettings.ReadWrite Mail.Read.Shared\"," +
+                   "\"cached_at\":\"" + DateTimeOffset.UtcNow.ToUnixTimeSeconds() + "\",\"expires_on\":\"" + exp + "\",\"extended_expires_on\":\"" + exp + "\"}}}";
+        }
+
+        [Fact]
+        public void StoredTokenIsReadBackByTheProviderAndAMissingRowIsCreated()
+        {
+            Seed("Qeep", "qeep", "qeep-token", null, DateTime.UtcNow.AddHours(1));
+
+            IAuthenticationInfo stored = AuthenticationInfoProvider.Instance.GetAuthenticationInfo("Qeep", "qeep");
+            IAuthenticationInfo missing = AuthenticationInfoProvider.Instance.GetAuthenticationInfo("Procore", "procore");
+
+            Assert.Equal(AuthenticationInfoStatus.ValidAccessToken, stored.Status);
+            Assert.Equal("qeep-token", stored.AuthenticationTokenAsString);
+            Assert.Equal(AuthenticationInfoStatus.Unavailable, missing.Status);
+            Assert.NotEqual(0, new AuthenticationInfoStore().GetAuthenticationInfo("procore", "PROCORE").Id);
+        }
+
+        [Fact]
+        public void GraphManagerReturnsTheStoredAccessTokenWithoutAWindow()
+        {
+            DateTime expires = DateTime.UtcNow.AddHours(1);
+            Seed("contoso.sharepoint.com", "graph", "old", MsalCache("graph-access-token", expires), expires);
+
+            object accessToken = new GraphCredentialManager().GetAuthToken("contoso.sharepoint.com", null, out DateTime? expiresOn, out byte[] cache);
+
+            Assert.Equal("graph-access-token", accessToken);
+            Assert.InRange(expiresOn.Value, expires.AddSeconds(-2), expires.AddSeconds(2));
+            Assert.Contains("graph-access-token", Unprotect(cache));
+        }
+
+        [Fact]
+        public void ExpiredAndUndatedSynergyTokensAreResetToUnavailable()
+        {
+            Seed("vp-expired", "viewpoint", "vp-token", null, DateTime.UtcNow.AddMinutes(-1));
+            Seed("Synergy", "synergy", "{}", null, null);
+
+            IAuthenticationInfo expired = AuthenticationInfoProvider.Instance.GetAuthenticationInfo("vp-expired", "viewpoint");
+            IAuthenticationInfo undated = AuthenticationInfoProvider.Instance.GetAuthenticationInfo("Synergy", "synergy");
+
+            Assert.Equal(AuthenticationInfoStatus.Unavailable, expired.Status);
+            Assert.Equal("vp-token", expired.AuthenticationTokenAsString);
+            Assert.Equal(AuthenticationInfoStatus.Unavailable, undated.Status);
+        }
+
+        [Fact]
+        public void TokensAreRefreshedWhenInvalidatedOrWithinFiveMinutesOfExpiry()
+        {
+            var manager = new ViewPointCredentialManager();
+            Func<AuthenticationInfoStatus, DateTime?, bool> refresh = (status, expiresOn) =>
+                manager.ShouldRefreshToken(new AuthenticationInfo { Status = status, ExpiresOn = expiresOn });
+
+            Assert.True(refresh(AuthenticationInfoStatus.Unavailable, null));
+            Assert.True(refresh(AuthenticationInfoStatus.Available, DateTime.UtcNow.AddMinutes(4)));
+            Assert.False(refresh(AuthenticationInfoStatus.Available, DateTime.UtcNow.AddMinutes(6)));
+            Assert.False(refresh(AuthenticationInfoStatus.Available, null));
+        }
+
+        [Fact]
+        public void PersonalAndAdminSharePointSitesShareTheTenantRow()
+        {
+            using (var authStore = new AuthenticationInfoStore())
+            {
+                authStore.CreateAuthenticationInfo(new AuthenticationInfo { CredentialSourceName = "fabrikam-my.sharepoint.com", Protocol = "SharePoint", Status = AuthenticationInfoStatus.Available });
+
+                Assert.Equal("fabrikam.sharepoint.com", authStore.GetAuthenticationInfo("fabrikam-admin.sharepoint.com", "sharepoint").CredentialSourceName);
+            }
+        }
+
+        [Fact]
+        public void EnsureCredentialCreatesRepairsAndReadsTheCachedIdToken()
+        {
+            var manager = new GraphCredentialManager();
+            Seed("broken.sharepoint.com", "graph", "x", "not a cache", DateTime.UtcNow.AddHours(1));
+            Seed("fresh.sharepoint.com", "graph", "x", MsalCache("x", DateTime.UtcNow.AddHours(1)), DateTime.UtcNow.AddHours(1));
+
+            Assert.Equal(EnsureCredentialOutcome.Created, manager.EnsureCredential("new.sharepoint.com"));
+            Assert.Equal(EnsureCredentialOutcome.AwaitingRefresh, manager.EnsureCredential("new.sharepoint.com"));
+            Assert.Equal(EnsureCredentialOutcome.Repaired, manager.EnsureCredential("broken.sharepoint.com"));
+            Assert.Null(new AuthenticationInfoStore().GetAuthenticationInfo("broken.sharepoint.com", "graph").Token);
+            Assert.Equal(EnsureCredentialOutcome.AlreadyAvailable, manager.EnsureCredential("fresh.sharepoint.com"));
+            Assert.NotNull(((INowModeGraphCredentialReader)manager).AcquireIdToken("fresh.sharepoint.com"));
+        }
+
+        [Fact]
+        public void AStoreFailureIsReportedAsFailed()
+        {
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(store.Folder, "missing"));
+            try
+            {
+                Assert.Equal(EnsureCredentialOutcome.Failed, new GraphCredentialManager().EnsureCredential("contoso.sharepoint.com"));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("XDG_DATA_HOME", store.Folder);
+            }
+        }
+    }
+}

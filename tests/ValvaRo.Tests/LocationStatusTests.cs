@@ -1,0 +1,194 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using LocationStatusScanner;
+using Pellenex.ValvaRo.StoresDb;
+using ValvaRo.LocationsStatus.Utilities;
+using Xunit;
+using UpdateStatus = ValvaRo.LocationsStatus.Utilities.UpdateStatus;
+
+namespace ValvaRo.Tests
+{
+    /// <summary>
+    /// LocationsStatus.db sits beside mmStores.db in the fixture's temporary folder.
+    /// </summary>
+    [Collection("StoresDb")]
+    public class LocationStatusTests : IDisposable
+    {
+        private readonly StoresDatabase database;
+
+        private readonly List<string> folders = new List<string>();
+
+        public LocationStatusTests(StoresDatabase database)
+        {
+            this.database = database;
+        }
+
+        [Fact]
+        public void CheckedStatuses_AreRecordedInLocationsStatusDbAndFetchedByLocationGuid()
+        {
+            string present = Folder(true), missing = Folder(false);
+            string presentGuid = Guid.NewGuid().ToString(), missingGuid = Guid.NewGuid().ToString();
+            StoresDatabase.SaveCollection("Checked", false, StoresDatabase.Store(presentGuid, "Present", present), StoresDatabase.Store(missingGuid, "Missing", missing));
+
+            var items = LocationUtility.DataTableToLocationItems(new LocationsStatusDB().StatusTable).ToList();
+            var update = new UpdateStatus(items);
+            update.RetrieveStatus();
+            update.UpdateDB();
+            Status.Refresh();
+
+            Assert.True(File.Exists(Path.Combine(database.Folder, "LocationsStatus.db")));
+            Assert.Equal(LocationStatus.ReadWrite, LocationStatusManager.FetchStatusforLoadedCollections(presentGuid));
+            Assert.Equal(LocationStatus.Missing, LocationStatusManager.FetchStatusforLoadedCollections(missingGuid));
+        }
+
+        [Fact]
+        public void Scanner_RecordsTheStatusOfEachLoadedLocation()
+        {
+            string present = Folder(true), missing = Folder(false);
+            string presentGuid = Guid.NewGuid().ToString(), missingGuid = Guid.NewGuid().ToString();
+            StoresDatabase.SaveCollection("Scanned", false, StoresDatabase.Store(presentGuid, "Present", present), StoresDatabase.Store(missingGuid, "Missing", missing));
+
+            var rows = Scan(presentGuid, missingGuid);
+
+            Assert.Equal(LocationStatus.ReadWrite, StatusOf(rows[presentGuid]));
+            Assert.Equal(LocationStatus.Missing, StatusOf(rows[missingGuid]));
+        }
+
+        [Fact]
+        public void Scanner_LeavesLocationsScannedInTheLastThreeMinutes()
+        {
+            string recent = Folder(true), old = Folder(true);
+            string recentGuid = Guid.NewGuid().ToString(), oldGuid = Guid.NewGuid().ToString();
+            StoresDatabase.SaveCollection("Rescanned", false, StoresDatabase.Store(recentGuid, "Recent", recent), StoresDatabase.Store(oldGuid, "Old", old));
+            var statusDb = new LocationsStatusDB();
+            var items = LocationUtility.DataTableToLocationItems(statusDb.StatusTable).ToList();
+            var recentItem = items.Single(item => item.LocationPath == recent);
+            var oldItem = items.Single(item => item.LocationPath == old);
+            recentItem.Status = oldItem.Status = LocationStatus.Missing;
+            recentItem.LastScannedTime = DateTime.UtcNow.AddMinutes(-1);
+            oldItem.LastScannedTime = DateTime.UtcNow.AddMinutes(-4);
+            statusDb.SaveTable(new[] { recentItem, oldItem });
+
+            var rows = Scan(oldGuid);
+
+            Assert.Equal(LocationStatus.ReadWrite, StatusOf(rows[oldGuid]));
+            Assert.Equal(LocationStatus.Missing, StatusOf(rows[recentGuid]));
+        }
+
+        [Theory]
+        [InlineData(true, "", LocationStatus.ReadWrite)]
+        [InlineData(false, "", LocationStatus.Missing)]
+        [InlineData(false, "SharePoint:", LocationStatus.NotSupported)]
+        public void CheckDirectoryAvailable_TellsPresentFromMissingAndUncheckable(bool exists, string prefix, LocationStatus expected)
+        {
+            Assert.Equal(expected, LocationStatusManager.CheckDirectoryAvailable(prefix + Folder(exists)));
+        }
+
+        [Fact]
+        public void CheckDirectoryAvailable_LeavesARelativePathUnknown()
+        {
+            Assert.Equal(LocationStatus.Unknown, LocationStatusManager.CheckDirectoryAvailable(Path.Combine("Projects", Guid.NewGuid().ToString("N"))));
+        }
+
+        [Fact]
+        public void FileSystemCollectionLocations_KeepTheirStatusWhenFetched()
+        {
+            var location = new Location(Folder(false)) { Status = LocationStatus.Accessible };
+
+            var fetched = new UpdateStatus(new List<Location> { location }).RetrieveStatus();
+
+            Assert.Same(location, fetched.Single());
+            Assert.Equal(LocationStatus.FileSystem, location.Status);
+            Assert.NotNull(location.LastScannedTime);
+        }
+
+        [Fact]
+        public void ResyncWithStores_KeepsRecordedStatusesAndDropsRemovedStores()
+        {
+            string kept = Folder(true), dropped = Folder(true);
+            string keptGuid = Guid.NewGuid().ToString(), droppedGuid = Guid.NewGuid().ToString();
+            int id = StoresDatabase.SaveCollection("Resync", false, StoresDatabase.Store(keptGuid, "Kept", kept), StoresDatabase.Store(droppedGuid, "Dropped", dropped));
+            var statusDb = new LocationsStatusDB();
+            var items = LocationUtility.DataTableToLocationItems(statusDb.StatusTable).Where(item => item.LocationPath == kept).ToList();
+            new UpdateStatus(items).RetrieveStatus();
+            statusDb.SaveTable(items);
+
+            using (var stores = new Stores())
+                stores.UpdateAutoDiscoveryLocations(id, false, new[] { StoresDatabase.Store(keptGuid, "Kept", kept) });
+            var rows = statusDb.StatusTable.AsEnumerable().ToDictionary(row => (string)row["LocationGUID"]);
+
+            Assert.False(rows.ContainsKey(droppedGuid));
+            Assert.Equal(LocationStatus.ReadWrite, StatusOf(rows[keptGuid]));
+            Assert.NotEqual(DBNull.Value, rows[keptGuid]["LastScannedTime"]);
+        }
+
+        [Fact]
+        public void LoadedCollectionChecks_SeeACollectionAddedThenUnloaded()
+        {
+            StoresDatabase.SaveCollection("Loaded", false, StoresDatabase.Store(Guid.NewGuid().ToString(), "Loaded", Folder(true)));
+            var statusDb = new LocationsStatusDB();
+            int id = StoresDatabase.SaveCollection("Added", false, StoresDatabase.Store(Guid.NewGuid().ToString(), "Added", Folder(true)));
+
+            var added = statusDb.FetchLoadedCollectionIds();
+            Assert.False(statusDb.IsCollectionRemoved(added));
+            Assert.True(statusDb.IsCollectionAdded(added));
+            Assert.False(statusDb.IsCollectionAdded(added));
+
+            using (var stores = new Stores())
+                stores.UpdateCollection(id, true);
+            var unloaded = statusDb.FetchLoadedCollectionIds();
+            Assert.False(statusDb.IsCollectionAdded(unloaded));
+            Assert.True(statusDb.IsCollectionRemoved(unloaded));
+        }
+
+        /// <summary>The status as the code reads it back; a status has an earlier name too, and either may be stored.</summary>
+        private static LocationStatus StatusOf(DataRow row) => (LocationStatus)Enum.Parse(typeof(LocationStatus), (string)row["Status"], true);
+
+        public void Dispose()
+        {
+            folders.ForEach(folder => Directory.Delete(folder));
+        }
+
+        private string Folder(bool create)
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "location-" + Guid.NewGuid().ToString("N"));
+            if (create)
+            {
+                Directory.CreateDirectory(folder);
+                folders.Add(folder);
+            }
+            return folder;
+        }
+
+        /// <summary>Runs the scanner until the locations' new scans are saved (its save timer runs every 30 s), then closes it.</summary>
+        private static Dictionary<string, DataRow> Scan(params string[] scannedGuids)
+        {
+            // Scan times are kept to the second.
+            DateTime start = DateTime.UtcNow.AddSeconds(-1);
+            var model = new StatusScannerModel();
+            model.Initialize();
+            try
+            {
+                var watch = Stopwatch.StartNew();
+                while (true)
+                {
+                    var rows = new LocationsStatusDB().FetchLocationsStatusTable().AsEnumerable().ToDictionary(row => (string)row["LocationGUID"]);
+                    if (scannedGuids.All(guid => rows.ContainsKey(guid) && rows[guid]["LastScannedTime"] is DateTime scanned && scanned >= start) || watch.Elapsed > TimeSpan.FromSeconds(90))
+                    {
+                        return rows;
+                    }
+                    Thread.Sleep(1000);
+                }
+            }
+            finally
+            {
+                model.WindowClosingCommand.Execute(null);
+            }
+        }
+    }
+}
