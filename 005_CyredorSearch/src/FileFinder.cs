@@ -69,7 +69,7 @@ namespace Cyredor.Search {
          m_directories = new List<FindInfo>();
          m_files = new List<FindInfo>();
 
-         int split = pathPattern.LastIndexOfAny(new char[] { Path.DirectorySeparatorChar, '/' }) + 1;
+         int split = pathPattern.LastIndexOfAny(new char[] { Path.DirectorySeparatorChar, '/', '\\' }) + 1;
          String parentFullName = pathPattern.Substring(0, split);
          String pattern = pathPattern.Substring(split);
          if (pattern.Length == 0) {

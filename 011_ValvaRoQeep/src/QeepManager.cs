@@ -23,7 +23,7 @@ namespace ValvaRo.Qeep
         /// </summary>
         public IList<QeepItem> GetAllEmails(DateTime lastScannedTime)
         {
-            var fullSync = Utilities.GetEmails(string.Empty, lastScannedTime).Result;
+            var fullSync = Utilities.GetEmails(_folderPath, lastScannedTime).Result;
 
             return fullSync;
         }
@@ -38,9 +38,8 @@ namespace ValvaRo.Qeep
         {
             string tempPath = Path.Combine(Path.GetTempPath(), "QeepDownloads");
             string fileExt = Path.GetExtension(itemName);
-            string filePath = string.Empty;
-
-
+            string filePath = Path.Combine(tempPath, Guid.NewGuid().ToString("N") + fileExt);
+            Directory.CreateDirectory(tempPath);
 
             using (var stream = Utilities.DownloadDocument(downloadUrl).Result)
             {

@@ -2,8 +2,10 @@ namespace ValvaRo.Qeep
 {
     using System;
     using System.Collections.Generic;
+    using System.IO;
     using System.Linq;
     using System.Net;
+    using System.Net.Http;
     using System.Threading.Tasks;
     using global::Common.Registry;
     using ValvaRo.Authentication;
@@ -49,6 +51,64 @@ namespace ValvaRo.Qeep
             token = success ? authInfo.AuthenticationTokenAsString : string.Empty;
 
             return success;
+        }
+
+        /// <summary>
+        /// Files of the project changed after lastScannedTime.
+        /// </summary>
+        public static async Task<List<QeepItem>> GetEmails(string projectId, DateTime lastScannedTime)
+        {
+            using (var client = CreateClient())
+            {
+                var response = await client.GetAsync($"{UserSettings.QeepUrl}/projects/{projectId}/files");
+                response.EnsureSuccessStatusCode();
+
+                return (from f in JsonConvert.DeserializeObject<IEnumerable<dynamic>>(await response.Content.ReadAsStringAsync())
+                        select new QeepItem { DocumentId = f.id.ToString(), ItemName = f.name.ToString(), ItemSize = (long)f.size, LastModifiedTime = (DateTime)f.modified, Downloadurl = f.downloadUrl.ToString(), FolderId = projectId })
+                        .Where(i => i.LastModifiedTime > lastScannedTime).ToList();
+            }
+        }
+
+        public static async Task<string> GetDownloadUrl(string documentId)
+        {
+            using (var client = CreateClient())
+            {
+                var response = await client.GetAsync($"{UserSettings.QeepUrl}/files/{documentId}");
+                response.EnsureSuccessStatusCode();
+
+                return JsonConvert.DeserializeObject<dynamic>(await response.Content.ReadAsStringAsync()).downloadUrl.ToString();
+            }
+        }
+
+        /// <summary>
+        /// The whole file is read into memory, so the stream stays readable after the client is gone.
+        /// </summary>
+        public static async Task<Stream> DownloadDocument(string url)
+        {
+            using (var client = CreateClient())
+            {
+                var response = await client.GetAsync(url);
+                response.EnsureSuccessStatusCode();
+
+                return new MemoryStream(await response.Content.ReadAsByteArrayAsync());
+            }
+        }
+
+        #endregion
+
+        #region Private Methods
+
+        private static HttpClient CreateClient()
+        {
+            if (!Authenticate(out string token))
+            {
+                QeepLogger.Instance.Log("Authentication not successful", string.Empty, Pellenex.Diagnostics.ReportLevelType.Minor);
+                throw new Exception("Authentication not successful");
+            }
+
+            var client = new HttpClient();
+            client.DefaultRequestHeaders.Add("Authorization", "Bearer " + token);
+            return client;
         }
 
         #endregion

@@ -506,7 +506,7 @@ namespace Common.Registry
             {
                 if (!EnableProcoreProduction)
                     return "https://sandbox.procore.com/rest/v1.0";
-                return "https://api.procore.com/rest/v1.0";
+                return ReadMirroredString("ProcoreAPIUrl", "https://api.procore.com/rest/v1.0");
             }
         }
         /// <summary>
@@ -821,6 +821,11 @@ namespace Common.Registry
         /// Gets ViewPoint REST service endpoint region.
         /// </summary>
         public static string ViewPointApiEndpointRegion => ReadMirroredString("ViewPointApiEndpointRegion");
+
+        /// <summary>
+        /// Gets the address of the ViewPoint For Projects API services.
+        /// </summary>
+        public static string ViewPointApiUrl => ReadMirroredString("ViewPointApiUrl", "https://apiv2.4projects.com");
 
         /// <summary>
         /// Gets the status to place an email in

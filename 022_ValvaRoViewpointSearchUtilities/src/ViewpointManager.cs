@@ -1,4 +1,4 @@
-using Cyredor.DmLibCLR;
+using Cyredor.DmLib.Clr;
 using System;
 using System.Collections.Generic;
 

@@ -335,7 +335,7 @@ namespace ValvaRo.Viewpoint
             if (folderPathContainerGuids.ContainsKey(folderPath))
             {
                 containerguid = folderPathContainerGuids[folderPath];
-                ViewpointLogger.Instance.Log("Retrieved containerguid from cache");
+                ViewpointLogger.Instance.Log("Retrieved containerguid from cache", string.Empty);
                 return;
             }
 
@@ -360,7 +360,7 @@ namespace ValvaRo.Viewpoint
                         || string.Compare(pathSegments[0], dict["Name"], StringComparison.OrdinalIgnoreCase) == 0)
                     {
                         enterpriseId = dict["ID"];
-                        ViewpointLogger.Instance.Log("Retrieved enterprise ID with the token");
+                        ViewpointLogger.Instance.Log("Retrieved enterprise ID with the token", string.Empty);
                         break;
                     }
                 }

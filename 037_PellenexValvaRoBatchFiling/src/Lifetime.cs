@@ -15,6 +15,18 @@ namespace Pellenex.ValvaRo.BatchFiling {
     }
   }
 
+  // MAPI is the host Outlook's and already initialised, so the post office holds nothing of its own.
+  public sealed partial class PostOffice {
+    public PostOffice() {
+    }
+
+    private void ReleaseNativeResources() {
+    }
+
+    private static void MAPIUninitialize() {
+    }
+  }
+
   public sealed partial class Session {
     private void ReleaseWrapper() {
       m_pWrapper = null;

@@ -8,7 +8,7 @@ namespace MessageRenameHelper
     {
         public bool debug { get; set; }
         public string delimiter { get; set; }
-        public bool reUseOutlookSession { get; set; }
+        public bool reuseOutlookSession { get; set; }
         public bool jsonOutput { get; set; }
         public Cleaner Cleaner { get; set; }
     }

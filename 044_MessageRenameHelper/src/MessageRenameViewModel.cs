@@ -360,7 +360,7 @@ namespace MessageRenameHelper
             {
                 debug = Debug,
                 delimiter = ",",
-                reUseOutlookSession = ReUseOutlookSession,
+                reuseOutlookSession = ReUseOutlookSession,
                 jsonOutput = JsonOutput,
                 Cleaner = cleaner
             };

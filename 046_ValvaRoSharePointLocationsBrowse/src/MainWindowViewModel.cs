@@ -7,7 +7,6 @@ using System.Windows.Input;
 using Newtonsoft.Json.Linq;
 using Pellenex.Diagnostics;
 using Pellenex.Wpf;
-using Pellenex.Wpf.Themes.Common;
 using ValvaRo.SharePointLocationsBrowser.Logger;
 using ValvaRo.SharePointLocationsBrowser.ViewModel;
 

@@ -119,8 +119,7 @@ namespace MessageRename
             }
             else
             {
-                Type type = Marshal.GetTypeFromCLSID(new Guid("0006F03A-0000-0000-C000-000000000046")); // Outlook.Application
-                this.outlook = (Application)Activator.CreateInstance(type);
+                this.outlook = new Application(); // Outlook.Application, CLSID 0006F03A-0000-0000-C000-000000000046
             }
 
             this.mapi = this.outlook.GetNamespace("MAPI");
@@ -129,12 +128,12 @@ namespace MessageRename
         protected override void OnEndWork()
         {
             // The namespace is released before the Application that produced it.
-            if (this.mapi != null)
+            if (this.mapi != null && Marshal.IsComObject(this.mapi))
             {
                 Marshal.ReleaseComObject(this.mapi);
             }
 
-            if (this.outlook != null)
+            if (this.outlook != null && Marshal.IsComObject(this.outlook))
             {
                 Marshal.ReleaseComObject(this.outlook);
             }
@@ -194,7 +193,7 @@ namespace MessageRename
             }
             finally
             {
-                Marshal.ReleaseComObject(accessor);
+                if (Marshal.IsComObject(accessor)) Marshal.ReleaseComObject(accessor);
             }
         }
 
@@ -293,7 +292,7 @@ namespace MessageRename
             }
             finally
             {
-                Marshal.ReleaseComObject(message);
+                if (Marshal.IsComObject(message)) Marshal.ReleaseComObject(message);
             }
 
             // A null base name from the expansion means the message is left unrenamed.

@@ -40,6 +40,8 @@ namespace Microsoft.Office.Interop.Outlook
 
         string SenderEmailAddress { get; }
 
+        string Categories { get; set; }
+
         bool Sent { get; }
 
         DateTime SentOn { get; }
@@ -234,6 +236,9 @@ namespace Microsoft.Office.Interop.Outlook
         public string SenderName { get; set; } = string.Empty;
 
         public string SenderEmailAddress { get; set; } = string.Empty;
+
+        /// <summary>The item's categories, comma-separated as Outlook gives them.</summary>
+        public string Categories { get; set; } = string.Empty;
 
         public bool Sent { get; set; }
 

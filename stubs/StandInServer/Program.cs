@@ -26,7 +26,12 @@ namespace StandInServer
             var services = new Dictionary<string, Action<HttpListenerContext>>(StringComparer.OrdinalIgnoreCase)
             {
                 { "/sharepoint/", sharePoint.Handle },
+                { "/quatator/", new QuatatorService(Path.Combine(data, "quatator"), "/quatator").Handle },
+                { "/qeep/", new QeepService(Path.Combine(data, "qeep"), "/qeep").Handle },
+                { "/procore/", new ProcoreService(Path.Combine(data, "procore"), "/procore").Handle },
                 { "/sharepoint-admin/", new SharePointService(Path.Combine(data, "sharepoint-admin"), "/sharepoint-admin", sharePoint).Handle },
+                { "/huddle/", new HuddleService(Path.Combine(data, "huddle"), "/huddle").Handle },
+                { "/viewpoint/", new ViewpointService(Path.Combine(data, "viewpoint"), "/viewpoint").Handle },
             };
 
             var listener = new HttpListener();
