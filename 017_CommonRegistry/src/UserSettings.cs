@@ -1861,6 +1861,11 @@ namespace Common.Registry
         public static string CentralMetadataStoreTenantSite => ReadMirroredString("CentralMetadataStoreTenantSite", string.Empty);
 
         /// <summary>
+        /// Service that validates the user and gives the central metadata store and central index addresses
+        /// </summary>
+        public static string CentralMetadataStoreValidationUrl => ReadMirroredString("CentralMetadataStoreValidationUrl", "https://validation.example/validateuser");
+
+        /// <summary>
         /// Manages the SharePoint Scanning Algorithm.
         /// This is a setting ONLY for acceptance testing before the legacy scanner is redundant. 
         /// </summary>

@@ -184,7 +184,7 @@ namespace ValvaRo.CentralMetadataStore.SearchUtilities
             var request = new MMO365ValidateUserRequest(@"<application-id>", userToken);
             string jsonString = JsonConvert.SerializeObject(request);
             var httpContent = new System.Net.Http.StringContent(jsonString, Encoding.UTF8, "application/json");
-            var postResponseTask = Task.Run(() => httpClient.PostAsync(@"https://validation.example/validateuser", httpContent));
+            var postResponseTask = Task.Run(() => httpClient.PostAsync(UserSettings.CentralMetadataStoreValidationUrl, httpContent));
             postResponseTask.Wait();
 
             var postResponse = postResponseTask.Result;

@@ -47,7 +47,7 @@ namespace Pellenex.ValvaRo.Oom
         {
             db.RetrieveItems("Notify", false, false);
 
-            IList<FilingItem> notifyItems = db.RetrieveItems("Notify", false, false);
+            IList<FilingItem> notifyItems = db.RetrieveItems("Notify", false, false).ToList();
 
             foreach (FilingItem item in notifyItems)
             {

@@ -32,6 +32,7 @@ namespace StandInServer
                 { "/sharepoint-admin/", new SharePointService(Path.Combine(data, "sharepoint-admin"), "/sharepoint-admin", sharePoint).Handle },
                 { "/huddle/", new HuddleService(Path.Combine(data, "huddle"), "/huddle").Handle },
                 { "/viewpoint/", new ViewpointService(Path.Combine(data, "viewpoint"), "/viewpoint").Handle },
+                { "/cms/", new CentralMetadataStoreService(Path.Combine(data, "cms"), "/cms").Handle },
             };
 
             var listener = new HttpListener();

@@ -213,9 +213,9 @@ namespace Pellenex.ValvaRo.Oom.Email
                     try
                     {
                         //Changed to work around the API not finding the Application when it's running.
-                        Type outlookType = Marshal.GetTypeFromCLSID(new Guid("0006F03A-0000-0000-C000-000000000046"));
-                        // The instance is created from the COM class id rather than the ProgID.
-                        app = (Application)Activator.CreateInstance(outlookType);
+                        // The instance is created from the COM class id (0006F03A-0000-0000-C000-000000000046,
+                        // Application's coclass) rather than the ProgID.
+                        app = new Application();
                         ((_NameSpace)app.GetNamespace("MAPI")).Logon(String.Empty, String.Empty, Missing.Value, Missing.Value);
                     }
                     finally { }
