@@ -60,7 +60,7 @@ namespace ValvaRo.Tests
             {
                 using (new Cyredor.Search.Mm.StartupController())
                 {
-                    // Makes no native MAPI call: there is no MAPI here, so one would throw.
+                    // This thread never initialised MAPI, so termination is reported as unnecessary.
                     Cyredor.Search.Mm.StartupController.TerminateMapi();
                 }
                 Assert.Equal("terminating unnecessary ", raised);
