@@ -10,6 +10,7 @@ using System.Net;
 using System.Text;
 using System.Text.RegularExpressions;
 using Newtonsoft.Json.Linq;
+using static StandInServer.Http;
 
 namespace StandInServer
 {
@@ -152,33 +153,6 @@ namespace StandInServer
         {
             var ids = Directory.GetFiles(Path.Combine(root, kind), "*.json").Select(f => long.Parse(Path.GetFileNameWithoutExtension(f)));
             return ((ids.Any() ? ids.Max() : 0) + 1).ToString();
-        }
-
-        private static Dictionary<string, string> ReadForm(HttpListenerRequest request)
-        {
-            var form = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-            using (var reader = new StreamReader(request.InputStream, Encoding.UTF8))
-            {
-                foreach (string pair in reader.ReadToEnd().Split(new[] { '&' }, StringSplitOptions.RemoveEmptyEntries))
-                {
-                    string[] kv = pair.Split(new[] { '=' }, 2);
-                    form[WebUtility.UrlDecode(kv[0])] = kv.Length > 1 ? WebUtility.UrlDecode(kv[1]) : string.Empty;
-                }
-            }
-
-            return form;
-        }
-
-        private static string Value(Dictionary<string, string> form, string name)
-        {
-            return form.TryGetValue(name, out string value) ? value : null;
-        }
-
-        private static void Write(HttpListenerContext context, JToken body)
-        {
-            byte[] bytes = Encoding.UTF8.GetBytes(body.ToString());
-            context.Response.ContentType = "application/json";
-            context.Response.OutputStream.Write(bytes, 0, bytes.Length);
         }
     }
 }

@@ -9,6 +9,7 @@ using System.Linq;
 using System.Net;
 using System.Text;
 using Newtonsoft.Json.Linq;
+using static StandInServer.Http;
 
 namespace StandInServer
 {
@@ -237,33 +238,6 @@ namespace StandInServer
         private void Save(string kind, string id, JObject record)
         {
             File.WriteAllText(Path.Combine(root, kind, id + ".json"), record.ToString());
-        }
-
-        private static Dictionary<string, string> ReadForm(HttpListenerRequest request)
-        {
-            var form = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-            using (var reader = new StreamReader(request.InputStream, Encoding.UTF8))
-            {
-                foreach (string pair in reader.ReadToEnd().Split(new[] { '&' }, StringSplitOptions.RemoveEmptyEntries))
-                {
-                    string[] kv = pair.Split(new[] { '=' }, 2);
-                    form[WebUtility.UrlDecode(kv[0])] = kv.Length > 1 ? WebUtility.UrlDecode(kv[1]) : string.Empty;
-                }
-            }
-
-            return form;
-        }
-
-        private static string Value(Dictionary<string, string> form, string name)
-        {
-            return form.TryGetValue(name, out string value) ? value : null;
-        }
-
-        private static void Write(HttpListenerContext context, JToken body)
-        {
-            byte[] bytes = Encoding.UTF8.GetBytes(body.ToString());
-            context.Response.ContentType = "application/json";
-            context.Response.OutputStream.Write(bytes, 0, bytes.Length);
         }
     }
 }
