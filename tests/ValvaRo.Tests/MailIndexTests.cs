@@ -48,9 +48,10 @@ namespace ValvaRo.Tests
             if (Directory.Exists(root)) Directory.Delete(root, true);
         }
 
-        sealed class MailIndex : Index
+        /// <summary>A mail index in a folder of its own, for the Outlook and SharePoint builders.</summary>
+        internal sealed class MailIndex : Index
         {
-            public MailIndex(string directory) : base(new Location(directory), null, Fields()) { this["Outlook"] = @"\"; }
+            public MailIndex(string directory) : base(new Location(directory), null, Fields()) { this["Outlook"] = @"\"; this["Sharepoint"] = "*"; }
         }
 
         sealed class Location : IndexLocation

@@ -35,7 +35,7 @@ namespace ValvaRo.Tests
             ((Outlook.NameSpaceClass)new Outlook.Application().Session).AddStore(Path.Combine(root, "mail.pst"));
             StartupController.InitialiseMapi();
             StartupController.InitialiseSession();
-            index = new MailIndex(Path.Combine(root, "index"));
+            index = new MailIndexTests.MailIndex(Path.Combine(root, "index"));
         }
 
         public void Dispose()
@@ -45,32 +45,6 @@ namespace ValvaRo.Tests
             controller.Dispose();
             index.Dispose();
             Directory.Delete(root, true);
-        }
-
-        sealed class MailIndex : Index
-        {
-            public MailIndex(string directory) : base(new Place(directory), null, Fields()) { this["Sharepoint"] = "*"; }
-        }
-
-        sealed class Place : IndexLocation
-        {
-            readonly string directory;
-            public Place(string directory) { this.directory = directory; }
-            protected override string BuildCompanyName() { return "Test"; }
-            protected override string BuildProductName() { return "SharePoint"; }
-            protected override string BuildIndexDirectory() { return directory; }
-            protected override string BuildRootDirectory() { return Path.GetDirectoryName(directory); }
-            protected override string BuildBackupDirectory() { return directory + "-backup"; }
-        }
-
-        static FieldConfigurationDictionary Fields()
-        {
-            var fields = FieldConfigurationDictionary.Create();
-            foreach (string name in "From To Cc Bcc Subject Normalised_Subject SenderEmailAddress ToEmailAddresses CcEmailAddresses BccEmailAddresses Comment Attachments Categories MessageClass AppointmentLocation RecurrencePattern ConversationID FiledBy".Split(' '))
-                fields[name] = new FieldConfiguration(Field.Store.YES, Field.Index.ANALYZED, Field.TermVector.NO, FieldType.Text, CompressionType.Uncompressed, LoadType.Lazy, QueryFieldType.NonDefault, SimilarityFieldType.Yes, fields["Body"].Analyzer);
-            foreach (var (name, type) in new[] { ("SentDate", FieldType.DateTime), ("AppointmentStartTime", FieldType.DateTime), ("AppointmentEndTime", FieldType.DateTime), ("EmbeddedAttachments", FieldType.Long), ("NonEmbeddedAttachments", FieldType.Long), ("Recurring", FieldType.Int), ("AllDayEvent", FieldType.Int), ("Encrypted", FieldType.Int) })
-                fields[name] = new FieldConfiguration(Field.Store.YES, Field.Index.ANALYZED, Field.TermVector.NO, type, CompressionType.Uncompressed, LoadType.Lazy, QueryFieldType.NonDefault, SimilarityFieldType.No, fields["LastWriteTime"].Analyzer);
-            return fields;
         }
 
         /// <summary>The SharePoint scanner and builder joined as the background indexer joins them.</summary>
