@@ -6,7 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 
-using Cyredor.DmLibCLR;
+using Cyredor.DmLib.Clr;
 
 using ValvaRo.Search;
 

@@ -10,7 +10,7 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading;
 using System.Threading.Tasks;
-using Cyredor.DmLibCLR;
+using Cyredor.DmLib.Clr;
 
 using Common.Utilities;
 

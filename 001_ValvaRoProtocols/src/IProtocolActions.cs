@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Pellenex.ShellExtension.Utilities;
 using Outlook = Microsoft.Office.Interop.Outlook;
 using ValvaRo.Search;
 

@@ -206,11 +206,11 @@ namespace ValvaRo.Protocols
 
                 if (useWinforms)
                 {
-                    Cyredor.DmLibCLR.FileMovement.Copy_Winforms(copyItems);
+                    Cyredor.DmLib.Clr.FileMovement.Copy_Winforms(copyItems);
                 }
                 else
                 {
-                    Cyredor.DmLibCLR.FileMovement.Copy_MFC(copyItems);
+                    Cyredor.DmLib.Clr.FileMovement.Copy_MFC(copyItems);
                 }
             }
             catch (Exception ex)

@@ -130,19 +130,19 @@ namespace ValvaRo.Protocols
                             }
                             finally
                             {
-                                Marshal.ReleaseComObject(item);
+                                if (Marshal.IsComObject(item)) Marshal.ReleaseComObject(item);
                             }
                         }
                     }
                 }
                 finally
                 {
-                    Marshal.ReleaseComObject(mapi);
+                    if (Marshal.IsComObject(mapi)) Marshal.ReleaseComObject(mapi);
                 }
             }
             finally
             {
-                Marshal.ReleaseComObject(app);
+                if (Marshal.IsComObject(app)) Marshal.ReleaseComObject(app);
             }
         }
 
@@ -167,7 +167,7 @@ namespace ValvaRo.Protocols
             object item = GetItemByEntryId(path.ItemName);
             if (item != null)
             {
-                Marshal.ReleaseComObject(item);
+                if (Marshal.IsComObject(item)) Marshal.ReleaseComObject(item);
                 return true;
             }
 
@@ -213,12 +213,12 @@ namespace ValvaRo.Protocols
                             // The parent folder is released as soon as its Folders collection is
                             // in hand, so only the current folder stays referenced; the caller
                             // owns and must release the returned folder.
-                            Marshal.ReleaseComObject(folder);
+                            if (Marshal.IsComObject(folder)) Marshal.ReleaseComObject(folder);
                             folder = folders [folderName];
                         }
                         finally
                         {
-                            Marshal.ReleaseComObject(folders);
+                            if (Marshal.IsComObject(folders)) Marshal.ReleaseComObject(folders);
                         }
                     }
 
@@ -226,7 +226,7 @@ namespace ValvaRo.Protocols
                 }
                 finally
                 {
-                    Marshal.ReleaseComObject(app);
+                    if (Marshal.IsComObject(app)) Marshal.ReleaseComObject(app);
                 }
             }
 
@@ -282,12 +282,12 @@ namespace ValvaRo.Protocols
                 }
                 finally
                 {
-                    Marshal.ReleaseComObject(mapi);
+                    if (Marshal.IsComObject(mapi)) Marshal.ReleaseComObject(mapi);
                 }
             }
             finally
             {
-                Marshal.ReleaseComObject(app);
+                if (Marshal.IsComObject(app)) Marshal.ReleaseComObject(app);
             }
         }
 
@@ -310,7 +310,7 @@ namespace ValvaRo.Protocols
                     return mailItem;
                 }
 
-                Marshal.ReleaseComObject(item);
+                if (Marshal.IsComObject(item)) Marshal.ReleaseComObject(item);
             }
 
             return null;
@@ -332,7 +332,7 @@ namespace ValvaRo.Protocols
                     return mailItem;
                 }
 
-                Marshal.ReleaseComObject(item);
+                if (Marshal.IsComObject(item)) Marshal.ReleaseComObject(item);
             }
 
             return null;
@@ -357,7 +357,7 @@ namespace ValvaRo.Protocols
                 }
                 finally
                 {
-                    Marshal.ReleaseComObject(item);
+                    if (Marshal.IsComObject(item)) Marshal.ReleaseComObject(item);
                 }
             }
 
@@ -383,7 +383,7 @@ namespace ValvaRo.Protocols
                 }
                 finally
                 {
-                    Marshal.ReleaseComObject(folder);
+                    if (Marshal.IsComObject(folder)) Marshal.ReleaseComObject(folder);
                 }
             }
 

@@ -7,7 +7,7 @@ namespace ValvaRo.Protocols
     using System.Web.Services.Protocols;
     using System.Linq;
     using System.Threading.Tasks;
-    using Cyredor.DmLibCLR;
+    using Cyredor.DmLib.Clr;
     using global::Common.Registry;
     using global::Common.Utilities;
     using ValvaRo.Common.Native;
@@ -56,11 +56,11 @@ namespace ValvaRo.Protocols
 
                 if (useWinforms)
                 {
-                    Cyredor.DmLibCLR.FileMovement.Copy_Winforms(tempItemPaths);
+                    Cyredor.DmLib.Clr.FileMovement.Copy_Winforms(tempItemPaths);
                 }
                 else
                 {
-                    Cyredor.DmLibCLR.FileMovement.Copy_MFC(tempItemPaths);
+                    Cyredor.DmLib.Clr.FileMovement.Copy_MFC(tempItemPaths);
                 }
             }
             catch (Exception ex)

@@ -8,7 +8,7 @@ using Pellenex.ValvaRo.ShellExtension;
 using Pellenex.Wpf.Themes.CustomControls.MessageBox;
 using System.Threading.Tasks;
 using System.Diagnostics;
-using Cyredor.DmLibCLR;
+using Cyredor.DmLib.Clr;
 using Pellenex.ValvaRo.ProjectWise;
 
 namespace ValvaRo.Protocols

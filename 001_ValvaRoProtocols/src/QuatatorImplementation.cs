@@ -9,7 +9,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Threading.Tasks;
 
-using Cyredor.DmLibCLR;
+using Cyredor.DmLib.Clr;
 
 using ValvaRo.Search;
 

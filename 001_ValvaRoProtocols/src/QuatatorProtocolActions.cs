@@ -1,4 +1,4 @@
-using Cyredor.DmLibCLR;
+using Cyredor.DmLib.Clr;
 
 using ValvaRo.Search;
 using System.Collections.Generic;

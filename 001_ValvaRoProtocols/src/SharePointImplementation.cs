@@ -11,9 +11,10 @@ using ValvaRo.SharePoint.REST;
 using ValvaRo.SharePoint.SearchUtilities;
 using Pellenex.ValvaRo.ShellExtension;
 using Pellenex.ValvaRo.SharePoint;
-using Cyredor.DmLibCLR;
+using Cyredor.DmLib.Clr;
 using Pellenex.Wpf.Themes.CustomControls.MessageBox;
 using System.Collections.Generic;
+using Uploader = ValvaRo.SharePoint.REST.Uploader;
 
 namespace ValvaRo.Protocols
 {
@@ -216,7 +217,7 @@ namespace ValvaRo.Protocols
                         var libName = string.Empty;
                         var folderName = string.Empty;
                         var itemName = string.Empty;
-                        ValvaRo.SharePoint.REST.Utilities.RetrieveSharePointPathDetails(path.FolderName, ref siteUrl, ref libName, ref folderName, ref itemName);
+                        ValvaRo.SharePoint.REST.Utilities.RetrieveSharePointPathDetails(path.FolderName, out siteUrl, out libName, out folderName, out itemName);
                         pathToDelete = libName + "/" + folderName + path.ItemName;
                     }
                     else

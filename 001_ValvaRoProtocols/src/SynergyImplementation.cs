@@ -3,7 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Threading.Tasks;
-using Cyredor.DmLibCLR;
+using Cyredor.DmLib.Clr;
 using ValvaRo.Synergy;
 using Pellenex.Wpf.Themes.CustomControls.MessageBox;
 
@@ -61,10 +61,10 @@ namespace ValvaRo.Protocols
             // the task surfaces here wrapped in an AggregateException.
             Task.Factory.StartNew(() =>
                                                 {
-                                                    synergyfolder = Utilities.GetFolderDetails(folderPath);
+                                                    synergyfolder = Synergy.Utilities.GetFolderDetails(folderPath);
                                                 }).Wait();
             // The page address has the form "<app URL>/Project/<Slug>/<ProjectId>/Documents".
-            System.Diagnostics.Process.Start(Utilities.synergyAppURL + "/Project/" + synergyfolder.Slug  + "/" + synergyfolder.ProjectId  + "/Documents");
+            System.Diagnostics.Process.Start(Synergy.Utilities.synergyAppURL + "/Project/" + synergyfolder.Slug  + "/" + synergyfolder.ProjectId  + "/Documents");
         }
 
         internal static string GetFileName(PathInformation path)

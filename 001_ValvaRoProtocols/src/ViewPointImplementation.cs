@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.ServiceModel;
-using Cyredor.DmLibCLR;
+using Cyredor.DmLib.Clr;
 using ValvaRo.Search;
 using ValvaRo.Viewpoint;
 using ValvaRo.Viewpoint.SearchUtilities;
@@ -111,7 +111,7 @@ namespace ValvaRo.Protocols
                 downloadItem = new ViewpointManager(
                     new ViewpointAdapter(path.FolderName)).GetEmail(path.FolderName, path.ItemName);
             }
-            catch (FaultException<FourProjectsAPI.RevisionService.FaultInfo>)
+            catch (FaultException<FourProjectsAPI.STSService.FaultInfo>)
             {
             }
             catch (System.Web.Services.Protocols.SoapException)

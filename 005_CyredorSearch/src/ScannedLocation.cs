@@ -196,5 +196,7 @@ namespace Cyredor.Search
             get => this.m_Url;
             set => this.m_Url = value;
         }
+
+        public ValvaRo.CentralMetadataStore.Models.IndexDocument IndexDocument { get; set; }
     }
 }

@@ -1,6 +1,6 @@
 using Pellenex.ValvaRo.BackupAndRestore.Logger;
 using Pellenex.ValvaRo.BackupAndRestore.Model;
-using Pellenex.ValvaRo.BackupAndRestore.Model.Communicator;
+using static Pellenex.ValvaRo.BackupAndRestore.Model.Communicator;
 using Pellenex.Wpf.Themes.CustomControls.MessageBox;
 using System;
 

@@ -295,7 +295,7 @@ namespace Pellenex.ValvaRo.CacheFiler
                 cmd.Transaction = transaction;
                 cmd.CommandText = "SELECT filename FROM Items WHERE itemGuid=@itemGuid";
                 cmd.Parameters.AddWithValue("@itemGuid", itemGuid);
-                var result = (string)cmd.ExecuteScalar();
+                var result = cmd.ExecuteScalar() as string;
 
                 if (String.IsNullOrEmpty(result))
                 {
@@ -943,7 +943,8 @@ namespace Pellenex.ValvaRo.CacheFiler
         }
 
         /// <summary>
-        /// Tuple order is filename, attachment index, folder text. The WHERE on it.itemGuid drops
+        /// Tuple order is filename (the name the attachment was queued under until one is set),
+        /// attachment index, folder text. The WHERE on it.itemGuid drops
         /// rows that have no matching item.
         /// </summary>
         public static IEnumerable<Tuple<string, int, string>> RetrieveAttachments(SQLiteTransaction transaction, string itemGuid)
@@ -953,7 +954,7 @@ namespace Pellenex.ValvaRo.CacheFiler
             using (var cmd = sqlConn.CreateCommand())
             {
                 cmd.Transaction = transaction;
-                cmd.CommandText = "SELECT ar.filename, ar.attachmentIndex, af.attachmentFolder FROM AttachmentFilingRequests as ar LEFT JOIN AttachmentFolders as af on ar.attachmentFolderId = af.attachmentFolderId LEFT JOIN Items as it on ar.itemId = it.itemId WHERE it.itemGuid = @itemGuid";
+                cmd.CommandText = "SELECT COALESCE(ar.filename, ar.attachmentName), ar.attachmentIndex, af.attachmentFolder FROM AttachmentFilingRequests as ar LEFT JOIN AttachmentFolders as af on ar.attachmentFolderId = af.attachmentFolderId LEFT JOIN Items as it on ar.itemId = it.itemId WHERE it.itemGuid = @itemGuid";
                 cmd.Parameters.AddWithValue("@itemGuid", itemGuid);
 
                 using (var dr = cmd.ExecuteReader())

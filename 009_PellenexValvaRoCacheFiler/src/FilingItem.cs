@@ -100,10 +100,10 @@ namespace Pellenex.ValvaRo.CacheFiler
 
         public Visibility DetailsVisibility
         {
-            get { return detailsVisibility; }
+            get { return (Visibility)detailsVisibility; }
             set
             {
-                detailsVisibility = value;
+                detailsVisibility = (int)value;
                 OnPropertyChanged("DetailsVisibility");
             }
         }
@@ -132,7 +132,9 @@ namespace Pellenex.ValvaRo.CacheFiler
 
         public string Status { get; set; }
 
-        private Visibility detailsVisibility = Visibility.Collapsed;
+        // Kept as the number of the Visibility value, so that a FilingItem can be made where WPF is
+        // absent (the filer and Oom); only the status windows read it as a Visibility.
+        private int detailsVisibility = (int)Visibility.Collapsed;
         private LocationStatus isAvailable = LocationStatus.Unidentifiable; 
 
         private void OnPropertyChanged(string propertyName)

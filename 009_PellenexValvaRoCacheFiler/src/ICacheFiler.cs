@@ -7,7 +7,17 @@ namespace Pellenex.ValvaRo.CacheFiler
     AF_AddToSubjectLine,
     AF_DeleteAfterFiling,
     AF_MoveAfterFiling,
-    AF_MoveToFiledFolders
+    AF_MoveToFiledFolders,
+    // The names the filing dialog and the mobile/agent requests use, on the values above:
+    // SubjectAppend = 0, DeleteItem = 1, MoveItem = 2.
+    SubjectAppend = AF_AddToSubjectLine,
+    DeleteItem = AF_DeleteAfterFiling,
+    MoveItem = AF_MoveAfterFiling,
+    MoveToFiledMessagesFolder = AF_MoveAfterFiling,
+    MoveToDeletedMessagesFolder = AF_DeleteAfterFiling,
+    MoveToFiledFoldersFolder = AF_MoveToFiledFolders,
+    None,
+    LeaveInFilingLocation = None
   }
 
   public enum FileAttachmentOptions
@@ -16,7 +26,18 @@ namespace Pellenex.ValvaRo.CacheFiler
     FA_MessageAndCopyAttachments,
     FA_MessageAndMoveAttachments,
     FA_MessageWithoutAttachments,
-    FA_AttachmentsOnly
+    FA_AttachmentsOnly,
+    AttachmentsOnly = FA_AttachmentsOnly,
+    None,
+    All,
+    DoNotFile,
+    DoNotDefault,
+    AttachmentsAndMailItem,
+    MailItemAndAttachments,
+    SelectedAttachments,
+    NotToFileAnyAttachment,
+    FileAllAttachment,
+    LinkToDocument
   }
 
   public enum FolderType
@@ -43,7 +64,10 @@ namespace Pellenex.ValvaRo.CacheFiler
     SendTaskRequest = 2,
     AddInitials = 4,
     RemoveAttachments = 8,
-    FileAttachmentsOnly = 16
+    FileAttachmentsOnly = 16,
+    FilingChangesItem = 32,
+    SendAttachmentsSeparately = 64,
+    StoreAttachments = 128
   }
 
   public enum ProgressType
@@ -74,6 +98,9 @@ namespace Pellenex.ValvaRo.CacheFiler
   {
     Default,
     AutoFiling,
-    MobileFiling
+    MobileFiling,
+    MobileFilingApp = MobileFiling,
+    Drag,
+    FileToSentFolder
   }
 }

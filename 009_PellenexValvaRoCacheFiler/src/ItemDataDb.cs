@@ -4,7 +4,7 @@ using System.Data;
 using System.Data.SQLite;
 using System.Linq;
 using System.IO;
-using Pellenex.Common;
+using Registry = Common.Registry;
 using System.Collections.Generic;
 
 namespace Pellenex.ValvaRo.CacheFiler

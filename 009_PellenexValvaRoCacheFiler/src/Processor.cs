@@ -1,5 +1,4 @@
-using Cyredor.DmLib.Clr.EventLogger;
-using Cyredor.DmLibCLR;
+using Cyredor.DmLib.Clr;
 using ValvaRo.SharePoint.REST;
 using Microsoft.Win32;
 using Pellenex.Diagnostics;
@@ -15,7 +14,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text.RegularExpressions;
-using static Cyredor.DmLib.Clr.EventLogger.Logger;
+using static Pellenex.ValvaRo.CacheFiler.Logger;
 using static Pellenex.ValvaRo.Attachment.Filer;
 
 namespace Pellenex.ValvaRo.CacheFiler
@@ -32,7 +31,7 @@ namespace Pellenex.ValvaRo.CacheFiler
         private ItemDataDb sqlItemDataDb;
         private Stores stores;
         private FilerDb filingDb;
-        private StartupController attachmentController;
+        private Pellenex.ValvaRo.Attachment.StartupController attachmentController;
         private Cyredor.DmLib.Clr.StartupController dmlibStartupController;
         private string fullUploadedPath = string.Empty;
 
@@ -47,7 +46,7 @@ namespace Pellenex.ValvaRo.CacheFiler
             logger.Profile();
             Assembly executingAssembly = Assembly.GetExecutingAssembly();
             string appName = "ValvaRo";
-            attachmentController = new StartupController();
+            attachmentController = new Pellenex.ValvaRo.Attachment.StartupController();
             dmlibStartupController = new Cyredor.DmLib.Clr.StartupController(appName, executingAssembly);
             logger.Profile();
             // The field is static, so the value read by the most recently constructed Processor
@@ -448,7 +447,7 @@ namespace Pellenex.ValvaRo.CacheFiler
 
             if (attachmentsInformation != null && attachmentsInformation.Count > 0)
             {
-                Pellenex.Common.Statistics.ValvaRo.Logger.AddFeatureUsage("QueueForFiling-Attachments");
+                Common.Statistics.ValvaRo.Logger.AddFeatureUsage("QueueForFiling-Attachments");
                 FilerDb.QueueAttachments(filerTransaction, attachmentsInformation, itemGuid);
             }
 
@@ -458,10 +457,10 @@ namespace Pellenex.ValvaRo.CacheFiler
             }
             else
             {
-                Pellenex.Common.Statistics.ValvaRo.Logger.AddFeatureUsage("QueueForFiling-File-On-Send");
+                Common.Statistics.ValvaRo.Logger.AddFeatureUsage("QueueForFiling-File-On-Send");
             }
 
-            Pellenex.Common.Statistics.ValvaRo.Logger.AddFeatureUsage("QueuedForFiling");
+            Common.Statistics.ValvaRo.Logger.AddFeatureUsage("QueuedForFiling");
         }
 
         public IEnumerable<FilingItem> RetrieveFilingDetails(string timerange)
@@ -711,7 +710,7 @@ namespace Pellenex.ValvaRo.CacheFiler
 
             if (storepath.StartsWith("SharePoint:", StringComparison.OrdinalIgnoreCase))
             {
-                Pellenex.Common.Statistics.ValvaRo.Logger.AddFeatureUsage("UploadMessage::Sharepoint");
+                Common.Statistics.ValvaRo.Logger.AddFeatureUsage("UploadMessage::Sharepoint");
                 logger.Profile();
                 if (allowLegacySharePointFiling)
                 {
@@ -851,15 +850,15 @@ namespace Pellenex.ValvaRo.CacheFiler
 
                     Regex spRegex = new Regex("Json:", RegexOptions.IgnoreCase);
                     string jsonLocationAsString = spRegex.Replace(storepath, string.Empty);
-                    var jsonLocation = Newtonsoft.Json.JsonConvert.DeserializeObject<Pellenex.Common.Utilities.JsonLocation>(jsonLocationAsString);
+                    var jsonLocation = Newtonsoft.Json.JsonConvert.DeserializeObject<Common.Utilities.JsonLocation>(jsonLocationAsString);
 
-                    if (jsonLocation.Protocol == Pellenex.Common.Utilities.Protocol.SharePoint)
+                    if (jsonLocation.Protocol == Common.Utilities.Protocol.SharePoint)
                     {
                         string storeSiteAddress = jsonLocation.Site;
                         string libraryUrn = jsonLocation.Library_urn;
                         string folder = jsonLocation.Folder;
-                        string storeFolderPath = Pellenex.Common.Utilities.JsonLocation.MergeStrings(libraryUrn, folder);
-                        string targetFolderPath = Pellenex.Common.Utilities.JsonLocation.MergeStrings(storeSiteAddress, storeFolderPath);
+                        string storeFolderPath = Common.Utilities.JsonLocation.MergeStrings(libraryUrn, folder);
+                        string targetFolderPath = Common.Utilities.JsonLocation.MergeStrings(storeSiteAddress, storeFolderPath);
 
                         if (!Common.Registry.UserSettings.OverwriteFiledSharePointMessage
                                 && Uploader.CheckFileExistsAndUpdateMetadata(targetFolderPath, newfilename, metadataFields, out htmlDisplayFormUrl))
@@ -885,8 +884,8 @@ namespace Pellenex.ValvaRo.CacheFiler
             else if (storepath.StartsWith("Outlook:", StringComparison.OrdinalIgnoreCase))
             {
                 logger.Profile();
-                Pellenex.Common.Statistics.ValvaRo.Logger.AddFeatureUsage("UploadMessage::Outlook");
-                Pellenex.Common.Statistics.ValvaRo.Logger.AddFeatureUsage("FiledEmail::OutlookFolder");
+                Common.Statistics.ValvaRo.Logger.AddFeatureUsage("UploadMessage::Outlook");
+                Common.Statistics.ValvaRo.Logger.AddFeatureUsage("FiledEmail::OutlookFolder");
                 Pellenex.Mapi.Message message = new Pellenex.Mapi.Message(source);
                 string displayName = message.FiletoOutlook(storepath);
                 filingDb.UpdateItemFilename(item.ItemGuid, displayName);
@@ -963,7 +962,7 @@ namespace Pellenex.ValvaRo.CacheFiler
             }
             else if (storepath.StartsWith("Pw:", StringComparison.OrdinalIgnoreCase))
             {
-                Pellenex.Common.Statistics.ValvaRo.Logger.AddFeatureUsage("UploadMessage::ProjectWise");
+                Common.Statistics.ValvaRo.Logger.AddFeatureUsage("UploadMessage::ProjectWise");
                 logger.Profile();
                 string remoteFilePath = Path.Combine(storepath, Path.GetFileName(newfilename));
                 ProjectWise.ProjectWiseItem projectWiseItem = null;
@@ -995,7 +994,7 @@ namespace Pellenex.ValvaRo.CacheFiler
             else if (StoresDb.Stores.IsQeepGuid(item.LocationGuid))
             {
                 logger.Profile();
-                Pellenex.Common.Statistics.ValvaRo.Logger.AddFeatureUsage("UploadMessage::Qeep");
+                Common.Statistics.ValvaRo.Logger.AddFeatureUsage("UploadMessage::Qeep");
                 var collectionName = stores.GetStoreCollection(item.LocationGuid);
 
                 // An empty collection name returns false after recording the error text. The item
@@ -1043,7 +1042,7 @@ namespace Pellenex.ValvaRo.CacheFiler
                     if (newfilename.Contains("__SEQUENTIAL_NUMBER__"))
                     {
                         logger.Profile();
-                        Pellenex.Common.Statistics.ValvaRo.Logger.AddFeatureUsage("UploadMessage::Filesystem::SequencialNumber");
+                        Common.Statistics.ValvaRo.Logger.AddFeatureUsage("UploadMessage::Filesystem::SequencialNumber");
                         string filenumberpath = Path.Combine(storepath, "FileCount");
                         // The FileCount file in the store folder holds one 4-byte integer, the
                         // next number to use. FileShare.None keeps other processes from reading
@@ -1079,8 +1078,8 @@ namespace Pellenex.ValvaRo.CacheFiler
                     }
                     else
                     {
-                        Pellenex.Common.Statistics.ValvaRo.Logger.AddFeatureUsage("UploadMessage::Filesystem");
-                        Pellenex.Common.Statistics.ValvaRo.Logger.AddFeatureUsage("FiledEmail::Filesystem");
+                        Common.Statistics.ValvaRo.Logger.AddFeatureUsage("UploadMessage::Filesystem");
+                        Common.Statistics.ValvaRo.Logger.AddFeatureUsage("FiledEmail::Filesystem");
                         newpath = Path.Combine(storepath, newfilename);
                         logger.Profile();
                         if (Common.Registry.UserSettings.EnableFileSystemReadOnlyAttribute)

@@ -1297,6 +1297,26 @@ namespace Common.Registry
         public static int? GraphAPITimeOutSeconds => ReadMirroredInt32("GraphAPITimeOutSeconds");
 
         /// <summary>
+        /// Gets the Microsoft Graph address the Graph clients send their requests to.
+        /// </summary>
+        public static string GraphBaseUrl => ReadMirroredString("GraphBaseUrl", "https://graph.microsoft.com/v1.0");
+
+        /// <summary>
+        /// Gets the Exchange Web Services address the EWS clients send their requests to.
+        /// </summary>
+        public static string ExchangeWebServicesUrl => ReadMirroredString("ExchangeWebServicesUrl", "https://outlook.office365.com/EWS/Exchange.asmx");
+
+        /// <summary>
+        /// Service that validates the user for the cloud locations sync and gives its API base
+        /// </summary>
+        public static string CloudLocationsValidationUrl => ReadMirroredString("CloudLocationsValidationUrl", "https://cloudapi.example/validateuser");
+
+        /// <summary>
+        /// Service that validates the user for the batch cloud filer and gives its API base
+        /// </summary>
+        public static string BatchCloudFilerValidationUrl => ReadMirroredString("BatchCloudFilerValidationUrl", "https://application.example/validateuser");
+
+        /// <summary>
         /// Gets a timeout setting for Procore and Procore v3 REST API.  Only applicable for HttpClient used in Procore.
         /// </summary>
         public static int? ProcoreAPITimeOutSeconds => ReadMirroredInt32("ProcoreAPITimeOutSeconds");
@@ -1890,6 +1910,11 @@ namespace Common.Registry
         /// Setting overrides central tenant site. Not required if already set elsewhere
         /// </summary>
         public static string SharepointMetadataPopulatorTenantSite => ReadMirroredString("SharepointMetadataPopulatorTenantSite", string.Empty);
+
+        /// <summary>
+        /// Service that validates the user for the SharePoint metadata populator and gives its API base
+        /// </summary>
+        public static string SharepointMetadataPopulatorValidationUrl => ReadMirroredString("SharepointMetadataPopulatorValidationUrl", "https://application.service.example/validateuser");
 
         /// <summary>
         /// Checks if a central index should be used when querying content

@@ -11,7 +11,7 @@ using Pellenex.Diagnostics;
 
 namespace ValvaRo.Viewpoint.SearchUtilities
 {
-    public class ViewpointProtocolBuilder : ViewPointProtocolBuilder
+    public class ViewpointProtocolBuilder : ViewPointProtocolBuilder, IBuilder
     {
         public ViewpointProtocolBuilder(Index indexData)
             : base(indexData)

@@ -516,9 +516,17 @@ namespace Pellenex.ValvaRo.Indexer.Components
         /// <returns>True if the machine is running on battery.</returns>
         private static bool BuildBatteryStatus()
         {
-            // Only Offline counts as battery; Unknown is treated as mains power.
-            return Windows.SystemInformation.PowerStatus.PowerLineStatus
-                == Windows.PowerLineStatus.Offline;
+            // Only Offline counts as battery; Unknown is treated as mains power, and so is a
+            // platform that reports no power status (no display, or not implemented).
+            try
+            {
+                return Windows.SystemInformation.PowerStatus.PowerLineStatus
+                    == Windows.PowerLineStatus.Offline;
+            }
+            catch (Exception exception) when (exception is NotImplementedException || exception is TypeInitializationException)
+            {
+                return false;
+            }
         }
 
         /// <summary>

@@ -10,7 +10,7 @@ namespace Pellenex.ValvaRo.Indexer.Components
     /// <summary>
     /// An implementation of an <see cref="IBuilder"/> for processing documents from the Central Metadata Store.
     /// </summary>
-    public class CMSProtocolBuilder : AbstractBuilder, IReporter
+    public class CMSProtocolBuilder : AbstractBuilder, IBuilder
     {
         /// <summary>
         /// Stores the Index.
@@ -57,7 +57,7 @@ namespace Pellenex.ValvaRo.Indexer.Components
             {
                 // Metadata comes from the IndexDocument the scanner attached; nothing is read from
                 // the path itself.
-                Metadata metadata = this.index.GetMetadata(item.IndexDocument);
+                Metadata metadata = Utils.GetMetadata(this.index, item.IndexDocument);
                 Logger.Instance.Log("CentralMetadataStoreBuilder Build End", item.Protocol + ":" + item.Path);
                 return metadata;
             }

@@ -128,18 +128,18 @@ namespace Pellenex.ValvaRo.Indexer.Components
                     this.documentsManager.Query(
                         currentSession,
                         settings.LastScannedTime,
-                        indexedLocations.Select(i => i.Protocol + ":" + i.FolderName.RemoveTrailingFolderSeparator(i.FolderSeparator)),
+                        indexedLocations.Select(i => i.Protocol + ":" + Utils.RemoveTrailingFolderSeparator(i.FolderName, i.FolderSeparator)),
                         out totalCount,
                         out queryId);
 
                     Logger.Instance.Log("StartScan Query Total", string.Format("count:{0}", totalCount));
 
                     // Remove any non-file locations
-                    indexedLocations.RemoveAll(l => !l.Protocol.IsNetworkPath(l.Path));
+                    indexedLocations.RemoveAll(l => !Utils.IsNetworkPath(l.Protocol, l.Path));
                     Logger.Instance.Log("StartScan Query locations with non-network File locations removed", indexedLocations.Count.ToString());
 
                     // Remove any -my sharepoint locations
-                    indexedLocations.RemoveAll(l => l.Protocol.IsMyOneDrive(l.Path));
+                    indexedLocations.RemoveAll(l => Utils.IsMyOneDrive(l.Protocol, l.Path));
                     Logger.Instance.Log("StartScan Query locations with -my Sharepoint locations removed", indexedLocations.Count.ToString());
 
                     // Unlike the first query, this one uses the local lastSaveTime copy; both
@@ -147,7 +147,7 @@ namespace Pellenex.ValvaRo.Indexer.Components
                     this.documentsManager.Query(
                         currentSession,
                         lastSaveTime,
-                        indexedLocations.Select(i => i.Protocol + ":" + i.FolderName.RemoveTrailingFolderSeparator(i.FolderSeparator)),
+                        indexedLocations.Select(i => i.Protocol + ":" + Utils.RemoveTrailingFolderSeparator(i.FolderName, i.FolderSeparator)),
                         out totalCount,
                         out queryId);
 
@@ -166,7 +166,7 @@ namespace Pellenex.ValvaRo.Indexer.Components
                             Logger.Instance.Log("StartScan OnItemScan", result.Protocol + ":" + result.Location);
                             this.OnItemScan(
                                 new ScannedLocation(
-                                    new Location(result.Protocol, result.Location, result.Protocol.GetFolderSeparator()),
+                                    new Location(result.Protocol, result.Location, Utils.GetFolderSeparator(result.Protocol)),
                                     result.LastWriteTime,
                                     result.Size)
                                     {

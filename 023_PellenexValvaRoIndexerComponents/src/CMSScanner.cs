@@ -23,7 +23,7 @@ namespace Pellenex.ValvaRo.Indexer.Components
       this.tuning = tuning;
     }
 
-    public override string ThreadName
+    protected override string ThreadName
     {
       get { return ThreadNameConstant; }
     }

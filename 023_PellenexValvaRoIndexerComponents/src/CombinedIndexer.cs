@@ -7,13 +7,10 @@ using System.Linq;
 using System.ServiceProcess;
 using System.Threading;
 using System.Timers;
-using Cyredor.ValvaRo.Search.Utilities;
 using Common.Registry;
 using ValvaRo.CentralMetadataStore.Models;
 using ValvaRo.CentralMetadataStore.SearchUtilities;
-using MMSearchUtilities;
 using Pellenex.Diagnostics;
-using Pellenex.ValvaRo.Common;
 using Pellenex.ValvaRo.Indexer.Communication;
 using Pellenex.ValvaRo.Indexer.Components;
 using Pellenex.ValvaRo.Locations;
@@ -22,9 +19,9 @@ namespace Pellenex.ValvaRo.Indexer.Components
 {
     using Cyredor.Search;
     using Cyredor.Search.Mm;
-    using Cyredor.Search.Priority;
     using global::ValvaRo.Search;
     using global::ValvaRo.Search.Utilities;
+    using IndexLocation = global::ValvaRo.Search.Utilities.IndexLocation;
     using ThreadState = System.Threading.ThreadState;
     using Timer = System.Timers.Timer;
 
@@ -273,8 +270,8 @@ namespace Pellenex.ValvaRo.Indexer.Components
         /// </summary>
         public static void InitialiseMapi()
         {
-            StartupController.InitialiseMapi();
-            StartupController.InitialiseSession();
+            Cyredor.Search.Mm.StartupController.InitialiseMapi();
+            Cyredor.Search.Mm.StartupController.InitialiseSession();
         }
 
         /// <summary>
@@ -282,8 +279,8 @@ namespace Pellenex.ValvaRo.Indexer.Components
         /// </summary>
         public static void TerminateMapi()
         {
-            StartupController.TerminateSession();
-            StartupController.TerminateMapi();
+            Cyredor.Search.Mm.StartupController.TerminateSession();
+            Cyredor.Search.Mm.StartupController.TerminateMapi();
         }
 
         /// <inheritdoc />

@@ -11,6 +11,8 @@ namespace Pellenex.ValvaRo.Indexer.Components
     using System.IO;
     using global::Lucene.Net.Index;
     using global::Lucene.Net.Store;
+    using Index = Cyredor.Search.Index;
+    using QueryBuilder = Cyredor.Search.QueryBuilder;
 
     /// <summary>
     /// Implements the export of an Index from its location on disk
@@ -163,8 +165,7 @@ namespace Pellenex.ValvaRo.Indexer.Components
                 // Create the destination index writer.
                 using (var destinationLuceneIndexWriter = new IndexWriter(
                     fsDestinationIndexDirectory,
-                    destinationIndex.Analyzer,
-                    IndexWriter.MaxFieldLength.UNLIMITED))
+                    new IndexWriterConfig(global::Lucene.Net.Util.LuceneVersion.LUCENE_48, destinationIndex.Analyzer)))
                 {
                     // Build query.
                     QueryBuilder sourceQuery = new QueryBuilder(this.sourceIndexLocations, string.Empty);

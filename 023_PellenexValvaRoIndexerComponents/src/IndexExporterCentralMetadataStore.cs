@@ -8,6 +8,8 @@ using System.Collections.Generic;
 using ValvaRo.CentralMetadataStore.SearchUtilities;
 using ValvaRo.CentralMetadataStore.Models;
 using Common.Registry;
+using Index = Cyredor.Search.Index;
+using QueryBuilder = Cyredor.Search.QueryBuilder;
 
 namespace Pellenex.ValvaRo.Indexer.Components
 {

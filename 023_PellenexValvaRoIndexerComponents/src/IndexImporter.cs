@@ -12,6 +12,8 @@ namespace Pellenex.ValvaRo.Indexer.Components
 	using System.Linq;
 	using global::Lucene.Net.Index;
 	using global::Lucene.Net.Store;
+	using Index = Cyredor.Search.Index;
+	using QueryBuilder = Cyredor.Search.QueryBuilder;
 
 	/// <summary>
 	/// Implements the import of an Index from an external directory chosen by the user
@@ -261,8 +263,7 @@ namespace Pellenex.ValvaRo.Indexer.Components
                     // Create the destination index writer.
                     using (var destinationLuceneIndexWriter = new IndexWriter(
                         fsDestinationIndexDirectory,
-                        sourceIndex.Analyzer,
-                        IndexWriter.MaxFieldLength.UNLIMITED))
+                        new IndexWriterConfig(global::Lucene.Net.Util.LuceneVersion.LUCENE_48, sourceIndex.Analyzer)))
                     {
                         // Build query.
                         QueryBuilder sourceQuery =

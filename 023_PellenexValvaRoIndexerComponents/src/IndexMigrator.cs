@@ -14,6 +14,27 @@ namespace Pellenex.ValvaRo.Indexer.Components
 	public class IndexMigrator: AbstractRunnable
 	{
 		/// <summary>
+		/// Migrates the 1.x indexes found beside the given index
+		/// </summary>
+		public IndexMigrator(Index indexData)
+		{
+			if (indexData == null)
+			{
+				throw new ArgumentNullException("indexData");
+			}
+			this.indexData = indexData;
+			upgradableVersions = new string[] { "1.0" };
+			indexProcessor = new IndexProcessor(indexData);
+			indexProcessor.Announce += OnAnnounce;
+			indexProcessor.BeginImportingIndex += RelayBeginImportingIndex;
+			indexProcessor.EndImportingIndex += RelayEndImportingIndex;
+			indexProcessor.ImportingDocument += RelayImportingDocument;
+			indexProcessor.BeginReplacingDirectory += RelayBeginReplacingDirectory;
+			indexProcessor.EndReplacingDirectory += RelayEndReplacingDirectory;
+			indexProcessor.IndexCommitted += RelayIndexCommitted;
+		}
+
+		/// <summary>
 		/// Raised at the start of each data set within the index
 		/// </summary>
 		public event EventHandler<ProcessResultsEventArgs> BeginImportingIndex;

@@ -344,13 +344,12 @@ namespace Pellenex.ValvaRo.Indexer.Components
                 throw new ArgumentNullException(nameof(sourceIndex));
             }
 
-            // The source reader is opened read-only (the second argument is true), so importing
-            // never changes the source index.
+            // The source reader is read-only, so importing never changes the source index.
             using (var source = Lucene.Net.Store.FSDirectory.Open(new DirectoryInfo(sourceIndex)))
-            using (IndexReader reader = IndexReader.Open(source, true))
-            using (var searcher = new Lucene.Net.Search.IndexSearcher(reader))
+            using (IndexReader reader = DirectoryReader.Open(source))
             using (Writer writer = index.BuildIndexWriter())
             {
+                var searcher = new Lucene.Net.Search.IndexSearcher(reader);
                 // Every document in the source is a candidate. Filtering happens per document in
                 // IsDocumentValid.
                 var query = new Lucene.Net.Search.MatchAllDocsQuery();
@@ -679,7 +678,7 @@ namespace Pellenex.ValvaRo.Indexer.Components
                 // The raw stored document is used here because the clone failed and no metadata
                 // exists. When the document has no "Location" field, the warning goes out without
                 // a path.
-                IFieldable field = document.GetFieldable("Location");
+                IIndexableField field = document.GetField("Location");
 
                 if (field != null)
                 {
@@ -687,7 +686,7 @@ namespace Pellenex.ValvaRo.Indexer.Components
                         ReportLevelType.Warning,
                         this,
                         message,
-                        field.StringValue));
+                        field.GetStringValue()));
                 }
                 else
                 {

@@ -10,7 +10,7 @@ using ValvaRo.SharePoint.SearchUtilities;
 
 namespace Pellenex.ValvaRo.Indexer.Components
 {
-    public class JsonLocationProtocolBuilder : SharePointProtocolBuilder
+    public class JsonLocationProtocolBuilder : global::ValvaRo.SharePoint.SearchUtilities.SharePointProtocolBuilder
     {
         public JsonLocationProtocolBuilder(Index indexData)
            : base(indexData)

@@ -43,7 +43,7 @@ namespace Pellenex.ValvaRo.Indexer.Components
 
                 JsonLocation jsonLocation = JsonConvert.DeserializeObject<JsonLocation>(jsonFolderPath);
                 //Check whether the protocol is Sharepoint
-                if (jsonLocation.Protocol == Protocol.Sharepoint)
+                if (jsonLocation.Protocol == global::Common.Utilities.Protocol.Sharepoint)
                 {
                     string site = jsonLocation.Site;
                     string library_urn = jsonLocation.Library_urn;
@@ -52,7 +52,7 @@ namespace Pellenex.ValvaRo.Indexer.Components
                     Uri uri = new Uri(fullPath);
                     string relativePath = fullPath.Replace(uri.GetLeftPart(UriPartial.Authority), string.Empty);
                     // Find all the items in the folder
-                    global::ValvaRo.SharePoint.SearchUtilities.FileFinder finder = new global::ValvaRo.SharePoint.SearchUtilities.FileFinder(string.Empty, "*.*");
+                    global::ValvaRo.SharePoint.SearchUtilities.FileFinder finder = new global::ValvaRo.SharePoint.SearchUtilities.FileFinder(string.Empty, "*.*", DateTime.MinValue);
                     finder.Process(site, relativePath);
                     foreach (global::ValvaRo.SharePoint.SearchUtilities.FindInfo fileInfo in finder.Files)
                         ScanFile(jsonFolderPath, fileInfo.FullName, fileInfo.LastWriteTimeUtc, fileInfo.Length);

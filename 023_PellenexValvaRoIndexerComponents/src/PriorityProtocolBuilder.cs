@@ -51,7 +51,7 @@ namespace Pellenex.ValvaRo.Indexer.Components {
       base.OnBeginWork();
       // MAPI is set up after the base work begins and released before the base work ends, so the
       // calls nest.
-      StartupController.InitialiseMapi();
+      Cyredor.Search.Mm.StartupController.InitialiseMapi();
     }
     
     /// <summary>
@@ -60,7 +60,7 @@ namespace Pellenex.ValvaRo.Indexer.Components {
     protected override void OnEndWork() {
       // The base end-of-work step must run even if releasing MAPI fails.
       try {
-        StartupController.TerminateMapi();
+        Cyredor.Search.Mm.StartupController.TerminateMapi();
       } finally {
         base.OnEndWork();
       }

@@ -3,11 +3,9 @@ using System.Collections.Generic;
 using System.IO;
 using Cyredor.Search;
 using Cyredor.Search.Mm;
-using Cyredor.Search.Viewpoint;
 using ValvaRo.Quatator;
 using ValvaRo.Search;
 using Pellenex.Diagnostics;
-using Pellenex.ValvaRo.ProgressMonitor;
 
 namespace Pellenex.ValvaRo.Indexer.Components
 {
@@ -43,7 +41,7 @@ namespace Pellenex.ValvaRo.Indexer.Components
                 folder = folder.TrimEnd('\\');
                 // DateTime.MinValue asks for all emails, so every scan is a full scan.
                 DateTime lastScanTime = DateTime.MinValue;                
-                List<QuatatorItem> emailItems = (new QuatatorManager(folder)).GetAllEmails(lastScanTime);
+                IList<QuatatorItem> emailItems = (new QuatatorManager(folder)).GetAllEmails(lastScanTime);
                 foreach (var item in emailItems)
                 {
                     ScanFile(folder, item);

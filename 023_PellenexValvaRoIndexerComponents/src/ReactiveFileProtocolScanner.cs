@@ -541,7 +541,7 @@ namespace Pellenex.ValvaRo.Indexer.Components
             var count = paths.Count;
             if (count > 0)
             {
-                this.OnAnnounce(new Report(this, PrivacyLevelType.User1, "Processing rescan queue", count.ToString(CultureInfo.InvariantCulture)));
+                this.OnAnnounce(new Report(this, PrivacyLevelType.User, "Processing rescan queue", count.ToString(CultureInfo.InvariantCulture)));
                 try
                 {
                     foreach (var path in paths)

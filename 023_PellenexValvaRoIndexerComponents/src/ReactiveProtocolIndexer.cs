@@ -38,11 +38,11 @@ namespace Pellenex.ValvaRo.Indexer.Components
         private ReactiveFileProtocolScanner fileScanner;
         private SharePointProtocolScanner sharePointScanner;
         private SharePointProtocolScannerEx sharePointScannerEx;
-        private SharePointProtocolBuilder sharePointBuilder;
+        private global::ValvaRo.SharePoint.SearchUtilities.SharePointProtocolBuilder sharePointBuilder;
         private ViewpointProtocolScanner viewPointScanner;
         private ViewpointProtocolBuilder viewPointBuilder;
         private ProjectWiseProtocolScanner projectWiseScanner;
-        private ProjectWiseProtocolBuilder projectWiseBuilder;
+        private global::ValvaRo.ProjectWise.SearchUtilities.ProjectWiseProtocolBuilder projectWiseBuilder;
         private ProjectWiseProtocolScannerEx projectWiseScannerEx;
         private ProjectWiseProtocolBuilderEx projectWiseBuilderEx;
         private SynergyProtocolScanner synergyProtocolScanner;
@@ -246,7 +246,7 @@ namespace Pellenex.ValvaRo.Indexer.Components
             if (false == this.Finish)
             {
                 WriteDiagnosticMessage("Inside attach scanner delegate");
-                this.fileScanner = new ReactiveFileProtocolScanner(this.IndexData.get_FolderSeparator(FileProtocol.Name), this.tuningParameters);
+                this.fileScanner = new ReactiveFileProtocolScanner(this.IndexData[FileProtocol.Name], this.tuningParameters);
                 this.fileScanner.WatcherAdded += this.RelayWatcherAdded;
                 this.fileScanner.BeginWatching += this.FileScanner_BeginWatching;
 
@@ -402,7 +402,7 @@ namespace Pellenex.ValvaRo.Indexer.Components
         /// </summary>
         private void AttachSharePointBuilder()
         {
-            this.sharePointBuilder = new SharePointProtocolBuilder(this.IndexData);
+            this.sharePointBuilder = new global::ValvaRo.SharePoint.SearchUtilities.SharePointProtocolBuilder(this.IndexData);
 
             this.QueueBuilder.Add("Sharepoint", this.sharePointBuilder);
         }
@@ -415,7 +415,7 @@ namespace Pellenex.ValvaRo.Indexer.Components
 
         private void AttachProjectWiseBuilder()
         {
-            projectWiseBuilder = new ProjectWiseProtocolBuilder(IndexData);
+            projectWiseBuilder = new global::ValvaRo.ProjectWise.SearchUtilities.ProjectWiseProtocolBuilder(IndexData);
 
             // Both ProjectWise builder variants register under the same key, so only one of them
             // may be attached at a time.

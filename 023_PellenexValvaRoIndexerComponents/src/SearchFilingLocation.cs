@@ -62,7 +62,7 @@ namespace Pellenex.ValvaRo.Indexer.Components
 							{
 								// Released even if reading FolderPath throws, so the COM folder
 								// reference is not held until finalization.
-								Marshal.ReleaseComObject(folder);
+								if (Marshal.IsComObject(folder)) Marshal.ReleaseComObject(folder);
 							}
 						}
 						else
@@ -88,8 +88,7 @@ namespace Pellenex.ValvaRo.Indexer.Components
 		{
 			// Creates or attaches to Outlook on every lookup; both the application and namespace
 			// are released before returning.
-			Type outlookType = Marshal.GetTypeFromCLSID(new Guid("0006F03A-0000-0000-C000-000000000046"));
-			Application outlookApp = (Application)Activator.CreateInstance(outlookType);
+			Application outlookApp = new Application(); // Outlook.Application, CLSID 0006F03A-0000-0000-C000-000000000046
 			try
 			{
 				NameSpace mapi = outlookApp.GetNamespace("MAPI");
@@ -99,12 +98,12 @@ namespace Pellenex.ValvaRo.Indexer.Components
 				}
 				finally
 				{
-					Marshal.ReleaseComObject(mapi);
+					if (Marshal.IsComObject(mapi)) Marshal.ReleaseComObject(mapi);
 				}
 			}
 			finally
 			{
-				Marshal.ReleaseComObject(outlookApp);
+				if (Marshal.IsComObject(outlookApp)) Marshal.ReleaseComObject(outlookApp);
 			}
 		}
 

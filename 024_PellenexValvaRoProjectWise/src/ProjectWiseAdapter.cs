@@ -4,7 +4,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
-using Cyredor.DmLibCLR;
+using Cyredor.DmLib.Clr;
 using Microsoft.Win32;
 using Pellenex.ValvaRo.Locations;
 using Pellenex.ProjectWise;

@@ -197,7 +197,9 @@ namespace Pellenex.ValvaRo.Indexer.Communication {
       try {
         // The watcher needs the folder to exist; if it cannot be set up, the work loop falls back
         // to polling every timeout.
-        this.databaseFolderWatcher = new FileSystemWatcher(this.queueDirectory);
+        // The queue path is built with backslashes; the watcher is given the system's separator,
+        // as it does not translate them the way the file calls do where the separator differs.
+        this.databaseFolderWatcher = new FileSystemWatcher(this.queueDirectory.Replace('\\', Path.DirectorySeparatorChar));
         this.databaseFolderWatcher.Changed += this.DatabaseFolder_Changed;
         this.databaseFolderWatcher.EnableRaisingEvents = true;
         // The flag is set only after events are enabled, so a partial setup counts as not attached

@@ -59,7 +59,7 @@ namespace Pellenex.ValvaRo.Filing
 			}
 			finally
 			{
-				Marshal.ReleaseComObject(session);
+				if (Marshal.IsComObject(session)) Marshal.ReleaseComObject(session);
 			}
 		}
 
@@ -71,7 +71,7 @@ namespace Pellenex.ValvaRo.Filing
 		{
 			try
 			{
-				Marshal.ReleaseComObject(this.deletedItemsFolder);
+				if (Marshal.IsComObject(this.deletedItemsFolder)) Marshal.ReleaseComObject(this.deletedItemsFolder);
 			}
 			finally
 			{

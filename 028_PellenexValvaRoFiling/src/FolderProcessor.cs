@@ -238,7 +238,7 @@ namespace Pellenex.ValvaRo.Filing
 				}
 				finally
 				{
-					Marshal.ReleaseComObject(table);
+					if (Marshal.IsComObject(table)) Marshal.ReleaseComObject(table);
 				}
 
 				if (this.descentType == FolderDescentType.Deep)
@@ -282,7 +282,7 @@ namespace Pellenex.ValvaRo.Filing
 				}
 				finally
 				{
-					Marshal.ReleaseComObject(subfolder);
+					if (Marshal.IsComObject(subfolder)) Marshal.ReleaseComObject(subfolder);
 				}
 			}
 		}

@@ -185,7 +185,9 @@ namespace Pellenex.ValvaRo.Filing
 				{
 					_subfolder = _subfolder.Replace("\\", "/").TrimEnd(new[] { '/' });
 				}
-				bool? uploadResult = processor.Upload(tempFullPathFilename, _destinationFolderPath, _fileName, this.Protocol, _cacheFolder, _subfolder);
+				object uploaded = processor.Upload(tempFullPathFilename, _destinationFolderPath, _fileName, this.Protocol, _cacheFolder, _subfolder);
+				// Upload gives null when the file is already there, else true/false or the new item's address.
+				bool? uploadResult = uploaded == null ? (bool?)null : !(uploaded is bool b) || b;
 				if (uploadResult == null)
 				{
 					HandleSkipMessage(_fileName, _sourceFolderName);

@@ -113,7 +113,7 @@ namespace Pellenex.ValvaRo.Filing
                 // releases it.
                 if (this.item != null)
                 {
-                    Marshal.ReleaseComObject(this.item);
+                    if (Marshal.IsComObject(this.item)) Marshal.ReleaseComObject(this.item);
                 }
 
                 this.item = value;

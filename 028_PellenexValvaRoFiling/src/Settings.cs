@@ -57,6 +57,15 @@ namespace Pellenex.ValvaRo.Filing
         }
 
         // assumes method is called within outlook thread context
+        public static EnterpriseVault.ISettings BuildEnterpriseVaultSettings(Interop.Folder folder)
+        {
+            using (DisposableComObject<Interop.NameSpace> session = new DisposableComObject<Interop.NameSpace>(folder.Session))
+            {
+                return new EnterpriseVault.Settings(session.Value);
+            }
+        }
+
+        // assumes method is called within outlook thread context
         private static Interop.Folder BuildDefaultDeletedItemsFolder(Interop.NameSpace session)
         {
             // a default deleted items folder was configured, resolve default deleted items folder

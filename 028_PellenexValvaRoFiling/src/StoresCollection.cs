@@ -3,11 +3,11 @@ namespace Pellenex.ValvaRo.Filing
     public enum RowDeleteType
     {
         /// <summary>
-        /// Normal leaves moved messages in the deleted-items folder; Permanent also deletes them
+        /// MoveToDeletedItems leaves moved messages in the deleted-items folder; Permanent also deletes them
         /// from there.
         /// </summary>
         [System.ComponentModel.Description( "Send messages to \"Deleted Items\"" )]
-        Normal,
+        MoveToDeletedItems,
         [System.ComponentModel.Description( "Permanently delete" )]
         Permanent
     }
@@ -25,12 +25,14 @@ namespace Pellenex.ValvaRo.Filing
 
     public enum FolderDescentType
     {
-        Recursive,
-        Flat
+        FileCurrent,
+        FileCurrentAndSubFolder,
+        Deep = FileCurrentAndSubFolder
     }
 
     public enum FilingStatus
     {
+        Idle,
         Scanning,
         Filing,
         Stopped

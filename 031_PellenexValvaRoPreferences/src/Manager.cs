@@ -6,7 +6,7 @@ using Pellenex.ValvaRo.Preferences.Helpers;
 using Pellenex.ValvaRo.Preferences.IO;
 using Pellenex.ValvaRo.Preferences.Logger;
 using Pellenex.ValvaRo.Preferences.Model;
-using Pellenex.ValvaRo.Preferences.Model.Communicator;
+using static Pellenex.ValvaRo.Preferences.Model.Communicator;
 
 namespace Pellenex.ValvaRo.Preferences
 {

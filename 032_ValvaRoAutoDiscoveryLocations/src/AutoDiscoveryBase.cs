@@ -141,7 +141,7 @@ namespace ValvaRo.AutoDiscoveryLocations
         /// <returns></returns>
         public string GetCollectionProtocol()
         {
-            return Protocol.GetDescription();
+            return EnumAttributes.GetDescription(Protocol);
         }
 
         /// <summary>
@@ -224,20 +224,20 @@ namespace ValvaRo.AutoDiscoveryLocations
             {
                 // Collections are matched by name, so two discovered collections with the same
                 // name map to one stored row.
-                stores.GetCollectionDetails(collectionType, protocol, collection.Name, out id, out bool isHidden, out bool isUnloaded);
+                stores.GetCollectionDetails(collectionType, protocol, collection.Name, out id, out bool isUnloaded, out bool isHidden);
                 //need to insert if doesn't exist
                 if (id == -1)
                 {
                     AutoDiscoveryLocationsLogger.Instance.Log("Inserting Auto Discovery Collection" + collectionType, collection.Name);
                     // New collections are always inserted visible.
                     isHidden = false;
-                    stores.InsertIntoCollection(collectionType, collection.GetJsonData(), isHidden, collection.IsUnloaded, ref id);
+                    stores.InsertIntoCollection(collectionType, collection.GetJsonData(), collection.IsUnloaded, isHidden, out id);
                 }
-                //enable the collection if it is hidden
-                else if (isHidden)
+                //enable the collection if it is disabled (unloaded)
+                else if (isUnloaded)
                 {
                     AutoDiscoveryLocationsLogger.Instance.Log("Making Auto Discovery Collection visible" + collectionType, collection.Name);
-                    // A hidden collection that is rediscovered is made visible again before its
+                    // A disabled collection that is rediscovered is loaded again before its
                     // locations are updated.
                     stores.UpdateCollection(id, false);
                 }

@@ -1,9 +1,7 @@
 using ValvaRo.Authentication;
 using ValvaRo.Huddle;
-using ValvaRo.ProjectWise;
 using ValvaRo.Procore;
 using ValvaRo.Synergy;
-using ValvaRo.ViewPoint;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -15,8 +13,6 @@ using Pellenex.ValvaRo.StoresDb;
 using Common.Registry;
 using Pellenex.Diagnostics;
 using Pellenex.ValvaRo.ProjectWise;
-using Pellenex.ValvaRo.SharePoint.SearchUtilities;
-using Pellenex.ValvaRo.ViewPoint;
 
 namespace ValvaRo.AutoDiscoveryLocations
 {

@@ -1,5 +1,6 @@
 using ValvaRo.Authentication;
 using Microsoft.Graph;
+using Microsoft.Graph.Models;
 using System.Collections.Generic;
 
 namespace ValvaRo.AutoDiscoveryLocations
@@ -18,13 +19,13 @@ namespace ValvaRo.AutoDiscoveryLocations
         /// <summary>
         /// This constructor leaves List null and HasIncompleteResults false.
         /// </summary>
-        public FoldersCollection(IDriveItemChildrenCollectionPage folders)
+        public FoldersCollection(DriveItemCollectionResponse folders)
         {
             this.Folders = folders;
         }
         public bool HasIncompleteResults { get; }
         public List<DriveItem> List { get; set; }
-        public IDriveItemChildrenCollectionPage Folders { get; set; }
+        public DriveItemCollectionResponse Folders { get; set; }
     }
     /// <summary>
     /// Same shape as FoldersCollection, but for a site's document libraries.
@@ -39,12 +40,12 @@ namespace ValvaRo.AutoDiscoveryLocations
         /// <summary>
         /// This constructor leaves List null and HasIncompleteResults false.
         /// </summary>
-        public DocLibsCollection(ISiteDrivesCollectionPage docLibs)
+        public DocLibsCollection(DriveCollectionResponse docLibs)
         {
             this.DocLibs = docLibs;
         }
         public bool HasIncompleteResults { get; }
         public List<Drive> List { get; set; }
-        public ISiteDrivesCollectionPage DocLibs { get; set; }
+        public DriveCollectionResponse DocLibs { get; set; }
     }
 }

@@ -1,6 +1,10 @@
 using ValvaRo.Authentication;
 using Common.Registry;
 using Microsoft.Graph;
+using Microsoft.Graph.Models;
+using UserSettings = Common.Registry.UserSettings;
+using ChildrenQuery = Microsoft.Kiota.Abstractions.RequestConfiguration<Microsoft.Graph.Drives.Item.Items.Item.Children.ChildrenRequestBuilder.ChildrenRequestBuilderGetQueryParameters>;
+using ServiceException = Microsoft.Graph.Models.ODataErrors.ODataError;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -82,10 +86,7 @@ namespace ValvaRo.AutoDiscoveryLocations
                     return String.Empty;
 
                 //Defining how many results are returned per request
-                List<QueryOption> queryOptions = new List<QueryOption>
-                {
-                    new QueryOption("top", "999")
-                };
+                Action<ChildrenQuery> queryOptions = r => r.QueryParameters.Top = 999;
 
                 //Get OneDrive 'Emails' folder
                 var oneDriveEmailsFolder = await GetOneDriveEmailsFolderAsync(graphServiceClient, queryOptions, browseOneDrive: true);
@@ -126,10 +127,7 @@ namespace ValvaRo.AutoDiscoveryLocations
                 var graphServiceClient = GetGraphServiceClient(graphToken);
 
                 //Defining how many results are returned per request
-                List<QueryOption> queryOptions = new List<QueryOption>
-                {
-                    new QueryOption("top", "999")
-                };
+                Action<ChildrenQuery> queryOptions = r => r.QueryParameters.Top = 999;
 
                 //Get OneDrive 'Emails' folder
                 var oneDriveEmailsFolder = await GetOneDriveEmailsFolderAsync(graphServiceClient, queryOptions);
@@ -192,25 +190,26 @@ namespace ValvaRo.AutoDiscoveryLocations
         private GraphServiceClient GetGraphServiceClient(string token)
         {
             // Every request gets the same bearer token; nothing here refreshes it once it expires.
-            GraphServiceClient graphServiceClient = new GraphServiceClient(
-                new DelegateAuthenticationProvider((requestMessage) =>
-                {
-                    requestMessage.Headers.Authorization =
-                        new AuthenticationHeaderValue("Bearer", token);
-                    return Task.FromResult(0);
-                }), null);
-
+            var httpClient = GraphClientFactory.Create(finalHandler: new HttpClientHandler());
             // Uses the configured timeout if there is one, otherwise 5 minutes.
             if (UserSettings.GraphAPITimeOutSeconds.HasValue)
             {
-                graphServiceClient.HttpProvider.OverallTimeout = TimeSpan.FromSeconds(UserSettings.GraphAPITimeOutSeconds.Value);
+                httpClient.Timeout = TimeSpan.FromSeconds(UserSettings.GraphAPITimeOutSeconds.Value);
             }
             else
             {
-                graphServiceClient.HttpProvider.OverallTimeout = TimeSpan.FromMinutes(5);
+                httpClient.Timeout = TimeSpan.FromMinutes(5);
             }
 
-            AutoDiscoveryLocationsLogger.Instance.Log("Graph client timeout (sec)", graphServiceClient.HttpProvider.OverallTimeout.TotalSeconds.ToString());
+            GraphServiceClient graphServiceClient = new GraphServiceClient(httpClient,
+                new DelegateAuthenticationProvider((requestMessage) =>
+                {
+                    requestMessage.Headers.Add("Authorization",
+                        new AuthenticationHeaderValue("Bearer", token).ToString());
+                    return Task.FromResult(0);
+                }), UserSettings.GraphBaseUrl);
+
+            AutoDiscoveryLocationsLogger.Instance.Log("Graph client timeout (sec)", httpClient.Timeout.TotalSeconds.ToString());
 
             return graphServiceClient;
         }
@@ -219,22 +218,22 @@ namespace ValvaRo.AutoDiscoveryLocations
         /// Gets OneDrive 'Emails' folder within the user's personal OneDrive and returns it as a DriveItem.
         /// </summary>
         /// <returns>Returns 'OneDrive Emails' folder as a DriveItem</returns>
-        private async Task<DriveItem> GetOneDriveEmailsFolderAsync(GraphServiceClient graphServiceClient, List<QueryOption> queryOptions, bool browseOneDrive = false)
+        private async Task<DriveItem> GetOneDriveEmailsFolderAsync(GraphServiceClient graphServiceClient, Action<ChildrenQuery> queryOptions, bool browseOneDrive = false)
         {
             string emailsFolderName = UserSettings.OneDriveEmailsFolderName;
             //Get OneDrive 'Emails' folder
-            var rootChildrenOneDrive = await graphServiceClient.Me.Drive.Root.Children.Request(queryOptions).GetAsync();
+            var rootChildrenOneDrive = await graphServiceClient.Drives[(await graphServiceClient.Me.Drive.GetAsync()).Id].Items["root"].Children.GetAsync(queryOptions);
             // Matches folders by exact, case-sensitive name; files with that name are ignored.
-            var oneDriveEmailsFolder = rootChildrenOneDrive.CurrentPage.FirstOrDefault(f => (f.Folder != null && f.Name == emailsFolderName));
+            var oneDriveEmailsFolder = rootChildrenOneDrive.Value.FirstOrDefault(f => (f.Folder != null && f.Name == emailsFolderName));
 
             if (oneDriveEmailsFolder == null)
             {
                 // Pages on only until the first match, so a large root is not fully listed when
                 // the folder turns up early.
-                while (rootChildrenOneDrive.NextPageRequest != null)
+                while (rootChildrenOneDrive.OdataNextLink != null)
                 {
-                    rootChildrenOneDrive = await rootChildrenOneDrive.NextPageRequest.GetAsync();
-                    oneDriveEmailsFolder = rootChildrenOneDrive.CurrentPage.FirstOrDefault(f => (f.Folder != null && f.Name == emailsFolderName));
+                    rootChildrenOneDrive = await graphServiceClient.Drives["root"].Items["root"].Children.WithUrl(rootChildrenOneDrive.OdataNextLink).GetAsync();
+                    oneDriveEmailsFolder = rootChildrenOneDrive.Value.FirstOrDefault(f => (f.Folder != null && f.Name == emailsFolderName));
 
                     if (oneDriveEmailsFolder != null)
                     {
@@ -257,18 +256,18 @@ namespace ValvaRo.AutoDiscoveryLocations
         /// Gets OneDrive personal subfolders within the OneDrive 'Emails' folder and returns it as a List of DriveItems.
         /// </summary>
         /// <returns>Returns list of OneDrive folders</returns>
-        private async Task<List<DriveItem>> GetOneDrivePersonalSubfoldersAsync(GraphServiceClient graphServiceClient, List<QueryOption> queryOptions, DriveItem oneDriveEmailsFolder)
+        private async Task<List<DriveItem>> GetOneDrivePersonalSubfoldersAsync(GraphServiceClient graphServiceClient, Action<ChildrenQuery> queryOptions, DriveItem oneDriveEmailsFolder)
         {
             string personalSubfolderName = UserSettings.OneDrivePersonalSubfolderName;
             // Precondition: the Emails folder is not null.
-            var emailsFolderChildren = await graphServiceClient.Me.Drive.Items[oneDriveEmailsFolder.Id].Children.Request(queryOptions).GetAsync();
-            var subFolderList = emailsFolderChildren.CurrentPage.Where(f => f.Folder != null).ToList();
+            var emailsFolderChildren = await graphServiceClient.Drives[(await graphServiceClient.Me.Drive.GetAsync()).Id].Items[oneDriveEmailsFolder.Id].Children.GetAsync(queryOptions);
+            var subFolderList = emailsFolderChildren.Value.Where(f => f.Folder != null).ToList();
 
-            while (emailsFolderChildren.NextPageRequest != null)
+            while (emailsFolderChildren.OdataNextLink != null)
             {
-                emailsFolderChildren = await emailsFolderChildren.NextPageRequest.GetAsync();
+                emailsFolderChildren = await graphServiceClient.Drives["root"].Items["root"].Children.WithUrl(emailsFolderChildren.OdataNextLink).GetAsync();
                 // Collects folders from every page; files are excluded.
-                subFolderList.AddRange(emailsFolderChildren.CurrentPage.Where(f => f.Folder != null));
+                subFolderList.AddRange(emailsFolderChildren.Value.Where(f => f.Folder != null));
             }
 
             // The personal subfolder is created only if it is missing and creation is enabled; the
@@ -290,14 +289,14 @@ namespace ValvaRo.AutoDiscoveryLocations
         {
             // A POST to the root children adds the folder. If a same-named item appears meanwhile,
             // Graph's default conflict handling applies.
-            var createFolder = graphServiceClient.Me.Drive.Root.Children.Request();
+            var createFolder = graphServiceClient.Drives[(await graphServiceClient.Me.Drive.GetAsync()).Id].Items["root"].Children;
             var folder = new DriveItem
             {
                 Name = emailsFolderName,
                 Folder = new Folder()
             };
 
-            return await createFolder.AddAsync(folder);
+            return await createFolder.PostAsync(folder);
         }
 
         /// <summary>
@@ -306,14 +305,14 @@ namespace ValvaRo.AutoDiscoveryLocations
         /// <returns>Returns 'OneDrive personal subfolder' folder as a DriveItem</returns>
         private async Task<DriveItem> CreatePersonalSubfolderAsync(GraphServiceClient graphServiceClient, string oneDriveEmailsFolderId, string personalSubfolderName)
         {
-            var createFolder = graphServiceClient.Me.Drive.Items[oneDriveEmailsFolderId].Children.Request();
+            var createFolder = graphServiceClient.Drives[(await graphServiceClient.Me.Drive.GetAsync()).Id].Items[oneDriveEmailsFolderId].Children;
             var folder = new DriveItem
             {
                 Name = personalSubfolderName,
                 Folder = new Folder()
             };
 
-            return await createFolder.AddAsync(folder);
+            return await createFolder.PostAsync(folder);
         }
 
         /// <summary>
@@ -323,8 +322,8 @@ namespace ValvaRo.AutoDiscoveryLocations
         private async Task<string> GetOrganisationDisplayNameAsync(GraphServiceClient graphServiceClient)
         {
             // Uses only the first organisation returned; an empty result throws.
-            var organisation = await graphServiceClient.Organization.Request().GetAsync();
-            var organisationName = organisation[0].DisplayName;
+            var organisation = await graphServiceClient.Organization.GetAsync();
+            var organisationName = organisation.Value[0].DisplayName;
             return organisationName;
         }
     }

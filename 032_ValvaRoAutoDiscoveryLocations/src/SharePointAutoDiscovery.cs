@@ -5,10 +5,12 @@ using System.Net.Http.Headers;
 using System.Threading.Tasks;
 using Common.Registry;
 using ValvaRo.AutoDiscoveryLocations.Implementations.SharePointAutoDiscovery;
-using ValvaRo.AutoDiscoveryLocations.Implementations.SharePointAutoDiscovery.V2;
+using SharePointAutoDiscoveryV2 = ValvaRo.AutoDiscoveryLocations.Implementations.SharePointAutoDiscovery.V2.SharePointAutoDiscoveryV2;
 using ValvaRo.Authentication;
 using ValvaRo.SharePoint.SearchUtilities;
 using Microsoft.Graph;
+using Microsoft.Graph.Models;
+using UserSettings = Common.Registry.UserSettings;
 using Pellenex.Diagnostics;
 
 namespace ValvaRo.AutoDiscoveryLocations
@@ -145,25 +147,26 @@ namespace ValvaRo.AutoDiscoveryLocations
             var sharePointCollectionList = new List<Collection>();
             // Every Graph request carries the given bearer token. The token is captured once and
             // not refreshed during this run.
-            var graphClient = new GraphServiceClient(new DelegateAuthenticationProvider(
-                requestMessage =>
-                {
-                    // Append the access token to the request
-                    requestMessage.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token);
-                    return Task.FromResult(0);
-                }));
+            var httpClient = GraphClientFactory.Create(finalHandler: new System.Net.Http.HttpClientHandler());
             if (UserSettings.GraphAPITimeOutSeconds != null)
             {
                 // The configured timeout, in seconds, applies to the whole HTTP call. If none is
                 // set, the default is 5 minutes, which logs as 300.
-                graphClient.HttpProvider.OverallTimeout = TimeSpan.FromSeconds(UserSettings.GraphAPITimeOutSeconds.Value);
+                httpClient.Timeout = TimeSpan.FromSeconds(UserSettings.GraphAPITimeOutSeconds.Value);
             }
             else
             {
-                graphClient.HttpProvider.OverallTimeout = TimeSpan.FromMinutes(5);
+                httpClient.Timeout = TimeSpan.FromMinutes(5);
             }
+            var graphClient = new GraphServiceClient(httpClient, new DelegateAuthenticationProvider(
+                requestMessage =>
+                {
+                    // Append the access token to the request
+                    requestMessage.Headers.Add("Authorization", new AuthenticationHeaderValue("Bearer", token).ToString());
+                    return Task.FromResult(0);
+                }), UserSettings.GraphBaseUrl);
 
-            AutoDiscoveryLocationsLogger.Instance.Log("Graph client timeout (sec)", graphClient.HttpProvider.OverallTimeout.TotalSeconds.ToString(), ReportLevelType.Information);
+            AutoDiscoveryLocationsLogger.Instance.Log("Graph client timeout (sec)", httpClient.Timeout.TotalSeconds.ToString(), ReportLevelType.Information);
             // Get the Setup file to recreate previous Discovery 
             var sharedConfigPath = SharedConfig.Path;
             List<ValvaRo.AutoDiscoveryLocations.Implementations.SharePointAutoDiscovery.Setup> sharePointSetupList;

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Microsoft.Graph;
+using Microsoft.Graph.Models;
 
 namespace ValvaRo.AutoDiscoveryLocations
 {
@@ -14,9 +15,9 @@ namespace ValvaRo.AutoDiscoveryLocations
         /// </summary>
         public bool HasIncompleteResults { get; }
         public List<Site> List { get; set; }
-        public IGraphServiceSitesCollectionPage RootSites { get; set; } = null;
-        public ISiteSitesCollectionPage Subsites { get; set; } = null;
-        public IUserFollowedSitesCollectionWithReferencesPage FollowedSites { get; set; } = null;
+        public SiteCollectionResponse RootSites { get; set; } = null;
+        public SiteCollectionResponse Subsites { get; set; } = null;
+        public SiteCollectionResponse FollowedSites { get; set; } = null;
 
         public SitesCollection(bool hasIncompleteResults)
         {
@@ -25,22 +26,14 @@ namespace ValvaRo.AutoDiscoveryLocations
         }
 
         /// <summary>
-        /// Wraps a page of root sites so the caller can follow its next-page request; List stays
-        /// null.
+        /// Wraps a page of sites so the caller can follow its next-page link; List stays null.
+        /// The page is kept as root sites, subsites or followed sites as the caller names it.
         /// </summary>
-        public SitesCollection(IGraphServiceSitesCollectionPage sites)
+        public SitesCollection(SiteCollectionResponse sites, bool subsites = false, bool followed = false)
         {
-            RootSites = sites;
-        }
-
-        public SitesCollection(ISiteSitesCollectionPage sites)
-        {
-            Subsites = sites;
-        }
-
-        public SitesCollection(IUserFollowedSitesCollectionWithReferencesPage sites)
-        {
-            FollowedSites = sites;
+            if (followed) FollowedSites = sites;
+            else if (subsites) Subsites = sites;
+            else RootSites = sites;
         }
     }
 }

@@ -4,8 +4,12 @@ using System.Linq;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Threading.Tasks;
+using Microsoft.Kiota.Abstractions;
 
 using Microsoft.Graph;
+using Microsoft.Graph.Models;
+using UserSettings = Common.Registry.UserSettings;
+using ServiceException = Microsoft.Graph.Models.ODataErrors.ODataError;
 
 using ValvaRo.Authentication;
 
@@ -110,59 +114,57 @@ namespace ValvaRo.AutoDiscoveryLocations
             // The search option narrows the child listing toward the emails folder name. An exact,
             // case-insensitive name match is still applied afterwards, because search can return
             // near matches.
-            var searchQueryOptions = new List<QueryOption>
+            Action<RequestConfiguration<Microsoft.Graph.Drives.Item.Items.Item.Children.ChildrenRequestBuilder.ChildrenRequestBuilderGetQueryParameters>> searchQueryOptions = r =>
             {
-                new QueryOption("search", emailsFolderName)
+                r.QueryParameters.Search = emailsFolderName;
+                r.QueryParameters.Select = new[] { "id", "folder", "name", "webUrl" };
             };
 
             // Asks for up to 999 children per page to cut round trips. Later pages are still
-            // followed through NextPageRequest.
-            var maxResultsQueryOptions = new List<QueryOption>
+            // followed through the next-page link.
+            Action<RequestConfiguration<Microsoft.Graph.Drives.Item.Items.Item.Children.ChildrenRequestBuilder.ChildrenRequestBuilderGetQueryParameters>> maxResultsQueryOptions = r =>
             {
-                new QueryOption("top", "999")
+                r.QueryParameters.Top = 999;
+                r.QueryParameters.Select = new[] { "id", "name", "folder", "webUrl", "parentReference" };
             };
 
             var teamsCollectionList = new List<Collection>();
 
-            GraphServiceClient graphClient = new GraphServiceClient(new DelegateAuthenticationProvider(
-                requestMessage =>
-                {
-                    // Append the access token to the request.
-                    requestMessage.Headers.Authorization
-                        = new AuthenticationHeaderValue("Bearer", token);
-
-                    return Task.FromResult(0);
-                }));
-
+            var httpClient = GraphClientFactory.Create(finalHandler: new HttpClientHandler());
             // A configured value of 0 yields a zero timeout. Only a missing setting falls back to
             // five minutes.
             if (global::Common.Registry.UserSettings.GraphAPITimeOutSeconds != null)
             {
-                graphClient.HttpProvider.OverallTimeout = TimeSpan.FromSeconds(global::Common.Registry.UserSettings.GraphAPITimeOutSeconds.Value);
+                httpClient.Timeout = TimeSpan.FromSeconds(global::Common.Registry.UserSettings.GraphAPITimeOutSeconds.Value);
             }
             else
             {
-                graphClient.HttpProvider.OverallTimeout = TimeSpan.FromMinutes(5); // default
+                httpClient.Timeout = TimeSpan.FromMinutes(5); // default
             }
 
-            AutoDiscoveryLocationsLogger.Instance.Log("Graph client timeout (sec)", graphClient.HttpProvider.OverallTimeout.TotalSeconds.ToString(), ReportLevelType.Debug);
+            GraphServiceClient graphClient = new GraphServiceClient(httpClient, new DelegateAuthenticationProvider(
+                requestMessage =>
+                {
+                    // Append the access token to the request.
+                    requestMessage.Headers.Add("Authorization", new AuthenticationHeaderValue("Bearer", token).ToString());
+
+                    return Task.FromResult(0);
+                }), global::Common.Registry.UserSettings.GraphBaseUrl);
+
+            AutoDiscoveryLocationsLogger.Instance.Log("Graph client timeout (sec)", httpClient.Timeout.TotalSeconds.ToString(), ReportLevelType.Debug);
 
             List<Team> teamList = new List<Team>();
 
             // Only Id and DisplayName are selected. Any other Team property stays unset on these
             // objects.
             var joinedTeamsCollectionPage = await graphClient.Me.JoinedTeams
-                                            .Request()
-                                            .Select(jt => new
-                                            {
-                                                jt.Id, jt.DisplayName
-                                            }).GetAsync();
+                                            .GetAsync(r => r.QueryParameters.Select = new[] { "id", "displayName" });
 
-            teamList.AddRange(joinedTeamsCollectionPage.CurrentPage);
-            while (joinedTeamsCollectionPage.NextPageRequest != null)
+            teamList.AddRange(joinedTeamsCollectionPage.Value);
+            while (joinedTeamsCollectionPage.OdataNextLink != null)
             {
-                joinedTeamsCollectionPage = await joinedTeamsCollectionPage.NextPageRequest.GetAsync();
-                teamList.AddRange(joinedTeamsCollectionPage.CurrentPage);
+                joinedTeamsCollectionPage = await graphClient.Me.JoinedTeams.WithUrl(joinedTeamsCollectionPage.OdataNextLink).GetAsync();
+                teamList.AddRange(joinedTeamsCollectionPage.Value);
             }
 
 
@@ -188,35 +190,27 @@ namespace ValvaRo.AutoDiscoveryLocations
                 // retrieve top level folders in team's drive root directory
                 try
                 {
-                    var teamDriveItemCollectionPage =  await graphClient.Groups[team.Id].Drive.Root.Children
-                    .Request(maxResultsQueryOptions)
-                    .Select(tdi => new
-                    {
-                        tdi.Id,
-                        tdi.Name,
-                        tdi.Folder,
-                        tdi.WebUrl,
-                        tdi.ParentReference
-                    }).GetAsync();
+                    var teamDrive = await graphClient.Groups[team.Id].Drive.GetAsync(r => r.QueryParameters.Select = new[] { "id" });
+                    var teamDriveItemCollectionPage =  await graphClient.Drives[teamDrive.Id].Items["root"].Children
+                    .GetAsync(maxResultsQueryOptions);
 
                     // Only folders are kept, because a channel is matched to a folder by name and
                     // a file with the same name must not match.
-                    teamDriveItemList.AddRange(teamDriveItemCollectionPage.CurrentPage.Where(tdi => tdi.Folder != null)); // only folders
-                    while (teamDriveItemCollectionPage.NextPageRequest != null)
+                    teamDriveItemList.AddRange(teamDriveItemCollectionPage.Value.Where(tdi => tdi.Folder != null)); // only folders
+                    while (teamDriveItemCollectionPage.OdataNextLink != null)
                     {
-                        teamDriveItemCollectionPage = await teamDriveItemCollectionPage.NextPageRequest.GetAsync();
-                        teamDriveItemList.AddRange(teamDriveItemCollectionPage.CurrentPage.Where(tdi => tdi.Folder != null)); // only folders
+                        teamDriveItemCollectionPage = await graphClient.Drives["root"].Items["root"].Children.WithUrl(teamDriveItemCollectionPage.OdataNextLink).GetAsync();
+                        teamDriveItemList.AddRange(teamDriveItemCollectionPage.Value.Where(tdi => tdi.Folder != null)); // only folders
                     }
 
-                    // membershipType is selected so the second pass can read it from
-                    // AdditionalData.
-                    var teamChannelsCollectionPage = await graphClient.Teams[team.Id].Channels.Request().Select("id,displayName,membershipType").GetAsync();
+                    // membershipType is selected so the second pass can read it.
+                    var teamChannelsCollectionPage = await graphClient.Teams[team.Id].Channels.GetAsync(r => r.QueryParameters.Select = new[] { "id", "displayName", "membershipType" });
 
-                    channelList.AddRange(teamChannelsCollectionPage.CurrentPage);
-                    while (teamChannelsCollectionPage.NextPageRequest != null)
+                    channelList.AddRange(teamChannelsCollectionPage.Value);
+                    while (teamChannelsCollectionPage.OdataNextLink != null)
                     {
-                        teamChannelsCollectionPage = await teamChannelsCollectionPage.NextPageRequest.GetAsync();
-                        channelList.AddRange(teamChannelsCollectionPage.CurrentPage);
+                        teamChannelsCollectionPage = await graphClient.Teams["root"].Channels.WithUrl(teamChannelsCollectionPage.OdataNextLink).GetAsync();
+                        channelList.AddRange(teamChannelsCollectionPage.Value);
                     }
                 }
                 catch (ServiceException se)
@@ -258,20 +252,13 @@ namespace ValvaRo.AutoDiscoveryLocations
                                 var channelFolders = new List<DriveItem>();
 
                                 var channelFoldersCollectionPage = await graphClient.Drives[filesFolder.ParentReference.DriveId].Items[filesFolder.Id].Children
-                                .Request(searchQueryOptions)
-                                .Select(sf => new
-                                {
-                                    sf.Id,
-                                    sf.Folder,
-                                    sf.Name,
-                                    sf.WebUrl
-                                }).GetAsync();
+                                .GetAsync(searchQueryOptions);
 
-                                channelFolders.AddRange(channelFoldersCollectionPage.CurrentPage);
-                                while (channelFoldersCollectionPage.NextPageRequest != null)
+                                channelFolders.AddRange(channelFoldersCollectionPage.Value);
+                                while (channelFoldersCollectionPage.OdataNextLink != null)
                                 {
-                                    channelFoldersCollectionPage = await channelFoldersCollectionPage.NextPageRequest.GetAsync();
-                                    channelFolders.AddRange(channelFoldersCollectionPage);
+                                    channelFoldersCollectionPage = await graphClient.Drives["root"].Items["root"].Children.WithUrl(channelFoldersCollectionPage.OdataNextLink).GetAsync();
+                                    channelFolders.AddRange(channelFoldersCollectionPage.Value);
                                 }
 
                                 // look for the desired folder
@@ -288,8 +275,7 @@ namespace ValvaRo.AutoDiscoveryLocations
                                         emailsFolder = await graphClient.Drives[filesFolder.ParentReference.DriveId]
                                                                 .Items[filesFolder.Id]
                                                                 .Children
-                                                                .Request()
-                                                                .AddAsync(new DriveItem
+                                                                .PostAsync(new DriveItem
                                                                 {
                                                                     Name = emailsFolderName,
                                                                     Folder = new Folder()
@@ -322,30 +308,20 @@ namespace ValvaRo.AutoDiscoveryLocations
                     // get the team drive once, not to repeat queries on loop
                     var teamDrive = await graphClient.Groups[team.Id]
                                 .Drive
-                                .Request()
-                                .Select(d => new
-                                {
-                                    d.Id
-                                })
-                                .GetAsync();
+                                .GetAsync(r => r.QueryParameters.Select = new[] { "id" });
 
                     var teamRootFolder = await graphClient.Drives[teamDrive.Id].Root
-                                .Request()
-                                .Select(r => new
-                                {
-                                    r.Id
-                                })
-                                .GetAsync();
+                                .GetAsync(r => r.QueryParameters.Select = new[] { "id" });
 
                     // start with the greatest index to properly remove items from channelList while we iterate
                     for (int i = (channelList.Count - 1); i >= 0; i--)
                     {
-                        // A channel without membershipType in AdditionalData, or with a type other
+                        // A channel without membershipType, or with a type other
                         // than "standard", is left in channelList for the FilesFolder pass.
-                        if (channelList[i].AdditionalData != null && channelList[i].AdditionalData.TryGetValue("membershipType", out object membershipType))
+                        if (channelList[i].MembershipType is ChannelMembershipType membershipType)
                         {
                             // only channels with the "standard" membership type get a folder created here
-                            if (membershipType?.ToString() == "standard")
+                            if (membershipType == ChannelMembershipType.Standard)
                             {
                                 if (!string.IsNullOrWhiteSpace(channelList[i].DisplayName))
                                 {
@@ -360,8 +336,7 @@ namespace ValvaRo.AutoDiscoveryLocations
                                         createdFolder = await graphClient.Drives[teamDrive.Id]
                                             .Items[teamRootFolder.Id]
                                             .Children
-                                            .Request()
-                                            .AddAsync(new DriveItem
+                                                                .PostAsync(new DriveItem
                                             {
                                                 Name = channelDisplayName,
                                                 Folder = new Folder()
@@ -395,8 +370,7 @@ namespace ValvaRo.AutoDiscoveryLocations
                                         var emailFolder = await graphClient.Drives[createdFolder.ParentReference.DriveId]
                                                                 .Items[createdFolder.Id]
                                                                 .Children
-                                                                .Request()
-                                                                .AddAsync(new DriveItem
+                                                                .PostAsync(new DriveItem
                                                                 {
                                                                     Name = emailsFolderName,
                                                                     Folder = new Folder()
@@ -431,14 +405,7 @@ namespace ValvaRo.AutoDiscoveryLocations
                         channelFilesFolder = await graphClient.Teams[team.Id]
                                 .Channels[channel.Id]
                                 .FilesFolder
-                                .Request()
-                                .Select(ff => new
-                                {
-                                    ff.Id,
-                                    ff.ParentReference,
-                                    ff.WebUrl
-                                })
-                                .GetAsync();
+                                .GetAsync(r => r.QueryParameters.Select = new[] { "id", "parentReference", "webUrl" });
                     }
                     catch (ServiceException se)
                     {
@@ -460,15 +427,12 @@ namespace ValvaRo.AutoDiscoveryLocations
                                         object tempMembershipType = null;
                                         Channel channelFromGraph = await graphClient.Teams[team.Id]
                                             .Channels[channel.Id]
-                                            .Request()
                                             .GetAsync();
 
-                                        // membershipType comes from AdditionalData because Channel
-                                        // here exposes it only as untyped extra data.
                                         // "UnknownMembershipType" marks a channel whose reply
                                         // lacks the key.
                                         teamErrorsMessage += Environment.NewLine + "Channel: " + channelFromGraph.DisplayName
-                                            + "; MembershipType: " + (channelFromGraph.AdditionalData.TryGetValue("membershipType", out tempMembershipType) ? tempMembershipType.ToString() : "UnknownMembershipType") 
+                                            + "; MembershipType: " + (channelFromGraph.MembershipType?.ToString() ?? "UnknownMembershipType") 
                                             + "; Error: BadGateway";
                                     }
                                 }
@@ -499,11 +463,10 @@ namespace ValvaRo.AutoDiscoveryLocations
                                         object tempMembershipType = null;
                                         Channel channelFromGraph = await graphClient.Teams[team.Id]
                                             .Channels[channel.Id]
-                                            .Request()
                                             .GetAsync();
 
                                         teamErrorsMessage += Environment.NewLine + "Channel: " + channelFromGraph.DisplayName
-                                            + "; MembershipType: " + (channelFromGraph.AdditionalData.TryGetValue("membershipType", out tempMembershipType) ? tempMembershipType.ToString() : "UnknownMembershipType") 
+                                            + "; MembershipType: " + (channelFromGraph.MembershipType?.ToString() ?? "UnknownMembershipType") 
                                             + "; Error: NotFound";
                                     }
                                 }
@@ -533,24 +496,17 @@ namespace ValvaRo.AutoDiscoveryLocations
                             // Channels DO have their root folder in the same drive as the team's root folder, so we have to jump one more level and search all the folders
                             var channelFolders = new List<DriveItem>();
 
-                            IDriveItemChildrenCollectionPage channelFoldersCollectionPage = null;
+                            DriveItemCollectionResponse channelFoldersCollectionPage = null;
                             try
                             {
                                 channelFoldersCollectionPage = await graphClient.Drives[channelFilesFolder.ParentReference.DriveId].Items[channelFilesFolder.Id].Children
-                                .Request(searchQueryOptions)
-                                .Select(sf => new
-                                {
-                                    sf.Id,
-                                    sf.Folder,
-                                    sf.Name,
-                                    sf.WebUrl
-                                }).GetAsync();
+                                .GetAsync(searchQueryOptions);
 
-                                channelFolders.AddRange(channelFoldersCollectionPage);
-                                while (channelFoldersCollectionPage.NextPageRequest != null)
+                                channelFolders.AddRange(channelFoldersCollectionPage.Value);
+                                while (channelFoldersCollectionPage.OdataNextLink != null)
                                 {
-                                    channelFoldersCollectionPage = await channelFoldersCollectionPage.NextPageRequest.GetAsync();
-                                    channelFolders.AddRange(channelFoldersCollectionPage);
+                                    channelFoldersCollectionPage = await graphClient.Drives["root"].Items["root"].Children.WithUrl(channelFoldersCollectionPage.OdataNextLink).GetAsync();
+                                    channelFolders.AddRange(channelFoldersCollectionPage.Value);
                                 }
                             }
                             catch (ServiceException se)
@@ -579,8 +535,7 @@ namespace ValvaRo.AutoDiscoveryLocations
                                     emailsFolder = await graphClient.Drives[channelFilesFolder.ParentReference.DriveId]
                                                             .Items[channelFilesFolder.Id]
                                                             .Children
-                                                            .Request()
-                                                            .AddAsync(new DriveItem
+                                                                .PostAsync(new DriveItem
                                                             {
                                                                 Name = emailsFolderName,
                                                                 Folder = new Folder()

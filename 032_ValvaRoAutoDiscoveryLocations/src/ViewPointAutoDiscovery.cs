@@ -64,9 +64,9 @@ namespace ValvaRo.AutoDiscoveryLocations
         {
             var listofViewPointDocumentContainers = new List<Tuple<string, string, string>>();
             var token = string.Empty;
-            // The token is filled in through the ref parameter and is only usable when the call
+            // The token is filled in through the out parameter and is only usable when the call
             // returns true.
-            var result = UserProfile.AuthenticateFromStore("ViewPoint", ref token);
+            var result = UserProfile.AuthenticateFromStore("ViewPoint", out token);
             if (!result)
             {
                 throw new Exception("Unable to authenticate with the ViewPoint credentials");
@@ -141,7 +141,7 @@ namespace ValvaRo.AutoDiscoveryLocations
             // A failed query is not reported; it just contributes no nodes.
             if (result.Success)
             {
-                var children = SdkQueryList.ResponseToDictionary((QueryListService.QueryListResponseInfo)result.ResultObject);
+                var children = SdkQueryList.ResponseToDictionary((FourProjectsAPI.QueryListService.QueryListResponseInfo)result.ResultObject);
                 foreach (var child in children)
                 {
                     var id = child["ID"];
@@ -179,7 +179,7 @@ namespace ValvaRo.AutoDiscoveryLocations
             var result = SdkQueryList.RetrieveTree(new Guid(contextId), token);
             if (result.Success)
             {
-                var children = SdkQueryList.ResponseToDictionary((QueryListService.QueryListResponseInfo)result.ResultObject);
+                var children = SdkQueryList.ResponseToDictionary((FourProjectsAPI.QueryListService.QueryListResponseInfo)result.ResultObject);
                 foreach (var child in children)
                 {
                     if (string.Compare(itemType, child["ItemType"], StringComparison.OrdinalIgnoreCase) == 0)

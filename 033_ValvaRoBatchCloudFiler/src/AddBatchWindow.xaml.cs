@@ -111,10 +111,9 @@ namespace ValvaRo.BatchCloudFiler
 
         private void CanExecuteExportLocationsButton(object sender, CanExecuteRoutedEventArgs e)
         {
-            // PstExport can always browse. Other protocols need typed text that is neither empty
-            // nor the "Add text" placeholder, compared case-insensitively.
+            // Browsing needs typed text that is neither empty nor the "Add text" placeholder,
+            // compared case-insensitively.
             e.CanExecute =
-                (_viewModel.SelectedExportProtocol == ExportProtocol.PstExport) ||
                 (!string.Equals(_viewModel.SelectedExportLocationPath, "Add text", StringComparison.OrdinalIgnoreCase) &&
                 !string.IsNullOrEmpty(_viewModel.SelectedExportLocationPath));
             e.Handled = true;

@@ -23,7 +23,6 @@ namespace ValvaRo.BatchCloudFiler
     using System.Windows;
     using System.Windows.Controls;
     using System.Windows.Data;
-    using UserInterface;
 
     /// <summary>
     /// This is the view model for the batch list. It loads batches from MigrationStore and runs one
@@ -413,7 +412,7 @@ namespace ValvaRo.BatchCloudFiler
                 try
                 {
                     // Result blocks the calling thread until the response arrives.
-                    response = client.PostAsync(new Uri("https://application.example/validateuser"), stringContent).Result;
+                    response = client.PostAsync(new Uri(UserSettings.BatchCloudFilerValidationUrl), stringContent).Result;
                 }
                 catch (WebException ex)
                 {
@@ -518,14 +517,14 @@ namespace ValvaRo.BatchCloudFiler
                         {
                             // The lambda reads _graphToken on each request, so a later
                             // reassignment of the field is used by the same client.
-                            requestMessage.Headers.Authorization =
-                                new AuthenticationHeaderValue("Bearer", _graphToken);
+                            requestMessage.Headers.Add("Authorization",
+                                new AuthenticationHeaderValue("Bearer", _graphToken).ToString());
 
                             return Task.FromResult(0);
-                        }));
+                        }), UserSettings.GraphBaseUrl);
 
                 _service = new ExchangeService();
-                _service.Url = new Uri("https://outlook.office365.com/EWS/Exchange.asmx");
+                _service.Url = new Uri(UserSettings.ExchangeWebServicesUrl);
                 _service.Credentials = new OAuthCredentials(_exchangeToken);
             }
             catch (Exception ex)

@@ -1,6 +1,7 @@
 using ValvaRo.Authentication;
 using Microsoft.Exchange.WebServices.Data;
 using Microsoft.Graph;
+using Microsoft.Graph.Models;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
@@ -15,6 +16,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Task = System.Threading.Tasks.Task;
 using Folder = Microsoft.Exchange.WebServices.Data.Folder;
+using FolderView = Microsoft.Exchange.WebServices.Data.FolderView;
 
 namespace ValvaRo.BatchCloudFiler
 {
@@ -58,16 +60,9 @@ namespace ValvaRo.BatchCloudFiler
 
         private MigrationStore _migrationStore;
 
-        private readonly Expression<Func<MailFolder, object>> _mailFolderSelectExpression = mf => new
-        {
-            Id = mf.Id,
-            DisplayName = mf.DisplayName
-        };
+        private readonly string[] _mailFolderSelectExpression = { "id", "displayName" };
 
-        private readonly Expression<Func<Message, object>> _messageSelectExpression = m => new
-        {
-            Id = m.Id,
-        };
+        private readonly string[] _messageSelectExpression = { "id" };
 
         public EmailMigrator(MigrationStore migrationStore)
         {
@@ -722,7 +717,7 @@ namespace ValvaRo.BatchCloudFiler
                 {
                     // A folder that cannot be read is logged and skipped, so enumeration continues
                     // with the other selected folders.
-                    graphMailFolder = await graphServiceClient.Users[mailboxSmtpAddress].MailFolders[mailboxFolder.Id].Request().Select(_mailFolderSelectExpression).GetAsync();
+                    graphMailFolder = await graphServiceClient.Users[mailboxSmtpAddress].MailFolders[mailboxFolder.Id].GetAsync(r => r.QueryParameters.Select = _mailFolderSelectExpression);
                 }
                 catch (Exception exception)
                 {
@@ -742,20 +737,20 @@ namespace ValvaRo.BatchCloudFiler
             // receive their full path from the caller.
             EmailFolder emailFolder = new EmailFolder(string.IsNullOrEmpty(path) ? SanitiseStringForSharePoint(mailFolder.DisplayName) : path);
             _folderCount++;
-            IMailFolderMessagesCollectionPage messageCollection = await graphServiceClient.Users[mailboxSmtpAddress].MailFolders[mailFolder.Id].Messages.Request().Select(_messageSelectExpression).GetAsync();
-            emailFolder.EmailIdList.AddRange(messageCollection.CurrentPage.Select<Message, string>(email => email.Id).ToList());
-            _emailCount = _emailCount + messageCollection.CurrentPage.Count;
+            MessageCollectionResponse messageCollection = await graphServiceClient.Users[mailboxSmtpAddress].MailFolders[mailFolder.Id].Messages.GetAsync(r => r.QueryParameters.Select = _messageSelectExpression);
+            emailFolder.EmailIdList.AddRange(messageCollection.Value.Select<Message, string>(email => email.Id).ToList());
+            _emailCount = _emailCount + messageCollection.Value.Count;
             worker.ReportProgress(3, new ProgressUserState
             {
                 FoundFolders = _folderCount,
                 FoundEmails = _emailCount
             });
-            // Follows NextPageRequest until it is null, so every page of message ids is collected.
-            while (messageCollection.NextPageRequest != null)
+            // Follows the next link until it is null, so every page of message ids is collected.
+            while (messageCollection.OdataNextLink != null)
             {
-                messageCollection = await messageCollection.NextPageRequest.GetAsync();
-                emailFolder.EmailIdList.AddRange(messageCollection.CurrentPage.Select<Message, string>(email => email.Id).ToList());
-                _emailCount = _emailCount + messageCollection.CurrentPage.Count;
+                messageCollection = await graphServiceClient.Users[mailboxSmtpAddress].MailFolders[mailFolder.Id].Messages.WithUrl(messageCollection.OdataNextLink).GetAsync();
+                emailFolder.EmailIdList.AddRange(messageCollection.Value.Select<Message, string>(email => email.Id).ToList());
+                _emailCount = _emailCount + messageCollection.Value.Count;
                 worker.ReportProgress(3, new ProgressUserState
                 {
                     FoundFolders = _folderCount,
@@ -765,8 +760,8 @@ namespace ValvaRo.BatchCloudFiler
             _emailFolderList.Add(emailFolder);
 
             // Only the first page of child folders is requested here.
-            IMailFolderChildFoldersCollectionPage childFolders = await graphServiceClient.Users[mailboxSmtpAddress].MailFolders[mailFolder.Id].ChildFolders.Request().Select(_mailFolderSelectExpression).GetAsync();
-            foreach (var childFolder in childFolders)
+            MailFolderCollectionResponse childFolders = await graphServiceClient.Users[mailboxSmtpAddress].MailFolders[mailFolder.Id].ChildFolders.GetAsync(r => r.QueryParameters.Select = _mailFolderSelectExpression);
+            foreach (var childFolder in childFolders.Value)
             {
                 await EnumerateEmailsInSharedMailboxFolder(worker, graphServiceClient, childFolder, emailFolder.Path + "/" + SanitiseStringForSharePoint(childFolder.DisplayName), mailboxSmtpAddress);
             }

@@ -36,12 +36,18 @@ namespace ValvaRo.BatchCloudFiler
     }
     
     /// <summary>
-    /// New is zero, the default, so an unassigned MigrationStatus reads as New.
+    /// New is zero, the default, so an unassigned MigrationStatus reads as New. Stored as integers
+    /// in Migrations.Status (0-2 are matched by number in the batch count query), so new members go
+    /// at the end.
     /// </summary>
     public enum MigrationStatus
     {
+        [Description("New")]
         New,
+        [Description("Complete")]
         Succeeded,
+        [Description("Failed")]
         Failed,
+        None,
     }
 }

@@ -132,7 +132,7 @@ namespace ValvaRo.BatchCloudFiler
             }
 
             // Any export protocol other than PublicFolder is reported as a shared mailbox.
-            string exportProtocol = batch.ExportProtocol == ExportProtocol.PublicFolder ? "Exchange Public Folder" : "Exchange Shared Mailbox";
+            string exportProtocol = batch.ExportProtocol == ExportProtocol.ExchangePublicFolderEWS ? "Exchange Public Folder" : "Exchange Shared Mailbox";
 
             batchDetails.Append("Filed emails: ").AppendLine(filedTotal.ToString());
             batchDetails.Append("Multiple-occurred emails: ").AppendLine(filedDots.ToString());

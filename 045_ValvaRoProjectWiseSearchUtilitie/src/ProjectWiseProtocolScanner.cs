@@ -1,6 +1,5 @@
 using Cyredor.Search;
 using ValvaRo.Search;
-using ValvaRo.Search.Metadata;
 using Pellenex.ValvaRo.ProjectWise;
 using System;
 using System.Collections.Generic;

@@ -2,7 +2,6 @@ namespace Pellenex.ValvaRo.Workflow
 {
     using Pellenex.ValvaRo.CacheFiler;
     using Pellenex.ValvaRo.Filing;
-    using Pellenex.ValvaRo.Search;
     using System;
     using System.Collections.Generic;
     using System.ComponentModel;
@@ -69,7 +68,7 @@ namespace Pellenex.ValvaRo.Workflow
             }
         }
 
-        private string FileName
+        internal string FileName
         {
             get
             {

@@ -22,7 +22,7 @@ namespace ValvaRo.AutoDiscovery
             {
                 // StartupUri is set only in this branch, so the main window does not also open
                 // after the checker dialog.
-                StartupUri = new System.Uri("Windows\\MainWindow.xaml", System.UriKind.Relative);
+                StartupUri = new System.Uri("MainWindow.xaml", System.UriKind.Relative);
             }
         }
     }

@@ -8,7 +8,7 @@ using System.Linq;
 using System.Net;
 using System.Windows;
 using System.Windows.Controls;
-using static ValvaRo.AutoDiscovery.DataComponents;
+using ValvaRo.AutoDiscovery.DataComponents;
 
 namespace ValvaRo.AutoDiscovery
 {

@@ -40,7 +40,7 @@ namespace ValvaRo.AutoDiscovery
 
             SaveTestButton.IsEnabled = false;
 
-            SetupBuilderLogger.Instance.Log("Initialise AutoDiscoverySetupCreationWindow");
+            SetupBuilderLogger.Instance.Log("Initialise AutoDiscoverySetupCreationWindow", string.Empty);
         }
 
         /// <summary>
@@ -1455,7 +1455,7 @@ namespace ValvaRo.AutoDiscovery
 
         private void CloseButton_Click(object sender, RoutedEventArgs e)
         {
-            SetupBuilderLogger.Instance.Log("Close AutoDiscoverySetupCreationWindow window");
+            SetupBuilderLogger.Instance.Log("Close AutoDiscoverySetupCreationWindow window", string.Empty);
 
             Close();
         }

@@ -1,6 +1,8 @@
 using ValvaRo.AutoDiscovery.Implementations.SharePoint;
 using ValvaRo.AutoDiscovery.Utilities;
 using Microsoft.Graph;
+using Microsoft.Graph.Models;
+using ServiceException = Microsoft.Graph.Models.ODataErrors.ODataError;
 using System;
 using System.ComponentModel;
 using System.IO;
@@ -27,9 +29,8 @@ namespace ValvaRo.AutoDiscovery
         {
             var appConfig = new AppConfig();
 
-            var graphClient = GraphClientFactory.GetGraphServiceClient(appConfig.ClientId, appConfig.Authority, minScopes ? appConfig.MinScopes : appConfig.Scopes);
-            graphClient.HttpProvider.OverallTimeout = TimeSpan.FromMinutes(5.0);
-            var me = await graphClient.Me.Request().Select(u => u.Id).GetAsync();
+            var graphClient = Implementations.SharePoint.GraphClientFactory.GetGraphServiceClient(appConfig.ClientId, appConfig.Authority, minScopes ? appConfig.MinScopes : appConfig.Scopes, TimeSpan.FromMinutes(5.0));
+            var me = await graphClient.Me.GetAsync(r => r.QueryParameters.Select = new[] { "id" });
 
             worker.ReportProgress(100);
         }
@@ -39,7 +40,7 @@ namespace ValvaRo.AutoDiscovery
             var appConfig = new AppConfig();
 
             // Blocks on the token task with Result instead of awaiting it.
-            return GraphClientFactory.RetrieveAuthToken(appConfig.ClientId, appConfig.Authority, appConfig.MinScopes).Result;
+            return Implementations.SharePoint.GraphClientFactory.RetrieveAuthToken(appConfig.ClientId, appConfig.Authority, appConfig.MinScopes).Result;
         }
 
         /// <summary>
@@ -51,9 +52,7 @@ namespace ValvaRo.AutoDiscovery
             var appConfig = new AppConfig();
 
             var graphServiceClient =
-                GraphClientFactory.GetGraphServiceClient(appConfig.ClientId, appConfig.Authority, appConfig.Scopes);
-
-            graphServiceClient.HttpProvider.OverallTimeout = TimeSpan.FromHours(1.0);
+                Implementations.SharePoint.GraphClientFactory.GetGraphServiceClient(appConfig.ClientId, appConfig.Authority, appConfig.Scopes, TimeSpan.FromHours(1.0));
 
             using (var collectionListFileStream = new StreamReader(Path.Combine(_collectionsDirectory, "CreatedCollections.txt")))
             {
@@ -76,13 +75,13 @@ namespace ValvaRo.AutoDiscovery
                                 // With no FolderId the file lands at the library root; otherwise
                                 // it goes under that folder item.
                                 if (string.IsNullOrWhiteSpace(Globals.Settings.SharedConfig.FolderId))
-                                    await graphServiceClient.Drives[Globals.Settings.SharedConfig.DocLibId].Root
+                                    await graphServiceClient.Drives[Globals.Settings.SharedConfig.DocLibId].Items["root"]
                                         .ItemWithPath(collection)
-                                        .Content.Request().PutAsync<DriveItem>(fileStream);
+                                        .Content.PutAsync(fileStream);
                                 else
                                     await graphServiceClient.Drives[Globals.Settings.SharedConfig.DocLibId]
                                         .Items[Globals.Settings.SharedConfig.FolderId].ItemWithPath(collection)
-                                        .Content.Request().PutAsync<DriveItem>(fileStream);
+                                        .Content.PutAsync(fileStream);
                             }
                             catch (ServiceException ex)
                             {
@@ -100,11 +99,11 @@ namespace ValvaRo.AutoDiscovery
                             try
                             {
                                 if (string.IsNullOrWhiteSpace(Globals.Settings.SharedConfig.FolderId))
-                                    uploadSession = await graphServiceClient.Drives[Globals.Settings.SharedConfig.DocLibId].Root.ItemWithPath(collection)
-                                                        .CreateUploadSession().Request().PostAsync();
+                                    uploadSession = await graphServiceClient.Drives[Globals.Settings.SharedConfig.DocLibId].Items["root"].ItemWithPath(collection)
+                                                        .CreateUploadSession.PostAsync(new Microsoft.Graph.Drives.Item.Items.Item.CreateUploadSession.CreateUploadSessionPostRequestBody());
                                 else
                                     uploadSession = await graphServiceClient.Drives[Globals.Settings.SharedConfig.DocLibId].Items[Globals.Settings.SharedConfig.FolderId].ItemWithPath(collection).
-                                        CreateUploadSession().Request().PostAsync();
+                                        CreateUploadSession.PostAsync(new Microsoft.Graph.Drives.Item.Items.Item.CreateUploadSession.CreateUploadSessionPostRequestBody());
                             }
                             catch (ServiceException ex)
                             {
@@ -117,7 +116,7 @@ namespace ValvaRo.AutoDiscovery
                             var maxChunkSize = 320 * 4 * 1024;
                             // If creating the session failed, uploadSession is still null at this
                             // point.
-                            var provider = new LargeFileUploadTask<DriveItem>(uploadSession, fileStream, maxChunkSize);
+                            var provider = new LargeFileUploadTask<DriveItem>(uploadSession, fileStream, maxChunkSize, graphServiceClient.RequestAdapter);
 
                             try
                             {

@@ -9,8 +9,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using ValvaRo.AutoDiscovery.Utilities;
-using ValvaRo.SharePoint.CurrentUser;
-using ValvaRo.SharePoint.Utilities;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using static System.CodeDom.Compiler.CodeGenerator;
@@ -453,11 +451,11 @@ namespace ValvaRo.AutoDiscovery
             // GenerateDataCaches set.
             if (Globals.Settings.AutoDiscovery.Protocol == "ProjectWise" && Globals.Settings.AutoDiscovery.GenerateDataCaches)
             {
-                collectionUploader.PerformAuthenticationCheck(worker, enableUserCacheJSONOutput: true);
+                collectionUploader.PerformAuthenticationCheck(worker, minScopes: true);
             }
             else
             {
-                collectionUploader.PerformAuthenticationCheck(worker, enableUserCacheJSONOutput: false);
+                collectionUploader.PerformAuthenticationCheck(worker, minScopes: false);
             }
 
             // DoWork returns only after the uploader reports 100 percent. If it never does, the

@@ -36,8 +36,8 @@ namespace ValvaRo.AutoDiscovery
 			ProgressStateLabel.Content = "Discovery Running...";
 
 			var discoveryObject = new Implementations.OneDrive.OneDriveAutoDiscovery(
-				emailFolderName: EmailFolderNameTextBox.Text.Trim(),
-				createEmailsFolders: CreateEmailsFolderCheckBox.IsChecked.HasValue
+				emailsFolderName: EmailFolderNameTextBox.Text.Trim(),
+				createEmailsFolder: CreateEmailsFolderCheckBox.IsChecked.HasValue
 					? CreateEmailsFolderCheckBox.IsChecked.Value
 					: false);
 

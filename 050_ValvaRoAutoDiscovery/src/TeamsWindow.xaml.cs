@@ -37,11 +37,11 @@ namespace ValvaRo.AutoDiscovery
 			ProgressStateLabel.Content = "Discovery Running...";
 
 			var discoveryObject = new TeamsAutoDiscovery(
-				emailFolderName: EmailFolderNameTextBox.Text.Trim(),
-				createEmailsFolders: CreateEmailsFolderCheckBox.IsChecked.HasValue
+				emailsFolderName: EmailFolderNameTextBox.Text.Trim(),
+				createEmailsFolder: CreateEmailsFolderCheckBox.IsChecked.HasValue
 					? CreateEmailsFolderCheckBox.IsChecked.Value
 					: false,
-				createChannelFolders: CreateChannelFolderCheckBox.IsChecked.HasValue
+				createChannelFolder: CreateChannelFolderCheckBox.IsChecked.HasValue
 					? CreateChannelFolderCheckBox.IsChecked.Value
 					: false);
 

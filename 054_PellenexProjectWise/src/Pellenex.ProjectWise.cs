@@ -10,7 +10,6 @@ using System.Data.SqlClient;
 using System.Security.Principal;
 using Microsoft.Win32;
 using System.Data;
-using BentleyPWStruct;
 using System.IdentityModel;
 using System.Security.Cryptography;
 

@@ -36,12 +36,12 @@ namespace Pellenex.ValvaRo.Collections.Workflow
     private void Ribbon_Loaded(object sender, RoutedEventArgs e)
     {
       // Only an exact Ribbon instance is handled; subclasses are ignored.
-      if (sender == null || sender.GetType() != typeof(Microsoft.Windows.Controls.Ribbon.Ribbon))
+      if (sender == null || sender.GetType() != typeof(System.Windows.Controls.Ribbon.Ribbon))
       {
         return;
       }
 
-      var ribbon = (Microsoft.Windows.Controls.Ribbon.Ribbon)sender;
+      var ribbon = (System.Windows.Controls.Ribbon.Ribbon)sender;
 
       var grid = VisualTreeHelper.GetChild(sender as DependencyObject, 0) as Grid;
 

@@ -5,9 +5,6 @@ using System.Windows.Input;
 using Pellenex.ValvaRo.Collections.Utilities.IO;
 using Pellenex.ValvaRo.Collections.Utilities;
 using Pellenex.ValvaRo.Collections.Utilities.Model;
-using Pellenex.ValvaRo.Collections.Utilities.Traversal;
-using Pellenex.ValvaRo.Collections.Workflow.Models;
-using Pellenex.ValvaRo.Collections.Workflow.Models.Traversal.Handler.XmlGeneration;
 using Pellenex.ValvaRo.Collections.Workflow.ViewModel;
 using Pellenex.ValvaRo.Collections.Workflow.Views;
 using Pellenex.ValvaRo.Collections.Workflow.Properties;
@@ -16,7 +13,7 @@ using Pellenex.ValvaRo.Collections.Utilities.Locations;
 using Pellenex.Diagnostics;
 using System.ComponentModel;
 using System.IO;
-using Pellenex.ValvaRo.SharePoint.REST;
+using ValvaRo.SharePoint.REST;
 
 
 namespace Pellenex.ValvaRo.Collections.Workflow

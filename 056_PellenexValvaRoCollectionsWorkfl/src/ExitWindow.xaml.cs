@@ -7,7 +7,7 @@ namespace Pellenex.ValvaRo.Collections.Workflow
     /// Interaction logic for ExitWindow.xaml
     /// </summary>
     [ExcludeFromCodeCoverage]
-    public sealed partial class ExitWindow : CustomWindow.PellenexWindow
+    public sealed partial class ExitWindow : Wpf.Themes.CustomWindow.PellenexWindow
     {
         public ExitWindow()
         {

@@ -7,7 +7,7 @@ namespace Pellenex.ValvaRo.Collections.Workflow
     /// Interaction logic for MessageBoxWindow.xaml
     /// </summary>
     [ExcludeFromCodeCoverage]
-    public sealed partial class MessageBoxWindow : CustomWindow.PellenexWindow
+    public sealed partial class MessageBoxWindow : Wpf.Themes.CustomWindow.PellenexWindow
     {
         public MessageBoxWindow()
         {

@@ -187,6 +187,16 @@ namespace Pellenex.ValvaRo.Collections.Workflow
             }
         }
 
+        /// <summary>
+        /// A browsed folder becomes the top of the tree.
+        /// </summary>
+        public override void SelectedFolder(global::ValvaRo.LocationsStatus.Utilities.FolderProtocol folder)
+        {
+            base.SelectedFolder(folder);
+            this.UpdateTree(folder.Folder, folder.EntryId);
+            this.RaisePropertyChanged("Folder");
+        }
+
         protected override ReadOnlyCollection<ValvaRo.Collections.Utilities.Locations.EditableFilingLocation> BuildFilingLocation()
         {
             List<string> buildPath = new List<string>();

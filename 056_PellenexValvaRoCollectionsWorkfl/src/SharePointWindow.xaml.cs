@@ -7,7 +7,7 @@ namespace Pellenex.ValvaRo.Collections.Workflow
     /// Interaction logic for SharePointWindow.xaml
     /// </summary>
     [ExcludeFromCodeCoverage]
-    public partial class SharePointWindow : CustomWindow.PellenexWindow
+    public partial class SharePointWindow : Wpf.Themes.CustomWindow.PellenexWindow
     {
         public SharePointWindow()
         {

@@ -60,7 +60,7 @@ namespace Pellenex.ValvaRo.Collections.Workflow
         {
             get
             {
-                if (!FilingLocations.IsSearchableProtocol(Folder))
+                if (!Utilities.Locations.FilingLocations.IsSearchableProtocol(Folder))
                 {
                     return FilingLocationsWithFile();
                 }
@@ -99,7 +99,7 @@ namespace Pellenex.ValvaRo.Collections.Workflow
                 this.RaisePropertyChanged("FilingLocationsOptions");
                 // The searchable check uses the raw value, not the converted fld, so a path
                 // rewritten to a SharePoint URL is judged by its original form.
-                if (!FilingLocations.IsSearchableProtocol(value))
+                if (!Utilities.Locations.FilingLocations.IsSearchableProtocol(value))
                 {
                     // A location that is not searchable is forced to Retrieval and the usage
                     // choice is locked, which matches FilingLocationsWithFile offering the third

@@ -6,11 +6,9 @@ using Cyredor.Search;
 using Cyredor.Search.Mm;
 using ValvaRo.Search.Utilities;
 using ValvaRo.SharePoint.SearchUtilities;
-using ValvaRo.SVL;
 using Pellenex.Diagnostics;
 using Pellenex.ValvaRo.Indexer.Communication;
 using Pellenex.ValvaRo.Indexer.Components;
-using Cyredor.Search.Ipc.Client.Clients;
 
 namespace Pellenex.ValvaRo.BackgroundIndexer
 {
@@ -18,6 +16,7 @@ namespace Pellenex.ValvaRo.BackgroundIndexer
 	using System.Diagnostics;
     using Common.Registry;
     using Timer = System.Timers.Timer;
+    using IndexLocation = global::ValvaRo.Search.Utilities.IndexLocation;
 
     /// <summary>
     /// Hosts the indexing run. It logs MAPI and session lifecycle events, publishes statistics

@@ -19,9 +19,13 @@ namespace Pellenex.ValvaRo.BackgroundIndexer
 			// wraps the whole indexing lifetime.
 			using (StartupController controller = new StartupController("ValvaRo", assembly))
             {
-				using (Indexer indexer = new Indexer())
-                {
-					indexer.Execute();
+				// Another running indexer holds the single-instance mutex: this one does not start.
+				if (!controller.Blocked)
+				{
+					using (Indexer indexer = new Indexer())
+					{
+						indexer.Execute();
+					}
 				}
 			}
 

@@ -1,13 +1,10 @@
 using System;
 using System.Reflection;
 using System.Threading;
-using Cyredor.Search.Diagnostics;
 using Cyredor.Search.Mm;
 
 namespace Pellenex.ValvaRo.BackgroundIndexer
 {
-    using Cyredor.Search.Ipc.Server;
-    using Cyredor.Search.Utility;
     using Pellenex.Diagnostics;
     using SearchUtilities.Utility;
 

@@ -1,4 +1,4 @@
-namespace Pellenex.ValvaRo
+namespace Pellenex.ValvaRo.ShellExtension
 {
 	/// <summary>
 	/// Sealed, with only a private constructor, so outside code cannot instantiate it.

@@ -1,7 +1,7 @@
 using Pellenex.ValvaRo.Preferences.Enums;
 using Pellenex.ValvaRo.Preferences.Helpers;
 using Pellenex.ValvaRo.Preferences.Model;
-using Pellenex.ValvaRo.Preferences.Model.Communicator;
+using static Pellenex.ValvaRo.Preferences.Model.Communicator;
 using System;
 using System.Windows;
 using System.Windows.Threading;
@@ -27,19 +27,19 @@ namespace Pellenex.ValvaRo.Preferences
                 {
                     base.OnStartup(e);
 
-                    PreferenceCommunicator.Register(MediatorMessage.ShutDownModeSet, SetShutDownMode);
-                    PreferenceCommunicator.Register(MediatorMessage.ShutDownApplication, ShutDownApplication);
+                    PreferenceCommunicator.Register(MediatorMessage.SetShutdownMode, SetShutDownMode);
+                    PreferenceCommunicator.Register(MediatorMessage.ShutdownApplication, ShutDownApplication);
 
-                    var pageName = Enums.SettingPage.Program;
+                    var pageName = Enums.SettingPage.GeneralFilingPreferences;
                     if (e.Args.Length == 2)
                     {
                         var parName = e.Args[1];
 
                         // Page descriptions are matched case-insensitively and the first match
-                        // wins; an unknown name leaves the Program page.
+                        // wins; an unknown name leaves the first (Filing) page.
                         foreach (Enums.SettingPage page in Enum.GetValues(typeof(Enums.SettingPage)))
                         {
-                            var enumName = page.GetDescription();
+                            var enumName = EnumAttributes.GetDescription(page);
 
                             if (enumName.Equals(parName, StringComparison.InvariantCultureIgnoreCase))
                             {
@@ -49,7 +49,7 @@ namespace Pellenex.ValvaRo.Preferences
                         }
                     }
 
-                    Manager.Show(isSustainingInstance, pageName: pageName);
+                    Manager.Show(isSustainingInstance, null, pageName);
                 }
                 finally
                 {

@@ -131,7 +131,9 @@ namespace MmSearch
                                     Resources.OpenFromCacheTitle,
                                     Resources.OpenFromCacheInstruction,
                                     Resources.OpenFromCacheContent,
-                                    strings) == DialogResult.Yes)
+                                    strings,
+                                    TaskDialogButton.YesNo,
+                                    TaskDialogIcon.Question) == DialogResult.Yes)
                 {
                     ProtocolHandlers.ProtocolActions["File"].OpenItem(fileLocation);
                 }

@@ -66,13 +66,13 @@ namespace MmSearch
         /// <summary>
         /// Gets an enumeration of <see cref="QueryRunner"/>.
         /// </summary>
-        private IEnumerable<QueryRunner> QueryRunners
+        private IEnumerable<Cyredor.Search.QueryRunner> QueryRunners
         {
             get
             {
                 foreach (QueryBuilder queryBuilder in QueryBuilders)
                 {
-                    yield return new QueryRunner(index, queryBuilder);
+                    yield return new Cyredor.Search.QueryRunner(index, queryBuilder);
                 }
             }
         }
@@ -93,7 +93,7 @@ namespace MmSearch
         /// </summary>
         public void Seed(CancellationToken cancellationToken)
         {
-            foreach (QueryRunner queryRunner in this.QueryRunners)
+            foreach (Cyredor.Search.QueryRunner queryRunner in this.QueryRunners)
             {
                 using (queryRunner)
                 {

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
-using Pellenex.Common;
 using Pellenex.ValvaRo.Locations;
 using Pellenex.ValvaRo.Search;
 using Pellenex.UserInterface;

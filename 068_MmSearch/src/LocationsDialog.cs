@@ -1,7 +1,5 @@
 using Cyredor.Search;
-using ValvaRo.Locations;
 using ValvaRo.Search;
-using SearchUtilities.Properties;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -21,7 +19,7 @@ namespace MmSearch
         internal partial class LocationsDialog : Form
         {
                 private PersistDataGridState dataGridState;
-                private static readonly PersistWindowState persistState = PersistWindowState.Start(null, isInAnPellenexControl: false, "Software\\brineLix\\ValvaRo\\MmSearch\\LocationsState\\");
+                private static readonly PersistWindowState persistState = PersistWindowState.Start(null, false, "Software\\brineLix\\ValvaRo\\MmSearch\\LocationsState\\");
 
                 private readonly SearchLocationManager locationManager;
 

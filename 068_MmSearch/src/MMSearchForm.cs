@@ -1,6 +1,7 @@
 using Cyredor.Search;
 using ValvaRo.Common.Native;
 using ValvaRo.Search.Utilities;
+using Index = Cyredor.Search.Index;
 using Pellenex.Diagnostics;
 using Pellenex.ValvaRo.Indexer.Communication;
 using Pellenex.ValvaRo.Text;
@@ -28,7 +29,7 @@ namespace MmSearch
 
             InitializeComponent();
 
-            IndexLocation location = (IndexLocation)this.indexData.Location;
+            ValvaRo.Search.Utilities.IndexLocation location = (ValvaRo.Search.Utilities.IndexLocation)this.indexData.Location;
 
             // Any queue left in the communication directory is removed before the client for that
             // same directory is created, so the new client never starts on an earlier queue.

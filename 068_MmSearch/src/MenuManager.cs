@@ -1,6 +1,4 @@
 using ValvaRo.Common.Native;
-using ValvaRo.CFiler;
-using ValvaRo.LocationBuilder.Utilities;
 using ValvaRo.Protocols;
 using Pellenex.Diagnostics;
 using Pellenex.ValvaRo.Indexer.Components;
@@ -16,7 +14,6 @@ using System.Text;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using ValvaRo.Search.Utilities;
-using ValvaRo.Text;
 
 namespace MmSearch
 {
@@ -622,7 +619,7 @@ namespace MmSearch
 
 					try
 					{
-						var outlookItem = outlookSession.OpenSharedItem(item.Path);
+						dynamic outlookItem = outlookSession.OpenSharedItem(item.Path);
 
 						try
 						{
@@ -667,7 +664,7 @@ namespace MmSearch
 							{
 								try
 								{
-									var outlookItem = outlookSession.OpenSharedItem(item.Path);
+									dynamic outlookItem = outlookSession.OpenSharedItem(item.Path);
 
 									try
 									{

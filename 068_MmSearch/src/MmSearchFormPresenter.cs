@@ -8,7 +8,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using Cyredor.Search;
-using ValvaRo.Search.Utilities.ShellUtilities;
 using Microsoft.Win32;
 using Pellenex.Diagnostics;
 using Pellenex.ValvaRo.Indexer.Communication;

@@ -1,4 +1,3 @@
-using Pellenex.Common.Menu;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -97,7 +97,7 @@ namespace MmSearch
             }
 
             // CC
-            string cc = email["Cc"];
+            string cc = (string)email["Cc"];
             if (cc.Length > 0)
             {
                 if (highlightFields) cc = HighlightFieldContents(queryProcessor, "Cc", email);
@@ -110,7 +110,7 @@ namespace MmSearch
             }
 
             // BCC
-            string bcc = email["Bcc"];
+            string bcc = (string)email["Bcc"];
             if (bcc.Length > 0)
             {
                 if (highlightFields) bcc = HighlightFieldContents(queryProcessor, "Bcc", email);
@@ -123,7 +123,7 @@ namespace MmSearch
             }
             
             // Comments
-            string comment = email["Comment"];
+            string comment = (string)email["Comment"];
             if (comment.Length > 0)
             {                
                 if (highlightFields) comment = HighlightFieldContents(queryProcessor, "Comment", email);
@@ -136,7 +136,7 @@ namespace MmSearch
             }
 
             // Attachments
-            string attachments = email["Attachments"];
+            string attachments = (string)email["Attachments"];
             if (attachments.Length > 0)
             {
                 if (highlightFields) attachments = HighlightFieldContents(queryProcessor, "Attachments", email);

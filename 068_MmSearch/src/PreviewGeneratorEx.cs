@@ -75,7 +75,7 @@ namespace MmSearch
             previewBuilder.Append("<h2 class=\"mm-preview__extra-details-title\">{{MM_EMAIL_DETAILS_LABEL}}</h2>");
  
             // CC
-            string cc = email["Cc"];
+            string cc = (string)email["Cc"];
             if (cc.Length > 0)
             {
                 if (highlightFields) cc = HighlightFieldContents(queryProcessor, "Cc", email);
@@ -83,7 +83,7 @@ namespace MmSearch
             }
             
             // Attachments
-            string attachments = email["Attachments"];
+            string attachments = (string)email["Attachments"];
             if (attachments.Length > 0)
             {
                 if (highlightFields) attachments = HighlightFieldContents(queryProcessor, "Attachments", email);
@@ -91,7 +91,7 @@ namespace MmSearch
             }
             
             // Comments
-            string comment = email["Comment"];
+            string comment = (string)email["Comment"];
             if (comment.Length > 0)
             {                
                 if (highlightFields) comment = HighlightFieldContents(queryProcessor, "Comment", email);                

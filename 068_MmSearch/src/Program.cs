@@ -9,9 +9,11 @@ using Cyredor.Search;
 using ValvaRo.Search.Utilities;
 using MmSearch.Properties;
 using Pellenex.Diagnostics;
+using DatabaseLogger = Pellenex.Diagnostics.DatabaseLogger;
 using Pellenex.ValvaRo.Indexer.Components;
 using Pellenex.UserInterface;
 using Common.Registry;
+using SearchUtilities.Utility;
 
 namespace MmSearch
 {
@@ -62,25 +64,7 @@ namespace MmSearch
               return;
             }
 
-            var searchForm = new MMSearchForm(indexData);
-
-            // Only the second argument is read. "Location:<guid>" preselects a location; any other
-            // text becomes a quick search.
-            if (args.Length == 2 && !string.IsNullOrEmpty(args[1]))
-            {
-              if (!args[1].StartsWith("Location:", StringComparison.OrdinalIgnoreCase))
-              {
-                searchForm.QuickSearchParameter = args[1];
-              }
-              else
-              {
-                // Only the text between the first and second colons is used as the guid.
-                string[] parameters = args[1].Split(':');
-                searchForm.SelectedLocationGuiD = parameters[1];
-              }
-            }
-            searchForm.Announce += RelayAnnounce;
-            Application.Run(searchForm);
+            RunSearchForm(indexData, args);
           }
           else
           {
@@ -97,12 +81,39 @@ namespace MmSearch
       }
     }
 
+    /// <summary>
+    /// Opens the search form for the command line. Kept out of Main, so that Main and its checks
+    /// load before any of the form's types are needed.
+    /// </summary>
+    private static void RunSearchForm(Cyredor.Search.Index indexData, string[] args)
+    {
+      var searchForm = new MMSearchForm(indexData);
+
+      // Only the second argument is read. "Location:<guid>" preselects a location; any other
+      // text becomes a quick search.
+      if (args.Length == 2 && !string.IsNullOrEmpty(args[1]))
+      {
+        if (!args[1].StartsWith("Location:", StringComparison.OrdinalIgnoreCase))
+        {
+          searchForm.QuickSearchParameter = args[1];
+        }
+        else
+        {
+          // Only the text between the first and second colons is used as the guid.
+          string[] parameters = args[1].Split(':');
+          searchForm.SelectedLocationGuiD = parameters[1];
+        }
+      }
+      searchForm.Announce += RelayAnnounce;
+      Application.Run(searchForm);
+    }
+
     private static bool IsIndexMigratorRunning(Cyredor.Search.Index indexData, out string migrationStatus)
     {
       var running = false;
       migrationStatus = string.Empty;
 
-      var indexCommunicator = new DataCommunicator(((IndexLocation) indexData.Location).CommunicationDirectory);
+      var indexCommunicator = new DataCommunicator(((ValvaRo.Search.Utilities.IndexLocation) indexData.Location).CommunicationDirectory);
       var indexStatistics = (IndexStatistics) indexCommunicator.Deserialize();
       if (indexStatistics != null && indexStatistics.MigratorRunning)
       {

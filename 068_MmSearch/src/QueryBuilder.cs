@@ -145,14 +145,15 @@ namespace MmSearch
         // prefix, exact and contains match.
         AppendAndClause(query, BuildAndClauseFormattedQuery(appointmentLocation, formattedAppointmentLocation));
       }
-      // 0 and long.MaxValue mean no bound; an unset end becomes "*". Sizes are padded so that text
-      // order matches number order.
+      // 0 and long.MaxValue mean no bound. They are also the widest bounds, so an unset end keeps
+      // its default: Size is a number field, and a "*" end would not parse as a number. Sizes are
+      // padded so that text order matches number order.
       bool hasMin = searchFields.MinSize != 0L;
       bool hasMax = searchFields.MaxSize != long.MaxValue;
       if (hasMin || hasMax)
       {
-        string min = hasMin ? Writer.ToPaddedString(searchFields.MinSize) : "*";
-        string max = hasMax ? Writer.ToPaddedString(searchFields.MaxSize) : "*";
+        string min = Writer.ToPaddedString(searchFields.MinSize);
+        string max = Writer.ToPaddedString(searchFields.MaxSize);
         AppendAndClause(query, BuildRangeClause("Size", min, max));
       }
       string attachments = searchFields.Attachments;

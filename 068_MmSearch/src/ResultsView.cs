@@ -1,12 +1,10 @@
 namespace MmSearch {
   using Cyredor.Search;
   using Cyredor.Search.Export;
-  using Cyredor.Search.Graph.DataContracts;
-  using Cyredor.Search.Json.Client;
-  using ValvaRo.Locations;
   using ValvaRo.Protocols;
   using ValvaRo.Search;
   using ValvaRo.Search.Utilities;
+  using Index = Cyredor.Search.Index;
   using MmSearch.Properties;
   using Newtonsoft.Json;
   using Pellenex.Diagnostics;
@@ -44,7 +42,7 @@ namespace MmSearch {
     /// <summary>
     /// The selected locations; these support cached and uncached operations
     /// </summary>
-    private readonly List<Location> selectedLocations = new List<Location>();
+    private readonly List<ValvaRo.Search.Location> selectedLocations = new List<ValvaRo.Search.Location>();
 
     /// <summary>
     /// The name of the JSON results file.
@@ -144,7 +142,7 @@ namespace MmSearch {
     /// <summary>
     /// The current location on the results before a sort event
     /// </summary>
-    private Location currentLocation;
+    private ValvaRo.Search.Location currentLocation;
 
     /// <summary>
     /// Hosted timer used to delay reactions to user input
@@ -335,7 +333,7 @@ namespace MmSearch {
     /// <summary>
     /// Gets the selected locations
     /// </summary>
-    public IEnumerable<Location> SelectedLocations {
+    public IEnumerable<ValvaRo.Search.Location> SelectedLocations {
       get {
         CheckDisposed();
         return this.SelectedItems.Select(selected => { return selected.DocumentLocation; });
@@ -765,7 +763,7 @@ namespace MmSearch {
     public bool AreSelectedLocationsCached() {
       bool cacheRequired = false;
 
-      foreach (Location location in SelectedLocations) {
+      foreach (ValvaRo.Search.Location location in SelectedLocations) {
         if (this.FilerCache.HasCachedPath(location)) {
           cacheRequired = true;
           break;
@@ -1366,7 +1364,7 @@ namespace MmSearch {
           // was closed elsewhere.
           this.currentReader.DecRef();
         }
-        catch (Lucene.Net.Store.AlreadyClosedException) {
+        catch (ObjectDisposedException) {
           this.OnAnnounce(new Report(ReportLevelType.Error, this, "Current index reader is already closed, ignoring request"));
         }
       }

@@ -13,6 +13,13 @@ namespace MmSearch
   /// </summary>
   public sealed class SearchLocationManager : SearchFilingLocationManager<Location>
   {
+    public SearchLocationManager(IDictionary<string, string> folderSeparators)
+      : base(folderSeparators)
+    {
+      RefreshStarting += SearchLocationManager_RefreshStarting;
+      RefreshFinished += SearchLocationManager_RefreshFinished;
+    }
+
     public event EventHandler<EventArgs> SelectionChanged;
 
     public IEnumerable<Location> SelectedIndexedLocations

@@ -1,4 +1,5 @@
 using System.Windows.Controls;
+using System.Windows.Input;
 
 namespace MmSearch
 {
@@ -7,12 +8,18 @@ namespace MmSearch
   /// </summary>
   public partial class OptionsUserControl : UserControl
   {
-    /// <summary>
-    /// The control has an empty grid; there is nothing to set up beyond the XAML.
-    /// </summary>
     public OptionsUserControl()
     {
       InitializeComponent();
+    }
+
+    /// <summary>
+    /// Hands a double-click to the view model's command, which collapses the panel when the
+    /// click lands on a border.
+    /// </summary>
+    private void OptionsUserControl_MouseDoubleClick(object sender, MouseButtonEventArgs e)
+    {
+      ((OptionsUserControlViewModel)DataContext).DoubleClickCommand.Execute(e);
     }
   }
 }

@@ -13,7 +13,7 @@ using Common.Registry;
 using Common.Utilities;
 using ValvaRo.Authentication;
 using ValvaRo.Authentication.Credential;
-using ValvaRo.FilingUI;
+using Pellenex.ValvaRo.FilingUI;
 using ValvaRo.Now.Filer;
 using ValvaRo.Suggestions;
 using Microsoft.Graph;
@@ -153,7 +153,7 @@ internal class GraphEngine
             BodyPreview = item.BodyPreview
         };
         Message message2 = message;
-        PubSubEmailAddress pubSubEmailAddress = item.From;
+        PubSubSender pubSubEmailAddress = item.From;
         message2.From = ((pubSubEmailAddress == null) ?
                 null :
                 new Recipient
@@ -592,7 +592,7 @@ internal class GraphEngine
                     if (this._userClient == null || this._lastGraphToken != graphToken)
                     {
                         BaseBearerTokenAuthenticationProvider authProvider = new BaseBearerTokenAuthenticationProvider(new TokenProvider(graphToken));
-                        this._userClient = new GraphServiceClient(authProvider, null);
+                        this._userClient = new GraphServiceClient(GraphClientFactory.Create(finalHandler: new HttpClientHandler()), authProvider, global::Common.Registry.UserSettings.GraphBaseUrl);
                         this._lastGraphToken = graphToken;
                     }
                 }
@@ -621,7 +621,7 @@ internal class GraphEngine
             string mmSendingItemGuid = pubSubMailItemDetails.MmSendingItemGuid;
             // On-send batches are dropped when the filing prompt setting is off. Other batches go
             // ahead regardless of that setting.
-            if (onSend && !UserSettings.FilingPrompt)
+            if (onSend && !global::Common.Registry.UserSettings.FilingPrompt)
             {
                 Util.Log("Prompt to file disabled", null);
             }

@@ -2,7 +2,7 @@ using System;
 using System.Threading.Tasks;
 using Common;
 using Common.Registry;
-using Cyredor.DmLibCLR;
+using Cyredor.DmLib.Clr;
 using ValvaRo.Authentication;
 using ValvaRo.Authentication.Credential;
 using ValvaRo.Now.Filer;

@@ -1,4 +1,4 @@
-using Azure.Messaging.WebPubSub.Client;
+using Azure.Messaging.WebPubSub.Clients;
 using System.Collections.Generic;
 using System.IdentityModel.Tokens.Jwt;
 using System.Net.Http;
@@ -9,7 +9,7 @@ using Microsoft.Graph.Models;
 using Microsoft.Graph.Me;
 using Common;
 using Pellenex.ValvaRo.FilingUI;
-using Cyredor.DmLibCLR;
+using Cyredor.DmLib.Clr;
 using ValvaRo.Authentication;
 using Microsoft.Graph.Me.SendMail;
 using Microsoft.Kiota.Abstractions;

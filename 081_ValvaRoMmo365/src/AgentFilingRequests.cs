@@ -9,6 +9,7 @@ using Newtonsoft.Json.Linq;
 using Pellenex.ValvaRo.CacheFiler;
 using Pellenex.ValvaRo.Locations;
 using Pellenex.Diagnostics;
+using Logger = Pellenex.Diagnostics.Logger;
 
 namespace ValvaRo.Mmo365
 {

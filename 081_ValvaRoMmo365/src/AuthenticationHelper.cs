@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Graph;
+using Microsoft.Graph.Models;
 using System.Net.Http;
 using Microsoft.Identity.Client;
 using System.Net.Http.Headers;
@@ -28,13 +29,14 @@ namespace ValvaRo.Mmo365
             try
             {
                 graphClient = new GraphServiceClient(
+                        new HttpClient(Mmo365GraphClientFactory.CreatePipeline(new HttpClientHandler()), true),
                         new DelegateAuthenticationProvider(
                             async (requestMessage) =>
                             {
                                 var token = await GetTokenForUserAsync();
-                                requestMessage.Headers.Authorization = new AuthenticationHeaderValue("bearer", token);
+                                requestMessage.Headers.Add("Authorization", new AuthenticationHeaderValue("bearer", token).ToString());
                             }),
-                        new HttpProvider(Mmo365GraphClientFactory.CreatePipeline(new HttpClientHandler()), true, new Serializer()));
+                        global::Common.Registry.UserSettings.GraphBaseUrl);
 
                 return graphClient;
             }

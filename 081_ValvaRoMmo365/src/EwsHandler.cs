@@ -8,6 +8,7 @@ using Microsoft.Exchange.WebServices.Data;
 using Microsoft.Win32;
 using Pellenex.ValvaRo.CacheFiler;
 using Pellenex.Diagnostics;
+using Logger = Pellenex.Diagnostics.Logger;
 
 namespace ValvaRo.Mmo365
 {
@@ -71,7 +72,7 @@ namespace ValvaRo.Mmo365
             service.TraceEnabled = true;
             service.TraceFlags = (TraceFlags)Int64.MaxValue;
 
-            service.Url = new Uri(@"https://outlook.office365.com/EWS/Exchange.asmx");
+            service.Url = new Uri(global::Common.Registry.UserSettings.ExchangeWebServicesUrl);
             Console.WriteLine("EwsHandler connected");
             logger.Log("EwsHandler", "connected", ReportLevelType.Verbose);
         }

@@ -1,4 +1,5 @@
 using Microsoft.Graph;
+using Microsoft.Graph.Models;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Pellenex.Diagnostics;
@@ -44,26 +45,26 @@ namespace ValvaRo.Mmo365
             }
             _graphServiceClient = new GraphServiceClient(new DelegateAuthenticationProvider(requestMessage =>
             {
-                requestMessage.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", token);
+                requestMessage.Headers.Add("Authorization", "Bearer " + token);
                 return Task.FromResult(0);
-            }));
+            }), global::Common.Registry.UserSettings.GraphBaseUrl);
             var filterProp = "String 0x3004";
-            List<MailFolder> folderlist = new List<Microsoft.Graph.MailFolder>();
-            IMailFolderChildFoldersCollectionPage folders = await _graphServiceClient
+            List<MailFolder> folderlist = new List<Microsoft.Graph.Models.MailFolder>();
+            var folders = await _graphServiceClient
                  .Me
-                 .MailFolders
-                 .Inbox
+                 .MailFolders["inbox"]
                  .ChildFolders
-                 .Request()
-                 .Top(999)
-                 .Select("id")
-                 .Expand($"singleValueExtendedProperties($filter=id%20eq%20'{filterProp}')")
-                 .GetAsync();
-            folderlist.AddRange(folders.CurrentPage);
-            while(folders.NextPageRequest!=null)
+                 .GetAsync(r =>
+                 {
+                     r.QueryParameters.Top = 999;
+                     r.QueryParameters.Select = new[] { "id" };
+                     r.QueryParameters.Expand = new[] { $"singleValueExtendedProperties($filter=id eq '{filterProp}')" };
+                 });
+            folderlist.AddRange(folders.Value);
+            while(folders.OdataNextLink!=null)
             {
-                folders = await folders.NextPageRequest.GetAsync();
-                folderlist.AddRange(folders.CurrentPage);
+                folders = await _graphServiceClient.Me.MailFolders["inbox"].ChildFolders.WithUrl(folders.OdataNextLink).GetAsync();
+                folderlist.AddRange(folders.Value);
             }
             foreach (var item in folderlist)
             {
@@ -123,23 +124,24 @@ namespace ValvaRo.Mmo365
 
         private async Task<string> ProcessFolderAsync(string folderId,string filinglocationGuid)
         {
-            List<Message> messagesList = new List<Microsoft.Graph.Message>();
-            IMailFolderMessagesCollectionPage emails = await _graphServiceClient
+            List<Message> messagesList = new List<Microsoft.Graph.Models.Message>();
+            var emails = await _graphServiceClient
                 .Me
                 .MailFolders[folderId]
                 .Messages
-                .Request()
-                .Top(999)
-                .Select("id")
-                .GetAsync();
-
-            messagesList.AddRange(emails.CurrentPage);
-
-            while (emails.NextPageRequest != null)
-            {
-                emails = await emails.NextPageRequest.GetAsync();
+                .GetAsync(r =>
                 {
-                    messagesList.AddRange(emails.CurrentPage);
+                    r.QueryParameters.Top = 999;
+                    r.QueryParameters.Select = new[] { "id" };
+                });
+
+            messagesList.AddRange(emails.Value);
+
+            while (emails.OdataNextLink != null)
+            {
+                emails = await _graphServiceClient.Me.MailFolders[folderId].Messages.WithUrl(emails.OdataNextLink).GetAsync();
+                {
+                    messagesList.AddRange(emails.Value);
                 }
             }
 
@@ -174,18 +176,18 @@ namespace ValvaRo.Mmo365
 
                                 FilingOptions filingOptions =
                                     new FilingOptions(
-                                        doNotFileOutSettings: false,
-                                        autofile: false,
-                                        afterFilingOptions: AfterFilingOptions.SubjectAppend,
-                                        fileAttachmentOptions: FileAttachmentOptions.None
+                                        markReviewed: false,
+                                        sendLink: false,
+                                        afterFilingOption: AfterFilingOptions.SubjectAppend,
+                                        attachmentFilingOption: FileAttachmentOptions.None
                                     );
                                 Processor.QueueForFiling(
                                      filingDbTransaction,
                                      itemDataTransaction,
-                                     itemInfo: itemInfo,
+                                     mailItemInformation: itemInfo,
                                      queueid,
                                      filinglocationGuid,
-                                     attachmentFilingInformation: null,
+                                     attachmentsInformation: null,
                                      filingOptions: filingOptions,
                                      filingMethod: FilingMethod.FileToSentFolder
                                      );
@@ -216,9 +218,11 @@ namespace ValvaRo.Mmo365
             var emailinfo= await _graphServiceClient
                 .Me
                 .Messages[emailId]
-                .Request()
-                .Select("subject, from, sender, toRecipients, ccRecipients, bccRecipients, sentDateTime")
-                .Expand($"singleValueExtendedProperties($filter=id%20eq%20'Binary 0x0FFF')").GetAsync();
+                .GetAsync(r =>
+                {
+                    r.QueryParameters.Select = new[] { "subject", "from", "sender", "toRecipients", "ccRecipients", "bccRecipients", "sentDateTime" };
+                    r.QueryParameters.Expand = new[] { "singleValueExtendedProperties($filter=id eq 'Binary 0x0FFF')" };
+                });
             string entryId = string.Empty;
             
             var filterProp = "Binary 0xFFF";
@@ -281,12 +285,12 @@ namespace ValvaRo.Mmo365
 
             var extendedProperties = (await _graphServiceClient
                .Me
-               .MailFolders
-               .Inbox
-               .Request()
-               .Select("id")
-               .Expand($"singleValueExtendedProperties($filter=id%20eq%20'Binary 0x0FFB')")
-               .GetAsync())
+               .MailFolders["inbox"]
+               .GetAsync(r =>
+               {
+                   r.QueryParameters.Select = new[] { "id" };
+                   r.QueryParameters.Expand = new[] { "singleValueExtendedProperties($filter=id eq 'Binary 0x0FFB')" };
+               }))
                .SingleValueExtendedProperties;
             if (extendedProperties == null)
             {

@@ -3,6 +3,7 @@ using System.Net;
 using Microsoft.Win32;
 using System.IO;
 using Pellenex.Diagnostics;
+using Logger = Pellenex.Diagnostics.Logger;
 using System.Runtime.Remoting.Channels;
 using System.Security.Cryptography.X509Certificates;
 using System.Net.Security;
@@ -220,15 +221,16 @@ namespace ValvaRo.Mmo365
                 itemInfo,
                 queueid,
                 storelocation,
-                attachmentFilingInformation: null,
+                attachmentsInformation: null,
                 filingOptions:
                         new FilingOptions
                         (
-                            doNotFileOutSettings: false,
-                            autofile: false,
-                            afterFilingOptions: afterFilingOption,
-                            fileAttachmentOptions: FileAttachmentOptions.None
-                        )
+                            markReviewed: false,
+                            sendLink: false,
+                            afterFilingOption: afterFilingOption,
+                            attachmentFilingOption: FileAttachmentOptions.None
+                        ),
+                filingMethod: FilingMethod.MobileFiling
             );
 
             return result;

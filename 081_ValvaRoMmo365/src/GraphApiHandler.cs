@@ -6,6 +6,7 @@ using System.IO;
 using System.Linq;
 using System.Security.Cryptography.X509Certificates;
 using Microsoft.Graph;
+using Microsoft.Graph.Models;
 using Microsoft.Identity.Client;
 
 namespace ValvaRo.Mmo365
@@ -75,7 +76,7 @@ namespace ValvaRo.Mmo365
                     Console.WriteLine("GraphClient is null");
                     return;
                 }
-                var userResult = graphClient.Me.Request().GetAsync().Result;
+                var userResult = graphClient.Me.GetAsync().Result;
 
                 MailHelper.ComposeAndSendMailAsync(
                     "Welcome to Microsoft Graph development with C# and the Microsoft Graph Connect sample",
@@ -144,7 +145,7 @@ namespace ValvaRo.Mmo365
                 string fileName = System.IO.Path.GetFileName(source);
                 string destinationPath = System.IO.Path.Combine(destination, fileName);
 
-                var driveitem = graphClient.Me.Drive.Root.ItemWithPath(source).Request().GetAsync().Result;
+                var driveitem = graphClient.Drives[graphClient.Me.Drive.GetAsync().Result.Id].Root.ItemWithPath(source).GetAsync().Result;
                 if (driveitem.Id == null)
                 {
                     Console.WriteLine(source + " not found");
@@ -153,7 +154,7 @@ namespace ValvaRo.Mmo365
 
                 Console.WriteLine(source + " id: " + driveitem.Id);
                 {
-                    using (var stream = graphClient.Me.Drive.Root.ItemWithPath(source).Content.Request().GetAsync().Result)
+                    using (var stream = graphClient.Drives[graphClient.Me.Drive.GetAsync().Result.Id].Root.ItemWithPath(source).Content.GetAsync().Result)
                     {
                         // Handle the file content here
                         using (var fileStream = new FileStream(destinationPath, FileMode.Create))
@@ -189,7 +190,7 @@ namespace ValvaRo.Mmo365
                 // Combine the destination directory with the file name to get the full destination path
                 string destinationPath = System.IO.Path.Combine(destination, fileName);
 
-                var driveitem = graphClient.Me.Drive.Root.ItemWithPath(source).Request().GetAsync().Result;
+                var driveitem = graphClient.Drives[graphClient.Me.Drive.GetAsync().Result.Id].Root.ItemWithPath(source).GetAsync().Result;
                 if (driveitem.Id == null)
                 {
                     Console.WriteLine(source + " not found");
@@ -199,7 +200,7 @@ namespace ValvaRo.Mmo365
                 Console.WriteLine(source + " id: " + driveitem.Id);
 
 
-                    using (var stream = graphClient.Me.Drive.Root.ItemWithPath(source).Content.Request().GetAsync().Result)
+                    using (var stream = graphClient.Drives[graphClient.Me.Drive.GetAsync().Result.Id].Root.ItemWithPath(source).Content.GetAsync().Result)
                     {
                         // Handle the file content here
                         using (var fileStream = new FileStream(destinationPath, FileMode.Create))

@@ -1,4 +1,5 @@
 using Microsoft.Graph;
+using Microsoft.Graph.Models;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -55,10 +56,10 @@ namespace ValvaRo.Mmo365
                     return;
                 }
 
-                await graphClient.Me.Drive.Root.ItemWithPath(OneDriveGraphPaths.AppFolder + "/" + fileName)
+                var drive = await graphClient.Me.Drive.GetAsync().ConfigureAwait(false);
+                await graphClient.Drives[drive.Id].Root.ItemWithPath(OneDriveGraphPaths.AppFolder + "/" + fileName)
                     .Content
-                    .Request()
-                    .PutAsync<DriveItem>(stream)
+                    .PutAsync(stream)
                     .ConfigureAwait(false);
             }
         }
@@ -69,31 +70,27 @@ namespace ValvaRo.Mmo365
             // failing or renaming.
             var uploadProperties = new DriveItemUploadableProperties
             {
-                ODataType = null,
+                OdataType = null,
                 AdditionalData = new Dictionary<string, object>
                 {
                     { "@microsoft.graph.conflictBehavior", "replace" }
                 }
             };
 
-            var uploadSession = await graphClient.Me.Drive.Root.ItemWithPath(OneDriveGraphPaths.AppFolder + "/" + fileName)
-                .CreateUploadSession(uploadProperties)
-                .Request()
-                .PostAsync()
+            var drive = await graphClient.Me.Drive.GetAsync().ConfigureAwait(false);
+            var uploadSession = await graphClient.Drives[drive.Id].Root.ItemWithPath(OneDriveGraphPaths.AppFolder + "/" + fileName)
+                .CreateUploadSession
+                .PostAsync(new Microsoft.Graph.Drives.Item.Items.Item.CreateUploadSession.CreateUploadSessionPostRequestBody { Item = uploadProperties })
                 .ConfigureAwait(false);
 
-            var uploadTask = new LargeFileUploadTask<DriveItem>(uploadSession, stream, ResumableUploadSliceSizeBytes, graphClient);
+            var uploadTask = new LargeFileUploadTask<DriveItem>(uploadSession, stream, ResumableUploadSliceSizeBytes, graphClient.RequestAdapter);
             // Makes up to 3 attempts per slice; an incomplete upload is turned into a
             // ServiceException so callers see a failure.
             var uploadResult = await uploadTask.UploadAsync(null, 3).ConfigureAwait(false);
 
             if (!uploadResult.UploadSucceeded)
             {
-                throw new ServiceException(new Error
-                {
-                    Code = "oneDriveResumableUploadFailed",
-                    Message = "Resumable OneDrive upload of '" + fileName + "' did not complete."
-                }, null);
+                throw new ServiceException("oneDriveResumableUploadFailed: Resumable OneDrive upload of '" + fileName + "' did not complete.");
             }
         }
     }

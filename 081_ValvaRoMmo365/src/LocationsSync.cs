@@ -18,7 +18,6 @@ using Common.Registry;
 using Common.Utilities;
 using ValvaRo.Authentication;
 using ValvaRo.Search;
-using ValvaRo.Locations;
 using ValvaRo.SharePoint.REST;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -33,7 +32,7 @@ namespace ValvaRo.Mmo365
         private bool disposed;
         private static List<LocationItem> CachedLocationsList = new List<LocationItem>();
         private static List<string> CachedCredentialSourcenames = new List<string>();
-        private const string ValidateUserAPI = "https://cloudapi.example/validateuser";
+        private static string ValidateUserAPI => UserSettings.CloudLocationsValidationUrl;
         private const string DesktopLocationsSettingsAPIkey = "YOUR_API_KEY";
         private const string PushDiagnosticsEnabledValueName = "Push Diagnostics Enable";
 
@@ -241,7 +240,7 @@ namespace ValvaRo.Mmo365
                 }
 
                 var client = Mmo365GraphClientFactory.CreateClient(graphToken);
-                var me = await client.Me.Request().GetAsync().ConfigureAwait(false);
+                var me = await client.Me.GetAsync().ConfigureAwait(false);
                 // The identity falls back from UPN to mail to object id, whichever is present
                 // first.
                 var upn = me?.UserPrincipalName ?? me?.Mail ?? me?.Id;
@@ -566,7 +565,7 @@ namespace ValvaRo.Mmo365
                             if (locationItem == null)
                             {
                                 limit--;
-                                Utilities.RetrieveSharePointPathDetails(path, ref site, ref library_urn, ref library_title, ref folder);
+                                Utilities.RetrieveSharePointPathDetails(path, out site, out library_urn, out library_title, out folder);
 
                                 var locationItemForFile = new LocationItem
                                 {

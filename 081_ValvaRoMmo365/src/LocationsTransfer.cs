@@ -4,18 +4,11 @@ using System.Net.Http.Headers;
 using ValvaRo.SharePoint.REST;
 using Newtonsoft.Json;
 using reg = Common.Registry;
-using dm = ValvaRo.DecryptMessage;
-using js = ValvaRo.MmJson;
-using log = ValvaRo.Log;
 
 using Microsoft.Identity.Client;
 using Microsoft.Graph;
 using Microsoft.Exchange.WebServices.Data;
 using ValvaRo.Authentication;
-using ValvaRo.o365.AzureTenant;
-using ValvaRo.o365.Ex365;
-using su = Common.StringUtils;
-using ValvaRo.Locations;
 using ValvaRo.Search;
 
 namespace ValvaRo.Mmo365 {

@@ -1,5 +1,5 @@
 using Microsoft.Graph;
-using LocationEntry = ValvaRo.Locations.LocationEntry;
+using Microsoft.Graph.Models;
 using System;
 using System.Collections.Generic;
 using System.Security;
@@ -10,6 +10,8 @@ using System.Net.Http.Headers;
 using System.Threading;
 using System.Reflection;
 using System.Net.Http;
+using Microsoft.Kiota.Http.HttpClientLibrary.Middleware;
+using Microsoft.Kiota.Http.HttpClientLibrary.Middleware.Options;
 
 namespace ValvaRo.Mmo365
 {
@@ -33,13 +35,14 @@ namespace ValvaRo.Mmo365
             }
 
             return new GraphServiceClient(
+                new HttpClient(CreatePipeline(new HttpClientHandler()), true),
                 new DelegateAuthenticationProvider(requestMessage =>
                 {
-                    requestMessage.Headers.Authorization =
-                        new AuthenticationHeaderValue("bearer", accessToken);
+                    requestMessage.Headers.Add("Authorization",
+                        new AuthenticationHeaderValue("bearer", accessToken).ToString());
                     return Task.CompletedTask;
                 }),
-                new HttpProvider(CreatePipeline(new HttpClientHandler()), true, new Serializer())
+                global::Common.Registry.UserSettings.GraphBaseUrl
             );
         }
 
@@ -50,7 +53,7 @@ namespace ValvaRo.Mmo365
                 throw new ArgumentNullException(nameof(innerHandler));
             }
 
-            var retryHandler = new RetryHandler(innerHandler, new RetryHandlerOption());
+            var retryHandler = new RetryHandler(new RetryHandlerOption()) { InnerHandler = innerHandler };
             // The user agent handler wraps the retry handler, so the header is set once and every
             // retry resends the same request with it.
             return new UserAgentHandler(BuildIsvUserAgent(), retryHandler);

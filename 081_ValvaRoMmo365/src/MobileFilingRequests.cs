@@ -2,6 +2,7 @@ using ValvaRo.Authentication;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Pellenex.Diagnostics;
+using Logger = Pellenex.Diagnostics.Logger;
 using Pellenex.ValvaRo.CacheFiler;
 using Pellenex.Mapi;
 using System;
@@ -90,7 +91,7 @@ namespace ValvaRo.Mmo365
                         continue;
                     }
 
-                    logger.Log($"FileEmailsFromMobile GetAPIBase");
+                    logger.Log($"FileEmailsFromMobile GetAPIBase", string.Empty);
                     var apiBase = string.Empty;
 
                     // Reuses a cached API base when present; otherwise resolves it once and stores
@@ -146,7 +147,7 @@ namespace ValvaRo.Mmo365
         {
             var messageResponses = new List<MessageResponse>();
 
-            logger.Log("Initiate Message API call");
+            logger.Log("Initiate Message API call", string.Empty);
 
             var requestBody = new Dictionary<string, object>
             {

@@ -15,6 +15,7 @@ namespace Pellenex.ValvaRo.Indexer
 	using Pellenex.ValvaRo.Locations;
 	using Pellenex.Wpf;
 	using Pellenex.ValvaRo.Controls.Wpf;
+	using TimeSpanConverter = Pellenex.ValvaRo.Indexer.Converters.TimeSpanConverter;
 
 	/// <summary>
 	/// Implements an implementation of

@@ -10,7 +10,7 @@ using iTextSharp.text;
 using iTextSharp.text.pdf;
 using iTextSharp.text.xml;
 using Pellenex.SnapnSendLib.Win32;
-using Shape = Pellenex.SnapnSend.Infrastructure.Models.Shape;
+using Annotation = Pellenex.SnapnSend.Infrastructure.Models.Annotation;
 using Rectangle = iTextSharp.text.Rectangle;
 using Image = Pellenex.SnapnSend.Infrastructure.Models.Image;
 using Color = Pellenex.SnapnSend.Infrastructure.Models.Color;
@@ -292,11 +292,11 @@ namespace Pellenex.SnapnSend.Infrastructure
 			return PdfAnnotation.CreateSquareCircle(_writer, ToiTextSharpRectangle(rectangleAnnotation.BoundingRect), string.Empty, false);
 		}
 
-		private iTextSharp.text.Color ToITextSharpColor(Color ssfColor)
+		private BaseColor ToITextSharpColor(Color ssfColor)
 		{
 			// The Color is built from R, G, B and A in that order, with alpha as the fourth
 			// argument.
-			return new iTextSharp.text.Color(ssfColor.R, ssfColor.G, ssfColor.B, ssfColor.A);
+			return new BaseColor(ssfColor.R, ssfColor.G, ssfColor.B, ssfColor.A);
 		}
 
 		/// <summary>

@@ -8,6 +8,7 @@ using System.Threading.Tasks;
 using Common.Registry;
 using ValvaRo.Authentication;
 using Microsoft.Graph;
+using ServiceException = Microsoft.Kiota.Abstractions.ApiException;
 using Newtonsoft.Json;
 using Pellenex.Diagnostics;
 
@@ -187,7 +188,7 @@ namespace ValvaRo.Sharepoint.MetadataPopulator
                         batchInfo = await graphManager.GetNextBatch(data, startLastModifiedTime, endLastModifiedTime);
                         break;
                     }
-                    catch (ServiceException ex) when (ex.StatusCode == HttpStatusCode.ServiceUnavailable || ex.StatusCode == HttpStatusCode.InternalServerError)
+                    catch (ServiceException ex) when (ex.ResponseStatusCode == (int)HttpStatusCode.ServiceUnavailable || ex.ResponseStatusCode == (int)HttpStatusCode.InternalServerError)
                     {
                         Console.WriteLine($"Graph service error on attempt {attempt + 1}: {ex.Message}");
                         if (attempt == retries - 1) throw;
@@ -262,13 +263,13 @@ namespace ValvaRo.Sharepoint.MetadataPopulator
 
         private static GraphServiceClient GetGraphServiceClient(string tenantUrl)
         {
-            return new GraphServiceClient(
+            return new GraphServiceClient(GraphClientFactory.Create(finalHandler: new HttpClientHandler()),
                 new DelegateAuthenticationProvider((requestMessage) =>
                 {
                     var token = GetGraphToken(tenantUrl);
-                    requestMessage.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token);
+                    requestMessage.Headers.Add("Authorization", new AuthenticationHeaderValue("Bearer", token).ToString());
                     return Task.FromResult(0);
-                }));
+                }), UserSettings.GraphBaseUrl);
         }
 
         private static string GetGraphToken(string url)

@@ -94,7 +94,15 @@ namespace ValvaRo.Common.Native
 
         public static NativeMethods.ErrorModes SetErrorMode(NativeMethods.ErrorModes mode)
         {
-            return NativeMethods.SetErrorMode(mode);
+            try
+            {
+                return NativeMethods.SetErrorMode(mode);
+            }
+            catch (EntryPointNotFoundException)
+            {
+                // No error mode where kernel32 is absent (Mono): there is no previous mode.
+                return 0;
+            }
         }
     }
 }

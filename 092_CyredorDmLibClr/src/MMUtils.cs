@@ -1,5 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Net;
+using System.Text;
+using System.Text.RegularExpressions;
 
 namespace Cyredor.DmLib.Clr
 {
@@ -36,6 +40,33 @@ namespace Cyredor.DmLib.Clr
         {
         }
       }
+    }
+
+    /// <summary>
+    /// Removes the filing tags ValvaRo puts in subjects ("[Pending]" in any case, "[Filed dd Mmm yyyy hh:mm]"
+    /// and "[yyyy-mm-dd hhmmss]") and the spaces around what is left.
+    /// </summary>
+    public static string StripSubjectTags( string subject )
+    {
+      if( subject == null )
+      {
+        return null;
+      }
+      return Regex.Replace( subject, @"\[\d\d\d\d-\d\d-\d\d \d{6}\]|\[Filed \d\d \p{L}{3} \d{4} \d\d:\d\d\]|\[Pending\]", string.Empty, RegexOptions.IgnoreCase ).Trim();
+    }
+
+    /// <summary>
+    /// An HTML page with one link per filed attachment path, named by its file name.
+    /// </summary>
+    public static string GetHTMLAttachmentLinks( IEnumerable<string> paths )
+    {
+      var html = new StringBuilder( "<html><body><p>Filed attachments:</p><ul>" );
+      foreach( string path in paths )
+      {
+        html.Append( "<li><a href=\"" ).Append( WebUtility.HtmlEncode( new Uri( path ).AbsoluteUri ) ).Append( "\">" )
+            .Append( WebUtility.HtmlEncode( Path.GetFileName( path ) ) ).Append( "</a></li>" );
+      }
+      return html.Append( "</ul></body></html>" ).ToString();
     }
   }
 }

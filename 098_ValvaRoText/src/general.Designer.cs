@@ -52,5 +52,68 @@ namespace Pellenex.ValvaRo.Text {
                 return ResourceManager.GetString("FilingNotification", resourceCulture);
             }
         }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Rank.
+        /// </summary>
+        public static string Rank_noun {
+            get {
+                return ResourceManager.GetString("Rank_noun", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to From.
+        /// </summary>
+        public static string From {
+            get {
+                return ResourceManager.GetString("From", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to From Email Address.
+        /// </summary>
+        public static string FromEmailAddress {
+            get {
+                return ResourceManager.GetString("FromEmailAddress", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to To.
+        /// </summary>
+        public static string To {
+            get {
+                return ResourceManager.GetString("To", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to To Email Addresses.
+        /// </summary>
+        public static string ToEmailAddresses {
+            get {
+                return ResourceManager.GetString("ToEmailAddresses", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Cc.
+        /// </summary>
+        public static string Cc {
+            get {
+                return ResourceManager.GetString("Cc", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Cc Email Addresses.
+        /// </summary>
+        public static string CcEmailAddresses {
+            get {
+                return ResourceManager.GetString("CcEmailAddresses", resourceCulture);
+            }
+        }
     }
 }

@@ -29,8 +29,15 @@ namespace Microsoft.Office.Interop.Outlook
         object CreateItem(OlItemType ItemType);
     }
 
+    public delegate void ApplicationEvents_11_FolderContextMenuDisplayEventHandler(Microsoft.Office.Core.CommandBar CommandBar, MAPIFolder Folder);
+
+    public interface ApplicationEvents_11_Event
+    {
+        event ApplicationEvents_11_FolderContextMenuDisplayEventHandler FolderContextMenuDisplay;
+    }
+
     [ComImport, Guid("00063001-0000-0000-C000-000000000046"), CoClass(typeof(ApplicationClass))]
-    public interface Application : _Application
+    public interface Application : _Application, ApplicationEvents_11_Event
     {
     }
 
@@ -43,6 +50,21 @@ namespace Microsoft.Office.Interop.Outlook
         public ApplicationClass()
         {
             outlook = running ?? (running = new Running(this));
+        }
+
+        /// <summary>Raised as the context menu of a folder opens, for add-ins to add their entries.</summary>
+        public event ApplicationEvents_11_FolderContextMenuDisplayEventHandler FolderContextMenuDisplay
+        {
+            add { outlook.FolderContextMenuDisplay += value; }
+            remove { outlook.FolderContextMenuDisplay -= value; }
+        }
+
+        /// <summary>The user right-clicks the folder: its context menu, with what the add-ins put on it.</summary>
+        public Microsoft.Office.Core.CommandBar DisplayFolderContextMenu(MAPIFolder folder)
+        {
+            var menu = new Microsoft.Office.Core.CommandBarsClass().Add("Folder Context Menu", Microsoft.Office.Core.MsoBarPosition.msoBarPopup, Type.Missing, true);
+            outlook.FolderContextMenuDisplay?.Invoke(menu, folder);
+            return menu;
         }
 
         public string Name => "Outlook";
@@ -114,6 +136,8 @@ namespace Microsoft.Office.Interop.Outlook
         internal InspectorsClass Inspectors { get; }
 
         internal object ActiveWindow { get; set; }
+
+        internal ApplicationEvents_11_FolderContextMenuDisplayEventHandler FolderContextMenuDisplay;
 
         /// <summary>After a window closes, the most recent other window is active.</summary>
         internal void WindowClosed(object window)

@@ -15,6 +15,9 @@ namespace Microsoft.Office.Interop.Outlook
         Attachment this[object Index] { get; }
 
         Attachment Add(object Source, object Type, object Position, object DisplayName);
+
+        /// <summary>By 1-based position.</summary>
+        void Remove(int Index);
     }
 
     public interface Attachment
@@ -24,6 +27,13 @@ namespace Microsoft.Office.Interop.Outlook
         string DisplayName { get; set; }
 
         PropertyAccessor PropertyAccessor { get; }
+
+        OlAttachmentType Type { get; }
+
+        /// <summary>The 1-based position in the item's attachments.</summary>
+        int Index { get; }
+
+        void SaveAsFile(string Path);
     }
 
     public class AttachmentsClass : Attachments
@@ -52,10 +62,15 @@ namespace Microsoft.Office.Interop.Outlook
             {
                 attachments.Add(attachment);
             }
+            attachment.Owner = this;
             return attachment;
         }
 
         internal IReadOnlyList<AttachmentClass> All => attachments;
+
+        internal int IndexOf(AttachmentClass attachment) => attachments.IndexOf(attachment) + 1;
+
+        public void Remove(int Index) => attachments.RemoveAt(Index - 1);
 
         public IEnumerator GetEnumerator() => attachments.ToArray().GetEnumerator();
     }
@@ -82,6 +97,15 @@ namespace Microsoft.Office.Interop.Outlook
         public PropertyAccessor PropertyAccessor { get; }
 
         internal byte[] Data { get; }
+
+        internal AttachmentsClass Owner { get; set; }
+
+        /// <summary>Files attached by value only are held.</summary>
+        public OlAttachmentType Type => OlAttachmentType.olByValue;
+
+        public int Index => Owner == null ? 0 : Owner.IndexOf(this);
+
+        public void SaveAsFile(string Path) => File.WriteAllBytes(Path, Data);
 
         internal PropertyAccessorClass Properties => (PropertyAccessorClass)PropertyAccessor;
     }

@@ -51,6 +51,8 @@ namespace Microsoft.Office.Interop.Outlook
     {
         MAPIFolder CurrentFolder { get; }
 
+        NameSpace Session { get; }
+
         Selection Selection { get; }
 
         object ActiveInlineResponse { get; }
@@ -149,6 +151,8 @@ namespace Microsoft.Office.Interop.Outlook
             this.outlook = outlook;
             CurrentFolder = folder;
         }
+
+        public NameSpace Session => outlook.Session;
 
         private ExplorerEvents_10_ActivateEventHandler activate;
 

@@ -13,6 +13,8 @@ namespace Microsoft.Office.Interop.Outlook
 
         string FolderPath { get; }
 
+        string FullFolderPath { get; }
+
         string EntryID { get; }
 
         string StoreID { get; }
@@ -29,7 +31,11 @@ namespace Microsoft.Office.Interop.Outlook
 
         PropertyAccessor PropertyAccessor { get; }
 
+        NameSpace Session { get; }
+
         void Display();
+
+        Table GetTable(object Filter = null, object TableContents = null);
     }
 
     public interface Folder : MAPIFolder
@@ -98,6 +104,8 @@ namespace Microsoft.Office.Interop.Outlook
         /// <summary>"\\Store\Folder\Subfolder", as Outlook writes it.</summary>
         public string FolderPath => parent == null ? "\\\\" + Name : parent.FolderPath + "\\" + Name;
 
+        public string FullFolderPath => FolderPath;
+
         public string EntryID { get; }
 
         public string StoreID => store.StoreID;
@@ -112,6 +120,11 @@ namespace Microsoft.Office.Interop.Outlook
         public Folders Folders => FolderList;
 
         public Items Items => ItemList;
+
+        public NameSpace Session => store.Session;
+
+        /// <summary>A table of the folder's items as they are now (no filter is applied).</summary>
+        public Table GetTable(object Filter = null, object TableContents = null) => new TableClass(this, ItemList);
 
         /// <summary>Opens a new explorer window on this folder and makes it the active window.</summary>
         public void Display() => store.Session.Outlook.Explorers.Add(this, 0);

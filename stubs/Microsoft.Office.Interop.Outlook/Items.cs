@@ -11,9 +11,13 @@ namespace Microsoft.Office.Interop.Outlook
 {
     public delegate void ItemEvents_10_ReplyEventHandler(object Response, ref bool Cancel);
 
+    public delegate void ItemEvents_10_SendEventHandler(ref bool Cancel);
+
     public interface ItemEvents_10_Event
     {
         event ItemEvents_10_ReplyEventHandler Reply;
+
+        event ItemEvents_10_SendEventHandler Send;
     }
 
     public interface _MailItem
@@ -40,7 +44,16 @@ namespace Microsoft.Office.Interop.Outlook
 
         string SenderEmailAddress { get; }
 
+        /// <summary>"SMTP", or "EX" for an Exchange sender.</summary>
+        string SenderEmailType { get; }
+
         string Categories { get; set; }
+
+        bool IsConflict { get; }
+
+        string ConversationID { get; }
+
+        Application Application { get; }
 
         bool Sent { get; }
 
@@ -55,6 +68,8 @@ namespace Microsoft.Office.Interop.Outlook
         PropertyAccessor PropertyAccessor { get; }
 
         object Parent { get; }
+
+        NameSpace Session { get; }
 
         void Save();
 
@@ -92,6 +107,18 @@ namespace Microsoft.Office.Interop.Outlook
         Recipients Recipients { get; }
 
         PropertyAccessor PropertyAccessor { get; }
+
+        string SenderName { get; }
+
+        string SenderEmailAddress { get; }
+
+        string SenderEmailType { get; }
+
+        Attachments Attachments { get; }
+
+        Application Application { get; }
+
+        void Save();
     }
 
     public interface MeetingItem : _MeetingItem, ItemEvents_10_Event
@@ -104,9 +131,17 @@ namespace Microsoft.Office.Interop.Outlook
 
         string Subject { get; set; }
 
+        string MessageClass { get; set; }
+
         Recipients Recipients { get; }
 
         PropertyAccessor PropertyAccessor { get; }
+
+        Attachments Attachments { get; }
+
+        Application Application { get; }
+
+        void Save();
     }
 
     public interface AppointmentItem : _AppointmentItem, ItemEvents_10_Event
@@ -175,6 +210,7 @@ namespace Microsoft.Office.Interop.Outlook
                 [0x0FFB] = (() => folder == null ? null : PropertyAccessorClass.HexToBinary(folder.StoreID), null),
             });
             ConversationID = Guid.NewGuid().ToString("N").ToUpperInvariant();
+            ((PropertyAccessorClass)PropertyAccessor).Parent = this;
         }
 
         internal static OutlookItem Create(string messageClass, FolderClass folder, Running outlook)
@@ -217,6 +253,28 @@ namespace Microsoft.Office.Interop.Outlook
         {
             add { reply += value; }
             remove { reply -= value; }
+        }
+
+        private ItemEvents_10_SendEventHandler send;
+
+        event ItemEvents_10_SendEventHandler ItemEvents_10_Event.Send
+        {
+            add { send += value; }
+            remove { send -= value; }
+        }
+
+        /// <summary>The user sends the item: Send is raised and, unless a handler cancels it, the item is sent; true when sent.</summary>
+        public bool Send()
+        {
+            bool cancel = false;
+            send?.Invoke(ref cancel);
+            if (!cancel)
+            {
+                Sent = true;
+                SentOn = DateTime.Now;
+                Save();
+            }
+            return !cancel;
         }
 
         /// <summary>Empty until the item is first saved.</summary>
@@ -274,6 +332,12 @@ namespace Microsoft.Office.Interop.Outlook
         /// <summary>The folder the item is in; an item not yet saved has the session as parent.</summary>
         public object Parent => (object)folder ?? outlook.Session;
 
+        public NameSpace Session => outlook.Session;
+
+        public Application Application => outlook.Application;
+
+        public string SenderEmailType => SenderEmailAddress.Length == 0 || SenderEmailAddress.Contains("@") ? "SMTP" : "EX";
+
         internal RecipientsClass RecipientList => (RecipientsClass)Recipients;
 
         internal AttachmentsClass AttachmentList => (AttachmentsClass)Attachments;
@@ -329,8 +393,10 @@ namespace Microsoft.Office.Interop.Outlook
         /// <summary>This machine has no printer, so printing fails as it does in Outlook without one.</summary>
         public void PrintOut() => throw new COMException("No printer is installed.", unchecked((int)0x80004005));
 
+        /// <summary>An item opened from a message file leaves the file and goes into the folder.</summary>
         public object Move(MAPIFolder DestFldr)
         {
+            SharedFile = null;
             folder?.ItemList.Take(this);
             folder = (FolderClass)DestFldr;
             Save();

@@ -14,6 +14,8 @@ namespace Microsoft.Office.Interop.Outlook
 
         Stores Stores { get; }
 
+        Store DefaultStore { get; }
+
         Folders Folders { get; }
 
         void Logon(object Profile, object Password, object ShowDialog, object NewSession);
@@ -26,7 +28,7 @@ namespace Microsoft.Office.Interop.Outlook
 
         MAPIFolder GetFolderFromID(string EntryIDFolder, object EntryIDStore = null);
 
-        object GetItemFromID(string EntryIDItem, object EntryIDStore);
+        object GetItemFromID(string EntryIDItem, object EntryIDStore = null);
 
         AddressEntry GetAddressEntryFromID(string ID);
 
@@ -97,6 +99,9 @@ namespace Microsoft.Office.Interop.Outlook
         {
             return new RecipientClass(this, RecipientName, RecipientName.Contains("@") ? RecipientName : string.Empty, OlMailRecipientType.olTo);
         }
+
+        /// <summary>The store holding the default folders: the first of the profile.</summary>
+        public Store DefaultStore => GetDefaultFolder(OlDefaultFolders.olFolderInbox).Store;
 
         public MAPIFolder GetDefaultFolder(OlDefaultFolders FolderType)
         {

@@ -12,7 +12,10 @@ namespace Microsoft.Office.Interop.Outlook
 {
     public interface _PropertyAccessor
     {
-        object GetProperty(string SchemaName);
+        dynamic GetProperty(string SchemaName);
+
+        /// <summary>The item, recipient or attachment the accessor belongs to.</summary>
+        object Parent { get; }
 
         void SetProperty(string SchemaName, object Value);
 
@@ -43,6 +46,8 @@ namespace Microsoft.Office.Interop.Outlook
 
         /// <summary>Properties set through this accessor, by schema name.</summary>
         internal IEnumerable<KeyValuePair<string, object>> SetProperties => set;
+
+        public object Parent { get; internal set; }
 
         public object GetProperty(string SchemaName)
         {

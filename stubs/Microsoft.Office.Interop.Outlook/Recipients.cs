@@ -31,6 +31,8 @@ namespace Microsoft.Office.Interop.Outlook
         AddressEntry AddressEntry { get; }
 
         PropertyAccessor PropertyAccessor { get; }
+
+        bool Resolve();
     }
 
     public interface AddressEntry
@@ -40,6 +42,23 @@ namespace Microsoft.Office.Interop.Outlook
         string Name { get; }
 
         string Address { get; }
+
+        OlAddressEntryUserType AddressEntryUserType { get; }
+
+        /// <summary>The Exchange user of an Exchange entry; null for others.</summary>
+        ExchangeUser GetExchangeUser();
+    }
+
+    public interface ExchangeUser
+    {
+        string PrimarySmtpAddress { get; }
+    }
+
+    public enum OlAddressEntryUserType
+    {
+        olExchangeUserAddressEntry = 0,
+        olExchangeRemoteUserAddressEntry = 5,
+        olSmtpAddressEntry = 30
     }
 
     public class RecipientsClass : Recipients
@@ -133,6 +152,9 @@ namespace Microsoft.Office.Interop.Outlook
         public AddressEntry AddressEntry => session.AddressEntryFor(Name, Address);
 
         public PropertyAccessor PropertyAccessor { get; }
+
+        /// <summary>True when the recipient has a mail address.</summary>
+        public bool Resolve() => Address.Contains("@") || Name.Contains("@");
     }
 
     public class AddressEntryClass : AddressEntry
@@ -149,5 +171,10 @@ namespace Microsoft.Office.Interop.Outlook
         public string Name { get; }
 
         public string Address { get; }
+
+        /// <summary>This Outlook has no Exchange server: every entry is an internet address.</summary>
+        public OlAddressEntryUserType AddressEntryUserType => OlAddressEntryUserType.olSmtpAddressEntry;
+
+        public ExchangeUser GetExchangeUser() => null;
     }
 }

@@ -138,7 +138,7 @@ namespace StandInServer
         }
 
         /// <summary>Stores the "file" part of a multipart/form-data body in the folder; returns its path.</summary>
-        private static string Save(HttpListenerRequest request, string folder)
+        internal static string Save(HttpListenerRequest request, string folder)
         {
             string boundary = "--" + Regex.Match(request.ContentType ?? string.Empty, "boundary=\"?([^\";]+)\"?").Groups[1].Value;
             string body;

@@ -23,6 +23,8 @@ namespace StandInServer
             int port = int.Parse(args[0]);
             string data = Path.GetFullPath(args[1]);
             var sharePoint = new SharePointService(Path.Combine(data, "sharepoint"), "/sharepoint");
+            var graph = new GraphService(Path.Combine(data, "graph"), "/graph");
+            var ews = new EwsService(Path.Combine(data, "ews"));
             var services = new Dictionary<string, Action<HttpListenerContext>>(StringComparer.OrdinalIgnoreCase)
             {
                 { "/sharepoint/", sharePoint.Handle },
@@ -33,6 +35,11 @@ namespace StandInServer
                 { "/huddle/", new HuddleService(Path.Combine(data, "huddle"), "/huddle").Handle },
                 { "/viewpoint/", new ViewpointService(Path.Combine(data, "viewpoint"), "/viewpoint").Handle },
                 { "/cms/", new CentralMetadataStoreService(Path.Combine(data, "cms"), "/cms").Handle },
+                { "/synergy/", new SynergyService(Path.Combine(data, "synergy"), "/synergy").Handle },
+                { "/graph/", graph.Handle },
+                { "/ews/", ews.Handle },
+                { "/now/", new NowService(Path.Combine(data, "now"), "/now").Handle },
+                { "/cloud/", new CloudFilerService(Path.Combine(data, "cloud"), "/cloud", graph, ews).Handle },
             };
 
             var listener = new HttpListener();

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Cyredor.Search;
 using Newtonsoft.Json.Linq;
 using ValvaRo.ElectronSearch.Core;
@@ -15,8 +16,12 @@ namespace ValvaRo.Tests
     /// Stores database and indexed into the product index, both under the StoresDb fixture's temp folder.
     /// </summary>
     [Collection("StoresDb")]
-    public class ElectronSearchTests
+    public class ElectronSearchTests : IDisposable
     {
+        /// <summary>Ends the session each test starts, stopping the controllers its Initialize opened.</summary>
+        public void Dispose() =>
+            ((IDisposable)typeof(SearchManager).GetField("startupController", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null))?.Dispose();
+
         static JObject Call(Func<string, string> api, string type, object fields)
         {
             var request = JObject.FromObject(fields);
@@ -98,6 +103,31 @@ namespace ValvaRo.Tests
             Assert.Equal("ErrorResponse", (string)Call(SearchManager.DocumentsSort, "DocumentsSortRequest", new { Handle = handle, Sort = new { Column = "NoSuchColumn", Order = "Ascending" } })["Type"]);
             // A sort that fails keeps the handle, so the pages already shown stay valid.
             Assert.Equal(new[] { "Crane report" }, Subjects(Call(SearchManager.DocumentsResults, "DocumentsResultsRequest", new { Handle = handle, StartIndex = 0, MaxCount = 20 })));
+        }
+
+        [Fact]
+        public void ExportResults_WritesTheSelectedResultsToTheGivenCsv_OrAllOfThemWhenNoneIsSelected()
+        {
+            string location = Start(("Crane report", 3), ("Anchor crane", 1));
+            string handle = (string)Call(SearchManager.DocumentsQuery, "DocumentsQueryRequest",
+                new { LocationIds = new[] { location }, Sort = new { Column = "SentDateUtc", Order = "Descending" } })["Handle"];
+            string csv = Path.Combine(Path.GetTempPath(), "export-" + Guid.NewGuid().ToString("N") + ".csv");
+            string[] Export(int[] indices)
+            {
+                Assert.Equal("DocumentsCommandsExecuteResponse", (string)Call(SearchManager.DocumentsCommandsExecute, "DocumentsCommandsExecuteRequest",
+                    new { Handle = handle, DocumentIndices = indices, Command = new { Code = "ExportResults", Parameter = csv } })["Type"]);
+                string[] lines = File.ReadAllLines(csv);
+                File.Delete(csv);
+                return lines;
+            }
+
+            string[] selected = Export(new[] { 1 });
+            Assert.Equal(2, selected.Length);
+            Assert.Contains("Subject", selected[0]);
+            Assert.Contains("Anchor crane", selected[1]);
+            string[] all = Export(new int[0]);
+            Assert.Equal(3, all.Length);
+            Assert.Contains("Crane report", all[1]);
         }
 
         [Fact]

@@ -9,11 +9,11 @@ namespace Pellenex.ValvaRo.FilingUI.Model
     using global::ValvaRo.Search.Utilities;
     using global::ValvaRo.Telemetry;
     using Pellenex.ValvaRo.Locations;
-    using Pellenex.ValvaRo.FilingUI.ViewModel;
+    using Pellenex.ValvaRo.FilingUI.ViewModels;
     using Microsoft.Office.Interop.Outlook;
     using UserInterface;
     using Common.Statistics;
-    using Common.Native;
+    using global::ValvaRo.Common.Native;
 
     /// <summary>
     /// Filing location shown in the dialog, adding rank, selection, availability and a display path
@@ -75,18 +75,18 @@ namespace Pellenex.ValvaRo.FilingUI.Model
                 // protocol for deciding status.
                 if (this.CollectionProtocol != null)
                 {
-                    if (!LocationStatusManager.CanIdentifyStatusFromProtocol(this.CollectionProtocol))
+                    if (!global::ValvaRo.LocationsStatus.Utilities.LocationStatusManager.CanIdentifyStatusFromProtocol(this.CollectionProtocol))
                     {
                         // For protocols whose status cannot be probed, a fixed status is returned
                         // and any stored value is ignored.
-                        return LocationStatusManager.GetUnidentifiableStatusFromProtocol(this.CollectionProtocol);
+                        return global::ValvaRo.LocationsStatus.Utilities.LocationStatusManager.GetUnidentifiableStatusFromProtocol(this.CollectionProtocol);
                     }
                 }
                 else
                 {
-                    if (!LocationStatusManager.CanIdentifyStatusFromProtocol(this.Protocol))
+                    if (!global::ValvaRo.LocationsStatus.Utilities.LocationStatusManager.CanIdentifyStatusFromProtocol(this.Protocol))
                     {
-                        return LocationStatusManager.GetUnidentifiableStatusFromProtocol(this.Protocol);
+                        return global::ValvaRo.LocationsStatus.Utilities.LocationStatusManager.GetUnidentifiableStatusFromProtocol(this.Protocol);
                     }
                 }
 

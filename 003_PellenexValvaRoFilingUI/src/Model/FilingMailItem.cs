@@ -9,7 +9,7 @@ namespace Pellenex.ValvaRo.FilingUI.Model
     using global::ValvaRo.Telemetry;
     using Microsoft.Office.Interop.Outlook;
     using Pellenex.ValvaRo.Collections.Workflow;
-    using Pellenex.ValvaRo.FilingUI.ViewModel;
+    using Pellenex.ValvaRo.FilingUI.ViewModels;
     using Pellenex.ValvaRo.FilingUI.WPFNativeMethods;
 
     /// <summary>

@@ -2,7 +2,7 @@ using System.Runtime.InteropServices;
 
 namespace Pellenex.ValvaRo.FilingUI.Model
 {
-    using Pellenex.Common.Menu;
+    using global::Common.Menu;
     using Pellenex.ValvaRo.FilingUI.OutlookMethods;
     using Pellenex.ValvaRo.FilingUI.WPFNativeMethods;
 
@@ -13,7 +13,6 @@ namespace Pellenex.ValvaRo.FilingUI.Model
 
     using Microsoft.Office.Interop.Outlook;
 
-    using UtilityMethods = Pellenex.ValvaRo.FilingUI.OutlookMethods.UtilityMethods;
 
     /// <summary>
     /// An email item offered for filing, holding its attachments and keeping the item's selection

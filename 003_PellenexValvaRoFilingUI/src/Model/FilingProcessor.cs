@@ -1,4 +1,4 @@
-using Cyredor.DmLibCLR;
+using Cyredor.DmLib.Clr;
 using Common.Registry;
 using ValvaRo.Telemetry;
 using Microsoft.Office.Interop.Outlook;
@@ -7,8 +7,9 @@ using Pellenex.ValvaRo.CacheFiler;
 using Pellenex.ValvaRo.FilingUI.OutlookMethods;
 using Pellenex.ValvaRo.FilingUI.Properties;
 using Pellenex.ValvaRo.FilingUI.WPFNativeMethods;
-using Pellenex.ValvaRo.LocationsStatus.Utilities;
+using ValvaRo.LocationsStatus.Utilities;
 using Pellenex.ValvaRo.StoresDb;
+using Stores = Pellenex.ValvaRo.StoresDb.Stores;
 using Pellenex.Wpf.Themes.CustomControls.MessageBox;
 using System;
 using System.Collections.Generic;
@@ -26,7 +27,7 @@ namespace Pellenex.ValvaRo.FilingUI.Model
 
         #region Public Constructors
 
-        public FilingProcessor(MessagesProcessor messageProcessor)
+        public FilingProcessor(MessagesProcessor messageProcessor = null)
         {
             this.messageProcessor = messageProcessor;
         }
@@ -561,7 +562,7 @@ namespace Pellenex.ValvaRo.FilingUI.Model
             if (mailItem == null)
             {
                 ManagedAddInLogger.Instance.Log("GetMailItemInformation mailItem == null", string.Empty, ReportLevelType.Info);
-                System.Windows.MessageBox.Show("ValvaRo error, item will not be filed. (mailItem is null)");
+                CustomMessageBox.Show("ValvaRo error, item will not be filed. (mailItem is null)", "ValvaRo", MessageBoxIcon.Error);
                 return;
             }
 

@@ -25,7 +25,7 @@ using Pellenex.ValvaRo.FilingUI.Enums;
 using Pellenex.ValvaRo.FilingUI.WPFNativeMethods;
 using Pellenex.ValvaRo.FilingUI.ViewModels;
 using Pellenex.ValvaRo.FilingUI.Views;
-using Pellenex.ValvaRo.LocationsStatus.Utilities;
+using ValvaRo.LocationsStatus.Utilities;
 using Pellenex.ValvaRo.Locations;
 using Pellenex.ValvaRo.StoresDb;
 using Pellenex.Wpf.Behaviours;
@@ -1023,7 +1023,7 @@ namespace Pellenex.ValvaRo.FilingUI.Model
             ManagedAddInLogger.Instance.Log("Double click filing", string.Empty, ReportLevelType.Info);
 
             // Only do something if we've click on an actual DataGridCell
-            if (VisualTreeFinder.FindParentControl<DataGridCell>((parameter as MouseButtonEventArgs).OriginalSource as DependencyObject) != null)
+            if (Behaviours.VisualTreeFinder.FindParentControl<DataGridCell>((parameter as MouseButtonEventArgs).OriginalSource as DependencyObject) != null)
             {
                 this.FileMessages(null);
             }

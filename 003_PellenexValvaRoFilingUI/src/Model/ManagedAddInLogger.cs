@@ -51,6 +51,11 @@ namespace Pellenex.ValvaRo.FilingUI.Model
         /// <summary>
         /// Release the Logger instance. The next time the property is used a new instance will be generated.
         /// </summary>
+        public void Log(string message)
+        {
+            this.Log(message, string.Empty);
+        }
+
         public static void ReleaseCurrentInstance()
         {
             if (uniqueLoggerInstance != null)

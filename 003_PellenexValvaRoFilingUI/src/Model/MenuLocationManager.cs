@@ -6,11 +6,7 @@ using Common.Registry;
 using ValvaRo.Search.Utilities;
 using ValvaRo.Suggestions;
 using Pellenex.Diagnostics;
-using Pellenex.Interop;
-using Pellenex.Interop.Outlook;
 using Pellenex.ValvaRo.CacheFiler;
-using Pellenex.ValvaRo.Search.Utilities;
-using Pellenex.ValvaRo.Search.Utilities.Enums;
 using Pellenex.ValvaRo.StoresDb;
 using Pellenex.ValvaRo.Locations;
 
@@ -148,7 +144,7 @@ namespace Pellenex.ValvaRo.FilingUI.Model
             Body = body,
          };
          MailItemLocationRetriever suggestedLocationRetriever = new MailItemLocationRetriever( filingInformation );
-         var result = suggestedLocationRetriever.GetLocationGuids( global::ValvaRo.Suggestions.Enums.FilingType.Filing );
+         var result = suggestedLocationRetriever.GetLocationGuids( global::ValvaRo.Suggestions.Enums.FilingType.ManualFiling );
          return result;
       }
 

@@ -20,7 +20,7 @@ namespace Pellenex.ValvaRo.FilingUI.Model
     {
       // This always opens on the default settings page; false is passed as Manager.Show's first
       // argument.
-      Manager.Show(false, parentWindow, Pellenex.ValvaRo.Preferences.Enums.SettingPage.Default);
+      Manager.Show(false, parentWindow, Pellenex.ValvaRo.Preferences.Enums.SettingPage.GeneralFilingPreferences);
     }
   }
 }

@@ -5,14 +5,14 @@ using System.Data.SQLite;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Xml;
-using Cyredor.DmLibCLR;
+using Cyredor.DmLib.Clr;
 using ValvaRo.Telemetry;
 using Common.Registry;
 using Pellenex.Diagnostics;
 using Pellenex.ValvaRo.CacheFiler;
 using Pellenex.ValvaRo.FilingUI.WPFNativeMethods;
 using Pellenex.ValvaRo.Locations;
-using Pellenex.ValvaRo.Search.Utilities;
+using ValvaRo.Search.Utilities;
 using Pellenex.ValvaRo.StoresDb;
 using Pellenex.ValvaRo.Text;
 using Outlook = Microsoft.Office.Interop.Outlook;
@@ -632,10 +632,10 @@ namespace Pellenex.ValvaRo.FilingUI.Model
                 var tag = TelemetryHelper.EncodeQuickFileTag(
                     new QuickFileTelemetryContext(
                         location.Guid, 
-                        withSuggestMostLikelyTag: true, 
-                        orderIndex: i + 1,
-                        itemsCount: locations.Count,
-                        protocolType: location.Protocol));
+                        isSuggested: true, 
+                        rank: i + 1,
+                        suggestionsCount: locations.Count,
+                        protocol: location.Protocol));
                 XmlElement button = BuildButton(idPrefix + location.Guid, tag, label, image, global::Pellenex.ValvaRo.FilingUI.Properties.Resources.ScreenTipSelectToFile_Default, screenTip);
 
                 parent.AppendChild(button);
@@ -678,10 +678,10 @@ namespace Pellenex.ValvaRo.FilingUI.Model
                     var tag = TelemetryHelper.EncodeQuickFileTag(
                         new QuickFileTelemetryContext(
                             location.Guid, 
-                            withSuggestMostLikelyTag: false,
-                            orderIndex: -1,
-                            itemsCount: itemsCount,
-                            protocolType: location.Protocol));
+                            isSuggested: false,
+                            rank: -1,
+                            suggestionsCount: itemsCount,
+                            protocol: location.Protocol));
                     XmlElement button = BuildButton(idPrefix + location.Guid, tag, label, "OnRecentlyUsedLocation", global::Pellenex.ValvaRo.FilingUI.Properties.Resources.ScreenTipSelectToFile_Default, screenTip);
 
                     parent.AppendChild(button);
@@ -917,10 +917,10 @@ namespace Pellenex.ValvaRo.FilingUI.Model
                     string tag = TelemetryHelper.EncodeQuickFileTag(
                         new QuickFileTelemetryContext(
                             senderChosenLocation.Guid, 
-                            withSuggestMostLikelyTag: false,
-                            orderIndex: -1,
-                            itemsCount: itemsCount,
-                            protocolType: senderChosenLocation.Protocol));
+                            isSuggested: false,
+                            rank: -1,
+                            suggestionsCount: itemsCount,
+                            protocol: senderChosenLocation.Protocol));
                     XmlElement button = BuildButton(idPrefix + senderChosenLocation.Guid, tag, label, "OnSenderChosenLocation", Pellenex.ValvaRo.FilingUI.Properties.Resources.ScreenTipSelectToReFile_Default, screenTip);
 
                     // Prepend the button and the separator before other locations dynamically added

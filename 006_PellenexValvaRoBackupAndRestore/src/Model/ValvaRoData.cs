@@ -12,7 +12,7 @@ namespace Pellenex.ValvaRo.BackupAndRestore.Model
     using Ionic.Zip;
 
     using Pellenex.Diagnostics;
-    using Pellenex.ValvaRo.BackupAndRestore.Communicator;
+    using static Pellenex.ValvaRo.BackupAndRestore.Model.Communicator;
     using Pellenex.ValvaRo.BackupAndRestore.Enums;
     using Pellenex.ValvaRo.BackupAndRestore.Properties;
     using Pellenex.ValvaRo.StoresDb;

@@ -1,5 +1,5 @@
 using Pellenex.ValvaRo.BackupAndRestore.Logger;
-using Pellenex.ValvaRo.BackupAndRestore.Model.Communicator;
+using static Pellenex.ValvaRo.BackupAndRestore.Model.Communicator;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

@@ -1,5 +1,5 @@
 using Pellenex.ValvaRo.BackupAndRestore.Enums;
-using Pellenex.ValvaRo.BackupAndRestore.Model.Communicator;
+using static Pellenex.ValvaRo.BackupAndRestore.Model.Communicator;
 
 namespace Pellenex.ValvaRo.BackupAndRestore.ViewModels
 {

@@ -1,4 +1,4 @@
-using Pellenex.ValvaRo.BackupAndRestore.Model.Communicator;
+using static Pellenex.ValvaRo.BackupAndRestore.Model.Communicator;
 using Pellenex.ValvaRo.BackupAndRestore.Properties;
 using System.Windows;
 

@@ -5,6 +5,7 @@ namespace Pellenex.ValvaRo.BackupAndRestore.ViewModels
     using static Pellenex.ValvaRo.BackupAndRestore.Model.Communicator;
     using System;
     using System.IO;
+    using global::ValvaRo.LocationsStatus.Utilities;
     using System.Windows.Forms;
     using System.Windows.Input;
 
@@ -68,7 +69,7 @@ namespace Pellenex.ValvaRo.BackupAndRestore.ViewModels
                                 this.FilePath = openFileDialog.FileName;
                                 // Only the folder is stored, and in UNC form, so later sessions
                                 // open at the same place even where drive letters differ.
-                                Utilities.SetCurrentUserRegistryValue("Software\\Pellenex\\ValvaRo", "last used BackupRestore folder", Path.GetDirectoryName(NetworkDrives.GetUNCPath(this.FilePath)));
+                                Utilities.SetCurrentUserRegistryValue("Software\\Pellenex\\ValvaRo", "last used BackupRestore folder", Path.GetDirectoryName(NetworkDrives.GetUncPath(this.FilePath)));
                             }
                         }
                     });

@@ -8,6 +8,7 @@ namespace Pellenex.ValvaRo.BackupAndRestore.ViewModels
     using System;
     using System.Globalization;
     using System.IO;
+    using global::ValvaRo.LocationsStatus.Utilities;
     using System.Windows.Input;
 
     /// <summary>
@@ -94,7 +95,7 @@ namespace Pellenex.ValvaRo.BackupAndRestore.ViewModels
                             this.FolderPath = dialog.FileName;
                             // The whole chosen folder is stored in UNC form so the file page and
                             // this page share one last-used location.
-                            Utilities.SetCurrentUserRegistryValue("Software\\Pellenex\\ValvaRo", "last used BackupRestore folder", NetworkDrives.GetUNCPath(this.FolderPath));
+                            Utilities.SetCurrentUserRegistryValue("Software\\Pellenex\\ValvaRo", "last used BackupRestore folder", NetworkDrives.GetUncPath(this.FolderPath));
                         }
                     }
                 });

@@ -14,6 +14,11 @@ namespace Pellenex.ValvaRo.Preferences.IO
         private bool isLocked;
         private bool isAlreadySet = false;
 
+        public ConfigKeyValuePair(string key, string value, bool isUpdateNeeded)
+            : this(key, value, isUpdateNeeded, false)
+        {
+        }
+
         public ConfigKeyValuePair(string key, string value, bool isUpdateNeeded, bool isLocked)
         {
             this.Key = key;

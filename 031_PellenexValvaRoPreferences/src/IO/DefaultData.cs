@@ -83,8 +83,10 @@ namespace Pellenex.ValvaRo.Preferences.IO
             // The indexer throws KeyNotFoundException when no default was registered for the key.
             // Every ConfigFileKey member that IsSpecialSetting does not exclude must therefore get
             // an entry in BuildDefaultData.
+            // A fresh pair each time: the shared default must not take the edits made to a
+            // loaded setting, or a later Load would show them as the default.
             var result = defaultKeyValuepairs[key];
-            return result;
+            return new ConfigKeyValuePair(result.Key, result.Value, result.IsUpdateNeeded, result.IsLocked);
         }
         #endregion
 

@@ -8,7 +8,7 @@ namespace Pellenex.ValvaRo.Preferences.IO
     using Pellenex.ValvaRo.Preferences.Enums;
     using Pellenex.ValvaRo.Preferences.Logger;
     using Pellenex.ValvaRo.Preferences.Model;
-    using Pellenex.ValvaRo.Preferences.Model.Communicator;
+    using static Pellenex.ValvaRo.Preferences.Model.Communicator;
     using Pellenex.Wpf.Themes.CustomControls.MessageBox;
 
     using global::ValvaRo.Common.Native;

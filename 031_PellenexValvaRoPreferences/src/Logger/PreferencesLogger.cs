@@ -54,6 +54,14 @@ namespace Pellenex.ValvaRo.Preferences.Logger
         }
 
         /// <summary>
+        /// Logs a message with no data at the default level.
+        /// </summary>
+        public void Log(string message)
+        {
+            this.Log(message, string.Empty);
+        }
+
+        /// <summary>
         /// To release the current instance
         /// </summary>
         public static void ReleaseCurrentInstance()

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Windows.Input;
-using Pellenex.Common.Menu;
+using Common.Menu;
 using Pellenex.ValvaRo.Preferences.IO;
 using Pellenex.ValvaRo.Preferences.Logger;
 

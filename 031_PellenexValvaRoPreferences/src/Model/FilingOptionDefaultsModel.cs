@@ -1,8 +1,8 @@
-using Pellenex.ValvaRo.Preferences.Communicator;
+using static Pellenex.ValvaRo.Preferences.Model.Communicator;
 using Pellenex.ValvaRo.Preferences.Enums;
 using Pellenex.ValvaRo.Preferences.IO;
 using Pellenex.ValvaRo.Preferences.Logger;
-using Pellenex.ValvaRo.Preferences.ViewModel;
+using Pellenex.ValvaRo.Preferences.ViewModels;
 using Pellenex.Wpf.Themes.CustomControls.MessageBox;
 using System.Collections.Generic;
 using System.Windows;

@@ -47,7 +47,7 @@ namespace Pellenex.ValvaRo.Preferences.Model
                     // A folder starting with "Default" is resolved to the shared configuration
                     // folder before the lookup.
                     if (folderPath.StartsWith("Default", StringComparison.OrdinalIgnoreCase))
-                        folderPath = Utilities.DefaultSharedConfigurationFolder(folderPath);
+                        folderPath = global::ValvaRo.Procore.Utilities.DefaultSharedConfigurationFolder(folderPath);
 
                     var api = new ProcoreManager(folderPath);
                     var document = api.GetFileByName(fileNameForDownload);
@@ -89,7 +89,7 @@ namespace Pellenex.ValvaRo.Preferences.Model
                 var actionTask = Task.Factory.StartNew(() =>
                 {
                     if (folderPath.StartsWith("Default", StringComparison.OrdinalIgnoreCase))
-                        folderPath = Utilities.DefaultSharedConfigurationFolder(folderPath);
+                        folderPath = global::ValvaRo.Procore.Utilities.DefaultSharedConfigurationFolder(folderPath);
 
                     var api = new ProcoreManager(folderPath);
                     var document = api.GetFileByName(fileNameForDownload);
@@ -128,12 +128,12 @@ namespace Pellenex.ValvaRo.Preferences.Model
                 var actionTask = Task.Factory.StartNew(() =>
                 {
                     if (folderPath.StartsWith("Default", StringComparison.OrdinalIgnoreCase))
-                        folderPath = Utilities.DefaultSharedConfigurationFolder(folderPath);
+                        folderPath = global::ValvaRo.Procore.Utilities.DefaultSharedConfigurationFolder(folderPath);
 
                     var api = new ProcoreManager(folderPath);
                     var document = api.GetFileByName(fileNameForDownload);
 
-                    using (var stream = Utilities.DownloadDocument(document.Downloadurl).Result)
+                    using (var stream = global::ValvaRo.Procore.Utilities.DownloadDocument(document.Downloadurl).Result)
                     {
                         StreamReader reader = new StreamReader(stream);
                         fileText = reader.ReadToEnd();
@@ -170,7 +170,7 @@ namespace Pellenex.ValvaRo.Preferences.Model
                 var actionTask = Task.Factory.StartNew(() =>
                 {
                     if (folderpath.StartsWith("Default", StringComparison.OrdinalIgnoreCase))
-                        folderpath = Utilities.DefaultSharedConfigurationFolder(folderpath);
+                        folderpath = global::ValvaRo.Procore.Utilities.DefaultSharedConfigurationFolder(folderpath);
 
                     var api = new ProcoreManager(folderpath);
                     var document = api.GetFileByName(filename);
@@ -209,7 +209,7 @@ namespace Pellenex.ValvaRo.Preferences.Model
                 var actionTask = Task.Factory.StartNew(() =>
                 {
                     if (targetfolder.StartsWith("Default", StringComparison.OrdinalIgnoreCase))
-                        targetfolder = Utilities.DefaultSharedConfigurationFolder(targetfolder);
+                        targetfolder = global::ValvaRo.Procore.Utilities.DefaultSharedConfigurationFolder(targetfolder);
 
                     // Uploads as a new document, unlike SaveSettings, which replaces an existing
                     // one.

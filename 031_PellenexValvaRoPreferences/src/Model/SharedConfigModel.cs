@@ -92,7 +92,7 @@ namespace Pellenex.ValvaRo.Preferences.Model
                          // The command parameter is expected to be the owning window; for the file
                          // system it is not needed.
                          Window win = para as Window;
-                         folderName = Manager.SharePointFolderPicker(win);
+                         folderName = global::ValvaRo.SharePointLocationsBrowser.Manager.SharePointFolderPicker(win);
                          if (!string.IsNullOrEmpty(folderName))
                          {
                              // Adds the prefix so the path is recognised as SharePoint later,

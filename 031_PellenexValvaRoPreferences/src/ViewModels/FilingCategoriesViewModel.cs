@@ -6,7 +6,7 @@ using System.Windows.Input;
 using Pellenex.ValvaRo.Preferences.Enums;
 using Pellenex.ValvaRo.Preferences.Logger;
 using Pellenex.ValvaRo.Preferences.Model;
-using Pellenex.ValvaRo.Preferences.Model.Communicator;
+using static Pellenex.ValvaRo.Preferences.Model.Communicator;
 
 namespace Pellenex.ValvaRo.Preferences.ViewModels
 {

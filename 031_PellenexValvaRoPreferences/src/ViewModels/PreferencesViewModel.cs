@@ -10,7 +10,7 @@ using Pellenex.ValvaRo.Preferences.Enums;
 using Pellenex.ValvaRo.Preferences.IO;
 using Pellenex.ValvaRo.Preferences.Logger;
 using Pellenex.ValvaRo.Preferences.Model;
-using Pellenex.ValvaRo.Preferences.Model.Communicator;
+using static Pellenex.ValvaRo.Preferences.Model.Communicator;
 using Pellenex.ValvaRo.Preferences.Views;
 
 namespace Pellenex.ValvaRo.Preferences.ViewModels
@@ -496,6 +496,7 @@ namespace Pellenex.ValvaRo.Preferences.ViewModels
             this.DiagnosticsPreferencesViewModel.DiagnosticsPreferencesModel.LoadSettings();
             this.ProcorePreferencesViewModel.ProcorePreferencesModel.LoadSettings();
             this.HuddlePreferencesViewModel.HuddlePreferencesModel.LoadSettings();
+            this.QuatatorPreferencesViewModel.QuatatorPreferencesModel.LoadSettings();
 
             // FilePath is raised last, after every page has reloaded.
             OnPropertyChanged("FilePath");

@@ -1,5 +1,4 @@
 using ValvaRo.AutoDiscovery.DataComponents;
-using ValvaRo.SharePoint.REST.HelperClasses;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -7,14 +7,13 @@ namespace Pellenex.ValvaRo.Collections.Workflow.ViewModel
     using System.Windows;
     using System.Windows.Controls;
     using System.Windows.Input;
-    using Microsoft.Windows.Controls.Ribbon;
+    using System.Windows.Controls.Ribbon;
     using Pellenex.Diagnostics;
     using Pellenex.ValvaRo.Collections.Utilities;
     using Pellenex.ValvaRo.Collections.Utilities.Enums;
     using Pellenex.ValvaRo.Collections.Utilities.IO;
     using Pellenex.ValvaRo.Collections.Utilities.Locations;
     using Pellenex.ValvaRo.Collections.Utilities.Model;
-    using Pellenex.Utilities.Model;
     using Pellenex.Wpf.Behaviours;
 
     /// <summary>

@@ -1,4 +1,4 @@
-using Microsoft.Windows.Controls.Ribbon;
+using System.Windows.Controls.Ribbon;
 using Pellenex.ValvaRo.Collections.Utilities.Locations;
 
 namespace Pellenex.ValvaRo.Collections.Workflow.ViewModel

@@ -16,7 +16,7 @@ namespace Pellenex.ValvaRo.Collections.Workflow.ViewModel
         /// <summary>
         /// The title and controlBox arguments are not used.
         /// </summary>
-        public WindowViewModel(Window window, string title, bool controlBox)
+        public WindowViewModel(Window window, string title, bool controlBox = true)
         {
             this.window = window;
         }

@@ -5,10 +5,8 @@ using System.Runtime.InteropServices;
 
 namespace Pellenex.ValvaRo.ShellExtension;
 
-public sealed partial class StartupController : IDisposable
+public sealed class StartupController : IDisposable
 {
-    static unsafe HINSTANCE__* m_assemblyModule;
-    
     static int m_References;
     
     bool m_disposed;
@@ -18,26 +16,25 @@ public sealed partial class StartupController : IDisposable
         Initialise(application, assembly);
     }
 
+    // The managed library has no native module to load for the first user or to free after the
+    // last, so only the shared count is kept.
+    void Initialise(string application, Assembly assembly)
+    {
+        m_References++;
+    }
+
     void ReleaseManaged()
     {
         ReleaseNative();
     }
 
-    unsafe void ReleaseNative()
+    void ReleaseNative()
     {
         // Repeat calls stop here, so each instance lowers the shared count at most once.
         if (m_disposed)
             return;
 
         m_References--;
-
-        // Only the instance that brings the process-wide count to zero unloads the module; gm runs
-        // first, while the module is still loaded.
-        if (m_References == 0)
-        {
-            Module1.gm();
-            Module1.FreeLibrary(m_assemblyModule);
-        }
 
         m_disposed = true;
     }

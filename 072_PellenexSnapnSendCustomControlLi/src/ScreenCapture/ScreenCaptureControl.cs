@@ -743,7 +743,7 @@ namespace Pellenex.SnapnSendCustomControlLib.ScreenCapture
                     // Hit-tests each top-level visible window at the screen point, down to the
                     // current depth. Order follows the enumerated list, and the first match wins.
                     var visibleWindows = from windowHandle in _visibleDesktopWindowList
-                                         let childWindowHandle = Win32.ManagedWrappers.TryGetVisibleWindowFromScreenPoint(windowHandle,
+                                         let childWindowHandle = ManagedWrappers.TryGetVisibleWindowFromScreenPoint(windowHandle,
                                                                                                 PointToScreen(pos),
                                                                                                 MaxChildWindowSelectionDepth)
                                          where childWindowHandle != IntPtr.Zero
@@ -759,7 +759,7 @@ namespace Pellenex.SnapnSendCustomControlLib.ScreenCapture
                         {
                             Rect visibleWindowRect = new Rect();
 
-                            if (Win32.ManagedWrappers.GetWindowRect(windowHandle, ref visibleWindowRect))
+                            if (ManagedWrappers.GetWindowRect(windowHandle, ref visibleWindowRect))
                             {
                                 // In right-to-left flow the screen top-right corner maps to the
                                 // control's local origin.
@@ -829,7 +829,7 @@ namespace Pellenex.SnapnSendCustomControlLib.ScreenCapture
 
         private void SetDesktopWindowList()
         {
-            _visibleDesktopWindowList = Win32.ManagedWrappers.EnumVisibleWindows();
+            _visibleDesktopWindowList = ManagedWrappers.EnumVisibleWindows();
         }
 
         private void SetParentWindowProperties()
@@ -854,7 +854,7 @@ namespace Pellenex.SnapnSendCustomControlLib.ScreenCapture
         private void SetScreenCaptureBitmapSources()
         {
             BitmapSource imageDesktop = null;
-            Win32.ManagedWrappers.GetDesktopImage(ref imageDesktop);
+            ManagedWrappers.GetDesktopImage(ref imageDesktop);
             DesktopBitmapSource = imageDesktop;
         }
 

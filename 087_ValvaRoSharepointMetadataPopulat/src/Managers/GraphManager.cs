@@ -4,6 +4,9 @@ using System.Threading.Tasks;
 using System.IO;
 using System.Net;
 using Microsoft.Graph;
+using Microsoft.Graph.Models;
+using Microsoft.Graph.Search.Query;
+using SiteQuery = Microsoft.Kiota.Abstractions.RequestConfiguration<Microsoft.Graph.Shares.Item.Site.SiteRequestBuilder.SiteRequestBuilderGetQueryParameters>;
 using System.Text;
 using Cyredor.Search;
 using System;
@@ -58,10 +61,10 @@ namespace ValvaRo.Sharepoint.MetadataPopulator.Managers
             do
             {
                 var searchRequestObjects = GetSearchRequest(data, startLastModifiedTime, endLastModifiedTime, from, size);
-                var searchResponse = await graphServiceClient.Search.Query(searchRequestObjects).Request().PostAsync();
+                var searchResponse = await graphServiceClient.Search.Query.PostAsQueryPostResponseAsync(new QueryPostRequestBody { Requests = searchRequestObjects });
                 // Only the first response and its first hits container are read. The single
                 // request sent produces one container.
-                var hitContainers = searchResponse.CurrentPage[0].HitsContainers;
+                var hitContainers = searchResponse.Value[0].HitsContainers;
 
                 var hits = hitContainers.First();
 
@@ -129,7 +132,7 @@ namespace ValvaRo.Sharepoint.MetadataPopulator.Managers
             {
                 using (var cts = new System.Threading.CancellationTokenSource(TimeSpan.FromSeconds(30)))
                 {
-                    _ = await graphServiceClient.Sites[siteId].Lists[listId].Items[listItemId].Fields.Request().UpdateAsync(listItem, cts.Token);
+                    _ = await graphServiceClient.Sites[siteId].Lists[listId].Items[listItemId].Fields.PatchAsync(listItem, cancellationToken: cts.Token);
                 }
             }
             catch (TaskCanceledException ex)
@@ -331,7 +334,7 @@ namespace ValvaRo.Sharepoint.MetadataPopulator.Managers
         {
             // Keys are compared case-insensitively because the search returns field names whose
             // case may differ from the names asked for.
-            var fields = listItem.Fields.AdditionalData.ToDictionary(x => x.Key, x => (JsonElement)x.Value, StringComparer.InvariantCultureIgnoreCase);
+            var fields = listItem.Fields.AdditionalData.ToDictionary(x => x.Key, x => System.Text.Json.JsonSerializer.SerializeToElement(x.Value), StringComparer.InvariantCultureIgnoreCase);
             listItemId      = listItem.Id;
             siteId          = GetValue<string>(fields, "siteID");
             listId          = GetValue<string>(fields, "listID");
@@ -342,7 +345,7 @@ namespace ValvaRo.Sharepoint.MetadataPopulator.Managers
 
         public BatchFileInfo GetFileInfo(ListItem listItem)
         {
-            var fields = listItem.Fields.AdditionalData.ToDictionary(x => x.Key, x => (JsonElement)x.Value, StringComparer.InvariantCultureIgnoreCase);
+            var fields = listItem.Fields.AdditionalData.ToDictionary(x => x.Key, x => System.Text.Json.JsonSerializer.SerializeToElement(x.Value), StringComparer.InvariantCultureIgnoreCase);
             var webUrl = listItem.WebUrl;
             var listItemId      = listItem.Id;
             var siteId          = GetValue<string>(fields, "siteID");
@@ -384,11 +387,8 @@ namespace ValvaRo.Sharepoint.MetadataPopulator.Managers
             // Builds a Graph sharing token: "u!" followed by unpadded base64url of the URL.
             var base64Value = Convert.ToBase64String(Encoding.UTF8.GetBytes(url));
             var encodedUrl = "u!" + base64Value.TrimEnd('=').Replace('/', '_').Replace('+', '-');
-            var options = new List<QueryOption>
-            {
-                new QueryOption("select", "Id,WebUrl,SharepointIds,Name,ParentReference")
-            };
-            var site = await graphServiceClient.Shares[encodedUrl].Site.Request(options).GetAsync();
+            Action<SiteQuery> options = r => r.QueryParameters.Select = new[] { "Id", "WebUrl", "SharepointIds", "Name", "ParentReference" };
+            var site = await graphServiceClient.Shares[encodedUrl].Site.GetAsync(options);
             return site;
         }
 
@@ -396,7 +396,7 @@ namespace ValvaRo.Sharepoint.MetadataPopulator.Managers
         /// Start is exclusive and end is inclusive, so consecutive windows do not overlap. Site IDs
         /// or a path optionally narrow the query.
         /// </summary>
-        public List<SearchRequestObject> GetSearchRequest(object data, DateTime startLastModifiedTime, DateTime endLastModifiedTime, int from, int size)
+        public List<SearchRequest> GetSearchRequest(object data, DateTime startLastModifiedTime, DateTime endLastModifiedTime, int from, int size)
         {
             var q = "* filetype:(msg OR eml) AND LastModifiedTime<" + startLastModifiedTime.ToUniversalTime().ToString("O") + " AND LastModifiedTime>=" + endLastModifiedTime.ToUniversalTime().ToString("O");
 
@@ -409,11 +409,11 @@ namespace ValvaRo.Sharepoint.MetadataPopulator.Managers
                 q += " AND path: \"" + serverRelativeUrl + "\"";
             }
 
-            var searchRequestObjects = new List<SearchRequestObject>()
+            var searchRequestObjects = new List<SearchRequest>()
             {
-                new SearchRequestObject
+                new SearchRequest
                 {
-                    EntityTypes = new List<EntityType> { EntityType.ListItem },
+                    EntityTypes = new List<EntityType?> { EntityType.ListItem },
                     Query = new SearchQuery
                     {
                         QueryString = q
@@ -427,7 +427,7 @@ namespace ValvaRo.Sharepoint.MetadataPopulator.Managers
                     Fields = new List<string>
                     {
                         "Id", "WebUrl", "LastModifiedTime","ParentID", "ListID", "SiteID", "Filename", "Size", "DriveItem"
-                    }.Concat(GetColumnAliasesAndType().Keys),
+                    }.Concat(GetColumnAliasesAndType().Keys).ToList(),
                     From = from,
                     Size = size
                 }
@@ -465,7 +465,7 @@ namespace ValvaRo.Sharepoint.MetadataPopulator.Managers
 
         public async Task<string> GetFileDownloadUrl(string listItemId, string siteId, string listId)
         {
-            var listItem = await graphServiceClient.Sites[siteId].Lists[listId].Items[listItemId].DriveItem.Request().GetAsync();
+            var listItem = await graphServiceClient.Sites[siteId].Lists[listId].Items[listItemId].DriveItem.GetAsync();
             // The download URL comes from the instance annotation in AdditionalData, not from a
             // typed property.
             _ = ((IDictionary<string, object>)listItem.AdditionalData).TryGetValue("@microsoft.graph.downloadUrl", out var downloadUrl);

@@ -16,7 +16,7 @@ namespace ValvaRo.Sharepoint.MetadataPopulator.Managers
         private readonly HttpClient httpClient;
         private readonly string tenantUrl;
         private const string API_KEY = "YOUR_API_KEY";
-        private const string validateUserApiUrl = "https://application.service.example/validateuser";
+        private readonly string validateUserApiUrl = global::Common.Registry.UserSettings.SharepointMetadataPopulatorValidationUrl;
 
         private MMO365ValidatedUserResponse validatedUser;
         private string createMetadataColumnsApiUrl;

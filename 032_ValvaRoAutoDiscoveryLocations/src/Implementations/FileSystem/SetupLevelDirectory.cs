@@ -44,6 +44,11 @@ namespace ValvaRo.AutoDiscoveryLocations.Implementations.FileSystem
                 AutoDiscoveryLocationsLogger.Instance.Log("Directory inaccessible. Skipping setup", Name, Pellenex.Diagnostics.ReportLevelType.Warn);
                 return;
             }
+            catch (PlatformNotSupportedException)
+            {
+                // The access list cannot be read on this platform; an unreadable folder shows
+                // when it is listed.
+            }
             catch (Exception)
             {
                 AutoDiscoveryLocationsLogger.Instance.Log("Directory inaccessible or invalid. Skipping setup", Name, Pellenex.Diagnostics.ReportLevelType.Warn);

@@ -152,6 +152,10 @@ namespace ValvaRo.AutoDiscoveryLocations.Implementations.FileSystem
             // Reading the ACL probes access; any failure counts as an inaccessible directory.
             Directory.GetAccessControl(dir);
          }
+         catch (PlatformNotSupportedException)
+         {
+            // The access list cannot be read on this platform; the folder exists.
+         }
          catch (Exception)
          {
             return false;

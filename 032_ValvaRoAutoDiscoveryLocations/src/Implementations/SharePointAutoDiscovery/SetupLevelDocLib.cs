@@ -1,4 +1,6 @@
 using Microsoft.Graph;
+using Microsoft.Graph.Models;
+using ServiceException = Microsoft.Graph.Models.ODataErrors.ODataError;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -23,7 +25,7 @@ namespace ValvaRo.AutoDiscoveryLocations.Implementations.SharePointAutoDiscovery
         /// <param name="site">The site in which the DocLibs are</param>
         /// <param name="queryOptions">Optional query parameters</param>
         /// <returns>A collection of Document Libraries</returns>
-        public async Task<DocLibsCollection> RequestDocLibs(Microsoft.Graph.Site site, List<QueryOption> queryOptions)
+        public async Task<DocLibsCollection> RequestDocLibs(Microsoft.Graph.Models.Site site, string search)
         {
             // This stays false on success and on failures that only mean a missing or forbidden
             // library. Authentication, timeout and unknown errors set it to true, so the whole
@@ -34,30 +36,18 @@ namespace ValvaRo.AutoDiscoveryLocations.Implementations.SharePointAutoDiscovery
                 Stats.DocLibQueries++;
 
                 // top=999 asks for large pages, which cuts down the number of next-page requests.
-                // Options from the caller are added after it.
-                var options = new List<QueryOption>
-                    {
-                        new QueryOption("top", "999")
-                    };
-
-                if (queryOptions != null)
-                {
-                    options.AddRange(queryOptions);
-                }
-
+                // The caller's search is added to it.
                 // Only the id, name and web address are requested, because the filters and the
                 // locations use nothing else.
                 var c = await GraphServiceClient
                 .Sites[site.Id]
                 .Drives
-                .Request(options)
-                .Select(dl => new
+                .GetAsync(r =>
                 {
-                    dl.Id,
-                    dl.Name,
-                    dl.WebUrl
-                })
-                .GetAsync();
+                    r.QueryParameters.Top = 999;
+                    r.QueryParameters.Search = search;
+                    r.QueryParameters.Select = new[] { "id", "name", "webUrl" };
+                });
 
                 return new DocLibsCollection(c);
             }
@@ -134,7 +124,7 @@ namespace ValvaRo.AutoDiscoveryLocations.Implementations.SharePointAutoDiscovery
         /// </summary>
         /// <param name="site">The site in which the DocLibs are.</param>
         /// <returns>A collection of Document Libraries</returns>
-        public async Task<DocLibsCollection> GetDocLibListForCurrentLevel(Microsoft.Graph.Site site)
+        public async Task<DocLibsCollection> GetDocLibListForCurrentLevel(Microsoft.Graph.Models.Site site)
         {
             DocLibsCollection docLibs;
             // When Ignore is set, each rule is turned around: libraries that match are removed and
@@ -159,20 +149,20 @@ namespace ValvaRo.AutoDiscoveryLocations.Implementations.SharePointAutoDiscovery
                     // library to match. For example, with LIName "archive", a library named
                     // "Archive 2020" is dropped, because its lowered name starts with "archive".
                     docLibs.List = HasCaseInsensitiveName ?
-                    docLibs.DocLibs.CurrentPage.Where(dl => !dl.Name.ToLowerInvariant().StartsWith(LIName)).ToList() :
-                    docLibs.DocLibs.CurrentPage.Where(dl => !dl.Name.StartsWith(Name)).ToList();
+                    docLibs.DocLibs.Value.Where(dl => !dl.Name.ToLowerInvariant().StartsWith(LIName)).ToList() :
+                    docLibs.DocLibs.Value.Where(dl => !dl.Name.StartsWith(Name)).ToList();
 
-                    while (docLibs.DocLibs.NextPageRequest != null)
+                    while (docLibs.DocLibs.OdataNextLink != null)
                     {
                         // Each page replaces DocLibs, so after the loop DocLibs holds only the
                         // last page while List holds the filtered libraries of every page. Each
                         // extra page counts as one more query in the statistics.
-                        docLibs.DocLibs = await docLibs.DocLibs.NextPageRequest.GetAsync();
+                        docLibs.DocLibs = await GraphServiceClient.Drives.WithUrl(docLibs.DocLibs.OdataNextLink).GetAsync();
                         Stats.DocLibQueries++;
 
                         docLibs.List.AddRange(HasCaseInsensitiveName ?
-                            docLibs.DocLibs.CurrentPage.Where(dl => !dl.Name.ToLowerInvariant().StartsWith(LIName)).ToList() :
-                            docLibs.DocLibs.CurrentPage.Where(dl => !dl.Name.StartsWith(Name)).ToList());
+                            docLibs.DocLibs.Value.Where(dl => !dl.Name.ToLowerInvariant().StartsWith(LIName)).ToList() :
+                            docLibs.DocLibs.Value.Where(dl => !dl.Name.StartsWith(Name)).ToList());
                     }
                 }
                 else if (IgnoreSuffix)
@@ -185,17 +175,17 @@ namespace ValvaRo.AutoDiscoveryLocations.Implementations.SharePointAutoDiscovery
                     }
 
                     docLibs.List = HasCaseInsensitiveName ?
-                        docLibs.DocLibs.CurrentPage.Where(dl => !dl.Name.ToLowerInvariant().EndsWith(LIName)).ToList() :
-                        docLibs.DocLibs.CurrentPage.Where(dl => !dl.Name.EndsWith(Name)).ToList();
+                        docLibs.DocLibs.Value.Where(dl => !dl.Name.ToLowerInvariant().EndsWith(LIName)).ToList() :
+                        docLibs.DocLibs.Value.Where(dl => !dl.Name.EndsWith(Name)).ToList();
 
-                    while (docLibs.DocLibs.NextPageRequest != null)
+                    while (docLibs.DocLibs.OdataNextLink != null)
                     {
-                        docLibs.DocLibs = await docLibs.DocLibs.NextPageRequest.GetAsync();
+                        docLibs.DocLibs = await GraphServiceClient.Drives.WithUrl(docLibs.DocLibs.OdataNextLink).GetAsync();
                         Stats.DocLibQueries++;
 
                         docLibs.List.AddRange(HasCaseInsensitiveName ?
-                            docLibs.DocLibs.CurrentPage.Where(dl => !dl.Name.ToLowerInvariant().EndsWith(LIName)).ToList() :
-                            docLibs.DocLibs.CurrentPage.Where(dl => !dl.Name.EndsWith(Name)).ToList());
+                            docLibs.DocLibs.Value.Where(dl => !dl.Name.ToLowerInvariant().EndsWith(LIName)).ToList() :
+                            docLibs.DocLibs.Value.Where(dl => !dl.Name.EndsWith(Name)).ToList());
                     }
                 }
                 else if (HasPartialURLMatch)
@@ -208,17 +198,17 @@ namespace ValvaRo.AutoDiscoveryLocations.Implementations.SharePointAutoDiscovery
                     }
 
                     docLibs.List = HasCaseInsensitiveName ?
-                        docLibs.DocLibs.CurrentPage.Where(dl => !dl.WebUrl.ToLowerInvariant().Contains(LIName)).ToList() :
-                        docLibs.DocLibs.CurrentPage.Where(dl => !dl.WebUrl.Contains(Name)).ToList();
+                        docLibs.DocLibs.Value.Where(dl => !dl.WebUrl.ToLowerInvariant().Contains(LIName)).ToList() :
+                        docLibs.DocLibs.Value.Where(dl => !dl.WebUrl.Contains(Name)).ToList();
 
-                    while (docLibs.DocLibs.NextPageRequest != null)
+                    while (docLibs.DocLibs.OdataNextLink != null)
                     {
-                        docLibs.DocLibs = await docLibs.DocLibs.NextPageRequest.GetAsync();
+                        docLibs.DocLibs = await GraphServiceClient.Drives.WithUrl(docLibs.DocLibs.OdataNextLink).GetAsync();
                         Stats.DocLibQueries++;
 
                         docLibs.List.AddRange(HasCaseInsensitiveName ?
-                            docLibs.DocLibs.CurrentPage.Where(dl => !dl.WebUrl.ToLowerInvariant().Contains(LIName)).ToList() :
-                            docLibs.DocLibs.CurrentPage.Where(dl => !dl.WebUrl.Contains(Name)).ToList());
+                            docLibs.DocLibs.Value.Where(dl => !dl.WebUrl.ToLowerInvariant().Contains(LIName)).ToList() :
+                            docLibs.DocLibs.Value.Where(dl => !dl.WebUrl.Contains(Name)).ToList());
                     }
                 }
                 else if (HasPartialNameMatch)
@@ -231,17 +221,17 @@ namespace ValvaRo.AutoDiscoveryLocations.Implementations.SharePointAutoDiscovery
                     }
 
                     docLibs.List = HasCaseInsensitiveName ?
-                        docLibs.DocLibs.CurrentPage.Where(dl => !dl.Name.ToLowerInvariant().Contains(LIName)).ToList() :
-                        docLibs.DocLibs.CurrentPage.Where(dl => !dl.Name.Contains(Name)).ToList();
+                        docLibs.DocLibs.Value.Where(dl => !dl.Name.ToLowerInvariant().Contains(LIName)).ToList() :
+                        docLibs.DocLibs.Value.Where(dl => !dl.Name.Contains(Name)).ToList();
 
-                    while (docLibs.DocLibs.NextPageRequest != null)
+                    while (docLibs.DocLibs.OdataNextLink != null)
                     {
-                        docLibs.DocLibs = await docLibs.DocLibs.NextPageRequest.GetAsync();
+                        docLibs.DocLibs = await GraphServiceClient.Drives.WithUrl(docLibs.DocLibs.OdataNextLink).GetAsync();
                         Stats.DocLibQueries++;
 
                         docLibs.List.AddRange(HasCaseInsensitiveName ?
-                            docLibs.DocLibs.CurrentPage.Where(dl => !dl.Name.ToLowerInvariant().Contains(LIName)).ToList() :
-                            docLibs.DocLibs.CurrentPage.Where(dl => !dl.Name.Contains(Name)).ToList());
+                            docLibs.DocLibs.Value.Where(dl => !dl.Name.ToLowerInvariant().Contains(LIName)).ToList() :
+                            docLibs.DocLibs.Value.Where(dl => !dl.Name.Contains(Name)).ToList());
                     }
                 }
                 else
@@ -254,17 +244,17 @@ namespace ValvaRo.AutoDiscoveryLocations.Implementations.SharePointAutoDiscovery
                     }
 
                     docLibs.List = HasCaseInsensitiveName ?
-                        docLibs.DocLibs.Where(dl => !dl.Name.ToLowerInvariant().Equals(LIName)).ToList() :
-                        docLibs.DocLibs.Where(dl => !dl.Name.Equals(Name)).ToList();
+                        docLibs.DocLibs.Value.Where(dl => !dl.Name.ToLowerInvariant().Equals(LIName)).ToList() :
+                        docLibs.DocLibs.Value.Where(dl => !dl.Name.Equals(Name)).ToList();
 
-                    while (docLibs.DocLibs.NextPageRequest != null)
+                    while (docLibs.DocLibs.OdataNextLink != null)
                     {
-                        docLibs.DocLibs = await docLibs.DocLibs.NextPageRequest.GetAsync();
+                        docLibs.DocLibs = await GraphServiceClient.Drives.WithUrl(docLibs.DocLibs.OdataNextLink).GetAsync();
                         Stats.DocLibQueries++;
 
                         docLibs.List.AddRange(HasCaseInsensitiveName ?
-                            docLibs.DocLibs.CurrentPage.Where(dl => !dl.Name.ToLowerInvariant().Equals(LIName)).ToList() :
-                            docLibs.DocLibs.CurrentPage.Where(dl => !dl.Name.Equals(Name)).ToList());
+                            docLibs.DocLibs.Value.Where(dl => !dl.Name.ToLowerInvariant().Equals(LIName)).ToList() :
+                            docLibs.DocLibs.Value.Where(dl => !dl.Name.Equals(Name)).ToList());
                     }
                 }
             }
@@ -277,14 +267,14 @@ namespace ValvaRo.AutoDiscoveryLocations.Implementations.SharePointAutoDiscovery
                     return docLibs;
                 }
 
-                docLibs.List = docLibs.DocLibs.CurrentPage.ToList();
+                docLibs.List = docLibs.DocLibs.Value.ToList();
 
-                while (docLibs.DocLibs.NextPageRequest != null)
+                while (docLibs.DocLibs.OdataNextLink != null)
                 {
-                    docLibs.DocLibs = await docLibs.DocLibs.NextPageRequest.GetAsync();
+                    docLibs.DocLibs = await GraphServiceClient.Drives.WithUrl(docLibs.DocLibs.OdataNextLink).GetAsync();
                     Stats.DocLibQueries++;
 
-                    docLibs.List.AddRange(docLibs.DocLibs.CurrentPage.ToList());
+                    docLibs.List.AddRange(docLibs.DocLibs.Value.ToList());
                 }
             }
             else if (HasPartialURLMatch)
@@ -297,17 +287,17 @@ namespace ValvaRo.AutoDiscoveryLocations.Implementations.SharePointAutoDiscovery
                 }
 
                 docLibs.List = HasCaseInsensitiveName ?
-                    docLibs.DocLibs.CurrentPage.Where(dl => dl.WebUrl.ToLowerInvariant().Contains(LIName)).ToList() :
-                    docLibs.DocLibs.CurrentPage.Where(dl => dl.WebUrl.Contains(Name)).ToList();
+                    docLibs.DocLibs.Value.Where(dl => dl.WebUrl.ToLowerInvariant().Contains(LIName)).ToList() :
+                    docLibs.DocLibs.Value.Where(dl => dl.WebUrl.Contains(Name)).ToList();
 
-                while (docLibs.DocLibs.NextPageRequest != null)
+                while (docLibs.DocLibs.OdataNextLink != null)
                 {
-                    docLibs.DocLibs = await docLibs.DocLibs.NextPageRequest.GetAsync();
+                    docLibs.DocLibs = await GraphServiceClient.Drives.WithUrl(docLibs.DocLibs.OdataNextLink).GetAsync();
                     Stats.DocLibQueries++;
 
                     docLibs.List.AddRange(HasCaseInsensitiveName ?
-                        docLibs.DocLibs.CurrentPage.Where(dl => dl.WebUrl.ToLowerInvariant().Contains(LIName)).ToList() :
-                        docLibs.DocLibs.CurrentPage.Where(dl => dl.WebUrl.Contains(Name)).ToList());
+                        docLibs.DocLibs.Value.Where(dl => dl.WebUrl.ToLowerInvariant().Contains(LIName)).ToList() :
+                        docLibs.DocLibs.Value.Where(dl => dl.WebUrl.Contains(Name)).ToList());
                 }
             }
             else if (HasPartialNameMatch)
@@ -315,10 +305,7 @@ namespace ValvaRo.AutoDiscoveryLocations.Implementations.SharePointAutoDiscovery
                 // When the name is given, the search option lets the service narrow the results
                 // first. The Contains filter then applies the exact case rule locally, because the
                 // filter decides which libraries are kept.
-                var options = new List<QueryOption>
-                {
-                    new QueryOption("search", Name)
-                };
+                string options = Name;
 
                 docLibs = await RequestDocLibs(site, options);
 
@@ -328,25 +315,22 @@ namespace ValvaRo.AutoDiscoveryLocations.Implementations.SharePointAutoDiscovery
                 }
 
                 docLibs.List = HasCaseInsensitiveName ?
-                    docLibs.DocLibs.CurrentPage.Where(dl => dl.Name.ToLowerInvariant().Contains(LIName)).ToList() :
-                    docLibs.DocLibs.CurrentPage.Where(dl => dl.Name.Contains(Name)).ToList();
+                    docLibs.DocLibs.Value.Where(dl => dl.Name.ToLowerInvariant().Contains(LIName)).ToList() :
+                    docLibs.DocLibs.Value.Where(dl => dl.Name.Contains(Name)).ToList();
 
-                while (docLibs.DocLibs.NextPageRequest != null)
+                while (docLibs.DocLibs.OdataNextLink != null)
                 {
-                    docLibs.DocLibs = await docLibs.DocLibs.NextPageRequest.GetAsync();
+                    docLibs.DocLibs = await GraphServiceClient.Drives.WithUrl(docLibs.DocLibs.OdataNextLink).GetAsync();
                     Stats.DocLibQueries++;
 
                     docLibs.List.AddRange(HasCaseInsensitiveName ?
-                        docLibs.DocLibs.CurrentPage.Where(dl => dl.Name.ToLowerInvariant().Contains(LIName)).ToList() :
-                        docLibs.DocLibs.CurrentPage.Where(dl => dl.Name.Contains(Name)).ToList());
+                        docLibs.DocLibs.Value.Where(dl => dl.Name.ToLowerInvariant().Contains(LIName)).ToList() :
+                        docLibs.DocLibs.Value.Where(dl => dl.Name.Contains(Name)).ToList());
                 }
             }
             else
             {
-                var options = new List<QueryOption>
-                {
-                    new QueryOption("search", Name)
-                };
+                string options = Name;
 
                 docLibs = await RequestDocLibs(site, options);
 
@@ -359,17 +343,17 @@ namespace ValvaRo.AutoDiscoveryLocations.Implementations.SharePointAutoDiscovery
                 // whose name only contains Name is dropped here. For example, searching "Finance"
                 // may return "Finance Archive", which is removed.
                 docLibs.List = HasCaseInsensitiveName ?
-                docLibs.DocLibs.Where(d => d.Name.ToLowerInvariant().Equals(LIName)).ToList() :
-                docLibs.DocLibs.Where(d => d.Name.Equals(Name)).ToList();
+                docLibs.DocLibs.Value.Where(d => d.Name.ToLowerInvariant().Equals(LIName)).ToList() :
+                docLibs.DocLibs.Value.Where(d => d.Name.Equals(Name)).ToList();
 
-                while (docLibs.DocLibs.NextPageRequest != null)
+                while (docLibs.DocLibs.OdataNextLink != null)
                 {
-                    docLibs.DocLibs = await docLibs.DocLibs.NextPageRequest.GetAsync();
+                    docLibs.DocLibs = await GraphServiceClient.Drives.WithUrl(docLibs.DocLibs.OdataNextLink).GetAsync();
                     Stats.DocLibQueries++;
 
                     docLibs.List.AddRange(HasCaseInsensitiveName ?
-                        docLibs.DocLibs.CurrentPage.Where(dl => dl.Name.ToLowerInvariant().Equals(LIName)).ToList() :
-                        docLibs.DocLibs.CurrentPage.Where(dl => dl.Name.Equals(Name)).ToList());
+                        docLibs.DocLibs.Value.Where(dl => dl.Name.ToLowerInvariant().Equals(LIName)).ToList() :
+                        docLibs.DocLibs.Value.Where(dl => dl.Name.Equals(Name)).ToList());
                 }
             }
 
@@ -382,7 +366,7 @@ namespace ValvaRo.AutoDiscoveryLocations.Implementations.SharePointAutoDiscovery
         /// <param name="site">The site being discovered</param>
         /// <param name="targetLocationData">The target site's details</param>
         /// <returns>The target's complete details</returns>
-        public async Task<TargetLocationData> DiscoverTargetDocLibOrFolder(Microsoft.Graph.Site site, TargetLocationData targetLocationData)
+        public async Task<TargetLocationData> DiscoverTargetDocLibOrFolder(Microsoft.Graph.Models.Site site, TargetLocationData targetLocationData)
         {
             // This method only works one level below a site and needs a name to search for. Both
             // rules are checked before any query is sent.
@@ -394,10 +378,7 @@ namespace ValvaRo.AutoDiscoveryLocations.Implementations.SharePointAutoDiscovery
             if (TargetLevelStructureType is SetupLevelDocLib)
             {
 
-                var options = new List<QueryOption>
-                {
-                    new QueryOption("search", Name)
-                };
+                string options = Name;
 
                 var docLibs = await RequestDocLibs(site, options);
 
@@ -416,7 +397,7 @@ namespace ValvaRo.AutoDiscoveryLocations.Implementations.SharePointAutoDiscovery
                 // Only the first page of search results is checked. SingleOrDefault throws when
                 // more than one library on that page has exactly this name, and the comparison
                 // here is always case-sensitive.
-                var match = docLibs.DocLibs.CurrentPage.SingleOrDefault(dl => dl.Name.Equals(Name));
+                var match = docLibs.DocLibs.Value.SingleOrDefault(dl => dl.Name.Equals(Name));
 
                 if (match != null)
                 {
@@ -443,10 +424,7 @@ namespace ValvaRo.AutoDiscoveryLocations.Implementations.SharePointAutoDiscovery
 
             if (TargetLevelStructureType is SetupLevelFolder)
             {
-                var options = new List<QueryOption>
-                {
-                    new QueryOption("search", Name)
-                };
+                string options = Name;
 
                 var docLibs = await RequestDocLibs(site, options);
 
@@ -460,7 +438,7 @@ namespace ValvaRo.AutoDiscoveryLocations.Implementations.SharePointAutoDiscovery
                     return null;
                 }
 
-                var match = docLibs.DocLibs.CurrentPage.SingleOrDefault(dl => dl.Name.Equals(Name));
+                var match = docLibs.DocLibs.Value.SingleOrDefault(dl => dl.Name.Equals(Name));
 
                 if (match != null)
                 {
@@ -491,7 +469,7 @@ namespace ValvaRo.AutoDiscoveryLocations.Implementations.SharePointAutoDiscovery
         /// <param name="site">The site in which the DocLibs will be</param>
         /// <param name="collection">Collection to update (marked as root function)</param>
         /// <returns>True if this function failed, False otherwise</returns>
-        public async Task<bool> DiscoverDocLibs(Microsoft.Graph.Site site, Collection collection)
+        public async Task<bool> DiscoverDocLibs(Microsoft.Graph.Models.Site site, Collection collection)
         {
             if (!(PreviousLevel is SetupLevelSite))
             {

@@ -1,11 +1,15 @@
 using Common.Registry;
 using ValvaRo.Authentication;
 using Microsoft.Graph;
+using Microsoft.Graph.Models;
+using UserSettings = Common.Registry.UserSettings;
+using ServiceException = Microsoft.Graph.Models.ODataErrors.ODataError;
 using Pellenex.Diagnostics;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using Microsoft.Kiota.Abstractions;
 
 namespace ValvaRo.AutoDiscoveryLocations.Implementations.SharePointAutoDiscovery
 {
@@ -20,23 +24,19 @@ namespace ValvaRo.AutoDiscoveryLocations.Implementations.SharePointAutoDiscovery
 
         #region Folder Request
 
-        public async Task<FoldersCollection> RequestFolders(Drive docLib, DriveItem folder, List<QueryOption> queryOptions)
+        public async Task<FoldersCollection> RequestFolders(Drive docLib, DriveItem folder, string search)
         {
             bool hasIncompleteResults = false;
-            // A page size of 999 keeps the number of page requests low. Caller options, such as
-            // search, are appended to it.
-            List<QueryOption> queryOptionsToUse = new List<QueryOption>
+            // A page size of 999 keeps the number of page requests low. The caller's search is
+            // added to it.
+            Action<RequestConfiguration<Microsoft.Graph.Drives.Item.Items.Item.Children.ChildrenRequestBuilder.ChildrenRequestBuilderGetQueryParameters>> queryOptionsToUse = r =>
             {
-                new QueryOption("top", "999")
+                r.QueryParameters.Top = 999;
+                r.QueryParameters.Search = search;
+                // Only the target level and URL matching read WebUrl, so it is added to the selection
+                // only then. Any other level that reads WebUrl from these results would see null.
+                r.QueryParameters.Select = (IsTargetLevel || HasPartialURLMatch) ? new[] { "id", "name", "folder", "webUrl" } : new[] { "id", "name", "folder" };
             };
-            if (queryOptions != null)
-                queryOptionsToUse.AddRange(queryOptions);
-
-            // Only the target level and URL matching read WebUrl, so it is added to the selection
-            // only then. Any other level that reads WebUrl from these results would see null.
-            var selection = (System.Linq.Expressions.Expression<Func<DriveItem, object>>)(f => new { f.Id, f.Name, f.Folder });
-            if (IsTargetLevel || HasPartialURLMatch)
-                selection = f => new { f.Id, f.Name, f.Folder, f.WebUrl };
 
             try
             {
@@ -46,14 +46,10 @@ namespace ValvaRo.AutoDiscoveryLocations.Implementations.SharePointAutoDiscovery
                 if (folder != null)
                     return new FoldersCollection(
                         await GraphServiceClient.Drives[docLib.Id].Items[folder.Id].Children
-                        .Request(queryOptionsToUse)
-                        .Select(selection)
-                        .GetAsync());
+                        .GetAsync(queryOptionsToUse));
                 else
-                    return new FoldersCollection(await GraphServiceClient.Drives[docLib.Id].Root.Children
-                        .Request(queryOptionsToUse)
-                        .Select(selection)
-                        .GetAsync());
+                    return new FoldersCollection(await GraphServiceClient.Drives[docLib.Id].Items["root"].Children
+                        .GetAsync(queryOptionsToUse));
             }
             catch (ServiceException ex)
             {
@@ -116,7 +112,7 @@ namespace ValvaRo.AutoDiscoveryLocations.Implementations.SharePointAutoDiscovery
         public async Task<FoldersCollection> GetFolderListForCurrentLevel(Drive docLib, DriveItem folder)
         {
             FoldersCollection folders;
-            IDriveItemChildrenCollectionPage folderCollectionPage;
+            DriveItemCollectionResponse folderCollectionPage;
             // Ignore levels request every child without a search option, because the filter has to
             // see the folders it removes.
             if (Ignore)
@@ -128,19 +124,19 @@ namespace ValvaRo.AutoDiscoveryLocations.Implementations.SharePointAutoDiscovery
                         return folders;
 
                     folders.List = HasCaseInsensitiveName
-                        ? folders.Folders.CurrentPage.Where(f => f.Folder != null && !f.Name.ToLowerInvariant().StartsWith(LIName)).ToList()
-                        : folders.Folders.CurrentPage.Where(f => f.Folder != null && !f.Name.StartsWith(Name)).ToList();
+                        ? folders.Folders.Value.Where(f => f.Folder != null && !f.Name.ToLowerInvariant().StartsWith(LIName)).ToList()
+                        : folders.Folders.Value.Where(f => f.Folder != null && !f.Name.StartsWith(Name)).ToList();
                     // Each page replaces Folders, so after the loop Folders holds only the last
                     // page and List holds the accumulated result. These page requests run outside
                     // the catch in RequestFolders, so their ServiceExceptions reach the caller
                     // uncounted.
-                    while (folders.Folders.NextPageRequest != null)
+                    while (folders.Folders.OdataNextLink != null)
                     {
-                        folders.Folders = folderCollectionPage = await folders.Folders.NextPageRequest.GetAsync();
+                        folders.Folders = folderCollectionPage = await GraphServiceClient.Drives[docLib.Id].Items["root"].Children.WithUrl(folders.Folders.OdataNextLink).GetAsync();
                         Stats.FolderQueries++;
                         folders.List.AddRange(HasCaseInsensitiveName
-                            ? folders.Folders.CurrentPage.Where(f => f.Folder != null && !f.Name.ToLowerInvariant().StartsWith(LIName)).ToList()
-                            : folders.Folders.CurrentPage.Where(f => f.Folder != null && !f.Name.StartsWith(Name)).ToList());
+                            ? folders.Folders.Value.Where(f => f.Folder != null && !f.Name.ToLowerInvariant().StartsWith(LIName)).ToList()
+                            : folders.Folders.Value.Where(f => f.Folder != null && !f.Name.StartsWith(Name)).ToList());
                     }
                 }
                 else if (IgnoreSuffix)
@@ -150,15 +146,15 @@ namespace ValvaRo.AutoDiscoveryLocations.Implementations.SharePointAutoDiscovery
                         return folders;
 
                     folders.List = HasCaseInsensitiveName
-                        ? folders.Folders.CurrentPage.Where(f => f.Folder != null && !f.Name.ToLowerInvariant().EndsWith(LIName)).ToList()
-                        : folders.Folders.CurrentPage.Where(f => f.Folder != null && !f.Name.EndsWith(Name)).ToList();
-                    while (folders.Folders.NextPageRequest != null)
+                        ? folders.Folders.Value.Where(f => f.Folder != null && !f.Name.ToLowerInvariant().EndsWith(LIName)).ToList()
+                        : folders.Folders.Value.Where(f => f.Folder != null && !f.Name.EndsWith(Name)).ToList();
+                    while (folders.Folders.OdataNextLink != null)
                     {
-                        folders.Folders = folderCollectionPage = await folders.Folders.NextPageRequest.GetAsync();
+                        folders.Folders = folderCollectionPage = await GraphServiceClient.Drives[docLib.Id].Items["root"].Children.WithUrl(folders.Folders.OdataNextLink).GetAsync();
                         Stats.FolderQueries++;
                         folders.List.AddRange(HasCaseInsensitiveName
-                            ? folders.Folders.CurrentPage.Where(f => f.Folder != null && !f.Name.ToLowerInvariant().EndsWith(LIName)).ToList()
-                            : folders.Folders.CurrentPage.Where(f => f.Folder != null && !f.Name.EndsWith(Name)).ToList());
+                            ? folders.Folders.Value.Where(f => f.Folder != null && !f.Name.ToLowerInvariant().EndsWith(LIName)).ToList()
+                            : folders.Folders.Value.Where(f => f.Folder != null && !f.Name.EndsWith(Name)).ToList());
                     }
                 }
                 else if (HasPartialURLMatch)
@@ -168,15 +164,15 @@ namespace ValvaRo.AutoDiscoveryLocations.Implementations.SharePointAutoDiscovery
                         return folders;
 
                     folders.List = HasCaseInsensitiveName
-                        ? folders.Folders.CurrentPage.Where(f => f.Folder != null && !f.WebUrl.ToLowerInvariant().Contains(LIName)).ToList()
-                        : folders.Folders.CurrentPage.Where(f => f.Folder != null && !f.WebUrl.Contains(Name)).ToList();
-                    while (folders.Folders.NextPageRequest != null)
+                        ? folders.Folders.Value.Where(f => f.Folder != null && !f.WebUrl.ToLowerInvariant().Contains(LIName)).ToList()
+                        : folders.Folders.Value.Where(f => f.Folder != null && !f.WebUrl.Contains(Name)).ToList();
+                    while (folders.Folders.OdataNextLink != null)
                     {
-                        folders.Folders = folderCollectionPage = await folders.Folders.NextPageRequest.GetAsync();
+                        folders.Folders = folderCollectionPage = await GraphServiceClient.Drives[docLib.Id].Items["root"].Children.WithUrl(folders.Folders.OdataNextLink).GetAsync();
                         Stats.FolderQueries++;
                         folders.List.AddRange(HasCaseInsensitiveName
-                            ? folders.Folders.CurrentPage.Where(f => f.Folder != null && !f.WebUrl.ToLowerInvariant().Contains(LIName)).ToList()
-                            : folders.Folders.CurrentPage.Where(f => f.Folder != null && !f.WebUrl.Contains(Name)).ToList());
+                            ? folders.Folders.Value.Where(f => f.Folder != null && !f.WebUrl.ToLowerInvariant().Contains(LIName)).ToList()
+                            : folders.Folders.Value.Where(f => f.Folder != null && !f.WebUrl.Contains(Name)).ToList());
                     }
                 }
                 else if (HasPartialNameMatch)
@@ -186,15 +182,15 @@ namespace ValvaRo.AutoDiscoveryLocations.Implementations.SharePointAutoDiscovery
                         return folders;
 
                     folders.List = HasCaseInsensitiveName
-                        ? folders.Folders.CurrentPage.Where(f => f.Folder != null && !f.Name.ToLowerInvariant().Contains(LIName)).ToList()
-                        : folders.Folders.CurrentPage.Where(f => f.Folder != null && !f.Name.Contains(Name)).ToList();
-                    while (folders.Folders.NextPageRequest != null)
+                        ? folders.Folders.Value.Where(f => f.Folder != null && !f.Name.ToLowerInvariant().Contains(LIName)).ToList()
+                        : folders.Folders.Value.Where(f => f.Folder != null && !f.Name.Contains(Name)).ToList();
+                    while (folders.Folders.OdataNextLink != null)
                     {
-                        folders.Folders = folderCollectionPage = await folders.Folders.NextPageRequest.GetAsync();
+                        folders.Folders = folderCollectionPage = await GraphServiceClient.Drives[docLib.Id].Items["root"].Children.WithUrl(folders.Folders.OdataNextLink).GetAsync();
                         Stats.FolderQueries++;
                         folders.List.AddRange(HasCaseInsensitiveName
-                            ? folders.Folders.CurrentPage.Where(f => f.Folder != null && !f.Name.ToLowerInvariant().Contains(LIName)).ToList()
-                            : folders.Folders.CurrentPage.Where(f => f.Folder != null && !f.Name.Contains(Name)).ToList());
+                            ? folders.Folders.Value.Where(f => f.Folder != null && !f.Name.ToLowerInvariant().Contains(LIName)).ToList()
+                            : folders.Folders.Value.Where(f => f.Folder != null && !f.Name.Contains(Name)).ToList());
                     }
                 }
                 else
@@ -204,15 +200,15 @@ namespace ValvaRo.AutoDiscoveryLocations.Implementations.SharePointAutoDiscovery
                         return folders;
 
                     folders.List = HasCaseInsensitiveName
-                        ? folders.Folders.CurrentPage.Where(f => f.Folder != null && !f.Name.ToLowerInvariant().Equals(LIName)).ToList()
-                        : folders.Folders.CurrentPage.Where(f => f.Folder != null && !f.Name.Equals(Name)).ToList();
-                    while (folders.Folders.NextPageRequest != null)
+                        ? folders.Folders.Value.Where(f => f.Folder != null && !f.Name.ToLowerInvariant().Equals(LIName)).ToList()
+                        : folders.Folders.Value.Where(f => f.Folder != null && !f.Name.Equals(Name)).ToList();
+                    while (folders.Folders.OdataNextLink != null)
                     {
-                        folders.Folders = folderCollectionPage = await folders.Folders.NextPageRequest.GetAsync();
+                        folders.Folders = folderCollectionPage = await GraphServiceClient.Drives[docLib.Id].Items["root"].Children.WithUrl(folders.Folders.OdataNextLink).GetAsync();
                         Stats.FolderQueries++;
                         folders.List.AddRange(HasCaseInsensitiveName
-                            ? folders.Folders.CurrentPage.Where(f => f.Folder != null && !f.Name.ToLowerInvariant().Equals(LIName)).ToList()
-                            : folders.Folders.CurrentPage.Where(f => f.Folder != null && !f.Name.Equals(Name)).ToList());
+                            ? folders.Folders.Value.Where(f => f.Folder != null && !f.Name.ToLowerInvariant().Equals(LIName)).ToList()
+                            : folders.Folders.Value.Where(f => f.Folder != null && !f.Name.Equals(Name)).ToList());
                     }
                 }
             }
@@ -225,12 +221,12 @@ namespace ValvaRo.AutoDiscoveryLocations.Implementations.SharePointAutoDiscovery
                     if (folders.HasIncompleteResults || folders.Folders == null)
                         return folders;
 
-                    folders.List = folders.Folders.CurrentPage.Where(f => f.Folder != null).ToList();
-                    while (folders.Folders.NextPageRequest != null)
+                    folders.List = folders.Folders.Value.Where(f => f.Folder != null).ToList();
+                    while (folders.Folders.OdataNextLink != null)
                     {
-                        folders.Folders = folderCollectionPage = await folders.Folders.NextPageRequest.GetAsync();
+                        folders.Folders = folderCollectionPage = await GraphServiceClient.Drives[docLib.Id].Items["root"].Children.WithUrl(folders.Folders.OdataNextLink).GetAsync();
                         Stats.FolderQueries++;
-                        folders.List.AddRange(folders.Folders.CurrentPage.Where(f => f.Folder != null).ToList());
+                        folders.List.AddRange(folders.Folders.Value.Where(f => f.Folder != null).ToList());
                     }
                 }
                     
@@ -241,39 +237,36 @@ namespace ValvaRo.AutoDiscoveryLocations.Implementations.SharePointAutoDiscovery
                         return folders;
 
                     folders.List = HasCaseInsensitiveName
-                        ? folders.Folders.CurrentPage.Where(f => f.Folder != null && f.WebUrl.ToLowerInvariant().Contains(LIName)).ToList()
-                        : folders.Folders.CurrentPage.Where(f => f.Folder != null && f.WebUrl.Contains(Name)).ToList();
-                    while (folders.Folders.NextPageRequest != null)
+                        ? folders.Folders.Value.Where(f => f.Folder != null && f.WebUrl.ToLowerInvariant().Contains(LIName)).ToList()
+                        : folders.Folders.Value.Where(f => f.Folder != null && f.WebUrl.Contains(Name)).ToList();
+                    while (folders.Folders.OdataNextLink != null)
                     {
-                        folders.Folders = folderCollectionPage = await folders.Folders.NextPageRequest.GetAsync();
+                        folders.Folders = folderCollectionPage = await GraphServiceClient.Drives[docLib.Id].Items["root"].Children.WithUrl(folders.Folders.OdataNextLink).GetAsync();
                         Stats.FolderQueries++;
                         folders.List.AddRange(HasCaseInsensitiveName
-                            ? folders.Folders.CurrentPage.Where(f => f.Folder != null && f.WebUrl.ToLowerInvariant().Contains(LIName)).ToList()
-                            : folders.Folders.CurrentPage.Where(f => f.Folder != null && f.WebUrl.Contains(Name)).ToList());
+                            ? folders.Folders.Value.Where(f => f.Folder != null && f.WebUrl.ToLowerInvariant().Contains(LIName)).ToList()
+                            : folders.Folders.Value.Where(f => f.Folder != null && f.WebUrl.Contains(Name)).ToList());
                     }
                 }
                 else if (HasPartialNameMatch)
                 {
                     // The search option narrows the request, and the results are still checked
                     // here with Contains.
-                    List<QueryOption> queryOptions = new List<QueryOption>
-                        {
-                            new QueryOption("search", Name)
-                        };
+                    string queryOptions = Name;
                     folders = await RequestFolders(docLib, folder, queryOptions);
                     if (folders.HasIncompleteResults || folders.Folders == null)
                         return folders;
 
                     folders.List = HasCaseInsensitiveName
-                        ? folders.Folders.CurrentPage.Where(f => f.Folder != null && f.Name.ToLowerInvariant().Contains(LIName)).ToList()
-                        : folders.Folders.CurrentPage.Where(f => f.Folder != null && f.Name.Contains(Name)).ToList();
-                    while (folders.Folders.NextPageRequest != null)
+                        ? folders.Folders.Value.Where(f => f.Folder != null && f.Name.ToLowerInvariant().Contains(LIName)).ToList()
+                        : folders.Folders.Value.Where(f => f.Folder != null && f.Name.Contains(Name)).ToList();
+                    while (folders.Folders.OdataNextLink != null)
                     {
-                        folders.Folders = folderCollectionPage = await folders.Folders.NextPageRequest.GetAsync();
+                        folders.Folders = folderCollectionPage = await GraphServiceClient.Drives[docLib.Id].Items["root"].Children.WithUrl(folders.Folders.OdataNextLink).GetAsync();
                         Stats.FolderQueries++;
                         folders.List.AddRange(HasCaseInsensitiveName
-                            ? folders.Folders.CurrentPage.Where(f => f.Folder != null && f.Name.ToLowerInvariant().Contains(LIName)).ToList()
-                            : folders.Folders.CurrentPage.Where(f => f.Folder != null && f.Name.Contains(Name)).ToList());
+                            ? folders.Folders.Value.Where(f => f.Folder != null && f.Name.ToLowerInvariant().Contains(LIName)).ToList()
+                            : folders.Folders.Value.Where(f => f.Folder != null && f.Name.Contains(Name)).ToList());
                     }
                 }
                 else
@@ -281,24 +274,21 @@ namespace ValvaRo.AutoDiscoveryLocations.Implementations.SharePointAutoDiscovery
                     // For exact matches the search only narrows the request. The Equals check
                     // below decides which folders are kept, and the case rule applies to that
                     // check.
-                    List<QueryOption> queryOptions = new List<QueryOption>
-                        {
-                            new QueryOption("search", Name)
-                        };
+                    string queryOptions = Name;
                     folders = await RequestFolders(docLib, folder, queryOptions);
                     if (folders.HasIncompleteResults || folders.Folders == null)
                         return folders;
 
                     folders.List = HasCaseInsensitiveName
-                        ? folders.Folders.CurrentPage.Where(f => f.Folder != null && f.Name.ToLowerInvariant().Equals(LIName)).ToList()
-                        : folders.Folders.CurrentPage.Where(f => f.Folder != null && f.Name.Equals(Name)).ToList();
-                    while (folders.Folders.NextPageRequest != null)
+                        ? folders.Folders.Value.Where(f => f.Folder != null && f.Name.ToLowerInvariant().Equals(LIName)).ToList()
+                        : folders.Folders.Value.Where(f => f.Folder != null && f.Name.Equals(Name)).ToList();
+                    while (folders.Folders.OdataNextLink != null)
                     {
-                        folders.Folders = folderCollectionPage = await folders.Folders.NextPageRequest.GetAsync();
+                        folders.Folders = folderCollectionPage = await GraphServiceClient.Drives[docLib.Id].Items["root"].Children.WithUrl(folders.Folders.OdataNextLink).GetAsync();
                         Stats.FolderQueries++;
                         folders.List.AddRange(HasCaseInsensitiveName
-                            ? folders.Folders.CurrentPage.Where(f => f.Folder != null && f.Name.ToLowerInvariant().Equals(LIName)).ToList()
-                            : folders.Folders.CurrentPage.Where(f => f.Folder != null && f.Name.Equals(Name)).ToList());
+                            ? folders.Folders.Value.Where(f => f.Folder != null && f.Name.ToLowerInvariant().Equals(LIName)).ToList()
+                            : folders.Folders.Value.Where(f => f.Folder != null && f.Name.Equals(Name)).ToList());
                     }
                 }
             }
@@ -322,10 +312,7 @@ namespace ValvaRo.AutoDiscoveryLocations.Implementations.SharePointAutoDiscovery
                 throw new Exception("PreviousLevel calling this function expected to be DocLib or Folder. This level must have a Name.");
             }
 
-            List<QueryOption> queryOptions = new List<QueryOption>
-                        {
-                            new QueryOption("search", Name)
-                        };
+            string queryOptions = Name;
 
             FoldersCollection folders = await RequestFolders(docLib, folder, queryOptions);
             if (folders.HasIncompleteResults)
@@ -337,8 +324,8 @@ namespace ValvaRo.AutoDiscoveryLocations.Implementations.SharePointAutoDiscovery
             // Only the first result page is checked. SingleOrDefault throws if two folders match
             // after the case rule, for example "Mail" and "mail" under a case-insensitive name.
             DriveItem folderToUse = HasCaseInsensitiveName
-                ? folders.Folders.CurrentPage.Where(f => f.Folder != null && f.Name.ToLowerInvariant().Equals(LIName)).SingleOrDefault()
-                : folders.Folders.CurrentPage.Where(f => f.Folder != null && f.Name.Equals(Name)).SingleOrDefault();
+                ? folders.Folders.Value.Where(f => f.Folder != null && f.Name.ToLowerInvariant().Equals(LIName)).SingleOrDefault()
+                : folders.Folders.Value.Where(f => f.Folder != null && f.Name.Equals(Name)).SingleOrDefault();
             if (folderToUse != null)
             {
                 // Parts are added level by level while descending, so their order follows the
@@ -374,7 +361,7 @@ namespace ValvaRo.AutoDiscoveryLocations.Implementations.SharePointAutoDiscovery
         /// are incomplete, and every caller then returns true at once, so a single failed request
         /// ends the whole discovery.
         /// </summary>
-        public async Task<bool> DiscoverFolders(Microsoft.Graph.Drive docLib, DriveItem folder, Collection collection, SharePointData additionalData)
+        public async Task<bool> DiscoverFolders(Microsoft.Graph.Models.Drive docLib, DriveItem folder, Collection collection, SharePointData additionalData)
         {
             if (!(PreviousLevel is SetupLevelFolder))
             {

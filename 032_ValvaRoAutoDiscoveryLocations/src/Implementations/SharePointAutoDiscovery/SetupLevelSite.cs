@@ -1,4 +1,6 @@
 using Microsoft.Graph;
+using Microsoft.Graph.Models;
+using ServiceException = Microsoft.Graph.Models.ODataErrors.ODataError;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -25,47 +27,34 @@ namespace ValvaRo.AutoDiscoveryLocations.Implementations.SharePointAutoDiscovery
             try
             {
                 Stats.SiteQueries++;
-                List<QueryOption> queryOptions = new List<QueryOption>
-                {
-                    new QueryOption("top", "999")
-                };
+                string search;
                 // Without a name, or when matching on URL, the service search cannot narrow by the
                 // configured text. Everything is requested with "*" and filtered client-side in
                 // GetSiteListForCurrentLevel.
                 if (string.IsNullOrWhiteSpace(Name) || HasPartialURLMatch)
                 {
-                    queryOptions.Add(new QueryOption("search", "*"));
+                    search = "*";
                 }
                 else
                 {
                     // The name is wrapped in wildcards and URL-encoded so that spaces or symbols
                     // in it do not break the query string. For example, "HR Team" is sent as
                     // "*HR+Team*".
-                    queryOptions.Add(new QueryOption("search", HttpUtility.UrlEncode("*" + Name + "*")));
+                    search = HttpUtility.UrlEncode("*" + Name + "*");
                 }
-                Expression<Func<Microsoft.Graph.Site, object>> selectConditions = s => new
-                {
-                    s.Id,
-                    s.Name,
-                    s.DisplayName,
-                    s.Root
-                };
+                string[] selectConditions = { "id", "name", "displayName", "root" };
                 // WebUrl is requested only when it will be used: for URL matching here, or by a
                 // following DocLib level. Otherwise the payload stays smaller.
                 if (HasPartialURLMatch || NextLevel is SetupLevelDocLib)
                 {
-                    selectConditions = s => new
-                    {
-                        s.Id,
-                        s.Name,
-                        s.DisplayName,
-                        s.Root,
-                        s.WebUrl
-                    };
+                    selectConditions = new[] { "id", "name", "displayName", "root", "webUrl" };
                 }
-                var foundSites = await GraphServiceClient.Sites.Request(queryOptions)
-                                                               .Select(selectConditions)
-                                                               .GetAsync();
+                var foundSites = await GraphServiceClient.Sites.GetAsync(r =>
+                {
+                    r.QueryParameters.Top = 999;
+                    r.QueryParameters.Search = search;
+                    r.QueryParameters.Select = selectConditions;
+                });
                 return new SitesCollection(foundSites);
 
 
@@ -121,32 +110,20 @@ namespace ValvaRo.AutoDiscoveryLocations.Implementations.SharePointAutoDiscovery
                 Stats.SiteQueries++;
 
                 // Followed sites are fetched in pages of 99. The loops in
-                // GetSiteListForCurrentLevel follow NextPageRequest until it is null, so the page
+                // GetSiteListForCurrentLevel follow the next-page link until it is null, so the page
                 // size does not cap the total.
-                var queryOptions = new List<QueryOption>
-                {
-                    new QueryOption("top", "99")
-                };
-
-                Expression<Func<Microsoft.Graph.Site, object>> selectConditions = s => new
-                {
-                    s.Id,
-                    s.DisplayName
-                };
+                string[] selectConditions = { "id", "displayName" };
                 if (HasPartialURLMatch || NextLevel is SetupLevelDocLib)
                 {
-                    selectConditions = s => new
-                    {
-                        s.Id,
-                        s.DisplayName,
-                        s.WebUrl
-                    };
+                    selectConditions = new[] { "id", "displayName", "webUrl" };
                 };
 
-                var followedSites = await GraphServiceClient.Me.FollowedSites.Request(queryOptions)
-                                                                 .Select(selectConditions)
-                                                                 .GetAsync();
-                return new SitesCollection(followedSites);
+                var followedSites = await GraphServiceClient.Me.FollowedSites.GetAsync(r =>
+                {
+                    r.QueryParameters.Top = 99;
+                    r.QueryParameters.Select = selectConditions;
+                });
+                return new SitesCollection(followedSites, followed: true);
             }
             catch (ServiceException ex)
             {
@@ -185,43 +162,32 @@ namespace ValvaRo.AutoDiscoveryLocations.Implementations.SharePointAutoDiscovery
         /// Fetches the direct subsites of the given site. Only authentication, timeout and unknown
         /// errors mark the result incomplete.
         /// </summary>
-        public async Task<SitesCollection> RequestSubsites(Microsoft.Graph.Site site)
+        public async Task<SitesCollection> RequestSubsites(Microsoft.Graph.Models.Site site)
         {
             bool hasIncompleteResults = false;
             try
             {
                 Stats.SiteQueries++;
 
-                var queryOptions = new List<QueryOption>
-                {
-                    new QueryOption("top", "999")
-                };
+                string search = null;
                 // Subsites are narrowed by search only for name matches. URL matching and an empty
                 // name are left to the client-side filters in GetSubsiteListForCurrentLevel.
                 if (!string.IsNullOrWhiteSpace(Name) && !HasPartialURLMatch)
                 {
-                    queryOptions.Add(new QueryOption("search", HttpUtility.UrlEncode("*" + Name + "*")));
+                    search = HttpUtility.UrlEncode("*" + Name + "*");
                 }
-                Expression<Func<Microsoft.Graph.Site, object>> selectConditions = ss => new
-                {
-                    ss.Id,
-                    ss.Name,
-                    ss.DisplayName
-                };
+                string[] selectConditions = { "id", "name", "displayName" };
                 if (HasPartialURLMatch || NextLevel is SetupLevelDocLib)
                 {
-                    selectConditions = ss => new
-                    {
-                        ss.Id,
-                        ss.Name,
-                        ss.DisplayName,
-                        ss.WebUrl
-                    };
+                    selectConditions = new[] { "id", "name", "displayName", "webUrl" };
                 };
-                var subsites = await GraphServiceClient.Sites[site.Id].Sites.Request(queryOptions)
-                                                                      .Select(selectConditions)
-                                                                      .GetAsync();
-                return new SitesCollection(subsites);
+                var subsites = await GraphServiceClient.Sites[site.Id].Sites.GetAsync(r =>
+                {
+                    r.QueryParameters.Top = 999;
+                    r.QueryParameters.Search = search;
+                    r.QueryParameters.Select = selectConditions;
+                });
+                return new SitesCollection(subsites, subsites: true);
 
             }
             catch (ServiceException ex)
@@ -292,70 +258,70 @@ namespace ValvaRo.AutoDiscoveryLocations.Implementations.SharePointAutoDiscovery
                 // for URL matches. Name is not selected for this query.
                 if (string.IsNullOrWhiteSpace(Name))
                 {
-                    followedSites.List = followedSites.FollowedSites.Where(fs => !string.IsNullOrWhiteSpace(fs.DisplayName)).ToList();
+                    followedSites.List = followedSites.FollowedSites.Value.Where(fs => !string.IsNullOrWhiteSpace(fs.DisplayName)).ToList();
                     // Each pass replaces FollowedSites with the next page, so only the most recent
                     // page is kept. The matches build up in List instead. Every extra page counts
                     // as one more site query.
-                    while (followedSites.FollowedSites.NextPageRequest != null)
+                    while (followedSites.FollowedSites.OdataNextLink != null)
                     {
-                        followedSites.FollowedSites = await followedSites.FollowedSites.NextPageRequest.GetAsync();
+                        followedSites.FollowedSites = await GraphServiceClient.Me.FollowedSites.WithUrl(followedSites.FollowedSites.OdataNextLink).GetAsync();
                         Stats.SiteQueries++;
                         followedSites.List.AddRange(
-                            followedSites.FollowedSites.CurrentPage.Where(fs => !string.IsNullOrWhiteSpace(fs.DisplayName)).ToList()
+                            followedSites.FollowedSites.Value.Where(fs => !string.IsNullOrWhiteSpace(fs.DisplayName)).ToList()
                         );
                     }
                 }
                 else if (HasPartialURLMatch)
                 {
                     followedSites.List = HasCaseInsensitiveName ?
-                        followedSites.FollowedSites.CurrentPage.Where(fs => !string.IsNullOrWhiteSpace(fs.DisplayName) && fs.WebUrl.ToLowerInvariant().Contains(LIName)).ToList()
+                        followedSites.FollowedSites.Value.Where(fs => !string.IsNullOrWhiteSpace(fs.DisplayName) && fs.WebUrl.ToLowerInvariant().Contains(LIName)).ToList()
                         :
-                        followedSites.FollowedSites.CurrentPage.Where(fs => !string.IsNullOrWhiteSpace(fs.DisplayName) && fs.WebUrl.Contains(Name)).ToList();
-                    while (followedSites.FollowedSites.NextPageRequest != null)
+                        followedSites.FollowedSites.Value.Where(fs => !string.IsNullOrWhiteSpace(fs.DisplayName) && fs.WebUrl.Contains(Name)).ToList();
+                    while (followedSites.FollowedSites.OdataNextLink != null)
                     {
-                        followedSites.FollowedSites = await followedSites.FollowedSites.NextPageRequest.GetAsync();
+                        followedSites.FollowedSites = await GraphServiceClient.Me.FollowedSites.WithUrl(followedSites.FollowedSites.OdataNextLink).GetAsync();
                         Stats.SiteQueries++;
                         followedSites.List.AddRange(
                             HasCaseInsensitiveName ?
-                            followedSites.FollowedSites.CurrentPage.Where(fs => !string.IsNullOrWhiteSpace(fs.DisplayName) && fs.WebUrl.ToLowerInvariant().Contains(LIName)).ToList()
+                            followedSites.FollowedSites.Value.Where(fs => !string.IsNullOrWhiteSpace(fs.DisplayName) && fs.WebUrl.ToLowerInvariant().Contains(LIName)).ToList()
                             :
-                            followedSites.FollowedSites.CurrentPage.Where(fs => !string.IsNullOrWhiteSpace(fs.DisplayName) && fs.WebUrl.Contains(Name)).ToList()
+                            followedSites.FollowedSites.Value.Where(fs => !string.IsNullOrWhiteSpace(fs.DisplayName) && fs.WebUrl.Contains(Name)).ToList()
                         );
                     }
                 }
                 else if (HasPartialNameMatch)
                 {
                     followedSites.List = HasCaseInsensitiveName ?
-                        followedSites.FollowedSites.CurrentPage.Where(fs => !string.IsNullOrWhiteSpace(fs.DisplayName) && fs.DisplayName.ToLowerInvariant().Contains(LIName)).ToList()
+                        followedSites.FollowedSites.Value.Where(fs => !string.IsNullOrWhiteSpace(fs.DisplayName) && fs.DisplayName.ToLowerInvariant().Contains(LIName)).ToList()
                         :
-                        followedSites.FollowedSites.CurrentPage.Where(fs => !string.IsNullOrWhiteSpace(fs.DisplayName) && fs.DisplayName.Contains(Name)).ToList();
-                    while (followedSites.FollowedSites.NextPageRequest != null)
+                        followedSites.FollowedSites.Value.Where(fs => !string.IsNullOrWhiteSpace(fs.DisplayName) && fs.DisplayName.Contains(Name)).ToList();
+                    while (followedSites.FollowedSites.OdataNextLink != null)
                     {
-                        followedSites.FollowedSites = await followedSites.FollowedSites.NextPageRequest.GetAsync();
+                        followedSites.FollowedSites = await GraphServiceClient.Me.FollowedSites.WithUrl(followedSites.FollowedSites.OdataNextLink).GetAsync();
                         Stats.SiteQueries++;
                         followedSites.List.AddRange(
                             HasCaseInsensitiveName ?
-                            followedSites.FollowedSites.CurrentPage.Where(fs => !string.IsNullOrWhiteSpace(fs.DisplayName) && fs.DisplayName.ToLowerInvariant().Contains(LIName)).ToList()
+                            followedSites.FollowedSites.Value.Where(fs => !string.IsNullOrWhiteSpace(fs.DisplayName) && fs.DisplayName.ToLowerInvariant().Contains(LIName)).ToList()
                             :
-                            followedSites.FollowedSites.CurrentPage.Where(fs => !string.IsNullOrWhiteSpace(fs.DisplayName) && fs.DisplayName.Contains(Name)).ToList()
+                            followedSites.FollowedSites.Value.Where(fs => !string.IsNullOrWhiteSpace(fs.DisplayName) && fs.DisplayName.Contains(Name)).ToList()
                         );
                     }
                 }
                 else
                 {
                     followedSites.List = HasCaseInsensitiveName ?
-                        followedSites.FollowedSites.CurrentPage.Where(fs => !string.IsNullOrWhiteSpace(fs.DisplayName) && fs.DisplayName.ToLowerInvariant().Equals(LIName)).ToList()
+                        followedSites.FollowedSites.Value.Where(fs => !string.IsNullOrWhiteSpace(fs.DisplayName) && fs.DisplayName.ToLowerInvariant().Equals(LIName)).ToList()
                         :
-                        followedSites.FollowedSites.CurrentPage.Where(fs => !string.IsNullOrWhiteSpace(fs.DisplayName) && fs.DisplayName.Equals(Name)).ToList();
-                    while (followedSites.FollowedSites.NextPageRequest != null)
+                        followedSites.FollowedSites.Value.Where(fs => !string.IsNullOrWhiteSpace(fs.DisplayName) && fs.DisplayName.Equals(Name)).ToList();
+                    while (followedSites.FollowedSites.OdataNextLink != null)
                     {
-                        followedSites.FollowedSites = await followedSites.FollowedSites.NextPageRequest.GetAsync();
+                        followedSites.FollowedSites = await GraphServiceClient.Me.FollowedSites.WithUrl(followedSites.FollowedSites.OdataNextLink).GetAsync();
                         Stats.SiteQueries++;
                         followedSites.List.AddRange(
                             HasCaseInsensitiveName ?
-                            followedSites.FollowedSites.CurrentPage.Where(fs => !string.IsNullOrWhiteSpace(fs.DisplayName) && fs.DisplayName.ToLowerInvariant().Equals(LIName)).ToList()
+                            followedSites.FollowedSites.Value.Where(fs => !string.IsNullOrWhiteSpace(fs.DisplayName) && fs.DisplayName.ToLowerInvariant().Equals(LIName)).ToList()
                             :
-                            followedSites.FollowedSites.CurrentPage.Where(fs => !string.IsNullOrWhiteSpace(fs.DisplayName) && fs.DisplayName.Equals(Name)).ToList()
+                            followedSites.FollowedSites.Value.Where(fs => !string.IsNullOrWhiteSpace(fs.DisplayName) && fs.DisplayName.Equals(Name)).ToList()
                         );
                     }
                 }
@@ -376,36 +342,36 @@ namespace ValvaRo.AutoDiscoveryLocations.Implementations.SharePointAutoDiscovery
                         // Root != null keeps only site collection roots from the search results.
                         // Entries without a DisplayName are always dropped.
                         sites.List = HasCaseInsensitiveName ?
-                            sites.RootSites.CurrentPage.Where(s => s.Root != null && !string.IsNullOrWhiteSpace(s.DisplayName) && !s.Name.ToLowerInvariant().StartsWith(LIName) && !s.DisplayName.ToLowerInvariant().StartsWith(LIName)).ToList()
+                            sites.RootSites.Value.Where(s => s.Root != null && !string.IsNullOrWhiteSpace(s.DisplayName) && !s.Name.ToLowerInvariant().StartsWith(LIName) && !s.DisplayName.ToLowerInvariant().StartsWith(LIName)).ToList()
                             :
-                            sites.RootSites.CurrentPage.Where(s => s.Root != null && !string.IsNullOrWhiteSpace(s.DisplayName) && !s.Name.StartsWith(Name) && !s.DisplayName.StartsWith(Name)).ToList();
-                        while (sites.RootSites.NextPageRequest != null)
+                            sites.RootSites.Value.Where(s => s.Root != null && !string.IsNullOrWhiteSpace(s.DisplayName) && !s.Name.StartsWith(Name) && !s.DisplayName.StartsWith(Name)).ToList();
+                        while (sites.RootSites.OdataNextLink != null)
                         {
-                            sites.RootSites = await sites.RootSites.NextPageRequest.GetAsync();
+                            sites.RootSites = await GraphServiceClient.Sites.WithUrl(sites.RootSites.OdataNextLink).GetAsync();
                             Stats.SiteQueries++;
                             sites.List.AddRange(
                                 HasCaseInsensitiveName ?
-                                sites.RootSites.CurrentPage.Where(s => s.Root != null && !string.IsNullOrWhiteSpace(s.DisplayName) && !s.Name.ToLowerInvariant().StartsWith(LIName) && !s.DisplayName.ToLowerInvariant().StartsWith(LIName)).ToList()
+                                sites.RootSites.Value.Where(s => s.Root != null && !string.IsNullOrWhiteSpace(s.DisplayName) && !s.Name.ToLowerInvariant().StartsWith(LIName) && !s.DisplayName.ToLowerInvariant().StartsWith(LIName)).ToList()
                                 :
-                                sites.RootSites.CurrentPage.Where(s => s.Root != null && !string.IsNullOrWhiteSpace(s.DisplayName) && !s.Name.StartsWith(Name) && !s.DisplayName.StartsWith(Name)).ToList()
+                                sites.RootSites.Value.Where(s => s.Root != null && !string.IsNullOrWhiteSpace(s.DisplayName) && !s.Name.StartsWith(Name) && !s.DisplayName.StartsWith(Name)).ToList()
                             );
                         }
                     }
                     else if (IgnoreSuffix)
                     {
                         sites.List = HasCaseInsensitiveName ?
-                            sites.RootSites.CurrentPage.Where(s => s.Root != null && !string.IsNullOrWhiteSpace(s.DisplayName) && !s.Name.ToLowerInvariant().EndsWith(LIName) && !s.DisplayName.ToLowerInvariant().EndsWith(LIName)).ToList()
+                            sites.RootSites.Value.Where(s => s.Root != null && !string.IsNullOrWhiteSpace(s.DisplayName) && !s.Name.ToLowerInvariant().EndsWith(LIName) && !s.DisplayName.ToLowerInvariant().EndsWith(LIName)).ToList()
                             :
-                            sites.RootSites.CurrentPage.Where(s => s.Root != null && !string.IsNullOrWhiteSpace(s.DisplayName) && !s.Name.EndsWith(Name) && !s.DisplayName.EndsWith(Name)).ToList();
-                        while (sites.RootSites.NextPageRequest != null)
+                            sites.RootSites.Value.Where(s => s.Root != null && !string.IsNullOrWhiteSpace(s.DisplayName) && !s.Name.EndsWith(Name) && !s.DisplayName.EndsWith(Name)).ToList();
+                        while (sites.RootSites.OdataNextLink != null)
                         {
-                            sites.RootSites = await sites.RootSites.NextPageRequest.GetAsync();
+                            sites.RootSites = await GraphServiceClient.Sites.WithUrl(sites.RootSites.OdataNextLink).GetAsync();
                             Stats.SiteQueries++;
                             sites.List.AddRange(
                                 HasCaseInsensitiveName ?
-                                sites.RootSites.CurrentPage.Where(s => s.Root != null && !string.IsNullOrWhiteSpace(s.DisplayName) && !s.Name.ToLowerInvariant().EndsWith(LIName) && !s.DisplayName.ToLowerInvariant().EndsWith(LIName)).ToList()
+                                sites.RootSites.Value.Where(s => s.Root != null && !string.IsNullOrWhiteSpace(s.DisplayName) && !s.Name.ToLowerInvariant().EndsWith(LIName) && !s.DisplayName.ToLowerInvariant().EndsWith(LIName)).ToList()
                                 :
-                                sites.RootSites.CurrentPage.Where(s => s.Root != null && !string.IsNullOrWhiteSpace(s.DisplayName) && !s.Name.EndsWith(Name) && !s.DisplayName.EndsWith(Name)).ToList()
+                                sites.RootSites.Value.Where(s => s.Root != null && !string.IsNullOrWhiteSpace(s.DisplayName) && !s.Name.EndsWith(Name) && !s.DisplayName.EndsWith(Name)).ToList()
                             );
                         }
                     }
@@ -414,54 +380,54 @@ namespace ValvaRo.AutoDiscoveryLocations.Implementations.SharePointAutoDiscovery
                         // URL ignore checks WebUrl only. WebUrl was selected in RequestSites
                         // because HasPartialURLMatch is set.
                         sites.List = HasCaseInsensitiveName ?
-                            sites.RootSites.CurrentPage.Where(s => s.Root != null && !string.IsNullOrWhiteSpace(s.DisplayName) && !s.WebUrl.ToLowerInvariant().Contains(LIName)).ToList()
+                            sites.RootSites.Value.Where(s => s.Root != null && !string.IsNullOrWhiteSpace(s.DisplayName) && !s.WebUrl.ToLowerInvariant().Contains(LIName)).ToList()
                             :
-                            sites.RootSites.CurrentPage.Where(s => s.Root != null && !string.IsNullOrWhiteSpace(s.DisplayName) && !s.WebUrl.Contains(Name)).ToList();
-                        while (sites.RootSites.NextPageRequest != null)
+                            sites.RootSites.Value.Where(s => s.Root != null && !string.IsNullOrWhiteSpace(s.DisplayName) && !s.WebUrl.Contains(Name)).ToList();
+                        while (sites.RootSites.OdataNextLink != null)
                         {
-                            sites.RootSites = await sites.RootSites.NextPageRequest.GetAsync();
+                            sites.RootSites = await GraphServiceClient.Sites.WithUrl(sites.RootSites.OdataNextLink).GetAsync();
                             Stats.SiteQueries++;
                             sites.List.AddRange(
                                 HasCaseInsensitiveName ?
-                                sites.RootSites.CurrentPage.Where(s => s.Root != null && !string.IsNullOrWhiteSpace(s.DisplayName) && !s.WebUrl.ToLowerInvariant().Contains(LIName)).ToList()
+                                sites.RootSites.Value.Where(s => s.Root != null && !string.IsNullOrWhiteSpace(s.DisplayName) && !s.WebUrl.ToLowerInvariant().Contains(LIName)).ToList()
                                 :
-                                sites.RootSites.CurrentPage.Where(s => s.Root != null && !string.IsNullOrWhiteSpace(s.DisplayName) && !s.WebUrl.Contains(Name)).ToList()
+                                sites.RootSites.Value.Where(s => s.Root != null && !string.IsNullOrWhiteSpace(s.DisplayName) && !s.WebUrl.Contains(Name)).ToList()
                             );
                         }
                     }
                     else if (HasPartialNameMatch)
                     {
                         sites.List = HasCaseInsensitiveName ?
-                            sites.RootSites.CurrentPage.Where(s => s.Root != null && !string.IsNullOrWhiteSpace(s.DisplayName) && !s.Name.ToLowerInvariant().Contains(LIName) && !s.DisplayName.ToLowerInvariant().Contains(LIName)).ToList()
+                            sites.RootSites.Value.Where(s => s.Root != null && !string.IsNullOrWhiteSpace(s.DisplayName) && !s.Name.ToLowerInvariant().Contains(LIName) && !s.DisplayName.ToLowerInvariant().Contains(LIName)).ToList()
                             :
-                            sites.RootSites.CurrentPage.Where(s => s.Root != null && !string.IsNullOrWhiteSpace(s.DisplayName) && !s.Name.Contains(Name) && !s.DisplayName.Contains(Name)).ToList();
-                        while (sites.RootSites.NextPageRequest != null)
+                            sites.RootSites.Value.Where(s => s.Root != null && !string.IsNullOrWhiteSpace(s.DisplayName) && !s.Name.Contains(Name) && !s.DisplayName.Contains(Name)).ToList();
+                        while (sites.RootSites.OdataNextLink != null)
                         {
-                            sites.RootSites = await sites.RootSites.NextPageRequest.GetAsync();
+                            sites.RootSites = await GraphServiceClient.Sites.WithUrl(sites.RootSites.OdataNextLink).GetAsync();
                             Stats.SiteQueries++;
                             sites.List.AddRange(
                                 HasCaseInsensitiveName ?
-                                sites.RootSites.CurrentPage.Where(s => s.Root != null && !string.IsNullOrWhiteSpace(s.DisplayName) && !s.Name.ToLowerInvariant().Contains(LIName) && !s.DisplayName.ToLowerInvariant().Contains(LIName)).ToList()
+                                sites.RootSites.Value.Where(s => s.Root != null && !string.IsNullOrWhiteSpace(s.DisplayName) && !s.Name.ToLowerInvariant().Contains(LIName) && !s.DisplayName.ToLowerInvariant().Contains(LIName)).ToList()
                                 :
-                                sites.RootSites.CurrentPage.Where(s => s.Root != null && !string.IsNullOrWhiteSpace(s.DisplayName) && !s.Name.Contains(Name) && !s.DisplayName.Contains(Name)).ToList()
+                                sites.RootSites.Value.Where(s => s.Root != null && !string.IsNullOrWhiteSpace(s.DisplayName) && !s.Name.Contains(Name) && !s.DisplayName.Contains(Name)).ToList()
                             );
                         }
                     }
                     else
                     {
                         sites.List = HasCaseInsensitiveName ?
-                            sites.RootSites.CurrentPage.Where(s => s.Root != null && !string.IsNullOrWhiteSpace(s.DisplayName) && !s.Name.ToLowerInvariant().Equals(LIName) && !s.DisplayName.ToLowerInvariant().Equals(LIName)).ToList()
+                            sites.RootSites.Value.Where(s => s.Root != null && !string.IsNullOrWhiteSpace(s.DisplayName) && !s.Name.ToLowerInvariant().Equals(LIName) && !s.DisplayName.ToLowerInvariant().Equals(LIName)).ToList()
                             :
-                            sites.RootSites.CurrentPage.Where(s => s.Root != null && !string.IsNullOrWhiteSpace(s.DisplayName) && !s.Name.Equals(Name) && !s.DisplayName.Equals(Name)).ToList();
-                        while (sites.RootSites.NextPageRequest != null)
+                            sites.RootSites.Value.Where(s => s.Root != null && !string.IsNullOrWhiteSpace(s.DisplayName) && !s.Name.Equals(Name) && !s.DisplayName.Equals(Name)).ToList();
+                        while (sites.RootSites.OdataNextLink != null)
                         {
-                            sites.RootSites = await sites.RootSites.NextPageRequest.GetAsync();
+                            sites.RootSites = await GraphServiceClient.Sites.WithUrl(sites.RootSites.OdataNextLink).GetAsync();
                             Stats.SiteQueries++;
                             sites.List.AddRange(
                                 HasCaseInsensitiveName ?
-                                sites.RootSites.CurrentPage.Where(s => s.Root != null && !string.IsNullOrWhiteSpace(s.DisplayName) && !s.Name.ToLowerInvariant().Equals(LIName) && !s.DisplayName.ToLowerInvariant().Equals(LIName)).ToList()
+                                sites.RootSites.Value.Where(s => s.Root != null && !string.IsNullOrWhiteSpace(s.DisplayName) && !s.Name.ToLowerInvariant().Equals(LIName) && !s.DisplayName.ToLowerInvariant().Equals(LIName)).ToList()
                                 :
-                                sites.RootSites.CurrentPage.Where(s => s.Root != null && !string.IsNullOrWhiteSpace(s.DisplayName) && !s.Name.Equals(Name) && !s.DisplayName.Equals(Name)).ToList()
+                                sites.RootSites.Value.Where(s => s.Root != null && !string.IsNullOrWhiteSpace(s.DisplayName) && !s.Name.Equals(Name) && !s.DisplayName.Equals(Name)).ToList()
                             );
                         }
                     }
@@ -472,31 +438,31 @@ namespace ValvaRo.AutoDiscoveryLocations.Implementations.SharePointAutoDiscovery
                     // other match flags say.
                     if (string.IsNullOrWhiteSpace(Name))
                     {
-                        sites.List = sites.RootSites.CurrentPage.Where(s => s.Root != null && !string.IsNullOrWhiteSpace(s.DisplayName)).ToList();
-                        while (sites.RootSites.NextPageRequest != null)
+                        sites.List = sites.RootSites.Value.Where(s => s.Root != null && !string.IsNullOrWhiteSpace(s.DisplayName)).ToList();
+                        while (sites.RootSites.OdataNextLink != null)
                         {
-                            sites.RootSites = await sites.RootSites.NextPageRequest.GetAsync();
+                            sites.RootSites = await GraphServiceClient.Sites.WithUrl(sites.RootSites.OdataNextLink).GetAsync();
                             Stats.SiteQueries++;
                             sites.List.AddRange(
-                                sites.RootSites.CurrentPage.Where(s => s.Root != null && !string.IsNullOrWhiteSpace(s.DisplayName)).ToList()
+                                sites.RootSites.Value.Where(s => s.Root != null && !string.IsNullOrWhiteSpace(s.DisplayName)).ToList()
                             );
                         }
                     }
                     else if (HasPartialURLMatch)
                     {
                         sites.List = HasCaseInsensitiveName ?
-                            sites.RootSites.CurrentPage.Where(s => s.Root != null && !string.IsNullOrWhiteSpace(s.DisplayName) && s.WebUrl.ToLowerInvariant().Contains(LIName)).ToList()
+                            sites.RootSites.Value.Where(s => s.Root != null && !string.IsNullOrWhiteSpace(s.DisplayName) && s.WebUrl.ToLowerInvariant().Contains(LIName)).ToList()
                             :
-                            sites.RootSites.CurrentPage.Where(s => s.Root != null && !string.IsNullOrWhiteSpace(s.DisplayName) && s.WebUrl.Contains(Name)).ToList();
-                        while (sites.RootSites.NextPageRequest != null)
+                            sites.RootSites.Value.Where(s => s.Root != null && !string.IsNullOrWhiteSpace(s.DisplayName) && s.WebUrl.Contains(Name)).ToList();
+                        while (sites.RootSites.OdataNextLink != null)
                         {
-                            sites.RootSites = await sites.RootSites.NextPageRequest.GetAsync();
+                            sites.RootSites = await GraphServiceClient.Sites.WithUrl(sites.RootSites.OdataNextLink).GetAsync();
                             Stats.SiteQueries++;
                             sites.List.AddRange(
                                 HasCaseInsensitiveName ?
-                                sites.RootSites.CurrentPage.Where(s => s.Root != null && !string.IsNullOrWhiteSpace(s.DisplayName) && s.WebUrl.ToLowerInvariant().Contains(LIName)).ToList()
+                                sites.RootSites.Value.Where(s => s.Root != null && !string.IsNullOrWhiteSpace(s.DisplayName) && s.WebUrl.ToLowerInvariant().Contains(LIName)).ToList()
                                 :
-                                sites.RootSites.CurrentPage.Where(s => s.Root != null && !string.IsNullOrWhiteSpace(s.DisplayName) && s.WebUrl.Contains(Name)).ToList()
+                                sites.RootSites.Value.Where(s => s.Root != null && !string.IsNullOrWhiteSpace(s.DisplayName) && s.WebUrl.Contains(Name)).ToList()
                             );
                         }
                     }
@@ -505,18 +471,18 @@ namespace ValvaRo.AutoDiscoveryLocations.Implementations.SharePointAutoDiscovery
                         // Inclusion rules accept a site when either Name or DisplayName matches.
                         // This is the mirror of the ignore rules, which need both to miss.
                         sites.List = HasCaseInsensitiveName ?
-                            sites.RootSites.CurrentPage.Where(s => s.Root != null && !string.IsNullOrWhiteSpace(s.DisplayName) && (s.Name.ToLowerInvariant().Contains(LIName) || s.DisplayName.ToLowerInvariant().Contains(LIName))).ToList()
+                            sites.RootSites.Value.Where(s => s.Root != null && !string.IsNullOrWhiteSpace(s.DisplayName) && (s.Name.ToLowerInvariant().Contains(LIName) || s.DisplayName.ToLowerInvariant().Contains(LIName))).ToList()
                             :
-                            sites.RootSites.CurrentPage.Where(s => s.Root != null && !string.IsNullOrWhiteSpace(s.DisplayName) && (s.Name.Contains(Name) || s.DisplayName.Contains(Name))).ToList();
-                        while (sites.RootSites.NextPageRequest != null)
+                            sites.RootSites.Value.Where(s => s.Root != null && !string.IsNullOrWhiteSpace(s.DisplayName) && (s.Name.Contains(Name) || s.DisplayName.Contains(Name))).ToList();
+                        while (sites.RootSites.OdataNextLink != null)
                         {
-                            sites.RootSites = await sites.RootSites.NextPageRequest.GetAsync();
+                            sites.RootSites = await GraphServiceClient.Sites.WithUrl(sites.RootSites.OdataNextLink).GetAsync();
                             Stats.SiteQueries++;
                             sites.List.AddRange(
                                 HasCaseInsensitiveName ?
-                                sites.RootSites.CurrentPage.Where(s => s.Root != null && !string.IsNullOrWhiteSpace(s.DisplayName) && (s.Name.ToLowerInvariant().Contains(LIName) || s.DisplayName.ToLowerInvariant().Contains(LIName))).ToList()
+                                sites.RootSites.Value.Where(s => s.Root != null && !string.IsNullOrWhiteSpace(s.DisplayName) && (s.Name.ToLowerInvariant().Contains(LIName) || s.DisplayName.ToLowerInvariant().Contains(LIName))).ToList()
                                 :
-                                sites.RootSites.CurrentPage.Where(s => s.Root != null && !string.IsNullOrWhiteSpace(s.DisplayName) && (s.Name.Contains(Name) || s.DisplayName.Contains(Name))).ToList()
+                                sites.RootSites.Value.Where(s => s.Root != null && !string.IsNullOrWhiteSpace(s.DisplayName) && (s.Name.Contains(Name) || s.DisplayName.Contains(Name))).ToList()
                             );
                         }
                     }
@@ -525,18 +491,18 @@ namespace ValvaRo.AutoDiscoveryLocations.Implementations.SharePointAutoDiscovery
                         // The exact match is case-sensitive unless HasCaseInsensitiveName is set.
                         // In that case the lowered values are compared with LIName.
                         sites.List = HasCaseInsensitiveName ?
-                            sites.RootSites.CurrentPage.Where(s => s.Root != null && !string.IsNullOrWhiteSpace(s.DisplayName) && (s.Name.ToLowerInvariant().Equals(LIName) || s.DisplayName.ToLowerInvariant().Equals(LIName))).ToList()
+                            sites.RootSites.Value.Where(s => s.Root != null && !string.IsNullOrWhiteSpace(s.DisplayName) && (s.Name.ToLowerInvariant().Equals(LIName) || s.DisplayName.ToLowerInvariant().Equals(LIName))).ToList()
                             :
-                            sites.RootSites.CurrentPage.Where(s => s.Root != null && !string.IsNullOrWhiteSpace(s.DisplayName) && (s.Name.Equals(Name) || s.DisplayName.Equals(Name))).ToList();
-                        while (sites.RootSites.NextPageRequest != null)
+                            sites.RootSites.Value.Where(s => s.Root != null && !string.IsNullOrWhiteSpace(s.DisplayName) && (s.Name.Equals(Name) || s.DisplayName.Equals(Name))).ToList();
+                        while (sites.RootSites.OdataNextLink != null)
                         {
-                            sites.RootSites = await sites.RootSites.NextPageRequest.GetAsync();
+                            sites.RootSites = await GraphServiceClient.Sites.WithUrl(sites.RootSites.OdataNextLink).GetAsync();
                             Stats.SiteQueries++;
                             sites.List.AddRange(
                                 HasCaseInsensitiveName ?
-                                sites.RootSites.CurrentPage.Where(s => s.Root != null && !string.IsNullOrWhiteSpace(s.DisplayName) && (s.Name.ToLowerInvariant().Equals(LIName) || s.DisplayName.ToLowerInvariant().Equals(LIName))).ToList()
+                                sites.RootSites.Value.Where(s => s.Root != null && !string.IsNullOrWhiteSpace(s.DisplayName) && (s.Name.ToLowerInvariant().Equals(LIName) || s.DisplayName.ToLowerInvariant().Equals(LIName))).ToList()
                                 :
-                                sites.RootSites.CurrentPage.Where(s => s.Root != null && !string.IsNullOrWhiteSpace(s.DisplayName) && (s.Name.Equals(Name) || s.DisplayName.Equals(Name))).ToList()
+                                sites.RootSites.Value.Where(s => s.Root != null && !string.IsNullOrWhiteSpace(s.DisplayName) && (s.Name.Equals(Name) || s.DisplayName.Equals(Name))).ToList()
                             );
                         }
                     }
@@ -548,7 +514,7 @@ namespace ValvaRo.AutoDiscoveryLocations.Implementations.SharePointAutoDiscovery
         /// <summary>
         /// Builds the filtered subsite list for the given site, following every page.
         /// </summary>
-        public async Task<SitesCollection> GetSubsiteListForCurrentLevel(Microsoft.Graph.Site site)
+        public async Task<SitesCollection> GetSubsiteListForCurrentLevel(Microsoft.Graph.Models.Site site)
         {
             SitesCollection subsites = await RequestSubsites(site);
             // A null Subsites page means the query ended in a counted access or not-found error.
@@ -559,67 +525,67 @@ namespace ValvaRo.AutoDiscoveryLocations.Implementations.SharePointAutoDiscovery
             {
                 // Paging works as in the site lists: Subsites is replaced page by page, and List
                 // collects the filtered matches.
-                subsites.List = subsites.Subsites.CurrentPage.Where(ss => !string.IsNullOrWhiteSpace(ss.DisplayName)).ToList();
-                while (subsites.Subsites.NextPageRequest != null)
+                subsites.List = subsites.Subsites.Value.Where(ss => !string.IsNullOrWhiteSpace(ss.DisplayName)).ToList();
+                while (subsites.Subsites.OdataNextLink != null)
                 {
-                    subsites.Subsites = await subsites.Subsites.NextPageRequest.GetAsync();
+                    subsites.Subsites = await GraphServiceClient.Sites.WithUrl(subsites.Subsites.OdataNextLink).GetAsync();
                     Stats.SiteQueries++;
                     subsites.List.AddRange(
-                        subsites.Subsites.CurrentPage.Where(ss => !string.IsNullOrWhiteSpace(ss.DisplayName)).ToList()
+                        subsites.Subsites.Value.Where(ss => !string.IsNullOrWhiteSpace(ss.DisplayName)).ToList()
                     );
                 }
             }
             else if (HasPartialURLMatch)
             {
                 subsites.List = HasCaseInsensitiveName ?
-                    subsites.Subsites.CurrentPage.Where(ss => !string.IsNullOrWhiteSpace(ss.DisplayName) && ss.WebUrl.ToLowerInvariant().Contains(LIName)).ToList()
+                    subsites.Subsites.Value.Where(ss => !string.IsNullOrWhiteSpace(ss.DisplayName) && ss.WebUrl.ToLowerInvariant().Contains(LIName)).ToList()
                     :
-                    subsites.Subsites.CurrentPage.Where(ss => !string.IsNullOrWhiteSpace(ss.DisplayName) && ss.WebUrl.Contains(Name)).ToList();
-                while (subsites.Subsites.NextPageRequest != null)
+                    subsites.Subsites.Value.Where(ss => !string.IsNullOrWhiteSpace(ss.DisplayName) && ss.WebUrl.Contains(Name)).ToList();
+                while (subsites.Subsites.OdataNextLink != null)
                 {
-                    subsites.Subsites = await subsites.Subsites.NextPageRequest.GetAsync();
+                    subsites.Subsites = await GraphServiceClient.Sites.WithUrl(subsites.Subsites.OdataNextLink).GetAsync();
                     Stats.SiteQueries++;
                     subsites.List.AddRange(
                         HasCaseInsensitiveName ?
-                        subsites.Subsites.CurrentPage.Where(ss => !string.IsNullOrWhiteSpace(ss.DisplayName) && ss.WebUrl.ToLowerInvariant().Contains(LIName)).ToList()
+                        subsites.Subsites.Value.Where(ss => !string.IsNullOrWhiteSpace(ss.DisplayName) && ss.WebUrl.ToLowerInvariant().Contains(LIName)).ToList()
                         :
-                        subsites.Subsites.CurrentPage.Where(ss => !string.IsNullOrWhiteSpace(ss.DisplayName) && ss.WebUrl.Contains(Name)).ToList()
+                        subsites.Subsites.Value.Where(ss => !string.IsNullOrWhiteSpace(ss.DisplayName) && ss.WebUrl.Contains(Name)).ToList()
                     );
                 }
             }
             else if (HasPartialNameMatch)
             {
                 subsites.List = HasCaseInsensitiveName ?
-                    subsites.Subsites.CurrentPage.Where(ss => !string.IsNullOrWhiteSpace(ss.DisplayName) && (ss.Name.ToLowerInvariant().Contains(LIName) || ss.DisplayName.ToLowerInvariant().Contains(LIName))).ToList()
+                    subsites.Subsites.Value.Where(ss => !string.IsNullOrWhiteSpace(ss.DisplayName) && (ss.Name.ToLowerInvariant().Contains(LIName) || ss.DisplayName.ToLowerInvariant().Contains(LIName))).ToList()
                     :
-                    subsites.Subsites.CurrentPage.Where(ss => !string.IsNullOrWhiteSpace(ss.DisplayName) && (ss.Name.Contains(Name) || ss.DisplayName.Contains(Name))).ToList();
-                while (subsites.Subsites.NextPageRequest != null)
+                    subsites.Subsites.Value.Where(ss => !string.IsNullOrWhiteSpace(ss.DisplayName) && (ss.Name.Contains(Name) || ss.DisplayName.Contains(Name))).ToList();
+                while (subsites.Subsites.OdataNextLink != null)
                 {
-                    subsites.Subsites = await subsites.Subsites.NextPageRequest.GetAsync();
+                    subsites.Subsites = await GraphServiceClient.Sites.WithUrl(subsites.Subsites.OdataNextLink).GetAsync();
                     Stats.SiteQueries++;
                     subsites.List.AddRange(
                         HasCaseInsensitiveName ?
-                        subsites.Subsites.CurrentPage.Where(ss => !string.IsNullOrWhiteSpace(ss.DisplayName) && (ss.Name.ToLowerInvariant().Contains(LIName) || ss.DisplayName.ToLowerInvariant().Contains(LIName))).ToList()
+                        subsites.Subsites.Value.Where(ss => !string.IsNullOrWhiteSpace(ss.DisplayName) && (ss.Name.ToLowerInvariant().Contains(LIName) || ss.DisplayName.ToLowerInvariant().Contains(LIName))).ToList()
                         :
-                        subsites.Subsites.CurrentPage.Where(ss => !string.IsNullOrWhiteSpace(ss.DisplayName) && (ss.Name.Contains(Name) || ss.DisplayName.Contains(Name))).ToList()
+                        subsites.Subsites.Value.Where(ss => !string.IsNullOrWhiteSpace(ss.DisplayName) && (ss.Name.Contains(Name) || ss.DisplayName.Contains(Name))).ToList()
                     );
                 }
             }
             else
             {
                 subsites.List = HasCaseInsensitiveName ?
-                    subsites.Subsites.CurrentPage.Where(ss => !string.IsNullOrWhiteSpace(ss.DisplayName) && (ss.Name.ToLowerInvariant().Equals(LIName) || ss.DisplayName.ToLowerInvariant().Equals(LIName))).ToList()
+                    subsites.Subsites.Value.Where(ss => !string.IsNullOrWhiteSpace(ss.DisplayName) && (ss.Name.ToLowerInvariant().Equals(LIName) || ss.DisplayName.ToLowerInvariant().Equals(LIName))).ToList()
                     :
-                    subsites.Subsites.CurrentPage.Where(ss => !string.IsNullOrWhiteSpace(ss.DisplayName) && (ss.Name.Equals(Name) || ss.DisplayName.Equals(Name))).ToList();
-                while (subsites.Subsites.NextPageRequest != null)
+                    subsites.Subsites.Value.Where(ss => !string.IsNullOrWhiteSpace(ss.DisplayName) && (ss.Name.Equals(Name) || ss.DisplayName.Equals(Name))).ToList();
+                while (subsites.Subsites.OdataNextLink != null)
                 {
-                    subsites.Subsites = await subsites.Subsites.NextPageRequest.GetAsync();
+                    subsites.Subsites = await GraphServiceClient.Sites.WithUrl(subsites.Subsites.OdataNextLink).GetAsync();
                     Stats.SiteQueries++;
                     subsites.List.AddRange(
                         HasCaseInsensitiveName ?
-                        subsites.Subsites.CurrentPage.Where(ss => !string.IsNullOrWhiteSpace(ss.DisplayName) && (ss.Name.ToLowerInvariant().Equals(LIName) || ss.DisplayName.ToLowerInvariant().Equals(LIName))).ToList()
+                        subsites.Subsites.Value.Where(ss => !string.IsNullOrWhiteSpace(ss.DisplayName) && (ss.Name.ToLowerInvariant().Equals(LIName) || ss.DisplayName.ToLowerInvariant().Equals(LIName))).ToList()
                         :
-                        subsites.Subsites.CurrentPage.Where(ss => !string.IsNullOrWhiteSpace(ss.DisplayName) && (ss.Name.Equals(Name) || ss.DisplayName.Equals(Name))).ToList()
+                        subsites.Subsites.Value.Where(ss => !string.IsNullOrWhiteSpace(ss.DisplayName) && (ss.Name.Equals(Name) || ss.DisplayName.Equals(Name))).ToList()
                     );
                 }
             }
@@ -631,7 +597,7 @@ namespace ValvaRo.AutoDiscoveryLocations.Implementations.SharePointAutoDiscovery
         /// Follows the named levels from this site down to a single target. Returns null when the
         /// path is not found.
         /// </summary>
-        public async Task<TargetLocationData> DiscoverTargetDocLibOrFolder(Microsoft.Graph.Site site, TargetLocationData targetLocationData)
+        public async Task<TargetLocationData> DiscoverTargetDocLibOrFolder(Microsoft.Graph.Models.Site site, TargetLocationData targetLocationData)
         {
             // Only a named level reached from a Site level can resolve one fixed target. The whole
             // path must be spelled out level by level, so an unnamed level here would have nothing
@@ -650,10 +616,10 @@ namespace ValvaRo.AutoDiscoveryLocations.Implementations.SharePointAutoDiscovery
             // Only the first page of subsites is searched. SingleOrDefault returns null when
             // nothing matches and throws InvalidOperationException when two subsites match, for
             // example one by Name and another by DisplayName.
-            Microsoft.Graph.Site s = HasCaseInsensitiveName ?
-                subsites.Subsites.CurrentPage.SingleOrDefault(ss => ss.Name.ToLowerInvariant().Equals(LIName) || ss.DisplayName.ToLowerInvariant().Equals(LIName))
+            Microsoft.Graph.Models.Site s = HasCaseInsensitiveName ?
+                subsites.Subsites.Value.SingleOrDefault(ss => ss.Name.ToLowerInvariant().Equals(LIName) || ss.DisplayName.ToLowerInvariant().Equals(LIName))
                 :
-                subsites.Subsites.CurrentPage.SingleOrDefault(ss => ss.Name.Equals(Name) || ss.DisplayName.Equals(Name));
+                subsites.Subsites.Value.SingleOrDefault(ss => ss.Name.Equals(Name) || ss.DisplayName.Equals(Name));
 
             if (s != null)
             {
@@ -691,7 +657,7 @@ namespace ValvaRo.AutoDiscoveryLocations.Implementations.SharePointAutoDiscovery
         /// Returns true when results were incomplete. Every caller returns true straight away, so a
         /// single failure ends the whole walk.
         /// </summary>
-        public async Task<bool> DiscoverSubsites(Microsoft.Graph.Site site, Collection collection)
+        public async Task<bool> DiscoverSubsites(Microsoft.Graph.Models.Site site, Collection collection)
         {
             // Subsite discovery is valid only beneath a Site level. The top level goes through
             // DiscoverSites.

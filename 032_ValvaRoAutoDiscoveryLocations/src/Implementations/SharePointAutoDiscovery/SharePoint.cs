@@ -6,6 +6,8 @@ using System.Text;
 using System.Text.RegularExpressions;
 
 using Microsoft.Graph;
+using Microsoft.Graph.Models;
+using ServiceException = Microsoft.Graph.Models.ODataErrors.ODataError;
 using System.Threading.Tasks;
 
 #region SharePointAutoDiscovery
@@ -626,27 +628,11 @@ namespace ValvaRo.AutoDiscoveryLocations.Implementations.SharePointAutoDiscovery
                 }
                 if (se.Error.InnerError != null)
                 {
-                    if (se.Error.InnerError.Code != null)
-                        AutoDiscoveryLocationsLogger.Instance.Log(setupLevel + " Inner Error Code", se.Error.InnerError.Code, Pellenex.Diagnostics.ReportLevelType.Error);
-                    if (se.Error.InnerError.Message != null)
-                        AutoDiscoveryLocationsLogger.Instance.Log(setupLevel + " Inner Error Message", se.Error.InnerError.Message, Pellenex.Diagnostics.ReportLevelType.Error);
-                    if (se.Error.InnerError.Target != null)
-                        AutoDiscoveryLocationsLogger.Instance.Log(setupLevel + " Inner Error Target", se.Error.InnerError.Target, Pellenex.Diagnostics.ReportLevelType.Error);
-
-                    if (se.Error.InnerError.Details != null)
+                    // The inner error's code, message, target and details arrive as its extra data.
+                    foreach (var entry in se.Error.InnerError.AdditionalData)
                     {
-                        string details = "Details:" + Environment.NewLine;
-                        foreach (var detail in se.Error.InnerError.Details)
-                        {
-                            if (detail.Code != null)
-                                details += " Code:" + detail.Code;
-                            if (detail.Message != null)
-                                details += " Message:" + detail.Message;
-                            if (detail.Target != null)
-                                details += " Target:" + detail.Target;
-                            details += Environment.NewLine;
-                        }
-                        AutoDiscoveryLocationsLogger.Instance.Log(setupLevel + " Inner Error Details", details, Pellenex.Diagnostics.ReportLevelType.Error);
+                        if (entry.Value != null)
+                            AutoDiscoveryLocationsLogger.Instance.Log(setupLevel + " Inner Error " + entry.Key, entry.Value.ToString(), Pellenex.Diagnostics.ReportLevelType.Error);
                     }
                 }
             }

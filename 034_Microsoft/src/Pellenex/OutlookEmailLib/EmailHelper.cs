@@ -223,11 +223,11 @@ namespace Pellenex.OutlookEmailLib
                 // the caller.
                 try
                 {
-                    // The CLSID is used with Activator to create the Outlook application. Logon
+                    // The Outlook application is created from its coclass (CLSID
+                    // 0006F03A-0000-0000-C000-000000000046). Logon
                     // with empty profile and password uses the default profile, and Missing.Value
                     // leaves ShowDialog and NewSession at their defaults.
-                    oApp = (Microsoft.Office.Interop.Outlook.Application)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("0006F03A-0000-0000-C000-000000000046")
-                        ));
+                    oApp = new Microsoft.Office.Interop.Outlook.Application();
                     ((_NameSpace)oApp.GetNamespace("MAPI")).Logon(String.Empty, String.Empty, Missing.Value, Missing.Value);
                 }
                 finally

@@ -56,6 +56,11 @@ namespace ValvaRo.AutoDiscovery.Implementations.FileSystem
                 worker.ReportProgress(1, GetFileSystemUserState());
                 return;
             }
+            catch (PlatformNotSupportedException)
+            {
+                // The access list cannot be read on this platform; an unreadable folder shows
+                // when it is listed.
+            }
             catch (Exception)
             {
                 Statistics.FileSystem_InvalidDirectories++;

@@ -1,6 +1,11 @@
 using ValvaRo.AutoDiscovery.DataComponents;
 using ValvaRo.AutoDiscovery.Utilities;
 using Microsoft.Graph;
+using Microsoft.Kiota.Abstractions;
+using ValvaRo.AutoDiscovery.Implementations.SharePoint;
+using Microsoft.Graph.Models;
+using Location = ValvaRo.AutoDiscovery.DataComponents.Location;
+using ServiceException = Microsoft.Graph.Models.ODataErrors.ODataError;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -50,13 +55,13 @@ namespace ValvaRo.AutoDiscovery.Implementations.OneDrive
         private async Task GetCollectionsAsync(BackgroundWorker worker)
         {
             AppConfig appConfig = new AppConfig();
-            GraphServiceClient graphServiceClient = GraphClientFactory.GetGraphServiceClient(appConfig.ClientId, appConfig.Authority, appConfig.Scopes);
+            GraphServiceClient graphServiceClient = SharePoint.GraphClientFactory.GetGraphServiceClient(appConfig.ClientId, appConfig.Authority, appConfig.Scopes);
 
             // Recorded before any request so every progress report carries the same start time.
             Statistics.OneDrive_DiscoveryStartTime = DateTime.Now;
             // Asks Graph for up to 999 items per page to cut the number of page requests; paging
             // below still covers larger folders.
-            var maxResultsQueryOptions = new List<QueryOption> { new QueryOption("top", "999") };
+            Action<RequestConfiguration<Microsoft.Graph.Drives.Item.Items.Item.Children.ChildrenRequestBuilder.ChildrenRequestBuilderGetQueryParameters>> maxResultsQueryOptions = r => r.QueryParameters.Top = 999;
 
             List<Location> oneDriveSubFolderLocationList = new List<Location>();
             List<Collection> oneDriveCollectionList = new List<Collection>();
@@ -64,20 +69,20 @@ namespace ValvaRo.AutoDiscovery.Implementations.OneDrive
             try
             {
                 // Get the Emails folder, paging through the root children until it is found
-                var driveItems = await graphServiceClient.Me.Drive.Root.Children
-                .Request(maxResultsQueryOptions)
-                .GetAsync();
+                var drive = await graphServiceClient.Me.Drive.GetAsync();
+                var driveItems = await graphServiceClient.Drives[drive.Id].Items["root"].Children
+                .GetAsync(maxResultsQueryOptions);
                 // Only a folder item named exactly "Emails" (case-sensitive) counts; a file with
                 // that name is skipped.
-                DriveItem emailsFolder = driveItems.CurrentPage.FirstOrDefault(folder => folder.Folder != null && folder.Name == "Emails");
+                DriveItem emailsFolder = driveItems.Value.FirstOrDefault(folder => folder.Folder != null && folder.Name == "Emails");
                 if (emailsFolder == null)
                 {
                     // Later pages are fetched only while the folder has not been found, stopping
                     // at the first match.
-                    while (driveItems.NextPageRequest != null)
+                    while (driveItems.OdataNextLink != null)
                     {
-                        driveItems = await driveItems.NextPageRequest.GetAsync();
-                        emailsFolder = driveItems.CurrentPage.FirstOrDefault(folder => folder.Folder != null && folder.Name == "Emails");
+                        driveItems = await graphServiceClient.Drives["root"].Items["root"].Children.WithUrl(driveItems.OdataNextLink).GetAsync();
+                        emailsFolder = driveItems.Value.FirstOrDefault(folder => folder.Folder != null && folder.Name == "Emails");
                         if (emailsFolder != null)
                         {
                             break;
@@ -87,18 +92,17 @@ namespace ValvaRo.AutoDiscovery.Implementations.OneDrive
                 if (emailsFolder == null) { Logger.Log(LogProtocol.OneDrive, "Email folder is missing"); }
 
                 // Use the Emails folder ID to get all of its subfolders
-                var subFolders = await graphServiceClient.Me.Drive.Items[emailsFolder.Id].Children
-                .Request(maxResultsQueryOptions)
-                .GetAsync();
+                var subFolders = await graphServiceClient.Drives[drive.Id].Items[emailsFolder.Id].Children
+                .GetAsync(maxResultsQueryOptions);
                 // Files inside "Emails" are dropped; only subfolders become locations.
-                List<DriveItem> subFolderList = subFolders.CurrentPage.Where(folder => folder.Folder != null).ToList();
+                List<DriveItem> subFolderList = subFolders.Value.Where(folder => folder.Folder != null).ToList();
 
                 // Every page of subfolders is gathered before any location is built, so results
                 // cover folders beyond the first page.
-                while (subFolders.NextPageRequest != null)
+                while (subFolders.OdataNextLink != null)
                 {
-                    subFolders = await subFolders.NextPageRequest.GetAsync();
-                    subFolderList.AddRange(subFolders.CurrentPage.Where(folder => folder.Folder != null));
+                    subFolders = await graphServiceClient.Drives["root"].Items["root"].Children.WithUrl(subFolders.OdataNextLink).GetAsync();
+                    subFolderList.AddRange(subFolders.Value.Where(folder => folder.Folder != null));
                 }
 
                 if (subFolderList.Any())
@@ -158,11 +162,10 @@ namespace ValvaRo.AutoDiscovery.Implementations.OneDrive
         private async Task<string> GetOrganisationDisplayNameAsync(GraphServiceClient graphServiceClient)
         {
             var organization = await graphServiceClient.Organization
-                .Request()
                 .GetAsync();
 
             // Takes the first organisation returned; an empty result throws out of this call.
-            return organization.ToList()[0].DisplayName;
+            return organization.Value.ToList()[0].DisplayName;
         }
 
         /// <summary>

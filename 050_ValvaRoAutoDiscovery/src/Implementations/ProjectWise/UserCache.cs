@@ -1,5 +1,7 @@
 using Newtonsoft.Json;
 using System.Collections.Generic;
+using System.Linq;
+using Pellenex.ProjectWise;
 
 namespace ValvaRo.AutoDiscovery.Implementations.ProjectWise
 {
@@ -25,6 +27,88 @@ namespace ValvaRo.AutoDiscovery.Implementations.ProjectWise
     /// One-letter keys, and omitting empty lists and a null Everyone, keep each stored permission
     /// set small.
     /// </summary>
+    /// <summary>
+    /// The users, groups and access lists of one ProjectWise data source, as written to
+    /// UserCache.json and loaded into the security database.
+    /// </summary>
+    internal class UserCache
+    {
+        public UserCache() { }
+
+        public UserCache(string dataSource)
+        {
+            DataSource = dataSource;
+        }
+
+        [JsonProperty("name")] public string DataSource { get; private set; }
+
+        [JsonProperty("users")] public List<User> Users { get; private set; } = new List<User>();
+
+        [JsonProperty("groups")] public List<Group> Groups { get; private set; } = new List<Group>();
+
+        [JsonProperty("accessLists")] public List<AccessList> AccessLists { get; private set; } = new List<AccessList>();
+
+        public void AddUsersData(int id, string identity)
+        {
+            Users.Add(new User(id, identity));
+        }
+
+        public void AddGroupsData(int id, string name, List<PwDotNet.ProjectWiseMember> members)
+        {
+            Groups.Add(new Group(id, name, members.Where(m => m.Type == PwDotNet.MemberType.User).Select(m => m.ID).ToList()));
+        }
+
+        public void AddAccessListsData(int id, string name, List<PwDotNet.ProjectWiseMember> members)
+        {
+            AccessLists.Add(new AccessList(id, name,
+                members.Where(m => m.Type == PwDotNet.MemberType.User).Select(m => m.ID).ToList(),
+                members.Where(m => m.Type == PwDotNet.MemberType.Group).Select(m => m.ID).ToList(),
+                members.Where(m => m.Type == PwDotNet.MemberType.UserList).Select(m => m.ID).ToList()));
+        }
+    }
+
+    internal class Group
+    {
+        public Group() { }
+
+        public Group(int id, string name, List<int> users)
+        {
+            ID = id;
+            Name = name;
+            Users = users;
+        }
+
+        [JsonProperty("i")] public int ID { get; private set; }
+
+        [JsonProperty("n")] public string Name { get; private set; }
+
+        [JsonProperty("u")] public List<int> Users { get; private set; }
+    }
+
+    internal class AccessList
+    {
+        public AccessList() { }
+
+        public AccessList(int id, string name, List<int> users, List<int> groups, List<int> accessLists)
+        {
+            ID = id;
+            Name = name;
+            Users = users;
+            Groups = groups;
+            AccessLists = accessLists;
+        }
+
+        [JsonProperty("i")] public int ID { get; private set; }
+
+        [JsonProperty("n")] public string Name { get; private set; }
+
+        [JsonProperty("u")] public List<int> Users { get; private set; }
+
+        [JsonProperty("g")] public List<int> Groups { get; private set; }
+
+        [JsonProperty("a")] public List<int> AccessLists { get; private set; }
+    }
+
     public class Permissions
     {
         [JsonProperty("u", NullValueHandling = NullValueHandling.Ignore)]

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Microsoft.Graph;
+using Microsoft.Graph.Models;
 
 namespace ValvaRo.AutoDiscovery.Implementations.SharePoint
 {

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 namespace ValvaRo.AutoDiscovery.Implementations.SharePoint
 {
     using Microsoft.Graph;
+using Microsoft.Graph.Models;
     using System.Collections.Generic;
 
     /// <summary>

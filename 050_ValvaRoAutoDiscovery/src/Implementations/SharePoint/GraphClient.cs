@@ -34,7 +34,7 @@ namespace ValvaRo.AutoDiscovery.Implementations.SharePoint
         public string[] MinScopes => new string[] { "User.Read" };
         public string[] MetadataScopes => new string[] { "Sites.Manage.All" };
     }
-    internal class AuthProvider : IAuthenticationProvider
+    internal class AuthProvider : Microsoft.Kiota.Abstractions.Authentication.IAuthenticationProvider
     {
         private PublicClientApplication _clientApplication;
 
@@ -47,10 +47,10 @@ namespace ValvaRo.AutoDiscovery.Implementations.SharePoint
         }
 
 
-        public async Task AuthenticateRequestAsync(HttpRequestMessage request)
+        public async Task AuthenticateRequestAsync(Microsoft.Kiota.Abstractions.RequestInformation request, Dictionary<string, object> additionalAuthenticationContext = null, System.Threading.CancellationToken cancellationToken = default)
         {
             var token = await GetTokenAsync();
-            request.Headers.Authorization = new AuthenticationHeaderValue("bearer", token);
+            request.Headers.Add("Authorization", new AuthenticationHeaderValue("bearer", token).ToString());
         }
 
         /// <summary>
@@ -85,16 +85,37 @@ namespace ValvaRo.AutoDiscovery.Implementations.SharePoint
         }
     }
     /// <summary>
+    /// Lets each Graph request be signed by the given delegate before it is sent.
+    /// </summary>
+    internal class DelegateAuthenticationProvider : Microsoft.Kiota.Abstractions.Authentication.IAuthenticationProvider
+    {
+        private readonly Func<Microsoft.Kiota.Abstractions.RequestInformation, Task> authenticate;
+
+        public DelegateAuthenticationProvider(Func<Microsoft.Kiota.Abstractions.RequestInformation, Task> authenticate)
+        {
+            this.authenticate = authenticate;
+        }
+
+        public Task AuthenticateRequestAsync(Microsoft.Kiota.Abstractions.RequestInformation request, Dictionary<string, object> additionalAuthenticationContext = null, System.Threading.CancellationToken cancellationToken = default)
+        {
+            return authenticate(request);
+        }
+    }
+
+    /// <summary>
     /// Create the authentication provider and supporting methods.
     /// </summary>
     public static class GraphClientFactory
     {
-        public static GraphServiceClient GetGraphServiceClient(string clientId, string authority, string[] scopes)
+        public static GraphServiceClient GetGraphServiceClient(string clientId, string authority, string[] scopes, TimeSpan? overallTimeout = null)
         {
-            return new GraphServiceClient(CreateAuthorizationProvider(clientId, authority, scopes));
+            var httpClient = Microsoft.Graph.GraphClientFactory.Create(finalHandler: new HttpClientHandler());
+            if (overallTimeout.HasValue)
+                httpClient.Timeout = overallTimeout.Value;
+            return new GraphServiceClient(httpClient, CreateAuthorizationProvider(clientId, authority, scopes), global::Common.Registry.UserSettings.GraphBaseUrl);
         }
 
-        private static IAuthenticationProvider CreateAuthorizationProvider(string clientId, string authority, string[] scopes)
+        private static Microsoft.Kiota.Abstractions.Authentication.IAuthenticationProvider CreateAuthorizationProvider(string clientId, string authority, string[] scopes)
         {
             var clientApplication = PublicClientApplicationBuilder.Create(clientId)
                                                     .WithRedirectUri("https://login.microsoftonline.com/common/oauth2/nativeclient")

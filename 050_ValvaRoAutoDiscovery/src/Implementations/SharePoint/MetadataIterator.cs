@@ -5,6 +5,8 @@ using System.IO;
 using System.Threading.Tasks;
 using System.Linq;
 using Microsoft.Graph;
+using Microsoft.Graph.Models;
+using ServiceException = Microsoft.Graph.Models.ODataErrors.ODataError;
 
 namespace ValvaRo.AutoDiscovery.Implementations.SharePoint
 {
@@ -46,7 +48,7 @@ namespace ValvaRo.AutoDiscovery.Implementations.SharePoint
             GraphServiceClient graphClient = GraphClientFactory.GetGraphServiceClient(appConfig.ClientId, appConfig.Authority, appConfig.MetadataScopes);
             // Fetches the signed-in user so that sign-in and consent happen before any library is
             // changed. A failure here goes to the catch in RunMetadataIteration.
-            User checkAuth = await graphClient.Me.Request().Select(u => u.Id).GetAsync();
+            User checkAuth = await graphClient.Me.GetAsync(r => r.QueryParameters.Select = new[] { "id" });
 
             Statistics.SharePoint_Metadata_IterationStartTime = DateTime.Now;
 
@@ -54,17 +56,17 @@ namespace ValvaRo.AutoDiscovery.Implementations.SharePoint
             {
                 // The drive only gives the site and list IDs. The column and list item calls below
                 // need those IDs, not the drive ID.
-                Drive docLibForReferences = await graphClient.Drives[docLibId].Request().Select("sharepointids,id").GetAsync();
+                Drive docLibForReferences = await graphClient.Drives[docLibId].GetAsync(r => r.QueryParameters.Select = new[] { "sharepointids", "id" });
 
-                var currentColumns = await graphClient.Sites[docLibForReferences.SharePointIds.SiteId].Lists[docLibForReferences.SharePointIds.ListId].Columns.Request().Select(c => new { c.Id, c.ColumnGroup }).GetAsync();
+                var currentColumns = await graphClient.Sites[docLibForReferences.SharePointIds.SiteId].Lists[docLibForReferences.SharePointIds.ListId].Columns.GetAsync(r => r.QueryParameters.Select = new[] { "id", "columnGroup" });
                 // Only columns in the older group are removed. Columns in other groups stay.
                 List<ColumnDefinition> legacyColumns =
-                    currentColumns.CurrentPage.Where(c => c.ColumnGroup == columnConfig.LegacyColumnGroupName).ToList();
+                    currentColumns.Value.Where(c => c.ColumnGroup == columnConfig.LegacyColumnGroupName).ToList();
                 if (legacyColumns.Count > 0)
                 {
                     foreach (ColumnDefinition legacyColumn in legacyColumns)
                     {
-                        await graphClient.Sites[docLibForReferences.SharePointIds.SiteId].Lists[docLibForReferences.SharePointIds.ListId].Columns[legacyColumn.Id].Request().DeleteAsync();
+                        await graphClient.Sites[docLibForReferences.SharePointIds.SiteId].Lists[docLibForReferences.SharePointIds.ListId].Columns[legacyColumn.Id].DeleteAsync();
                         Statistics.SharePoint_Metadata_LegacyColumnsDeleted += 1;
                     }
                 }
@@ -74,12 +76,12 @@ namespace ValvaRo.AutoDiscovery.Implementations.SharePoint
 
                 // Read again after the deletes, so the old group is no longer counted as taking
                 // indexed slots. Name is selected for the existence check below.
-                currentColumns = await graphClient.Sites[docLibForReferences.SharePointIds.SiteId].Lists[docLibForReferences.SharePointIds.ListId].Columns.Request().Select(c => new { c.Id, c.Indexed, c.Hidden, c.ColumnGroup, c.Name, c.DisplayName }).GetAsync();
+                currentColumns = await graphClient.Sites[docLibForReferences.SharePointIds.SiteId].Lists[docLibForReferences.SharePointIds.ListId].Columns.GetAsync(r => r.QueryParameters.Select = new[] { "id", "indexed", "hidden", "columnGroup", "name", "displayName" });
                 // The new set needs all 20 indexed slots a list allows. One indexed column from
                 // any other group, hidden or not, is therefore enough to fail the library. Columns
                 // already in this group are not counted, so a rerun on a library that is already
                 // prepared still passes.
-                int indexedColumnCount = currentColumns.CurrentPage.Count(c => c.Indexed.GetValueOrDefault() && c.ColumnGroup != columnConfig.ColumnGroupName);
+                int indexedColumnCount = currentColumns.Value.Count(c => c.Indexed.GetValueOrDefault() && c.ColumnGroup != columnConfig.ColumnGroupName);
                 if (indexedColumnCount > 0)
                 {
                     Statistics.SharePoint_Metadata_InsufficientIndexedColumnSpaceCount += 1;
@@ -96,12 +98,12 @@ namespace ValvaRo.AutoDiscovery.Implementations.SharePoint
                     {
                         // A column counts as present when its internal Name matches. An existing
                         // column keeps its settings and is counted as skipped, not added.
-                        bool checkForColumnExists = currentColumns.CurrentPage.Any(c => c.Name == column.Name);
+                        bool checkForColumnExists = currentColumns.Value.Any(c => c.Name == column.Name);
                         if (!checkForColumnExists)
                         {
                             try
                             {
-                                await graphClient.Sites[docLibForReferences.SharePointIds.SiteId].Lists[docLibForReferences.SharePointIds.ListId].Columns.Request().AddAsync(column);
+                                await graphClient.Sites[docLibForReferences.SharePointIds.SiteId].Lists[docLibForReferences.SharePointIds.ListId].Columns.PostAsync(column);
                                 Statistics.SharePoint_Metadata_ValvaRoColumnsCount += 1;
                                 Statistics.SharePoint_Metadata_ColumnsAdded += 1;
                                 if (column.Indexed.HasValue && column.Indexed.Value)
@@ -141,21 +143,17 @@ namespace ValvaRo.AutoDiscovery.Implementations.SharePoint
                         // earlier sample file at the same path in the library.
                         using (Stream fileStream = System.IO.File.Create("SampleFile.txt"))
                         {
-                            List<QueryOption> expandFile = new List<QueryOption>();
-                            // Expanding listItem returns the list item ID with the upload. The
-                            // fields update below needs that ID.
-                            expandFile.Add(new QueryOption("select", "listItem"));
-                            expandFile.Add(new QueryOption("expand", "listItem"));
-
                             try
                             {
                                 uploadedFile = await graphClient
                                             .Drives[docLibForReferences.Id]
-                                            .Root
+                                            .Items["root"]
                                             .ItemWithPath(Path.GetFileName("SampleFile.txt"))
                                             .Content
-                                            .Request(expandFile)
-                                            .PutAsync<DriveItem>(fileStream);
+                                            .PutAsync(fileStream);
+                                // The list item ID is read with the upload. The fields update
+                                // below needs that ID.
+                                uploadedFile.ListItem = await graphClient.Drives[docLibForReferences.Id].Items[uploadedFile.Id].ListItem.GetAsync(r => r.QueryParameters.Select = new[] { "id" });
                                 Statistics.SharePoint_Metadata_SampleFilesUploaded += 1;
                             }
                             catch (ServiceException ex)
@@ -174,7 +172,7 @@ namespace ValvaRo.AutoDiscovery.Implementations.SharePoint
                                 // IterationsSucceeded count is added only here, so a library
                                 // counts as a success only when both the upload and this update
                                 // work.
-                                await graphClient.Sites[docLibForReferences.SharePointIds.SiteId].Lists[docLibForReferences.SharePointIds.ListId].Items[uploadedFile.ListItem.Id].Fields.Request().UpdateAsync(columnConfig.SampleMetadata);
+                                await graphClient.Sites[docLibForReferences.SharePointIds.SiteId].Lists[docLibForReferences.SharePointIds.ListId].Items[uploadedFile.ListItem.Id].Fields.PatchAsync(columnConfig.SampleMetadata);
                                 Statistics.SharePoint_Metadata_SampleFilesUpdated += 1;
                                 Statistics.SharePoint_Metadata_IterationsSucceeded += 1;
                             }

@@ -1,4 +1,5 @@
 using Microsoft.Graph;
+using Microsoft.Graph.Models;
 using System;
 using System.Net.Http;
 using System.Windows;

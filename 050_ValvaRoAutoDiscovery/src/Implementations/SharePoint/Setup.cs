@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using ValvaRo.AutoDiscovery.DataComponents;
 
 using Microsoft.Graph;
+using Microsoft.Graph.Models;
 
 
 namespace ValvaRo.AutoDiscovery.Implementations.SharePoint

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using ValvaRo.AutoDiscovery.DataComponents;
 using Microsoft.Graph;
+using Microsoft.Graph.Models;
 
 namespace ValvaRo.AutoDiscovery.Implementations.SharePoint
 {

@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.Threading.Tasks;
 using ValvaRo.AutoDiscovery.DataComponents;
 using Microsoft.Graph;
+using Microsoft.Graph.Models;
 
 namespace ValvaRo.AutoDiscovery.Implementations.SharePoint
 {

@@ -1,5 +1,8 @@
 using ValvaRo.AutoDiscovery.DataComponents;
 using Microsoft.Graph;
+using Microsoft.Graph.Models;
+using Location = ValvaRo.AutoDiscovery.DataComponents.Location;
+using ServiceException = Microsoft.Graph.Models.ODataErrors.ODataError;
 using ValvaRo;
 using System.Threading.Tasks;
 using System.ComponentModel;
@@ -18,27 +21,22 @@ namespace ValvaRo.AutoDiscovery.Implementations.SharePoint
         /// Fetches one page of the site's drives with only Id, Name and WebUrl selected, asking for
         /// up to 999 per page to reduce paging. Extra options are appended after the page size.
         /// </summary>
-        public async Task<ISiteDrivesCollectionPage> RequestDocLibs(Site site, List<QueryOption> queryOptions)
+        public async Task<DriveCollectionResponse> RequestDocLibs(Site site, string search)
         {
-            ISiteDrivesCollectionPage libraries;
+            DriveCollectionResponse libraries;
             try
             {
                 Statistics.SharePoint_DocLibQueries++;
-                var requestOptions = new List<QueryOption>
-                {
-                    new QueryOption("top", "999"),
-                };
-                // A null option list means no filter, only the page size.
-                if (queryOptions != null)
-                    requestOptions.AddRange(queryOptions);
-
-                Expression<Func<Drive, object>> siteDrivesSelectableProperties = dl => new { dl.Id, dl.Name, dl.WebUrl };
+                // A null search means no filter, only the page size.
                 libraries = await GraphServiceClient.
                                 Sites[site.Id].
                                 Drives.
-                                Request(requestOptions).
-                                Select(siteDrivesSelectableProperties).
-                                GetAsync();
+                                GetAsync(r =>
+                                {
+                                    r.QueryParameters.Top = 999;
+                                    r.QueryParameters.Search = search;
+                                    r.QueryParameters.Select = new[] { "id", "name", "webUrl" };
+                                });
             }
             catch (ServiceException e) // Unable to access the site, so possibly no permission
             {
@@ -47,7 +45,7 @@ namespace ValvaRo.AutoDiscovery.Implementations.SharePoint
                     Statistics.SharePoint_ItemsNotFound++;
 
                 // fallback behavior. return an empty page to client code
-                libraries = new SiteDrivesCollectionPage();
+                libraries = new DriveCollectionResponse { Value = new List<Drive>() };
             } 
             return libraries;
         }
@@ -60,38 +58,38 @@ namespace ValvaRo.AutoDiscovery.Implementations.SharePoint
             {
                 // No name set means every library on the site is a candidate, so all pages are
                 // collected without filtering.
-                ISiteDrivesCollectionPage siteDrivesCollectionPage = await RequestDocLibs(site, null);
-                docLibList = siteDrivesCollectionPage.CurrentPage.ToList();
+                DriveCollectionResponse siteDrivesCollectionPage = await RequestDocLibs(site, null);
+                docLibList = siteDrivesCollectionPage.Value.ToList();
 
                 // Each extra page is a separate query, so the counter is bumped here as well as
                 // inside RequestDocLibs for the first page.
-                while (siteDrivesCollectionPage.NextPageRequest != null)
+                while (siteDrivesCollectionPage.OdataNextLink != null)
                 {
-                    siteDrivesCollectionPage = await siteDrivesCollectionPage.NextPageRequest.GetAsync();
+                    siteDrivesCollectionPage = await GraphServiceClient.Drives.WithUrl(siteDrivesCollectionPage.OdataNextLink).GetAsync();
                     Statistics.SharePoint_DocLibQueries++;
-                    docLibList.AddRange(siteDrivesCollectionPage.CurrentPage.ToList());
+                    docLibList.AddRange(siteDrivesCollectionPage.Value.ToList());
                 }
             }
             else if (HasPartialURLMatch)
             {
                 // URL matching cannot be pushed to the service, so every library is fetched and
                 // filtered by WebUrl on each page.
-                ISiteDrivesCollectionPage siteDrivesCollectionPage = await RequestDocLibs(site, null);
+                DriveCollectionResponse siteDrivesCollectionPage = await RequestDocLibs(site, null);
                 // The case-insensitive path lowercases the URL and compares against LIName, so
                 // LIName is expected to hold the lowercased Name; a mixed-case LIName would never
                 // match.
                 docLibList = HasCaseInsensitiveName
-                    ? siteDrivesCollectionPage.CurrentPage.Where(dl => dl.WebUrl.ToLowerInvariant().Contains(LIName)).ToList()
-                    : siteDrivesCollectionPage.CurrentPage.Where(dl => dl.WebUrl.Contains(Name)).ToList();
+                    ? siteDrivesCollectionPage.Value.Where(dl => dl.WebUrl.ToLowerInvariant().Contains(LIName)).ToList()
+                    : siteDrivesCollectionPage.Value.Where(dl => dl.WebUrl.Contains(Name)).ToList();
 
-                while (siteDrivesCollectionPage.NextPageRequest != null)
+                while (siteDrivesCollectionPage.OdataNextLink != null)
                 {
-                    siteDrivesCollectionPage = await siteDrivesCollectionPage.NextPageRequest.GetAsync();
+                    siteDrivesCollectionPage = await GraphServiceClient.Drives.WithUrl(siteDrivesCollectionPage.OdataNextLink).GetAsync();
                     Statistics.SharePoint_DocLibQueries++;
 
                     docLibList.AddRange(HasCaseInsensitiveName
-                        ? siteDrivesCollectionPage.CurrentPage.Where(dl => dl.WebUrl.ToLowerInvariant().Contains(LIName)).ToList()
-                        : siteDrivesCollectionPage.CurrentPage.Where(dl => dl.WebUrl.Contains(Name)).ToList());
+                        ? siteDrivesCollectionPage.Value.Where(dl => dl.WebUrl.ToLowerInvariant().Contains(LIName)).ToList()
+                        : siteDrivesCollectionPage.Value.Where(dl => dl.WebUrl.Contains(Name)).ToList());
                 }
             }
             else if (HasPartialNameMatch)
@@ -99,49 +97,42 @@ namespace ValvaRo.AutoDiscovery.Implementations.SharePoint
                 // Partial name matching sends the name as a search to cut down the pages returned,
                 // then still filters locally because search results may include libraries whose
                 // names do not contain the text.
-                var requestOptions = new List<QueryOption>
-                {
-                    new QueryOption("search", Name) // this will return fewer results
-                };
+                var requestOptions = Name; // this will return fewer results
 
-                ISiteDrivesCollectionPage siteDrivesCollectionPage = await RequestDocLibs(site, requestOptions);
+                DriveCollectionResponse siteDrivesCollectionPage = await RequestDocLibs(site, requestOptions);
                 docLibList = HasCaseInsensitiveName
-                    ? siteDrivesCollectionPage.CurrentPage.Where(dl => dl.Name.ToLowerInvariant().Contains(LIName)).ToList()
-                    : siteDrivesCollectionPage.CurrentPage.Where(dl => dl.Name.Contains(Name)).ToList();
+                    ? siteDrivesCollectionPage.Value.Where(dl => dl.Name.ToLowerInvariant().Contains(LIName)).ToList()
+                    : siteDrivesCollectionPage.Value.Where(dl => dl.Name.Contains(Name)).ToList();
 
-                while (siteDrivesCollectionPage.NextPageRequest != null)
+                while (siteDrivesCollectionPage.OdataNextLink != null)
                 {
-                    siteDrivesCollectionPage = await siteDrivesCollectionPage.NextPageRequest.GetAsync();
+                    siteDrivesCollectionPage = await GraphServiceClient.Drives.WithUrl(siteDrivesCollectionPage.OdataNextLink).GetAsync();
                     Statistics.SharePoint_DocLibQueries++;
                     docLibList.AddRange(HasCaseInsensitiveName
-                            ? siteDrivesCollectionPage.CurrentPage.Where(dl => dl.Name.ToLowerInvariant().Contains(LIName)).ToList()
-                            : siteDrivesCollectionPage.CurrentPage.Where(dl => dl.Name.Contains(Name)).ToList());
+                            ? siteDrivesCollectionPage.Value.Where(dl => dl.Name.ToLowerInvariant().Contains(LIName)).ToList()
+                            : siteDrivesCollectionPage.Value.Where(dl => dl.Name.Contains(Name)).ToList());
                 }
             }
             else
             {
-                var requestOptions = new List<QueryOption>
-                {
-                    new QueryOption("search", Name)
-                };
+                var requestOptions = Name;
 
-                ISiteDrivesCollectionPage siteDrivesCollectionPage = await RequestDocLibs(site, requestOptions);
-                // The exact-match branch filters the page object itself rather than CurrentPage,
-                // so matching compares the whole name; the search option narrows what the service
+                DriveCollectionResponse siteDrivesCollectionPage = await RequestDocLibs(site, requestOptions);
+                // Matching compares the whole name; the search option narrows what the service
                 // returns before this filter runs.
                 docLibList = HasCaseInsensitiveName
-                    ? siteDrivesCollectionPage.Where(d => d.Name.ToLowerInvariant().Equals(LIName)).ToList()
-                    : siteDrivesCollectionPage.Where(d => d.Name.Equals(Name)).ToList();
+                    ? siteDrivesCollectionPage.Value.Where(d => d.Name.ToLowerInvariant().Equals(LIName)).ToList()
+                    : siteDrivesCollectionPage.Value.Where(d => d.Name.Equals(Name)).ToList();
 
                 // Keep trying to injest all the items until nothing is left
-                while (siteDrivesCollectionPage.NextPageRequest != null)
+                while (siteDrivesCollectionPage.OdataNextLink != null)
                 {
-                    siteDrivesCollectionPage = await siteDrivesCollectionPage.NextPageRequest.GetAsync();
+                    siteDrivesCollectionPage = await GraphServiceClient.Drives.WithUrl(siteDrivesCollectionPage.OdataNextLink).GetAsync();
                     Statistics.SharePoint_DocLibQueries++;
 
                     docLibList.AddRange(HasCaseInsensitiveName
-                        ? siteDrivesCollectionPage.Where(d => d.Name.ToLowerInvariant().Equals(LIName)).ToList()
-                        : siteDrivesCollectionPage.CurrentPage.Where(d => d.Name.Equals(Name)).ToList());
+                        ? siteDrivesCollectionPage.Value.Where(d => d.Name.ToLowerInvariant().Equals(LIName)).ToList()
+                        : siteDrivesCollectionPage.Value.Where(d => d.Name.Equals(Name)).ToList());
                 }
             }
             return docLibList;
@@ -163,13 +154,10 @@ namespace ValvaRo.AutoDiscovery.Implementations.SharePoint
             // case-insensitive and partial flags are not consulted on this path.
             if (this.TargetLevelStructureType is ValvaRo.AutoDiscovery.Implementations.SharePoint.SetupLevelDocLib)
             {
-                var requestOptions = new List<QueryOption>
-                        {
-                            new QueryOption("search", Name)
-                        };
+                var requestOptions = Name;
 
                 // if targeted, will have only one doc lib or none at all (with case-specific name)
-                Drive selectedLibrary = (await RequestDocLibs(site, requestOptions)).CurrentPage.SingleOrDefault(dl => dl.Name.Equals(Name));
+                Drive selectedLibrary = (await RequestDocLibs(site, requestOptions)).Value.SingleOrDefault(dl => dl.Name.Equals(Name));
                 if (selectedLibrary != null)
                 {
                     // if this level is part of the description, add the library name to it
@@ -186,13 +174,10 @@ namespace ValvaRo.AutoDiscovery.Implementations.SharePoint
 
             else if (this.TargetLevelStructureType is ValvaRo.AutoDiscovery.Implementations.SharePoint.SetupLevelFolder)
             {
-                var requestOptions = new List<QueryOption>
-                        {
-                            new QueryOption("search", Name)
-                        };
+                var requestOptions = Name;
 
                 // if targeted, will have only one doc lib or none at all
-                Drive selectedLibrary = (await RequestDocLibs(site, requestOptions)).CurrentPage.SingleOrDefault(dl => dl.Name.Equals(Name));
+                Drive selectedLibrary = (await RequestDocLibs(site, requestOptions)).Value.SingleOrDefault(dl => dl.Name.Equals(Name));
                 if (selectedLibrary != null)
                 {
                     // if this level is part of the description, add the library name to it

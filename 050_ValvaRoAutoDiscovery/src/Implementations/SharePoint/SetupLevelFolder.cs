@@ -1,9 +1,13 @@
 using Microsoft.Graph;
+using Microsoft.Graph.Models;
+using Location = ValvaRo.AutoDiscovery.DataComponents.Location;
+using ServiceException = Microsoft.Graph.Models.ODataErrors.ODataError;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Threading.Tasks;
+using Microsoft.Kiota.Abstractions;
 
 using ValvaRo.AutoDiscovery.DataComponents;
 using ValvaRo.AutoDiscovery.Utilities;
@@ -21,28 +25,22 @@ namespace ValvaRo.AutoDiscovery.Implementations.SharePoint
 
         /// <summary>
         /// Fetches the children of a folder, or of the library root when folder is null. Only the
-        /// first page is returned; callers follow NextPageRequest themselves. On a ServiceException
+        /// first page is returned; callers follow the next-page link themselves. On a ServiceException
         /// an empty page is returned, so callers see no folders instead of an error.
         /// </summary>
-        public async Task<IDriveItemChildrenCollectionPage> RequestFolders(Drive docLib, DriveItem folder, List<QueryOption> queryOptions)
+        public async Task<DriveItemCollectionResponse> RequestFolders(Drive docLib, DriveItem folder, string search)
         {
-            IDriveItemChildrenCollectionPage returnValue;
+            DriveItemCollectionResponse returnValue;
 
-            // The "top" option comes first in the list, and any caller options are appended after
-            // it, so every request asks for pages of up to 999 items.
-            List<QueryOption> finalQueryOptionsList = new List<QueryOption>() { new QueryOption("top", "999") };
-            if (queryOptions != null)
-            {
-                finalQueryOptionsList.AddRange(queryOptions);
-            }
-
+            // Every request asks for pages of up to 999 items, with the caller's search if any.
             // Only the properties used later are selected. WebUrl is added just where it is read:
             // for URL matching and for building locations at the target level.
-            System.Linq.Expressions.Expression<Func<DriveItem, object>> selectExpression = f => new { f.Id, f.Name, f.Folder };
-            if (IsTargetLevel || HasPartialURLMatch)
+            Action<RequestConfiguration<Microsoft.Graph.Drives.Item.Items.Item.Children.ChildrenRequestBuilder.ChildrenRequestBuilderGetQueryParameters>> finalQueryOptionsList = r =>
             {
-                selectExpression = f => new { f.Id, f.Name, f.Folder, f.WebUrl };
-            }
+                r.QueryParameters.Top = 999;
+                r.QueryParameters.Search = search;
+                r.QueryParameters.Select = (IsTargetLevel || HasPartialURLMatch) ? new[] { "id", "name", "folder", "webUrl" } : new[] { "id", "name", "folder" };
+            };
 
             try
             {
@@ -51,16 +49,12 @@ namespace ValvaRo.AutoDiscovery.Implementations.SharePoint
                 if (folder != null)
                 {
                     returnValue = await GraphServiceClient.Drives[docLib.Id].Items[folder.Id].Children
-                        .Request(finalQueryOptionsList)
-                        .Select(selectExpression)
-                        .GetAsync();
+                        .GetAsync(finalQueryOptionsList);
                 }
                 else
                 {
-                    returnValue = await GraphServiceClient.Drives[docLib.Id].Root.Children
-                        .Request(finalQueryOptionsList)
-                        .Select(selectExpression)
-                        .GetAsync();
+                    returnValue = await GraphServiceClient.Drives[docLib.Id].Items["root"].Children
+                        .GetAsync(finalQueryOptionsList);
                 }
             }
             catch (ServiceException se)
@@ -70,9 +64,9 @@ namespace ValvaRo.AutoDiscovery.Implementations.SharePoint
                 {
                     Statistics.SharePoint_ItemsNotFound++;
                 }
-                // An empty page has no NextPageRequest, so the paging loops in the callers stop at
+                // An empty page has no next-page link, so the paging loops in the callers stop at
                 // once.
-                returnValue = new DriveItemChildrenCollectionPage();
+                returnValue = new DriveItemCollectionResponse { Value = new List<DriveItem>() };
             }
 
             return returnValue;
@@ -91,64 +85,64 @@ namespace ValvaRo.AutoDiscovery.Implementations.SharePoint
             // No name means no server-side search, so all children are listed page by page.
             if (string.IsNullOrWhiteSpace(Name))
             {
-                IDriveItemChildrenCollectionPage requestFolderPage = await RequestFolders(docLib, folder, null);
-                folderList = requestFolderPage.CurrentPage.Where(f => f.Folder != null).ToList();
-                while (requestFolderPage.NextPageRequest != null)
+                DriveItemCollectionResponse requestFolderPage = await RequestFolders(docLib, folder, null);
+                folderList = requestFolderPage.Value.Where(f => f.Folder != null).ToList();
+                while (requestFolderPage.OdataNextLink != null)
                 {
-                    requestFolderPage = await requestFolderPage.NextPageRequest.GetAsync();
+                    requestFolderPage = await GraphServiceClient.Drives[docLib.Id].Items["root"].Children.WithUrl(requestFolderPage.OdataNextLink).GetAsync();
                     Statistics.SharePoint_FolderQueries++;
-                    folderList.AddRange(requestFolderPage.CurrentPage.Where(f => f.Folder != null).ToList());
+                    folderList.AddRange(requestFolderPage.Value.Where(f => f.Folder != null).ToList());
                 }
             }
             else if (HasPartialURLMatch)
             {
-                IDriveItemChildrenCollectionPage requestFolderPage = await RequestFolders(docLib, folder, null);
+                DriveItemCollectionResponse requestFolderPage = await RequestFolders(docLib, folder, null);
                 folderList = HasCaseInsensitiveName ?
-                    requestFolderPage.CurrentPage.Where(f => f.Folder != null && f.WebUrl.ToLowerInvariant().Contains(LIName)).ToList() :
-                    requestFolderPage.CurrentPage.Where(f => f.Folder != null && f.WebUrl.Contains(Name)).ToList();
-                while (requestFolderPage.NextPageRequest != null)
+                    requestFolderPage.Value.Where(f => f.Folder != null && f.WebUrl.ToLowerInvariant().Contains(LIName)).ToList() :
+                    requestFolderPage.Value.Where(f => f.Folder != null && f.WebUrl.Contains(Name)).ToList();
+                while (requestFolderPage.OdataNextLink != null)
                 {
-                    requestFolderPage = await requestFolderPage.NextPageRequest.GetAsync();
+                    requestFolderPage = await GraphServiceClient.Drives[docLib.Id].Items["root"].Children.WithUrl(requestFolderPage.OdataNextLink).GetAsync();
                     Statistics.SharePoint_FolderQueries++;
                     folderList.AddRange(HasCaseInsensitiveName ?
-                    requestFolderPage.CurrentPage.Where(f => f.Folder != null && f.WebUrl.ToLowerInvariant().Contains(LIName)).ToList() :
-                    requestFolderPage.CurrentPage.Where(f => f.Folder != null && f.WebUrl.Contains(Name)).ToList());
+                    requestFolderPage.Value.Where(f => f.Folder != null && f.WebUrl.ToLowerInvariant().Contains(LIName)).ToList() :
+                    requestFolderPage.Value.Where(f => f.Folder != null && f.WebUrl.Contains(Name)).ToList());
                 }
             }
             else if (HasPartialNameMatch)
             {
                 // The search narrows what the server returns, but its results are still filtered
                 // here by substring on the folder name.
-                List<QueryOption> queryOptions = new List<QueryOption>() { new QueryOption("search", Name) };
-                IDriveItemChildrenCollectionPage requestFolderPage = await RequestFolders(docLib, folder, queryOptions);
+                string queryOptions = Name;
+                DriveItemCollectionResponse requestFolderPage = await RequestFolders(docLib, folder, queryOptions);
                 folderList = HasCaseInsensitiveName ?
-                    requestFolderPage.CurrentPage.Where(f => f.Folder != null && f.Name.ToLowerInvariant().Contains(LIName)).ToList() :
-                    requestFolderPage.CurrentPage.Where(f => f.Folder != null && f.Name.Contains(Name)).ToList();
-                while (requestFolderPage.NextPageRequest != null)
+                    requestFolderPage.Value.Where(f => f.Folder != null && f.Name.ToLowerInvariant().Contains(LIName)).ToList() :
+                    requestFolderPage.Value.Where(f => f.Folder != null && f.Name.Contains(Name)).ToList();
+                while (requestFolderPage.OdataNextLink != null)
                 {
-                    requestFolderPage = await requestFolderPage.NextPageRequest.GetAsync();
+                    requestFolderPage = await GraphServiceClient.Drives[docLib.Id].Items["root"].Children.WithUrl(requestFolderPage.OdataNextLink).GetAsync();
                     Statistics.SharePoint_FolderQueries++;
                     folderList.AddRange(HasCaseInsensitiveName ?
-                        requestFolderPage.CurrentPage.Where(f => f.Folder != null && f.Name.ToLowerInvariant().Contains(LIName)).ToList() :
-                        requestFolderPage.CurrentPage.Where(f => f.Folder != null && f.Name.Contains(Name)).ToList());
+                        requestFolderPage.Value.Where(f => f.Folder != null && f.Name.ToLowerInvariant().Contains(LIName)).ToList() :
+                        requestFolderPage.Value.Where(f => f.Folder != null && f.Name.Contains(Name)).ToList());
                 }
             }
             else
             {
                 // For an exact match, search returns candidates and only names equal to Name, or
                 // to LIName when case-insensitive, are kept.
-                List<QueryOption> queryOptions = new List<QueryOption>() { new QueryOption("search", Name) };
-                IDriveItemChildrenCollectionPage requestFolderPage = await RequestFolders(docLib, folder, queryOptions);
+                string queryOptions = Name;
+                DriveItemCollectionResponse requestFolderPage = await RequestFolders(docLib, folder, queryOptions);
                 folderList = HasCaseInsensitiveName ?
-                    requestFolderPage.CurrentPage.Where(f => f.Folder != null && f.Name.ToLowerInvariant().Equals(LIName)).ToList() :
-                    requestFolderPage.CurrentPage.Where(f => f.Folder != null && f.Name.Equals(Name)).ToList();
-                while (requestFolderPage.NextPageRequest != null)
+                    requestFolderPage.Value.Where(f => f.Folder != null && f.Name.ToLowerInvariant().Equals(LIName)).ToList() :
+                    requestFolderPage.Value.Where(f => f.Folder != null && f.Name.Equals(Name)).ToList();
+                while (requestFolderPage.OdataNextLink != null)
                 {
-                    requestFolderPage = await requestFolderPage.NextPageRequest.GetAsync();
+                    requestFolderPage = await GraphServiceClient.Drives[docLib.Id].Items["root"].Children.WithUrl(requestFolderPage.OdataNextLink).GetAsync();
                     Statistics.SharePoint_FolderQueries++;
                     folderList.AddRange(HasCaseInsensitiveName ?
-                        requestFolderPage.CurrentPage.Where(f => f.Folder != null && f.Name.ToLowerInvariant().Equals(LIName)).ToList() :
-                        requestFolderPage.CurrentPage.Where(f => f.Folder != null && f.Name.Equals(Name)).ToList());
+                        requestFolderPage.Value.Where(f => f.Folder != null && f.Name.ToLowerInvariant().Equals(LIName)).ToList() :
+                        requestFolderPage.Value.Where(f => f.Folder != null && f.Name.Equals(Name)).ToList());
                 }
             }
 
@@ -164,18 +158,18 @@ namespace ValvaRo.AutoDiscovery.Implementations.SharePoint
         {
             List<DriveItem> folderList = new List<DriveItem>();
 
-            List<QueryOption> queryOptions = new List<QueryOption>() { new QueryOption("search", Name) };
-            IDriveItemChildrenCollectionPage requestFolderPage = await RequestFolders(docLib, folder, queryOptions);
+            string queryOptions = Name;
+            DriveItemCollectionResponse requestFolderPage = await RequestFolders(docLib, folder, queryOptions);
             folderList = HasCaseInsensitiveName ?
-                requestFolderPage.CurrentPage.Where(f => f.Folder != null && f.Name.ToLowerInvariant().Equals(LIName)).ToList() :
-                requestFolderPage.CurrentPage.Where(f => f.Folder != null && f.Name.Equals(Name)).ToList();
-            while (requestFolderPage.NextPageRequest != null)
+                requestFolderPage.Value.Where(f => f.Folder != null && f.Name.ToLowerInvariant().Equals(LIName)).ToList() :
+                requestFolderPage.Value.Where(f => f.Folder != null && f.Name.Equals(Name)).ToList();
+            while (requestFolderPage.OdataNextLink != null)
             {
-                requestFolderPage = await requestFolderPage.NextPageRequest.GetAsync();
+                requestFolderPage = await GraphServiceClient.Drives[docLib.Id].Items["root"].Children.WithUrl(requestFolderPage.OdataNextLink).GetAsync();
                 Statistics.SharePoint_FolderQueries++;
                 folderList.AddRange(HasCaseInsensitiveName ?
-                    requestFolderPage.CurrentPage.Where(f => f.Folder != null && f.Name.ToLowerInvariant().Equals(LIName)).ToList() :
-                    requestFolderPage.CurrentPage.Where(f => f.Folder != null && f.Name.Equals(Name)).ToList());
+                    requestFolderPage.Value.Where(f => f.Folder != null && f.Name.ToLowerInvariant().Equals(LIName)).ToList() :
+                    requestFolderPage.Value.Where(f => f.Folder != null && f.Name.Equals(Name)).ToList());
             }
 
             if (folderList.Count == 0)
@@ -196,14 +190,12 @@ namespace ValvaRo.AutoDiscovery.Implementations.SharePoint
                     if (folder != null)
                     {
                         createdFolder = await GraphServiceClient.Drives[docLib.Id].Items[folder.Id].Children
-                            .Request()
-                            .AddAsync(newFolder);
+                            .PostAsync(newFolder);
                     }
                     else
                     {
-                        createdFolder = await GraphServiceClient.Drives[docLib.Id].Root.Children
-                            .Request()
-                            .AddAsync(newFolder);
+                        createdFolder = await GraphServiceClient.Drives[docLib.Id].Items["root"].Children
+                            .PostAsync(newFolder);
                     }
                 }
                 catch (ServiceException se)
@@ -238,39 +230,34 @@ namespace ValvaRo.AutoDiscovery.Implementations.SharePoint
                 findRenameArray[i] = findRenameArray[i].Trim();
             }
 
-            IDriveItemChildrenCollectionPage requestFolderPage = null;
+            DriveItemCollectionResponse requestFolderPage = null;
             // Index 0 is tried first, so an existing target folder is preferred over renaming a
             // legacy one.
             for(int i=0; i < findRenameArray.Length; i++)
             {
-                System.Linq.Expressions.Expression<Func<DriveItem, object>> selectExpression = f => new { f.Id, f.Name, f.Folder };
-                if (IsTargetLevel || HasPartialURLMatch)
-                {
-                    selectExpression = f => new { f.Id, f.Name, f.Folder, f.WebUrl };
-                }
+                string[] selectExpression = (IsTargetLevel || HasPartialURLMatch) ? new[] { "id", "name", "folder", "webUrl" } : new[] { "id", "name", "folder" };
 
                 // This repeats the options and projection of RequestFolders, because each part
                 // needs its own search term and its own error logging.
-                List<QueryOption> queryOptions = new List<QueryOption>() {
-                    new QueryOption("top", "999"),
-                    new QueryOption("search", findRenameArray[i])
+                string search = findRenameArray[i];
+                Action<RequestConfiguration<Microsoft.Graph.Drives.Item.Items.Item.Children.ChildrenRequestBuilder.ChildrenRequestBuilderGetQueryParameters>> queryOptions = r =>
+                {
+                    r.QueryParameters.Top = 999;
+                    r.QueryParameters.Search = search;
+                    r.QueryParameters.Select = selectExpression;
                 };
                 try
                 {
                     if (folder != null)
                     {
                         requestFolderPage = await GraphServiceClient.Drives[docLib.Id].Items[folder.Id].Children
-                        .Request(queryOptions)
-                        .Select(selectExpression)
-                        .GetAsync();
+                        .GetAsync(queryOptions);
                         Statistics.SharePoint_FolderQueries++;
                     }
                     else
                     {
-                        requestFolderPage = await GraphServiceClient.Drives[docLib.Id].Root.Children
-                        .Request(queryOptions)
-                        .Select(selectExpression)
-                        .GetAsync();
+                        requestFolderPage = await GraphServiceClient.Drives[docLib.Id].Items["root"].Children
+                        .GetAsync(queryOptions);
                         Statistics.SharePoint_FolderQueries++;
                     }
                 }
@@ -299,8 +286,8 @@ namespace ValvaRo.AutoDiscovery.Implementations.SharePoint
                 // name exactly, for example two names that differ only in case on the
                 // case-insensitive path. Only the first page is examined here.
                 DriveItem currentFolder = HasCaseInsensitiveName ?
-                    requestFolderPage.CurrentPage.Where(f => f.Folder != null && f.Name.ToLowerInvariant().Equals(findRenameArray[i].ToLowerInvariant())).SingleOrDefault() :
-                    requestFolderPage.CurrentPage.Where(f => f.Folder != null && f.Name.Equals(findRenameArray[i])).SingleOrDefault();
+                    requestFolderPage.Value.Where(f => f.Folder != null && f.Name.ToLowerInvariant().Equals(findRenameArray[i].ToLowerInvariant())).SingleOrDefault() :
+                    requestFolderPage.Value.Where(f => f.Folder != null && f.Name.Equals(findRenameArray[i])).SingleOrDefault();
                 if (currentFolder != null)
                 {
                     if (i == 0)
@@ -318,8 +305,8 @@ namespace ValvaRo.AutoDiscovery.Implementations.SharePoint
                         };
                         try
                         {
-                            DriveItem updatedDriveItem = await GraphServiceClient.Drives[docLib.Id].Items[currentFolder.Id].Request().Select(selectExpression)
-                                .UpdateAsync(driveItem);
+                            DriveItem updatedDriveItem = await GraphServiceClient.Drives[docLib.Id].Items[currentFolder.Id]
+                                .PatchAsync(driveItem);
                             Statistics.SharePoint_FolderQueries++;
                             folderList.Add(updatedDriveItem);
                         }
@@ -360,12 +347,12 @@ namespace ValvaRo.AutoDiscovery.Implementations.SharePoint
                 throw new Exception("PreviousLevel calling this function expected to be DocLib or Folder. This level must have a Name.");
             }
 
-            List<QueryOption> queryOptions = new List<QueryOption>() { new QueryOption("search", Name) };
-            IDriveItemChildrenCollectionPage requestFolderPage = await RequestFolders(docLib, folder, queryOptions);
+            string queryOptions = Name;
+            DriveItemCollectionResponse requestFolderPage = await RequestFolders(docLib, folder, queryOptions);
             // SingleOrDefault throws if more than one folder matches on the first page.
             DriveItem currentFolder = HasCaseInsensitiveName ?
-                requestFolderPage.CurrentPage.Where(f => f.Folder != null && f.Name.ToLowerInvariant().Equals(LIName)).SingleOrDefault() :
-                requestFolderPage.CurrentPage.Where(f => f.Folder != null && f.Name.Equals(Name)).SingleOrDefault();
+                requestFolderPage.Value.Where(f => f.Folder != null && f.Name.ToLowerInvariant().Equals(LIName)).SingleOrDefault() :
+                requestFolderPage.Value.Where(f => f.Folder != null && f.Name.Equals(Name)).SingleOrDefault();
             if (currentFolder != null)
             {
                 if (IsDescriptionPartLevel)

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Text;
 using ValvaRo.AutoDiscovery.Utilities;
 using Microsoft.Graph;
+using Microsoft.Graph.Models;
 using System.IO;
 
 namespace ValvaRo.AutoDiscovery.Implementations.SharePoint

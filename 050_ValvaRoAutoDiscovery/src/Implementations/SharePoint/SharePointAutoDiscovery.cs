@@ -12,6 +12,9 @@ using ValvaRo.AutoDiscovery.Implementations.SharePoint;
 using ValvaRo.AutoDiscovery.Utilities;
 using ValvaRo.SharePoint.SearchUtilities;
 using Microsoft.Graph;
+using Microsoft.Graph.Models;
+using Logger = ValvaRo.AutoDiscovery.Utilities.Logger;
+using UserSettings = Common.Registry.UserSettings;
 using Pellenex.Diagnostics;
 using Collection = ValvaRo.AutoDiscovery.DataComponents.Collection;
 using SharePointManager = ValvaRo.SharePoint.SearchUtilities.SharePointManager;
@@ -60,26 +63,26 @@ namespace ValvaRo.AutoDiscovery.Implementations.SharePoint
             // This is done so that we do not foce new installations to migrate to Entra ID for authentication.
             if (string.IsNullOrEmpty(_token))
             {
-                graphServiceClient = GraphClientFactory.GetGraphServiceClient(appConfig.ClientId, appConfig.Authority, appConfig.Scopes);
-                graphServiceClient.HttpProvider.OverallTimeout = TimeSpan.FromHours(1);
+                graphServiceClient = GraphClientFactory.GetGraphServiceClient(appConfig.ClientId, appConfig.Authority, appConfig.Scopes, TimeSpan.FromHours(1));
             }
             else
             {
                 // use new client and auth method
-                graphServiceClient = new GraphServiceClient(new DelegateAuthenticationProvider(requestMessage =>
-                {
-                    requestMessage.Headers.Authorization = new AuthenticationHeaderValue("Bearer", _token);
-                    return Task.FromResult(0);
-                }));
-
+                var httpClient = Microsoft.Graph.GraphClientFactory.Create(finalHandler: new System.Net.Http.HttpClientHandler());
                 if (UserSettings.GraphAPITimeOutSeconds != null)
                 {
-                    graphServiceClient.HttpProvider.OverallTimeout = TimeSpan.FromSeconds((double)UserSettings.GraphAPITimeOutSeconds);
+                    httpClient.Timeout = TimeSpan.FromSeconds((double)UserSettings.GraphAPITimeOutSeconds);
                 }
                 else
                 {
-                    graphServiceClient.HttpProvider.OverallTimeout = TimeSpan.FromMinutes(5);
+                    httpClient.Timeout = TimeSpan.FromMinutes(5);
                 }
+
+                graphServiceClient = new GraphServiceClient(httpClient, new DelegateAuthenticationProvider(requestMessage =>
+                {
+                    requestMessage.Headers.Add("Authorization", new AuthenticationHeaderValue("Bearer", _token).ToString());
+                    return Task.FromResult(0);
+                }), UserSettings.GraphBaseUrl);
             }
 
             // The client is attached after parsing, because the setups may have been loaded
@@ -91,7 +94,7 @@ namespace ValvaRo.AutoDiscovery.Implementations.SharePoint
 
             // A cheap call made up front, so authentication fails before any statistics are reset
             // or files are written.
-            await graphServiceClient.Me.Request().Select(u => u.Id).GetAsync();
+            await graphServiceClient.Me.GetAsync(r => r.QueryParameters.Select = new[] { "id" });
 
             Statistics.SharePoint_DiscoveryStartTime = DateTime.Now;
 
@@ -158,7 +161,7 @@ namespace ValvaRo.AutoDiscovery.Implementations.SharePoint
             try
             {
                 SharePointManager manager = new SharePointManager();
-                manager.GetFileStream(sharepointFolderPath, "AutoDiscoverySharePoint.txt", ref filestream);
+                manager.GetFileStream(sharepointFolderPath, "AutoDiscoverySharePoint.txt", out filestream);
             }
             catch (Exception exception)
             {

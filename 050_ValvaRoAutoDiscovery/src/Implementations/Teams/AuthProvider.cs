@@ -12,7 +12,7 @@ namespace ValvaRo.AutoDiscovery.Implementations.Teams
     /// <summary>
     /// Adds a bearer token from MSAL to every Graph request.
     /// </summary>
-    internal class AuthProvider : IAuthenticationProvider
+    internal class AuthProvider : Microsoft.Kiota.Abstractions.Authentication.IAuthenticationProvider
     {
         private PublicClientApplication _clientApplication;
         private IEnumerable<string> _scopes;
@@ -26,10 +26,10 @@ namespace ValvaRo.AutoDiscovery.Implementations.Teams
         /// <summary>
         /// Runs for every request, so each call goes through the silent token lookup first.
         /// </summary>
-        public async Task AuthenticateRequestAsync(HttpRequestMessage request)
+        public async Task AuthenticateRequestAsync(Microsoft.Kiota.Abstractions.RequestInformation request, Dictionary<string, object> additionalAuthenticationContext = null, System.Threading.CancellationToken cancellationToken = default)
         {
             var token = await GetTokenAsync();
-            request.Headers.Authorization = new AuthenticationHeaderValue("bearer", token);
+            request.Headers.Add("Authorization", new AuthenticationHeaderValue("bearer", token).ToString());
         }
 
         public async Task<string> GetTokenAsync()

@@ -15,11 +15,11 @@ namespace ValvaRo.AutoDiscovery.Implementations.Teams
         public static GraphServiceClient GetGraphServiceClient(string clientId, string authority, string[] scopes)
         {
             var authenticationProvider = CreateAuthorizationProvider(clientId, authority, scopes);
-            GraphServiceClient graphClient = new GraphServiceClient(authenticationProvider);
+            GraphServiceClient graphClient = new GraphServiceClient(Microsoft.Graph.GraphClientFactory.Create(finalHandler: new HttpClientHandler()), authenticationProvider, global::Common.Registry.UserSettings.GraphBaseUrl);
             return graphClient;
         }
 
-        private static IAuthenticationProvider CreateAuthorizationProvider(string clientId, string authority, string[] scopes)
+        private static Microsoft.Kiota.Abstractions.Authentication.IAuthenticationProvider CreateAuthorizationProvider(string clientId, string authority, string[] scopes)
         {
             // Standard native-client redirect URI for desktop public clients; it must match the
             // app registration.

@@ -5,6 +5,9 @@ using System.Linq;
 using System.Net.Http;
 using System.Windows;
 using Microsoft.Graph;
+using Microsoft.Kiota.Abstractions;
+using Microsoft.Graph.Models;
+using ServiceException = Microsoft.Graph.Models.ODataErrors.ODataError;
 using ValvaRo.AutoDiscovery.DataComponents;
 using ValvaRo.AutoDiscovery.Utilities;
 
@@ -51,7 +54,7 @@ namespace ValvaRo.AutoDiscovery.Implementations.Teams
         {
             var appConfig = new AppConfig();
             GraphServiceClient graphClient = GraphClientFactory.GetGraphServiceClient(appConfig.ClientId, appConfig.Authority, appConfig.Scopes);
-            var me = await graphClient.Me.Request().Select(u => u.Id).GetAsync();
+            var me = await graphClient.Me.GetAsync(r => r.QueryParameters.Select = new[] { "id" });
 
             // The start time is taken after sign-in and the profile request, so authentication
             // time is not included.
@@ -59,33 +62,32 @@ namespace ValvaRo.AutoDiscovery.Implementations.Teams
 
             // A search on the email folder name narrows the child listings of channel folders
             // before the exact-name check.
-            List<QueryOption> teamQueryOptions = new List<QueryOption>()
+            Action<RequestConfiguration<Microsoft.Graph.Drives.Item.Items.Item.Children.ChildrenRequestBuilder.ChildrenRequestBuilderGetQueryParameters>> teamQueryOptions = r =>
             {
-                new QueryOption("search", _emailsFolderName),
+                r.QueryParameters.Search = _emailsFolderName;
+                r.QueryParameters.Select = new[] { "id", "folder", "name", "webUrl" };
             };
 
             // A page size of 999 reduces the number of round trips when listing the library root.
             // The paging loop still collects every page.
-            List<QueryOption> queryOptions = new List<QueryOption>()
+            Action<RequestConfiguration<Microsoft.Graph.Drives.Item.Items.Item.Children.ChildrenRequestBuilder.ChildrenRequestBuilderGetQueryParameters>> queryOptions = r =>
             {
-                new QueryOption("top", "999"),
+                r.QueryParameters.Top = 999;
+                r.QueryParameters.Select = new[] { "id", "name", "folder", "webUrl", "parentReference" };
             };
 
             var collectionList = new List<Collection>();
 
             // Get a list of all the teams the user has joined.
             var joinedTeams = new List<Team>();
-            var teams = await graphClient.Me.JoinedTeams.Request().Select(jt => new
-                                                { jt.Id,
-                                                  jt.DisplayName
-                                                }).GetAsync();
+            var teams = await graphClient.Me.JoinedTeams.GetAsync(r => r.QueryParameters.Select = new[] { "id", "displayName" });
             // Every page is gathered before any team is processed.
-            joinedTeams.AddRange(teams.CurrentPage);
+            joinedTeams.AddRange(teams.Value);
             //if in the case the user has more teams joined
-            while (teams.NextPageRequest != null)
+            while (teams.OdataNextLink != null)
             {
-                teams = await teams.NextPageRequest.GetAsync();
-                joinedTeams.AddRange(teams.CurrentPage);
+                teams = await graphClient.Me.JoinedTeams.WithUrl(teams.OdataNextLink).GetAsync();
+                joinedTeams.AddRange(teams.Value);
             }
 
             foreach (Team team in joinedTeams)
@@ -99,31 +101,24 @@ namespace ValvaRo.AutoDiscovery.Implementations.Teams
                 //get all top level folders for each team
                 try
                 {
-                    var tdriveItem = await graphClient.Groups[team.Id].Drive.Root.Children.Request(queryOptions)
-                        .Select(tdi => new
-                        {
-                            tdi.Id,
-                            tdi.Name,
-                            tdi.Folder,
-                            tdi.WebUrl,
-                            tdi.ParentReference
-                        }).GetAsync();
+                    var teamDrive = await graphClient.Groups[team.Id].Drive.GetAsync(r => r.QueryParameters.Select = new[] { "id" });
+                    var tdriveItem = await graphClient.Drives[teamDrive.Id].Items["root"].Children.GetAsync(queryOptions);
                     // Files in the library root are dropped. Only folders can be matched to
                     // channels.
-                    tdriveItems.AddRange(tdriveItem.CurrentPage.Where(tdi => tdi.Folder != null));
-                    while (tdriveItem.NextPageRequest != null)
+                    tdriveItems.AddRange(tdriveItem.Value.Where(tdi => tdi.Folder != null));
+                    while (tdriveItem.OdataNextLink != null)
                     {
-                        tdriveItem = await tdriveItem.NextPageRequest.GetAsync();
-                        tdriveItems.AddRange(tdriveItem.CurrentPage.Where(tdi => tdi.Folder != null));
+                        tdriveItem = await graphClient.Drives["root"].Items["root"].Children.WithUrl(tdriveItem.OdataNextLink).GetAsync();
+                        tdriveItems.AddRange(tdriveItem.Value.Where(tdi => tdi.Folder != null));
                     }
 
                     //get all channels for each team
-                    var channels = await graphClient.Teams[team.Id].Channels.Request().Select("id,displayName,membershipType").GetAsync();
-                    channelList.AddRange(channels.CurrentPage);
-                    while (channels.NextPageRequest != null)
+                    var channels = await graphClient.Teams[team.Id].Channels.GetAsync(r => r.QueryParameters.Select = new[] { "id", "displayName", "membershipType" });
+                    channelList.AddRange(channels.Value);
+                    while (channels.OdataNextLink != null)
                     {
-                        channels = await channels.NextPageRequest.GetAsync();
-                        channelList.AddRange(channels.CurrentPage);
+                        channels = await graphClient.Teams["root"].Channels.WithUrl(channels.OdataNextLink).GetAsync();
+                        channelList.AddRange(channels.Value);
                     }
                 }
                 catch (ServiceException exc)
@@ -157,19 +152,18 @@ namespace ValvaRo.AutoDiscovery.Implementations.Teams
                         // Only the first page of this filtered child listing is examined. The
                         // search can return names that are not exact, so line 139 filters again
                         // for an exact name.
-                        var driveItems = await graphClient.Drives[folder.ParentReference.DriveId].Items[folder.Id].Children.Request(teamQueryOptions)
-                            .Select(sf => new { sf.Id, sf.Folder, sf.Name, sf.WebUrl }).GetAsync();
+                        var driveItems = await graphClient.Drives[folder.ParentReference.DriveId].Items[folder.Id].Children.GetAsync(teamQueryOptions);
 
                         // The name comparison ignores case, so "Emails" and "EMAILS" both count as
                         // the email folder. Only folders qualify, not files.
-                        DriveItem emailFolder = driveItems.CurrentPage.FirstOrDefault(ef => ef.Folder != null && ef.Name.Equals(_emailsFolderName, StringComparison.OrdinalIgnoreCase));
+                        DriveItem emailFolder = driveItems.Value.FirstOrDefault(ef => ef.Folder != null && ef.Name.Equals(_emailsFolderName, StringComparison.OrdinalIgnoreCase));
                         if (emailFolder == null)
                         {
                             // couldn't find a folder with the specified name - creating
                             if (_createEmailsFolder)
                             {
                                 emailFolder = await graphClient.Drives[folder.ParentReference.DriveId].Items[folder.Id].Children
-                                    .Request().AddAsync(new DriveItem()
+                                    .PostAsync(new DriveItem()
                                     {
                                         Name = _emailsFolderName,
                                         Folder = new Folder
@@ -201,26 +195,25 @@ namespace ValvaRo.AutoDiscovery.Implementations.Teams
                     // The team drive id and root item id are fetched once per team and reused for
                     // every channel folder created below.
                     var drive = await graphClient.Groups[team.Id].Drive
-                        .Request().Select(d => new { d.Id }).GetAsync();
+                        .GetAsync(r => r.QueryParameters.Select = new[] { "id" });
                     var driveId = drive.Id;
 
                     var driveItem = await graphClient.Drives[driveId].Root
-                            .Request().Select(r => new { r.Id }).GetAsync();
+                            .GetAsync(r => r.QueryParameters.Select = new[] { "id" });
 
                     for (int i = channelList.Count - 1; i >= 0; i--)
                     {
                         // Only standard channels get a root folder here. Other membership types
                         // stay in the list and are resolved through their own files folder in the
-                        // next pass. The value is read from AdditionalData because it was
-                        // requested by name in the channel select.
-                        if (channelList[i].AdditionalData["membershipType"].ToString() == "standard")
+                        // next pass.
+                        if (channelList[i].MembershipType == ChannelMembershipType.Standard)
                         {
                             DriveItem channelFolder = null;
                             try
                             {
                                 channelFolder = await graphClient.Drives[driveId].Items[driveItem.Id]
                                     .Children
-                                    .Request().AddAsync(new DriveItem()
+                                    .PostAsync(new DriveItem()
                                     {
                                         Name = channelList[i].DisplayName.Trim(),
                                         Folder = new Folder
@@ -249,7 +242,7 @@ namespace ValvaRo.AutoDiscovery.Implementations.Teams
                                 var driveItemE = await graphClient.Drives[channelFolder.ParentReference.DriveId]
                                         .Items[channelFolder.Id]
                                         .Children
-                                        .Request().AddAsync(new DriveItem()
+                                    .PostAsync(new DriveItem()
                                         {
                                             Name = _emailsFolderName,
                                             Folder = new Folder
@@ -276,12 +269,7 @@ namespace ValvaRo.AutoDiscovery.Implementations.Teams
                     DriveItem filesFolder = null;
                     try
                     {
-                        filesFolder = await graphClient.Teams[team.Id].Channels[channel.Id].FilesFolder.Request().Select(ff => new
-                        {
-                            ff.Id,
-                            ff.ParentReference,
-                            ff.WebUrl
-                        }).GetAsync();
+                        filesFolder = await graphClient.Teams[team.Id].Channels[channel.Id].FilesFolder.GetAsync(r => r.QueryParameters.Select = new[] { "id", "parentReference", "webUrl" });
                     }
                     catch (ServiceException exc)
                     {
@@ -312,17 +300,11 @@ namespace ValvaRo.AutoDiscovery.Implementations.Teams
                     }
                     if (filesFolder != null)
                     {
-                        IDriveItemChildrenCollectionPage driveItems = null;
+                        DriveItemCollectionResponse driveItems = null;
                         try
                         {
                             driveItems = await graphClient.Drives[filesFolder.ParentReference.DriveId].Items[filesFolder.Id]
-                                .Children.Request(teamQueryOptions).Select(sf => new
-                                {
-                                    sf.Id,
-                                    sf.Folder,
-                                    sf.Name,
-                                    sf.WebUrl
-                                }).GetAsync();
+                                .Children.GetAsync(teamQueryOptions);
                         }
                         catch (ServiceException exc)
                         {
@@ -343,12 +325,13 @@ namespace ValvaRo.AutoDiscovery.Implementations.Teams
                         }
                         // As above, only the first page of the search results is checked, and the
                         // name must match exactly, ignoring case.
-                        var emailFolder = driveItems.CurrentPage.FirstOrDefault(ef => ef.Folder != null && ef.Name.Equals(_emailsFolderName, StringComparison.OrdinalIgnoreCase));
+                        var emailFolder = driveItems.Value.FirstOrDefault(ef => ef.Folder != null && ef.Name.Equals(_emailsFolderName, StringComparison.OrdinalIgnoreCase));
                         if (emailFolder == null)
                         {
                             if (_createEmailsFolder)
                             {
-                                emailFolder = await graphClient.Drives[filesFolder.ParentReference.DriveId].Items[filesFolder.Id].Children.Request().AddAsync(new DriveItem()
+                                emailFolder = await graphClient.Drives[filesFolder.ParentReference.DriveId].Items[filesFolder.Id].Children
+                                    .PostAsync(new DriveItem()
                                 {
                                     Name = _emailsFolderName,
                                     Folder = new Folder

@@ -1,4 +1,5 @@
 using System.Windows;
+using System.Windows.Controls;
 
 namespace Pellenex.Wpf.Themes.CustomControls.MessageBox
 {
@@ -36,6 +37,35 @@ namespace Pellenex.Wpf.Themes.CustomControls.MessageBox
         {
             var result = System.Windows.MessageBox.Show(message, title ?? string.Empty, buttons, (MessageBoxImage)icon);
             return result == MessageBoxResult.OK || result == MessageBoxResult.Yes;
+        }
+    
+        /// <summary>
+        /// Shows the message with the given buttons and, when <paramref name="checkBoxVisibility"/> is Visible, a
+        /// "Don't ask again" check box whose state is written back to <paramref name="dontAskAgain"/>; true when OK
+        /// or Yes is chosen.
+        /// </summary>
+        public static bool Show(string message, ref bool dontAskAgain, MessageBoxButton buttons, string title, Visibility checkBoxVisibility, MessageBoxIcon icon)
+        {
+            var window = new Window { Title = title ?? string.Empty, SizeToContent = SizeToContent.WidthAndHeight, ResizeMode = ResizeMode.NoResize, WindowStartupLocation = WindowStartupLocation.CenterScreen };
+            var panel = new StackPanel { Margin = new Thickness(12) };
+            var checkBox = new CheckBox { Content = "Don't ask again", IsChecked = dontAskAgain, Visibility = checkBoxVisibility, Margin = new Thickness(0, 12, 0, 0) };
+            var buttonPanel = new StackPanel { Orientation = Orientation.Horizontal, HorizontalAlignment = HorizontalAlignment.Right, Margin = new Thickness(0, 12, 0, 0) };
+            bool yesNo = buttons == MessageBoxButton.YesNo || buttons == MessageBoxButton.YesNoCancel;
+            var accept = new Button { Content = yesNo ? "Yes" : "OK", IsDefault = true, MinWidth = 75, Margin = new Thickness(0, 0, 6, 0) };
+            accept.Click += (sender, e) => window.DialogResult = true;
+            buttonPanel.Children.Add(accept);
+            if (buttons != MessageBoxButton.OK)
+            {
+                buttonPanel.Children.Add(new Button { Content = yesNo ? "No" : "Cancel", IsCancel = true, MinWidth = 75 });
+            }
+
+            panel.Children.Add(new TextBlock { Text = message, TextWrapping = TextWrapping.Wrap, MaxWidth = 400 });
+            panel.Children.Add(checkBox);
+            panel.Children.Add(buttonPanel);
+            window.Content = panel;
+            bool result = window.ShowDialog() == true;
+            dontAskAgain = checkBox.IsChecked == true;
+            return result;
         }
     }
 }

@@ -15,7 +15,7 @@ namespace ValvaRo.AutoDiscoveryLocations.Implementations.SharePointAutoDiscovery
       {
          List<SharePointSite> list = new List<SharePointSite>();
 
-         if (@struct.SharePointType == SharePointType.Portal)
+         if (@struct.SharePointType == SharePointType.Hierarchy)
          {
             foreach (SharePointStruct childStruct in @struct.Children)
             {

@@ -1,4 +1,3 @@
-using Common.Database.Helper_Classes;
 using System;
 using System.Collections.Generic;
 using System.IO;

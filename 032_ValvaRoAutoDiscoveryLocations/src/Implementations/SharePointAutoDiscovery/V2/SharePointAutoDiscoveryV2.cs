@@ -1,4 +1,3 @@
-using Common.Database.Helper_Classes;
 using Common.Registry;
 using ValvaRo.SharePoint.SearchUtilities;
 using Pellenex.Diagnostics;

@@ -161,7 +161,7 @@ namespace ValvaRo.Now.OnSend
 
         private static string BuildRecipientString(IList<Microsoft.Graph.Models.Recipient> recipients)
         {
-            if (CollectionUtilities.IsNullOrEmpty(recipients))
+            if (recipients == null || recipients.Count == 0)
             {
                 return string.Empty;
             }

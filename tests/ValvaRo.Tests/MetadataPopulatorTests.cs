@@ -1,0 +1,129 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Security.Cryptography;
+using System.Text;
+using Common.Registry;
+using Microsoft.Win32;
+using Newtonsoft.Json.Linq;
+using ValvaRo.Authentication;
+using Xunit;
+using Outlook = Microsoft.Office.Interop.Outlook;
+
+namespace ValvaRo.Tests
+{
+    /// <summary>
+    /// The SharePoint metadata populator run as its program against the stand-in server: Graph at /graph, the user
+    /// validation and column calls at /cms, the graph token already in the token store.
+    /// </summary>
+    public class MetadataPopulatorTests : IClassFixture<SharePointServer>, IClassFixture<AuthStoreFolder>, IDisposable
+    {
+        private const string Token = "populator-token";
+        private readonly SharePointServer server;
+        private readonly string graph;
+        private readonly string work = Path.Combine(Path.GetTempPath(), "populator-" + Guid.NewGuid().ToString("N"));
+
+        public MetadataPopulatorTests(SharePointServer server, AuthStoreFolder authStore)
+        {
+            this.server = server;
+            graph = server.Root.Replace("/sharepoint", "/graph/v1.0");
+            using (var mirror = Registry.CurrentUser.CreateSubKey(MirroredSettings.MirrorPath))
+            {
+                mirror.SetValue("SharepointMetadataPopulatorEnabled", "1");
+                mirror.SetValue("SharepointMetadataPopulatorTenantSite", "https://contoso.sharepoint.com");
+                mirror.SetValue("SharepointMetadataPopulatorValidationUrl", server.Root.Replace("/sharepoint", "/cms") + "/validateuser");
+                mirror.SetValue("GraphBaseUrl", graph);
+                mirror.Flush();
+            }
+
+            using (var store = new AuthenticationInfoStore())
+            {
+                var info = store.GetAuthenticationInfo("contoso.sharepoint.com", "graph") ?? new AuthenticationInfo { CredentialSourceName = "contoso.sharepoint.com", Protocol = "graph" };
+                info.Status = AuthenticationInfoStatus.Available;
+                info.AuthenticationToken = ProtectedData.Protect(Encoding.Default.GetBytes(Token), null, DataProtectionScope.CurrentUser);
+                if (info.Id == 0)
+                    store.CreateAuthenticationInfo(info);
+                else
+                    store.UpdateAuthenticationInfo(info);
+            }
+
+            File.WriteAllText(Path.Combine(server.Data, "cms", ".users"), Token + "\n");
+        }
+
+        public void Dispose()
+        {
+            using (var mirror = Registry.CurrentUser.OpenSubKey(MirroredSettings.MirrorPath, true))
+            {
+                foreach (string name in new[] { "SharepointMetadataPopulatorEnabled", "SharepointMetadataPopulatorTenantSite", "SharepointMetadataPopulatorValidationUrl", "GraphBaseUrl" })
+                    mirror?.DeleteValue(name, false);
+                mirror?.Flush();
+            }
+
+            if (Directory.Exists(work))
+                Directory.Delete(work, true);
+        }
+
+        private JObject Graph(string method, string call, byte[] body = null)
+        {
+            using (var client = new WebClient())
+            {
+                client.Headers["Authorization"] = "Bearer " + Token;
+                return JObject.Parse(method == "GET" ? client.DownloadString(graph + call) : Encoding.UTF8.GetString(client.UploadData(graph + call, method, body)));
+            }
+        }
+
+        /// <summary>Runs the program with its settings and temp folders below the work folder; returns its output.</summary>
+        private string Run()
+        {
+            string exe = Path.Combine(Path.GetDirectoryName(new Uri(typeof(MetadataPopulatorTests).Assembly.CodeBase).LocalPath), "ValvaRo.Sharepoint.MetadataPopulator.exe");
+            var start = new ProcessStartInfo("mono", "\"" + exe + "\"")
+            {
+                UseShellExecute = false,
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+            };
+            start.EnvironmentVariables["localappdata"] = Path.Combine(work, "local");
+            start.EnvironmentVariables["temp"] = Path.Combine(work, "temp");
+            start.EnvironmentVariables["MONO_IOMAP"] = "all";
+            using (var program = Process.Start(start))
+            {
+                var errors = program.StandardError.ReadToEndAsync();
+                program.StandardInput.WriteLine();
+                program.StandardInput.Close();
+                string output = program.StandardOutput.ReadToEnd();
+                Assert.True(program.WaitForExit(120000), output);
+                return output + errors.Result;
+            }
+        }
+
+        [Fact]
+        public void TheColumnsOfUploadedMailFilesAreSetFromTheMail()
+        {
+            JObject site = Graph("GET", "/sites/contoso.sharepoint.com:/sites/mail");
+            var mail = (Outlook.OutlookItem)new Outlook.Application().CreateItem(Outlook.OlItemType.olMailItem);
+            mail.SenderName = "Ann Archer";
+            mail.SenderEmailAddress = "ann@contoso.com";
+            mail.To = "bob@contoso.com";
+            mail.Subject = "RE: Quarterly report";
+            mail.Sent = true;
+            mail.SentOn = new DateTime(2026, 3, 2, 10, 0, 0);
+            Directory.CreateDirectory(work);
+            mail.SaveAs(Path.Combine(work, "report.msg"), Outlook.OlSaveAsType.olMSG);
+            Graph("PUT", "/sites/" + site["id"] + "/drive/root:/report.msg:/content", File.ReadAllBytes(Path.Combine(work, "report.msg")));
+            string settings = Path.Combine(work, "local", "ValvaRo", "Data", "SharepointMetadataPopulator");
+            Directory.CreateDirectory(settings);
+            File.WriteAllText(Path.Combine(settings, "settings.json"), "{\"SiteUrls\":[\"https://contoso.sharepoint.com/sites/mail\"],\"DocumentLibraries\":[],\"BatchSize\":10}");
+
+            string output = Run();
+
+            Assert.True(output.Contains("Successfully processed: report.msg"), output);
+            JObject fields = Graph("GET", "/sites/" + site["id"] + "/lists/Documents/items/1/fields");
+            Assert.Equal("RE: Quarterly report", (string)fields["EmSubject"]);
+            Assert.Equal("Quarterly report", (string)fields["EmCanonicalSubject"]);
+            Assert.Contains("ann@contoso.com", (string)fields["EmFromSMTPAddress"]);
+            Assert.Contains(site["id"] + " ", File.ReadAllText(Path.Combine(server.Data, "cms", "metadatacolumns")));
+        }
+    }
+}
