@@ -35,9 +35,7 @@ namespace Pellenex.ValvaRo.CacheFiler
                 List<UploadPartResponse> uploadResponses = new List<UploadPartResponse>();
 
 
-                InitiateMultipartUploadRequest initiateRequest = new InitiateMultipartUploadRequest()
-                    .WithBucketName(bucketName)
-                    .WithKey(key);
+                InitiateMultipartUploadRequest initiateRequest = new InitiateMultipartUploadRequest { BucketName = bucketName, Key = key };
 
                 InitiateMultipartUploadResponse initResponse =
                     client.InitiateMultipartUpload(initiateRequest);
@@ -54,14 +52,8 @@ namespace Pellenex.ValvaRo.CacheFiler
                     long filePosition = 0;
                     for (int i = 1; filePosition < lengh; i++)
                     {
-                        UploadPartRequest uploadRequest = new UploadPartRequest()
-                            .WithBucketName(bucketName)
-                            .WithKey(key)
-                            .WithUploadId(initResponse.UploadId)
-                            .WithPartNumber(i)
-                            .WithPartSize(partSize)
-                            .WithFilePosition(filePosition)
-                            .WithFilePath(source);
+                        UploadPartRequest uploadRequest = new UploadPartRequest { BucketName = bucketName, Key = key, UploadId = initResponse.UploadId,
+                            PartNumber = i, PartSize = partSize, FilePosition = filePosition, FilePath = source };
                         
                         // Upload part and add response to our list.
                         uploadResponses.Add(client.UploadPart(uploadRequest));
@@ -71,11 +63,8 @@ namespace Pellenex.ValvaRo.CacheFiler
                     }
 
                     // Complete upload.
-                    CompleteMultipartUploadRequest completeRequest = new CompleteMultipartUploadRequest()
-                        .WithBucketName(bucketName)
-                        .WithKey(key)
-                        .WithUploadId(initResponse.UploadId)
-                        .WithPartETags(uploadResponses);
+                    CompleteMultipartUploadRequest completeRequest = new CompleteMultipartUploadRequest { BucketName = bucketName, Key = key, UploadId = initResponse.UploadId };
+                    completeRequest.AddPartETags(uploadResponses);
 
                     CompleteMultipartUploadResponse completeUploadResponse =
                         client.CompleteMultipartUpload(completeRequest);
@@ -83,10 +72,7 @@ namespace Pellenex.ValvaRo.CacheFiler
                 catch (Exception)
                 {
                     // Abort upload.
-                    client.AbortMultipartUpload(new AbortMultipartUploadRequest()
-                        .WithBucketName(bucketName)
-                        .WithKey(key)
-                        .WithUploadId(initResponse.UploadId));
+                    client.AbortMultipartUpload(new AbortMultipartUploadRequest { BucketName = bucketName, Key = key, UploadId = initResponse.UploadId });
                     // Aborting before rethrowing releases the parts already stored under this
                     // upload ID, so a failed attempt leaves no pending upload behind.
                     throw;

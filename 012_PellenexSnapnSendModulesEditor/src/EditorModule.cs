@@ -1,7 +1,8 @@
 using Microsoft.Practices.Composite.Events;
 using Microsoft.Practices.Composite.Modularity;
 using Microsoft.Practices.Composite.Regions;
-using Microsoft.Practices.Unity;
+using Unity;
+using Unity.Lifetime;
 
 using Pellenex.SnapnSend.Modules.Editor.Views;
 using Pellenex.SnapnSend.Modules.Editor.ViewModels;
@@ -12,7 +13,7 @@ namespace Pellenex.SnapnSend.Modules.Editor;
 public class EditorModule : IModule
     {
         private readonly IUnityContainer _container;
-        private readonly LifetimeManager _lifetimeManager;
+        private readonly ITypeLifetimeManager _lifetimeManager;
         private readonly IRegionManager _regionManager;
         
 

@@ -23,6 +23,7 @@ using File = System.IO.File;
 using ZipFile = Ionic.Zip.ZipFile;
 using Location = ValvaRo.Search.Location;
 using ReportLevelType = Pellenex.Diagnostics.ReportLevelType;
+using ValvaRo.Authentication;
 
 namespace ValvaRo.ElectronSearch.Core
 {
@@ -1279,23 +1280,6 @@ namespace ValvaRo.ElectronSearch.Core
             return graphServiceClient;
         }
 
-        /// <summary>
-        /// Lets each Graph request be signed by the given delegate before it is sent.
-        /// </summary>
-        private class DelegateAuthenticationProvider : Microsoft.Kiota.Abstractions.Authentication.IAuthenticationProvider
-        {
-            private readonly Func<Microsoft.Kiota.Abstractions.RequestInformation, Task> authenticate;
-
-            public DelegateAuthenticationProvider(Func<Microsoft.Kiota.Abstractions.RequestInformation, Task> authenticate)
-            {
-                this.authenticate = authenticate;
-            }
-
-            public Task AuthenticateRequestAsync(Microsoft.Kiota.Abstractions.RequestInformation request, Dictionary<string, object> additionalAuthenticationContext = null, System.Threading.CancellationToken cancellationToken = default)
-            {
-                return authenticate(request);
-            }
-        }
         private static string GetSharePointGraphToken(string url)
         {
             var uri = new Uri(url);

@@ -7,8 +7,10 @@ using Microsoft.Practices.Composite.Modularity;
 using Microsoft.Practices.Composite.Presentation.Commands;
 using Microsoft.Practices.Composite.Presentation.Events;
 using Microsoft.Practices.Composite.Presentation.Regions;
+using Microsoft.Practices.Composite.Regions;
 using Microsoft.Practices.Composite.UnityExtensions;
-using Microsoft.Practices.Unity;
+using Unity;
+using Unity.Lifetime;
 using Microsoft.Practices.Composite.Events;
 using Pellenex.SnapnSend.Infrastructure;
 using Pellenex.SnapnSend.Infrastructure.GlobalEvents;
@@ -18,7 +20,6 @@ using Pellenex.SnapnSend.Modules.Settings;
 using Pellenex.SnapnSend.Modules.Editor;
 using Pellenex.Wpf.Themes.CustomWindow;
 using Pellenex.SnapnSend.Infrastructure.Models;
-using Pellenex.SnapnSend.Infrastructure.Helpers;
 
 namespace Pellenex.SnapnSend
 {
@@ -203,13 +204,13 @@ namespace Pellenex.SnapnSend
         }
 
         /// <summary>
-        /// Exit events go through the same command so AbortShutdown and the settings save apply to
-        /// them too.
+        /// Exit events go through the global exit command, so the modules' exit handlers run and
+        /// then this one, where AbortShutdown and the settings save apply.
         /// </summary>
         private void OnExit(object parameter)
         {
             // force shutdown proccess
-            ExitCommand.Execute(null);
+            Container.Resolve<GlobalCommandsProxy>().ExitCommand.Execute(null);
         }
 
         private void OnHideShell(object parameter)

@@ -4,7 +4,6 @@ using System.Windows.Media;
 using System.Windows.Interop;
 using Pellenex.SnapnSend.Infrastructure;
 using Pellenex.SnapnSend.Infrastructure.GlobalEvents;
-using Pellenex.SnapnSend.Infrastructure.GlobalCommands;
 using Pellenex.Wpf.Themes.CustomWindow;
 using Microsoft.Practices.Composite.Events;
 using Microsoft.Practices.Composite.UnityExtensions;

@@ -171,7 +171,11 @@ namespace Common.Registry
         {
             if (disposing && this.key != null)
             {
-                this.key.Close();
+                // Mono keeps one entry for all open keys of a path, so a close breaks the others in use on other threads: it only flushes there.
+                if (Type.GetType("Mono.Runtime") == null)
+                    this.key.Close();
+                else
+                    this.key.Flush();
                 this.key = null;
             }
         }

@@ -571,23 +571,6 @@ namespace ValvaRo.SharePoint.SearchUtilities
             return graphClient;
         }
 
-        /// <summary>
-        /// Lets each Graph request be signed by the given delegate before it is sent.
-        /// </summary>
-        private class DelegateAuthenticationProvider : Microsoft.Kiota.Abstractions.Authentication.IAuthenticationProvider
-        {
-            private readonly Func<Microsoft.Kiota.Abstractions.RequestInformation, Task> authenticate;
-
-            public DelegateAuthenticationProvider(Func<Microsoft.Kiota.Abstractions.RequestInformation, Task> authenticate)
-            {
-                this.authenticate = authenticate;
-            }
-
-            public Task AuthenticateRequestAsync(Microsoft.Kiota.Abstractions.RequestInformation request, Dictionary<string, object> additionalAuthenticationContext = null, System.Threading.CancellationToken cancellationToken = default)
-            {
-                return authenticate(request);
-            }
-        }
 
         private static string GetSharePointGraphToken(string url)
         {

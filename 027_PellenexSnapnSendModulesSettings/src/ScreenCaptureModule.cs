@@ -26,13 +26,13 @@ namespace Pellenex.SnapnSend.Modules.Settings
             // Subscribed on the UI thread because the handler registers a view, and kept strongly
             // referenced. This must come before the startup publish below, or that request would
             // be missed.
-            _eventAggregator.GetEvent<GlobalEvents.RequestScreenCaptureStartEvent>().Subscribe(OnStartScreenCapture, ThreadOption.UIThread, true);
+            _eventAggregator.GetEvent<Infrastructure.GlobalEvents.RequestScreenCaptureStartEvent>().Subscribe(OnStartScreenCapture, ThreadOption.UIThread, true);
 
             if(GlobalProperties.Instance.StartupMode == StartupMode.Screenshot)
             {
                 // In screenshot mode the shell is hidden before the overlay is requested.
-                _eventAggregator.GetEvent<GlobalEvents.RequestShellHideEvent>().Publish(null);
-                _eventAggregator.GetEvent<GlobalEvents.RequestScreenCaptureStartEvent>().Publish(null);
+                _eventAggregator.GetEvent<Infrastructure.GlobalEvents.RequestShellHideEvent>().Publish(null);
+                _eventAggregator.GetEvent<Infrastructure.GlobalEvents.RequestScreenCaptureStartEvent>().Publish(null);
             }
         }
 

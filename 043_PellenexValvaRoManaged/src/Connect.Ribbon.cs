@@ -64,6 +64,8 @@ namespace Pellenex.ValvaRo.Managed
 
         private ContextMenuManager contextMenuManager;
 
+        private DashboardMessageWindow dashboardMessageWindow;
+
         partial void StartManagers()
         {
             this.explorerManager = new ExplorerManager(Application);
@@ -75,6 +77,15 @@ namespace Pellenex.ValvaRo.Managed
             {
                 this.toolbarManager = new ToolbarManager(Application, Dispatcher.CurrentDispatcher);
                 this.contextMenuManager = new ContextMenuManager(Application);
+            }
+
+            try
+            {
+                this.dashboardMessageWindow = new DashboardMessageWindow();
+            }
+            catch (EntryPointNotFoundException)
+            {
+                // No window messages where user32 is absent (Mono): nothing can ask for the dashboard.
             }
         }
 
@@ -90,6 +101,12 @@ namespace Pellenex.ValvaRo.Managed
             {
                 this.inspectorManager.Dispose();
                 this.inspectorManager = null;
+            }
+
+            if (this.dashboardMessageWindow != null)
+            {
+                this.dashboardMessageWindow.Dispose();
+                this.dashboardMessageWindow = null;
             }
 
             this.toolbarManager = null;
@@ -181,7 +198,7 @@ namespace Pellenex.ValvaRo.Managed
 
         public string OnGetSearchContentInspector(IRibbonControl control)
         {
-            return RibbonxmlHelper.BuildQuickSearchXml(Application.ActiveInspector().CurrentItem, RibbonMode.Unmanaged, 1);
+            return RibbonxmlHelper.BuildQuickSearchXml(Application.ActiveInspector().CurrentItem, RibbonMode.Inspector, 1);
         }
 
         public bool OnSearchDropDownEnabled(IRibbonControl control)

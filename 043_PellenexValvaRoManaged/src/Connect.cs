@@ -29,6 +29,13 @@ namespace Pellenex.ValvaRo.Managed
         private static bool enabled;
 
         /// <summary>
+        /// Runs the cache filer: files the queued items whose messages are cached, once a minute.
+        /// </summary>
+        private static System.Threading.Timer filerTimer;
+
+        private static bool filerCleanedUp;
+
+        /// <summary>
         /// The Outlook application the add-in is connected to.
         /// </summary>
         public static Microsoft.Office.Interop.Outlook.Application Application { get; private set; }
@@ -88,6 +95,43 @@ namespace Pellenex.ValvaRo.Managed
         public void OnStartupComplete(ref Array custom)
         {
             ManagedAddInLogger.Instance.Log("Outlook startup complete", enabled ? "enabled" : "disabled", ReportLevelType.Info);
+            if (enabled)
+            {
+                filerTimer = new System.Threading.Timer(state => RunCacheFiler(), null, TimeSpan.Zero, System.Threading.Timeout.InfiniteTimeSpan);
+            }
+        }
+
+        /// <summary>
+        /// One pass of the cache filer; the first pass also clears out cancelled items and cache
+        /// files no item refers to. The next pass is due a minute after this one ends.
+        /// </summary>
+        private static void RunCacheFiler()
+        {
+            try
+            {
+                if (!filerCleanedUp)
+                {
+                    filerCleanedUp = true;
+                    using (var sanitiser = new CacheFiler.Sanitiser())
+                    {
+                        sanitiser.CancelOldItems(0);
+                        sanitiser.PurgeUnreferencedCacheCommand();
+                    }
+                }
+
+                using (var processor = new CacheFiler.Processor())
+                {
+                    processor.FileItems(false, false);
+                }
+            }
+            catch (Exception ex)
+            {
+                ManagedAddInLogger.Instance.Log("Cache filer", ex, ReportLevelType.Error);
+            }
+            finally
+            {
+                filerTimer?.Change(TimeSpan.FromMinutes(1), System.Threading.Timeout.InfiniteTimeSpan);
+            }
         }
 
         public void OnBeginShutdown(ref Array custom)
@@ -148,6 +192,7 @@ namespace Pellenex.ValvaRo.Managed
         private void Shutdown()
         {
             enabled = false;
+            System.Threading.Interlocked.Exchange(ref filerTimer, null)?.Dispose();
             if (startupController != null)
             {
                 StopManagers();

@@ -19,6 +19,23 @@ namespace Pellenex.ValvaRo.Managed
 
         private string entryId;
 
+        /// <summary>
+        /// Adds "File All in Folder..." to the context menu of each folder Outlook shows it for.
+        /// </summary>
+        public ContextMenuManager(Microsoft.Office.Interop.Outlook.Application application)
+        {
+            application.FolderContextMenuDisplay += this.Application_FolderContextMenuDisplay;
+        }
+
+        private void Application_FolderContextMenuDisplay(CommandBar commandBar, MAPIFolder folder)
+        {
+            this.storeId = folder.StoreID;
+            this.entryId = folder.EntryID;
+            this.fileFolderButton = (CommandBarButton)commandBar.Controls.Add(MsoControlType.msoControlButton, System.Type.Missing, System.Type.Missing, System.Type.Missing, true);
+            this.fileFolderButton.Caption = "File All in Folder...";
+            this.fileFolderButton.Click += this.CopyFolderButton_Click;
+        }
+
         private void CopyFolderButton_Click(CommandBarButton control, ref bool cancelDefault)
         {
             Folder folder;

@@ -1,4 +1,4 @@
-using Cyredor.DmLibCLR;
+using Cyredor.DmLib.Clr;
 using Pellenex.Diagnostics;
 using Pellenex.ValvaRo.FilingUI.Model;
 using System;
@@ -29,6 +29,81 @@ namespace Pellenex.ValvaRo.Managed
 
         private bool filingPromptOnExplorerSelectionChange;
 
+        public ExplorerManager(Microsoft.Office.Interop.Outlook.Application application)
+        {
+            this.application = application;
+            this.explorersList = new List<ExplorerWindow>();
+            this.storedItems = new List<dynamic>();
+            this.filingPromptOnExplorerSelectionChange = IsFilingPromptOnExplorerSelectionChange();
+            this.explorers = application.Explorers;
+            this.explorers.NewExplorer += Explorers_NewExplorer;
+            foreach (ExplorerWindow explorer in this.explorers)
+            {
+                SubscribeToEvents(explorer);
+            }
+            this.currentExplorer = application.ActiveExplorer();
+        }
+
+        /// <summary>
+        /// Follows the explorer until it closes: which one is active, its selection and its inline
+        /// responses.
+        /// </summary>
+        private void SubscribeToEvents(ExplorerWindow explorer)
+        {
+            explorersList.Add(explorer);
+            ((ExplorerEvents_10_Event)explorer).Activate += Explorer_Activate;
+            explorer.SelectionChange += OnSelectionChange;
+            explorer.InlineResponse += Explorer_InlineResponse;
+            ExplorerEvents_10_CloseEventHandler close = null;
+            close = () =>
+            {
+                ((ExplorerEvents_10_Event)explorer).Activate -= Explorer_Activate;
+                explorer.SelectionChange -= OnSelectionChange;
+                explorer.InlineResponse -= Explorer_InlineResponse;
+                ((ExplorerEvents_10_Event)explorer).Close -= close;
+                explorersList.Remove(explorer);
+                if (currentExplorer == explorer)
+                {
+                    ClearStoredList();
+                    currentExplorer = application.ActiveExplorer();
+                }
+            };
+            ((ExplorerEvents_10_Event)explorer).Close += close;
+        }
+
+        /// <summary>
+        /// Remembers the single selected item, whose replies are tagged with it and which is
+        /// offered for filing once the selection moves away from it.
+        /// </summary>
+        private void StoreSelectedItem()
+        {
+            ClearStoredList();
+            Selection selection = this.currentExplorer.Selection;
+            if (selection.Count == 1)
+            {
+                dynamic item = selection[1];
+                var itemEvents = item as ItemEvents_10_Event;
+                if (itemEvents != null)
+                {
+                    itemEvents.Reply += Item_Reply;
+                }
+                storedItems.Add(item);
+            }
+        }
+
+        private void ClearStoredList()
+        {
+            foreach (object item in storedItems)
+            {
+                var itemEvents = item as ItemEvents_10_Event;
+                if (itemEvents != null)
+                {
+                    itemEvents.Reply -= Item_Reply;
+                }
+            }
+            storedItems.Clear();
+        }
+
         public void Dispose()
         {
             // Call the protected Dispose method with true to indicate explicit disposal
@@ -48,7 +123,8 @@ namespace Pellenex.ValvaRo.Managed
                     // Dispose of managed resources
                     if (explorers != null)
                     {
-                        Marshal.ReleaseComObject(explorers);
+                        explorers.NewExplorer -= Explorers_NewExplorer;
+                        if (Marshal.IsComObject(explorers)) Marshal.ReleaseComObject(explorers);
                     }
                     // The collection is cleared on explicit disposal only; the finalizer path does
                     // not touch managed members.
@@ -141,11 +217,11 @@ namespace Pellenex.ValvaRo.Managed
             {
                 // Selection and the item taken from it are COM objects obtained here and released
                 // on every path, including the early returns inside the try.
-                if (tempItem != null)
+                if (tempItem != null && Marshal.IsComObject(tempItem))
                 {
                     Marshal.ReleaseComObject(tempItem);
                 }
-                if (selection != null)
+                if (selection != null && Marshal.IsComObject(selection))
                 {
                     Marshal.ReleaseComObject(selection);
                 }

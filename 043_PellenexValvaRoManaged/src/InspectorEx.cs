@@ -1,4 +1,5 @@
 using System;
+using System.Collections.ObjectModel;
 using System.Runtime.InteropServices;
 using Microsoft.Office.Interop.Outlook;
 using Pellenex.ValvaRo.FilingUI.Model;
@@ -30,6 +31,23 @@ namespace Pellenex.ValvaRo.Managed
     private bool isActive;
     private bool disposed = false;
 
+    /// <summary>
+    /// Follows the inspector of a sent item: its activation, replies to its item and its closing.
+    /// </summary>
+    public InspectorEx( Inspector inspector )
+    {
+      this.inspector = inspector;
+      this.inspectorCurrentItem = inspector.CurrentItem;
+      ( (InspectorEvents_10_Event)inspector ).Activate += Inspector_Activate;
+      inspector.Deactivate += Inspector_Deactivate;
+      ( (InspectorEvents_10_Event)inspector ).Close += Inspector_Close;
+      var itemEvents = inspectorCurrentItem as ItemEvents_10_Event;
+      if ( itemEvents != null )
+      {
+        itemEvents.Reply += Inspector_Reply;
+      }
+    }
+
     public Inspector InspectorItem
     {
       get
@@ -58,12 +76,22 @@ namespace Pellenex.ValvaRo.Managed
       {
         // Free other state (managed objects).
         if ( inspectorCurrentItem != null )
-          Marshal.ReleaseComObject( inspectorCurrentItem );
+        {
+          var itemEvents = inspectorCurrentItem as ItemEvents_10_Event;
+          if ( itemEvents != null )
+            itemEvents.Reply -= Inspector_Reply;
+          if ( Marshal.IsComObject( inspectorCurrentItem ) )
+            Marshal.ReleaseComObject( inspectorCurrentItem );
+        }
 
         if ( inspector != null )
         {
+          ( (InspectorEvents_10_Event)inspector ).Activate -= Inspector_Activate;
+          inspector.Deactivate -= Inspector_Deactivate;
+          ( (InspectorEvents_10_Event)inspector ).Close -= Inspector_Close;
           // Decrement the reference counter.
-          Marshal.ReleaseComObject( inspector );
+          if ( Marshal.IsComObject( inspector ) )
+            Marshal.ReleaseComObject( inspector );
         }
       }
 
@@ -78,6 +106,31 @@ namespace Pellenex.ValvaRo.Managed
     private void Inspector_Activate()
     {
       isActive = true;
+    }
+
+    /// <summary>
+    /// Offers the sent item for filing as its window closes, unless the settings exclude it, then
+    /// tells the manager the window is gone.
+    /// </summary>
+    private void Inspector_Close()
+    {
+      try
+      {
+        if ( Connect.IsEnabled && IsFilingPromptOnCloseInspector()
+          && FilingUI.Utilities.CheckIfSuitableToFile( inspectorCurrentItem )
+          && !UIActions.IsFilingDialogPromptExclude( inspectorCurrentItem ) )
+        {
+          FilingUI.Utilities.ShowExplorerFilingDialog( new ObservableCollection<object>() { inspectorCurrentItem }, Connect.Application.ActiveWindow() );
+        }
+      }
+      catch ( System.Exception ex )
+      {
+        ManagedAddInLogger.Instance.Log( "Unexpected error in inspector close event", ex );
+      }
+      finally
+      {
+        CloseInspectorExEvent?.Invoke( inspector );
+      }
     }
 
     private void Inspector_Reply( object Response, ref bool Cancel )

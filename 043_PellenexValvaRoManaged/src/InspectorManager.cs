@@ -1,10 +1,9 @@
-using Cyredor.DmLibCLR;
+using Cyredor.DmLib.Clr;
 using Extensibility;
-using Pellenex.Common;
 using Pellenex.Diagnostics;
 using Pellenex.ValvaRo.FilingUI;
 using Pellenex.ValvaRo.FilingUI.Model;
-using Pellenex.SearchUtilities;
+using OutlookMethods = Pellenex.ValvaRo.FilingUI.OutlookMethods;
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
@@ -51,6 +50,19 @@ namespace Pellenex.ValvaRo.Managed
         #endregion Fields
 
         /// <summary>
+        /// Follows the inspector windows Outlook opens.
+        /// </summary>
+        /// <param name="application">The Outlook application.</param>
+        public InspectorManager(Microsoft.Office.Interop.Outlook.Application application)
+        {
+            this.openedInspectorExs = new List<InspectorEx>();
+            this.enterpriseVaultentryIds = new List<string>();
+            this.enterpriseVaultStoreEntryIds = new List<string>();
+            this.inspectors = application.Inspectors;
+            this.inspectors.NewInspector += this.OnNewInspector;
+        }
+
+        /// <summary>
         /// To dispose the object by the owner.
         /// </summary>
         public void Dispose()
@@ -75,8 +87,9 @@ namespace Pellenex.ValvaRo.Managed
             {
                 if (this.inspectors != null)
                 {
+                    this.inspectors.NewInspector -= this.OnNewInspector;
                     // Releasing the inspectors collection drops this object's COM reference to it.
-                    Marshal.ReleaseComObject(this.inspectors);
+                    if (Marshal.IsComObject(this.inspectors)) Marshal.ReleaseComObject(this.inspectors);
                 }
 
                 this.openedInspectorExs.Clear();
@@ -216,7 +229,7 @@ namespace Pellenex.ValvaRo.Managed
                     finally
                     {
                         // The current item is released even when processing throws.
-                        Marshal.ReleaseComObject(item);
+                        if (Marshal.IsComObject(item)) Marshal.ReleaseComObject(item);
                     }
                 }
             }

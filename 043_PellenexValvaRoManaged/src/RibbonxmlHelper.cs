@@ -4,7 +4,7 @@ using System.Xml;
 using Pellenex.ValvaRo.FilingUI;
 using Pellenex.ValvaRo.FilingUI.Model;
 using Pellenex.Diagnostics;
-using Cyredor.DmLibCLR;
+using Cyredor.DmLib.Clr;
 
 using Outlook = Microsoft.Office.Interop.Outlook;
 
@@ -75,11 +75,11 @@ namespace Pellenex.ValvaRo.Managed
             XmlElement container = xmlDocDropdown.CreateElement("menu");
             // The namespace must match the customUI schema of the ribbon that requested the menu.
             // Any other RibbonMode leaves the menu without a namespace.
-            if (ribbonMode == RibbonMode.Managed)
+            if (ribbonMode == RibbonMode.Explorer)
             {
                 container.SetAttribute("xmlns", "http://schemas.microsoft.com/office/2009/07/customui");
             }
-            else if (ribbonMode == RibbonMode.Unmanaged)
+            else if (ribbonMode == RibbonMode.Inspector)
             {
                 container.SetAttribute("xmlns", "http://schemas.microsoft.com/office/2006/01/customui");
             }

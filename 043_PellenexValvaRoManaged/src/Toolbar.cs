@@ -304,6 +304,40 @@ namespace Pellenex.ValvaRo.Managed
         }
 
         /// <summary>
+        /// The buttons and menus of the toolbar, each tagged with the control name its action
+        /// handles; the help entries work whether or not the add-in is active.
+        /// </summary>
+        private void Addbuttons()
+        {
+            CommandBarControls controls = this.explorerCommandBar.Controls;
+            this.fileEmailButton = AddButton("File Email", "FileEmailsExplorer", "File selected email/s", Resource1.FileEmailAlt24, controls, this.CommonButtonClickAction);
+            this.searchButton = AddButton("Search", "SearchButton", "Search filed emails", Resource1.Search24, controls, this.CommonButtonClickAction);
+            this.reviewExplorerButton = AddButton("Reviewed", "ReviewExplorerButton", "Mark the selected email/s as reviewed", Resource1.Review24, controls, this.CommonButtonClickAction);
+            this.commentExplorerButton = AddButton("Comment", "CommentExplorerButton", "Add free text that can be searched later", Resource1.Comment24, controls, this.CommonButtonClickAction);
+
+            this.toolsPopup = AddPopup("Tools", controls);
+            this.preferencesButton = AddButton("Preferences", "Preferences", "ValvaRo preferences", Resource1.Preferences24, this.toolsPopup.Controls, this.CommonButtonClickAction);
+            this.collectionsButton = AddButton("Collections", "Collections", "ValvaRo collections", Resource1.Collections24, this.toolsPopup.Controls, this.CommonButtonClickAction);
+            this.snapnSendButton = AddButton("Snap and Send", "SnapnSendButton", "Snap and Send", Resource1.SnapnSend24, this.toolsPopup.Controls, this.CommonButtonClickAction);
+
+            this.helpPopup = AddPopup("Help", controls);
+            this.gettingStartedPopup = AddPopup("Getting Started", this.helpPopup.Controls);
+            this.quickGuideButton = AddButton("Quick Guide", "QuickGuide", "Quick guide", null, this.gettingStartedPopup.Controls, this.CommonAlwaysExecuteAction);
+            this.onLineTutorialsButton = AddButton("Online Tutorials", "OnLineTutorials", "Online tutorials", null, this.gettingStartedPopup.Controls, this.CommonAlwaysExecuteAction);
+            this.onlineHelpButton = AddButton("Online Help", "OnlineHelp", "Online help", Resource1.Help24, this.helpPopup.Controls, this.CommonAlwaysExecuteAction);
+            this.valvaRoHomePageButton = AddButton("ValvaRo Home Page", "MMHomePage", "ValvaRo home page", null, this.helpPopup.Controls, this.CommonAlwaysExecuteAction);
+            this.contactPellenexButton = AddButton("Contact Pellenex", "ContactPellenex", "Contact Pellenex", null, this.helpPopup.Controls, this.CommonAlwaysExecuteAction);
+            this.aboutValvaRoButton = AddButton("About ValvaRo", "AboutValvaRo", "About ValvaRo", Resource1.ValvaRoLogo24, this.helpPopup.Controls, this.CommonButtonClickAction);
+        }
+
+        private static CommandBarPopup AddPopup(string caption, CommandBarControls parentControl)
+        {
+            CommandBarPopup popup = (CommandBarPopup)parentControl.Add(MsoControlType.msoControlPopup, Type.Missing, Type.Missing, Type.Missing, true);
+            popup.Caption = caption;
+            return popup;
+        }
+
+        /// <summary>
         /// add a button to the custom toolbar
         /// </summary>
         /// <param name="caption">caption text</param>

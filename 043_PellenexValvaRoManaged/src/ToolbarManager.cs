@@ -42,6 +42,36 @@ namespace Pellenex.ValvaRo.Managed
         #endregion
 
         /// <summary>
+        /// Puts the toolbar on every explorer, now and as they open, and keeps its position as
+        /// they close.
+        /// </summary>
+        /// <param name="application">application object</param>
+        /// <param name="outlookDispatcher">the dispatcher of Outlook's thread</param>
+        public ToolbarManager(Application application, Dispatcher outlookDispatcher)
+        {
+            this.application = application;
+            this.cachedOutlookDispatcher = outlookDispatcher;
+            this.toolbars = new Dictionary<int, Toolbar>();
+            this.explorers = application.Explorers;
+            this.explorers.NewExplorer += this.Follow;
+            this.mainExplorer = application.ActiveExplorer();
+            if (this.mainExplorer != null)
+            {
+                this.Follow(this.mainExplorer);
+            }
+        }
+
+        /// <summary>
+        /// Adds the toolbar to the explorer and removes it when the explorer closes.
+        /// </summary>
+        /// <param name="explorer">explorer object</param>
+        private void Follow(Explorer explorer)
+        {
+            this.Add(explorer);
+            ((ExplorerEvents_10_Event)explorer).Close += () => this.Remove(explorer);
+        }
+
+        /// <summary>
         /// add tool bar
         /// </summary>
         /// <param name="explorer">explorer object</param>

@@ -355,7 +355,7 @@ namespace Pellenex.ValvaRo.Managed
 
                     FilingProcessor filingProcessor = new FilingProcessor();
                     filingProcessor.FileMessagesWithDefaultSettings(selectedOutlookItems, qfTelemetryContext.Guid,
-                        FilingMode.ExplorerInvokation, qfTelemetryContext);
+                        FilingMode.ExplorerFiling, qfTelemetryContext);
                 }
                 finally
                 {
@@ -400,7 +400,7 @@ namespace Pellenex.ValvaRo.Managed
 
 
                     FilingProcessor filingProcessor = new FilingProcessor();
-                    filingProcessor.FileMessagesWithDefaultSettings(selectedMessages, qfTelemetryContext.Guid, FilingMode.InspectorInvokation, qfTelemetryContext);
+                    filingProcessor.FileMessagesWithDefaultSettings(selectedMessages, qfTelemetryContext.Guid, FilingMode.InspectorFiling, qfTelemetryContext);
 
                     // After quick filing, the open window is closed only when a delete or move
                     // after filing is configured. olDiscard closes it without prompting to save.
@@ -492,7 +492,7 @@ namespace Pellenex.ValvaRo.Managed
 
                 case "Preferences":
                     // Preferences opens with the active Outlook window as its owner.
-                    Preferences.Manager.Show(typeof(Pellenex.ValvaRo.Preferences.Manager), false, Connect.Application.ActiveWindow());
+                    Pellenex.ValvaRo.Preferences.Manager.Show(false, Connect.Application.ActiveWindow());
                     break;
 
                 case "SnapnSendButton":

@@ -1,6 +1,6 @@
 using Microsoft.Practices.Composite.Modularity;
 using Microsoft.Practices.Composite.Regions;
-using Microsoft.Practices.Unity;
+using Unity;
 using Pellenex.SnapnSend.Modules.MarkupsRepository.Views;
 
 namespace Pellenex.SnapnSend.Modules.MarkupsRepository

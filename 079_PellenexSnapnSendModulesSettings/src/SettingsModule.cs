@@ -2,7 +2,7 @@ using Microsoft.Practices.Composite.Events;
 using Microsoft.Practices.Composite.Modularity;
 using Microsoft.Practices.Composite.Presentation.Events;
 using Microsoft.Practices.Composite.Regions;
-using Microsoft.Practices.Unity;
+using Unity;
 using Pellenex.SnapnSend.Infrastructure.GlobalEvents;
 using Pellenex.SnapnSend.Infrastructure.Properties;
 using Pellenex.SnapnSend.Modules.Settings.Views;
@@ -33,6 +33,11 @@ namespace Pellenex.SnapnSend.Modules.Settings
             // Runs on the UI thread because it touches regions, and holds a strong reference so
             // the subscription lives as long as the module.
             _eventAggregator.GetEvent<RequestEditSettingsEvent>().Subscribe(OnEditSettings, ThreadOption.UIThread, true);
+
+            if (Infrastructure.GlobalProperties.Instance.StartupMode == Infrastructure.StartupMode.Settings)
+            {
+                _eventAggregator.GetEvent<RequestEditSettingsEvent>().Publish(null);
+            }
         }
 
         private void OnEditSettings(object parameter)

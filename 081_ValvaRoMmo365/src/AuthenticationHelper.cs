@@ -7,6 +7,7 @@ using System.Net.Http;
 using Microsoft.Identity.Client;
 using System.Net.Http.Headers;
 using System.Threading.Tasks;
+using ValvaRo.Authentication;
 
 namespace ValvaRo.Mmo365
 {

@@ -8,6 +8,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using ValvaRo.Authentication;
 
 namespace ValvaRo.Mmo365
 {

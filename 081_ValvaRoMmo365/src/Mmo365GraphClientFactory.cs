@@ -12,6 +12,7 @@ using System.Reflection;
 using System.Net.Http;
 using Microsoft.Kiota.Http.HttpClientLibrary.Middleware;
 using Microsoft.Kiota.Http.HttpClientLibrary.Middleware.Options;
+using ValvaRo.Authentication;
 
 namespace ValvaRo.Mmo365
 {

@@ -45,6 +45,15 @@ namespace Pellenex.ValvaRo.Text {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to ValvaRo.
+        /// </summary>
+        public static string ApplicationName {
+            get {
+                return ResourceManager.GetString("ApplicationName", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Filing Notification:.
         /// </summary>
         public static string FilingNotification {

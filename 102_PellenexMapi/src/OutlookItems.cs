@@ -71,6 +71,34 @@ namespace Pellenex.Mapi
       ClearCachedMessage();
     }
 
+    /// <summary>
+    /// "Subject", "From", "To" and "Recipients" (addresses joined by ';') of the message, or
+    /// "Exception" with the failure's text when it cannot be read.
+    /// </summary>
+    public Dictionary<string, string> GetMessageForMobileFiling( string storeId, string entryId )
+    {
+      try
+      {
+        Outlook.MailItem message = GetMessage( storeId, entryId );
+        var recipients = new List<string>();
+        foreach( Outlook.Recipient recipient in message.Recipients )
+        {
+          recipients.Add( recipient.Address );
+        }
+        return new Dictionary<string, string>
+        {
+          { "Subject", message.Subject ?? string.Empty },
+          { "From", message.SenderEmailAddress ?? string.Empty },
+          { "To", message.To ?? string.Empty },
+          { "Recipients", string.Join( ";", recipients ) },
+        };
+      }
+      catch( Exception e )
+      {
+        return new Dictionary<string, string> { { "Exception", e.Message } };
+      }
+    }
+
     public void ClearCachedMessage()
     {
       cachedMessage = null;

@@ -1,6 +1,7 @@
 // Stands in for Outlook as the host of the ValvaRo add-in: starts the stand-in Outlook with a store and
 // an Inbox holding two mails, creates the add-in by its ProgID, connects it, asks it for the explorer
-// ribbon, fires the ribbon controls named on the command line on the selected mails as a user's clicks
+// and mail inspector ribbons, fires the ribbon controls named on the command line on the selected mails
+// (a control of the inspector ribbon on the first of them, opened in its window) as a user's clicks
 // would (checking getEnabled first and calling the onAction, getContent callbacks by name, as Office
 // does), and shuts the add-in down. Each step is printed.
 using System;
@@ -20,6 +21,8 @@ namespace OutlookHost
         public const string AddInProgId = "ValvaRo.Managed";
 
         public const string ExplorerRibbonId = "Microsoft.Outlook.Explorer";
+
+        public const string InspectorRibbonId = "Microsoft.Outlook.Mail.Read";
 
         public static int Main(string[] args)
         {
@@ -53,16 +56,8 @@ namespace OutlookHost
                 connection.OnStartupComplete(ref custom);
                 output.WriteLine("OnStartupComplete");
 
-                string ribbonXml = ((IRibbonExtensibility)addIn).GetCustomUI(ExplorerRibbonId);
-                XDocument ribbon = string.IsNullOrEmpty(ribbonXml) ? null : XDocument.Parse(ribbonXml);
-                if (ribbon == null)
-                {
-                    output.WriteLine("GetCustomUI({0}): no ribbon served", ExplorerRibbonId);
-                }
-                else
-                {
-                    output.WriteLine("GetCustomUI({0}): ribbon XML served, {1} controls", ExplorerRibbonId, ribbon.Descendants().Count(e => e.Attribute("id") != null));
-                }
+                XDocument ribbon = GetRibbon(addIn, ExplorerRibbonId, output);
+                XDocument inspectorRibbon = GetRibbon(addIn, InspectorRibbonId, output);
 
                 var explorer = outlook.ActiveExplorer();
                 foreach (object mail in inbox.Items)
@@ -73,7 +68,7 @@ namespace OutlookHost
 
                 foreach (string controlId in controlIds)
                 {
-                    Fire(addIn, ribbon, controlId, explorer, output);
+                    Fire(addIn, ribbon, inspectorRibbon, controlId, outlook, output);
                 }
 
                 connection.OnBeginShutdown(ref custom);
@@ -87,6 +82,22 @@ namespace OutlookHost
                 outlook.Quit();
                 output.WriteLine("Outlook closed");
             }
+        }
+
+        /// <summary>The ribbon XML the add-in serves for the window type, printed with its number of controls.</summary>
+        private static XDocument GetRibbon(object addIn, string ribbonId, TextWriter output)
+        {
+            string ribbonXml = ((IRibbonExtensibility)addIn).GetCustomUI(ribbonId);
+            XDocument ribbon = string.IsNullOrEmpty(ribbonXml) ? null : XDocument.Parse(ribbonXml);
+            if (ribbon == null)
+            {
+                output.WriteLine("GetCustomUI({0}): no ribbon served", ribbonId);
+            }
+            else
+            {
+                output.WriteLine("GetCustomUI({0}): ribbon XML served, {1} controls", ribbonId, ribbon.Descendants().Count(e => e.Attribute("id") != null));
+            }
+            return ribbon;
         }
 
         /// <summary>A mail that arrived in the folder.</summary>
@@ -136,15 +147,27 @@ namespace OutlookHost
         }
 
         /// <summary>Clicks the control: Office calls getEnabled first and fires nothing on a disabled control.</summary>
-        private static void Fire(object addIn, XDocument ribbon, string controlId, Explorer explorer, TextWriter output)
+        private static void Fire(object addIn, XDocument ribbon, XDocument inspectorRibbon, string controlId, Application outlook, TextWriter output)
         {
+            Explorer explorer = outlook.ActiveExplorer();
             XElement element = ribbon?.Descendants().FirstOrDefault(e => (string)e.Attribute("id") == controlId);
+            object context = element == null ? null : ContextOf(element, explorer);
+            if (element == null && (element = inspectorRibbon?.Descendants().FirstOrDefault(e => (string)e.Attribute("id") == controlId)) != null)
+            {
+                int open = outlook.Inspectors.Count;
+                ((MailItem)explorer.Selection[1]).Display(Type.Missing);
+                context = outlook.ActiveInspector();
+                if (outlook.Inspectors.Count > open)
+                {
+                    output.WriteLine("Opened \"{0}\" in an inspector", ((MailItem)outlook.ActiveInspector().CurrentItem).Subject);
+                }
+            }
             if (element == null)
             {
                 output.WriteLine("{0}: no such control in the ribbon", controlId);
                 return;
             }
-            var control = new RibbonControl(controlId, (string)element.Attribute("tag") ?? string.Empty, ContextOf(element, explorer));
+            var control = new RibbonControl(controlId, (string)element.Attribute("tag") ?? string.Empty, context);
             try
             {
                 string getEnabled = (string)element.Attribute("getEnabled");

@@ -100,9 +100,9 @@ namespace StandInServer
             {
                 string file = Path.Combine(root, "me.json");
                 JObject me = File.Exists(file) ? Read(file) : new JObject { ["id"] = Guid.NewGuid().ToString() };
-                if (method == "PATCH")
+                if (method == "PATCH" || !File.Exists(file))
                 {
-                    me.Merge(Json(body));
+                    me.Merge(Json(method == "PATCH" ? body : new byte[0]));
                     File.WriteAllText(file, me.ToString());
                 }
 

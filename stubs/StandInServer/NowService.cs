@@ -113,7 +113,11 @@ namespace StandInServer
             if (method == "DELETE")
             {
                 lock (sync)
+                {
                     Directory.Delete(connection, true);
+                    Monitor.PulseAll(sync);
+                }
+
                 return;
             }
 

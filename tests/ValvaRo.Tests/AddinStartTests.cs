@@ -10,11 +10,11 @@ namespace ValvaRo.Tests
 {
     public class AddinStartTests
     {
-        private const string Ribbon2009 = "http://schemas.microsoft.com/office/2009/07/customui";
-        private const string Ribbon2006 = "http://schemas.microsoft.com/office/2006/01/customui";
+        internal const string Ribbon2009 = "http://schemas.microsoft.com/office/2009/07/customui";
+        internal const string Ribbon2006 = "http://schemas.microsoft.com/office/2006/01/customui";
 
         /// <summary>The example host, built beside this test project in the same configuration.</summary>
-        private static string HostPath()
+        internal static string HostPath()
         {
             var testBin = new DirectoryInfo(Path.GetDirectoryName(new Uri(typeof(AddinStartTests).Assembly.CodeBase).LocalPath));
             string configuration = testBin.Parent.Name;

@@ -90,7 +90,9 @@ namespace ValvaRo.Tests
         [Fact]
         public void TheIndexerPublishesItsStatisticsToClientsAndStopsWithoutALicence()
         {
-            string queues = ((IndexLocation)SearchIndex.Create().Location).CommunicationDirectory;
+            string queues;
+            using (Index index = SearchIndex.Create())
+                queues = ((IndexLocation)index.Location).CommunicationDirectory;
             using (new Pellenex.ValvaRo.BackgroundIndexer.StartupController("ValvaRo", typeof(Pellenex.ValvaRo.BackgroundIndexer.Program).Assembly))
             using (var indexer = new Pellenex.ValvaRo.BackgroundIndexer.Indexer())
             {

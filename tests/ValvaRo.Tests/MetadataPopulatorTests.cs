@@ -98,32 +98,74 @@ namespace ValvaRo.Tests
             }
         }
 
-        [Fact]
-        public void TheColumnsOfUploadedMailFilesAreSetFromTheMail()
+        /// <summary>Saves a sent mail as .msg and uploads it to the site's drive; returns the site's id.</summary>
+        private string Upload(string site, string name, string subject, bool onePlace = false)
         {
-            JObject site = Graph("GET", "/sites/contoso.sharepoint.com:/sites/mail");
+            string id = (string)Graph("GET", "/sites/contoso.sharepoint.com:/sites/" + site)["id"];
             var mail = (Outlook.OutlookItem)new Outlook.Application().CreateItem(Outlook.OlItemType.olMailItem);
             mail.SenderName = "Ann Archer";
             mail.SenderEmailAddress = "ann@contoso.com";
             mail.To = "bob@contoso.com";
-            mail.Subject = "RE: Quarterly report";
+            mail.Subject = subject;
             mail.Sent = true;
             mail.SentOn = new DateTime(2026, 3, 2, 10, 0, 0);
             Directory.CreateDirectory(work);
-            mail.SaveAs(Path.Combine(work, "report.msg"), Outlook.OlSaveAsType.olMSG);
-            Graph("PUT", "/sites/" + site["id"] + "/drive/root:/report.msg:/content", File.ReadAllBytes(Path.Combine(work, "report.msg")));
+            mail.SaveAs(Path.Combine(work, name), Outlook.OlSaveAsType.olMSG);
+            Graph("PUT", "/sites/" + id + "/drive/root:/" + name + ":/content", File.ReadAllBytes(Path.Combine(work, name)));
             string settings = Path.Combine(work, "local", "ValvaRo", "Data", "SharepointMetadataPopulator");
             Directory.CreateDirectory(settings);
-            File.WriteAllText(Path.Combine(settings, "settings.json"), "{\"SiteUrls\":[\"https://contoso.sharepoint.com/sites/mail\"],\"DocumentLibraries\":[],\"BatchSize\":10}");
+            File.WriteAllText(Path.Combine(settings, "settings.json"), "{\"SiteUrls\":[\"https://contoso.sharepoint.com/sites/" + site + "\"],\"DocumentLibraries\":[],\"BatchSize\":10,\"OnePlaceMode\":" + (onePlace ? "true" : "false") + "}");
+            return id;
+        }
+
+        [Fact]
+        public void TheColumnsOfUploadedMailFilesAreSetFromTheMail()
+        {
+            string site = Upload("mail", "report.msg", "RE: Quarterly report");
 
             string output = Run();
 
             Assert.True(output.Contains("Successfully processed: report.msg"), output);
-            JObject fields = Graph("GET", "/sites/" + site["id"] + "/lists/Documents/items/1/fields");
+            JObject fields = Graph("GET", "/sites/" + site + "/lists/Documents/items/1/fields");
             Assert.Equal("RE: Quarterly report", (string)fields["EmSubject"]);
             Assert.Equal("Quarterly report", (string)fields["EmCanonicalSubject"]);
             Assert.Contains("ann@contoso.com", (string)fields["EmFromSMTPAddress"]);
-            Assert.Contains(site["id"] + " ", File.ReadAllText(Path.Combine(server.Data, "cms", "metadatacolumns")));
+            Assert.Contains(site + " ", File.ReadAllText(Path.Combine(server.Data, "cms", "metadatacolumns")));
+        }
+
+        [Fact]
+        public void TheNextRunTakesTheFilesChangedSinceTheLastRunBegan()
+        {
+            Upload("archive", "first.msg", "First");
+            string first = Run();
+            Assert.True(first.Contains("Successfully processed: first.msg"), first);
+            // SharePoint keeps times to the second: the next change comes in a later second than the run's start.
+            System.Threading.Thread.Sleep(1100);
+            Upload("archive", "second.msg", "Second");
+
+            string second = Run();
+
+            Assert.True(second.Contains("Successfully processed: second.msg") && !second.Contains("Successfully processed: first.msg"), second);
+        }
+
+        [Fact]
+        public void InOnePlaceModeTheColumnsAreNamedByTheCustomSettingsAndNoneIsCreated()
+        {
+            string site = Upload("oneplace", "memo.msg", "Memo", true);
+            File.WriteAllText(Path.Combine(work, "local", "ValvaRo", "Data", "SharepointMetadataPopulator", "CustomColumnSettings.json"), "{\"EmSubject\":\"OPSubject\",\"EmFromSMTPAddress\":\"OPFrom\",\"EmAttachCount\":\"OPCount\",\"EmHasAttachments\":\"OPHasAttachments\"}");
+
+            string output = Run();
+
+            Assert.True(output.Contains("Successfully processed: memo.msg"), output);
+            JObject fields = Graph("GET", "/sites/" + site + "/lists/Documents/items/1/fields");
+            Assert.Equal("Memo", (string)fields["OPSubject"]);
+            Assert.Contains("ann@contoso.com", (string)fields["OPFrom"]);
+            // A mail without attachments has no count, so the has-attachments column says false.
+            Assert.Null(fields["OPCount"]);
+            Assert.False((bool)fields["OPHasAttachments"]);
+            Assert.Null(fields["EmSubject"]);
+            string columns = Path.Combine(server.Data, "cms", "metadatacolumns");
+            Assert.DoesNotContain(site, File.Exists(columns) ? File.ReadAllText(columns) : string.Empty);
         }
     }
 }

@@ -46,15 +46,15 @@ namespace ValvaRo.Tests
 
             using (var store = new AuthenticationInfoStore())
             {
-                store.CreateAuthenticationInfo(new AuthenticationInfo
-                {
-                    CredentialSourceName = "contoso.sharepoint.com",
-                    Protocol = "graph",
-                    Status = AuthenticationInfoStatus.Available,
-                    AuthenticationToken = Protect(Token),
-                    Token = Protect(MsalCache(Token, DateTime.UtcNow.AddHours(1))),
-                    ExpiresOn = DateTime.UtcNow.AddHours(1),
-                });
+                var info = store.GetAuthenticationInfo("contoso.sharepoint.com", "graph") ?? new AuthenticationInfo { CredentialSourceName = "contoso.sharepoint.com", Protocol = "graph" };
+                info.Status = AuthenticationInfoStatus.Available;
+                info.AuthenticationToken = Protect(Token);
+                info.Token = Protect(MsalCache(Token, DateTime.UtcNow.AddHours(1)));
+                info.ExpiresOn = DateTime.UtcNow.AddHours(1);
+                if (info.Id == 0)
+                    store.CreateAuthenticationInfo(info);
+                else
+                    store.UpdateAuthenticationInfo(info);
             }
         }
 

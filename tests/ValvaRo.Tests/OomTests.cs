@@ -10,7 +10,7 @@ namespace ValvaRo.Tests
     public class OomTests
     {
         /// <summary>
-        /// The mail Oom opens for each Notify item (its item reading needs WPF's FilingItem, which Mono cannot load).
+        /// The mail Oom opens for each Notify item.
         /// </summary>
         [Fact]
         public void NotificationMail_IsSavedAsHtmlAndShownInOutlook()

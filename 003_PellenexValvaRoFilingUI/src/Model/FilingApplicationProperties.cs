@@ -43,7 +43,7 @@ namespace Pellenex.ValvaRo.FilingUI.Model
       {
         this.filterText = value ?? string.Empty;
         this.OnPropertyChanged("FilterText");
-        this.communicator.Messenger.NotifyColleagues(MediatorMessages.InvokeFilterLocations, this.filterText);
+        this.communicator.Messenger.NotifyColleagues(MediatorMessages.InvokeFilterLocations, true);
       }
     }
 

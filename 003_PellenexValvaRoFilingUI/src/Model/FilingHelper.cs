@@ -81,7 +81,7 @@ namespace Pellenex.ValvaRo.FilingUI.Model
             finally
             {
                 // Only the accessor is released here. The caller still owns mailItem.
-                Marshal.ReleaseComObject(propertyAccessor);
+                if (Marshal.IsComObject(propertyAccessor)) Marshal.ReleaseComObject(propertyAccessor);
             }
         }
 
@@ -170,7 +170,7 @@ namespace Pellenex.ValvaRo.FilingUI.Model
             }
             finally
             {
-                Marshal.ReleaseComObject(propertyAccessor);
+                if (Marshal.IsComObject(propertyAccessor)) Marshal.ReleaseComObject(propertyAccessor);
             }
             if (filingMailItem.IsEnterpriseVaultItem)
             {
@@ -201,7 +201,7 @@ namespace Pellenex.ValvaRo.FilingUI.Model
             }
             finally
             {
-                Marshal.ReleaseComObject(propertyAccessor);
+                if (Marshal.IsComObject(propertyAccessor)) Marshal.ReleaseComObject(propertyAccessor);
             }
 
             return mailItemFilingInformation;
@@ -227,7 +227,7 @@ namespace Pellenex.ValvaRo.FilingUI.Model
             }
             finally
             {
-                Marshal.ReleaseComObject(propertyAccessor);
+                if (Marshal.IsComObject(propertyAccessor)) Marshal.ReleaseComObject(propertyAccessor);
             }
 
             return mailItemFilingInformation;
@@ -254,7 +254,7 @@ namespace Pellenex.ValvaRo.FilingUI.Model
             }
             finally
             {
-                Marshal.ReleaseComObject(propertyAccessor);
+                if (Marshal.IsComObject(propertyAccessor)) Marshal.ReleaseComObject(propertyAccessor);
             }
 
             return mailItemFilingInformation;
@@ -354,7 +354,7 @@ namespace Pellenex.ValvaRo.FilingUI.Model
                 }
                 finally
                 {
-                    Marshal.ReleaseComObject(mailItem);
+                    if (Marshal.IsComObject(mailItem)) Marshal.ReleaseComObject(mailItem);
                 }
             }
             return canProceedToFile;
@@ -379,7 +379,7 @@ namespace Pellenex.ValvaRo.FilingUI.Model
                 }
                 finally
                 {
-                    Marshal.ReleaseComObject(reportItem);
+                    if (Marshal.IsComObject(reportItem)) Marshal.ReleaseComObject(reportItem);
                 }
             }
             return canProceedToFile;
@@ -404,7 +404,7 @@ namespace Pellenex.ValvaRo.FilingUI.Model
                 }
                 finally
                 {
-                    Marshal.ReleaseComObject(appointmentItem);
+                    if (Marshal.IsComObject(appointmentItem)) Marshal.ReleaseComObject(appointmentItem);
                 }
             }
             return canProceedToFile;
@@ -429,7 +429,7 @@ namespace Pellenex.ValvaRo.FilingUI.Model
                 }
                 finally
                 {
-                    Marshal.ReleaseComObject(meetingItem);
+                    if (Marshal.IsComObject(meetingItem)) Marshal.ReleaseComObject(meetingItem);
                 }
             }
             return canProceedToFile;
@@ -480,7 +480,7 @@ namespace Pellenex.ValvaRo.FilingUI.Model
                         }
                         finally
                         {
-                            Marshal.ReleaseComObject(propertyAccessor);
+                            if (Marshal.IsComObject(propertyAccessor)) Marshal.ReleaseComObject(propertyAccessor);
                         }
                     }
                 }
@@ -511,7 +511,7 @@ namespace Pellenex.ValvaRo.FilingUI.Model
             {
                 if (item != null)
                 {
-                    Marshal.ReleaseComObject(item);
+                    if (Marshal.IsComObject(item)) Marshal.ReleaseComObject(item);
                 }
             }
             return isValid;
@@ -634,7 +634,7 @@ namespace Pellenex.ValvaRo.FilingUI.Model
             {
                 if (vaultFolder != null)
                 {
-                    Marshal.ReleaseComObject(vaultFolder);
+                    if (Marshal.IsComObject(vaultFolder)) Marshal.ReleaseComObject(vaultFolder);
                 }
 
                 // Cleanup runs whether or not the copy succeeded. Attributes are reset to Normal
@@ -708,7 +708,7 @@ namespace Pellenex.ValvaRo.FilingUI.Model
             }
             finally
             {
-                Marshal.ReleaseComObject(mapiNameSpace);
+                if (Marshal.IsComObject(mapiNameSpace)) Marshal.ReleaseComObject(mapiNameSpace);
                 if (inboxFolder != null) Marshal.ReleaseComObject(inboxFolder);
             }
 
@@ -781,7 +781,7 @@ namespace Pellenex.ValvaRo.FilingUI.Model
                 }
                 finally
                 {
-                    Marshal.ReleaseComObject(propertyAccessor);
+                    if (Marshal.IsComObject(propertyAccessor)) Marshal.ReleaseComObject(propertyAccessor);
                 }
             }
 
@@ -825,7 +825,7 @@ namespace Pellenex.ValvaRo.FilingUI.Model
                         }
                         finally
                         {
-                            Marshal.ReleaseComObject(recipients);
+                            if (Marshal.IsComObject(recipients)) Marshal.ReleaseComObject(recipients);
                         }
                     }
                     else
@@ -836,8 +836,8 @@ namespace Pellenex.ValvaRo.FilingUI.Model
                 }
                 finally
                 {
-                    Marshal.ReleaseComObject(propertyAccessor);
-                    Marshal.ReleaseComObject(mailItem);
+                    if (Marshal.IsComObject(propertyAccessor)) Marshal.ReleaseComObject(propertyAccessor);
+                    if (Marshal.IsComObject(mailItem)) Marshal.ReleaseComObject(mailItem);
                 }
 
             }
@@ -862,7 +862,7 @@ namespace Pellenex.ValvaRo.FilingUI.Model
                         }
                         finally
                         {
-                            Marshal.ReleaseComObject(recipients);
+                            if (Marshal.IsComObject(recipients)) Marshal.ReleaseComObject(recipients);
                         }
                     }
                     else
@@ -872,8 +872,8 @@ namespace Pellenex.ValvaRo.FilingUI.Model
                 }
                 finally
                 {
-                    Marshal.ReleaseComObject(propertyAccessor);
-                    Marshal.ReleaseComObject(meetingItem);
+                    if (Marshal.IsComObject(propertyAccessor)) Marshal.ReleaseComObject(propertyAccessor);
+                    if (Marshal.IsComObject(meetingItem)) Marshal.ReleaseComObject(meetingItem);
                 }
             }
 
@@ -899,7 +899,7 @@ namespace Pellenex.ValvaRo.FilingUI.Model
                         }
                         finally
                         {
-                            Marshal.ReleaseComObject(recipients);
+                            if (Marshal.IsComObject(recipients)) Marshal.ReleaseComObject(recipients);
                         }
                     }
                     else
@@ -909,7 +909,7 @@ namespace Pellenex.ValvaRo.FilingUI.Model
                 }
                 finally
                 {
-                    Marshal.ReleaseComObject(appointmentItem);
+                    if (Marshal.IsComObject(appointmentItem)) Marshal.ReleaseComObject(appointmentItem);
                 }
             }
 

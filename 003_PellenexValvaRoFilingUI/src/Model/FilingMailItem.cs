@@ -62,7 +62,7 @@ namespace Pellenex.ValvaRo.FilingUI.Model
             }
             finally
             {
-                Marshal.ReleaseComObject(mailItem);
+                if (Marshal.IsComObject(mailItem)) Marshal.ReleaseComObject(mailItem);
             }
         }
 

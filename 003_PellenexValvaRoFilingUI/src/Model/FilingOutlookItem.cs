@@ -157,14 +157,14 @@ namespace Pellenex.ValvaRo.FilingUI.Model
                         {
                             // Each COM attachment is released even if building its entry throws.
                             // Index and FileName have already been copied by then.
-                            _ = Marshal.ReleaseComObject(attachment);
+                            _ = Marshal.IsComObject(attachment) ? Marshal.ReleaseComObject(attachment) : 0;
                         }
                     }
                 }
                 finally
                 {
                     // The collection is released after the loop, including when the loop throws.
-                    _ = Marshal.ReleaseComObject(attachments);
+                    _ = Marshal.IsComObject(attachments) ? Marshal.ReleaseComObject(attachments) : 0;
                 }
             }
 

@@ -281,7 +281,7 @@ namespace Pellenex.ValvaRo.FilingUI.Model
                         }
                         finally
                         {
-                            Marshal.ReleaseComObject(propertyAccessor);
+                            if (Marshal.IsComObject(propertyAccessor)) Marshal.ReleaseComObject(propertyAccessor);
                         }
                     }
                     else
@@ -625,7 +625,7 @@ namespace Pellenex.ValvaRo.FilingUI.Model
                                 {
                                     if (oSavedMsg != null)
                                     {
-                                        Marshal.ReleaseComObject(oSavedMsg);
+                                        if (Marshal.IsComObject(oSavedMsg)) Marshal.ReleaseComObject(oSavedMsg);
                                     }
                                 }
                             }
@@ -634,7 +634,7 @@ namespace Pellenex.ValvaRo.FilingUI.Model
                     }
                     finally
                     {
-                        Marshal.ReleaseComObject(propertyAccessor);
+                        if (Marshal.IsComObject(propertyAccessor)) Marshal.ReleaseComObject(propertyAccessor);
                     }
                 }
             }
@@ -642,7 +642,7 @@ namespace Pellenex.ValvaRo.FilingUI.Model
             {
                 // The item is always released, including on the early returns inside the try
                 // block.
-                Marshal.ReleaseComObject(mailItem);
+                if (Marshal.IsComObject(mailItem)) Marshal.ReleaseComObject(mailItem);
             }
         }
 
@@ -677,7 +677,7 @@ namespace Pellenex.ValvaRo.FilingUI.Model
             }
             finally
             {
-                Marshal.ReleaseComObject(reportItem);
+                if (Marshal.IsComObject(reportItem)) Marshal.ReleaseComObject(reportItem);
             }
         }
 
@@ -712,7 +712,7 @@ namespace Pellenex.ValvaRo.FilingUI.Model
             }
             finally
             {
-                Marshal.ReleaseComObject(meetingItem);
+                if (Marshal.IsComObject(meetingItem)) Marshal.ReleaseComObject(meetingItem);
             }
         }
 
@@ -740,7 +740,7 @@ namespace Pellenex.ValvaRo.FilingUI.Model
             }
             finally
             {
-                Marshal.ReleaseComObject(appointmentItem);
+                if (Marshal.IsComObject(appointmentItem)) Marshal.ReleaseComObject(appointmentItem);
             }
         }
 
@@ -825,7 +825,7 @@ namespace Pellenex.ValvaRo.FilingUI.Model
                 }
                 finally
                 {
-                    Marshal.ReleaseComObject(propertyAccessor);
+                    if (Marshal.IsComObject(propertyAccessor)) Marshal.ReleaseComObject(propertyAccessor);
                 }
             }
         }
@@ -857,7 +857,7 @@ namespace Pellenex.ValvaRo.FilingUI.Model
                 }
                 finally
                 {
-                    Marshal.ReleaseComObject(propertyAccessor);
+                    if (Marshal.IsComObject(propertyAccessor)) Marshal.ReleaseComObject(propertyAccessor);
                 }
             }
         }

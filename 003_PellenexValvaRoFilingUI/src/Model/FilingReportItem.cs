@@ -66,7 +66,7 @@ namespace Pellenex.ValvaRo.FilingUI.Model
       {
         // This releases the item wrapper only; the caller still owns the returned attachments
         // collection.
-        Marshal.ReleaseComObject(mailItem);
+        if (Marshal.IsComObject(mailItem)) Marshal.ReleaseComObject(mailItem);
       }
     }
 

@@ -37,7 +37,7 @@ namespace Pellenex.ValvaRo.FilingUI.OutlookMethods
 				}
 				finally
 				{
-					Marshal.ReleaseComObject(receipient);
+					if (Marshal.IsComObject(receipient)) Marshal.ReleaseComObject(receipient);
 				}
 			}
 
@@ -70,7 +70,7 @@ namespace Pellenex.ValvaRo.FilingUI.OutlookMethods
 						}
 						finally
 						{
-							Marshal.ReleaseComObject(recipientEntryUser);
+							if (Marshal.IsComObject(recipientEntryUser)) Marshal.ReleaseComObject(recipientEntryUser);
 						}
 					}
 					else
@@ -85,7 +85,7 @@ namespace Pellenex.ValvaRo.FilingUI.OutlookMethods
 				}
 				finally
 				{
-					Marshal.ReleaseComObject(sentOnBehalfRecipient);
+					if (Marshal.IsComObject(sentOnBehalfRecipient)) Marshal.ReleaseComObject(sentOnBehalfRecipient);
 				}
 			}
 
@@ -144,7 +144,7 @@ namespace Pellenex.ValvaRo.FilingUI.OutlookMethods
 			{
 				if (propertyAccessor != null)
 				{
-					Marshal.ReleaseComObject(propertyAccessor);
+					if (Marshal.IsComObject(propertyAccessor)) Marshal.ReleaseComObject(propertyAccessor);
 				}
 			}
 
@@ -202,7 +202,7 @@ namespace Pellenex.ValvaRo.FilingUI.OutlookMethods
 						}
 						finally
 						{
-							Marshal.ReleaseComObject(recipientEntryUser);
+							if (Marshal.IsComObject(recipientEntryUser)) Marshal.ReleaseComObject(recipientEntryUser);
 						}
 					}
 					else
@@ -217,7 +217,7 @@ namespace Pellenex.ValvaRo.FilingUI.OutlookMethods
 				}
 				finally
 				{
-					Marshal.ReleaseComObject(sentOnBehalfRecipient);
+					if (Marshal.IsComObject(sentOnBehalfRecipient)) Marshal.ReleaseComObject(sentOnBehalfRecipient);
 				}
 			}
 
@@ -540,7 +540,7 @@ namespace Pellenex.ValvaRo.FilingUI.OutlookMethods
 			}
 			finally
 			{
-				Marshal.ReleaseComObject(propertyAccessor);
+				if (Marshal.IsComObject(propertyAccessor)) Marshal.ReleaseComObject(propertyAccessor);
 			}
 		}
 
@@ -559,7 +559,7 @@ namespace Pellenex.ValvaRo.FilingUI.OutlookMethods
 			}
 			finally
 			{
-				Marshal.ReleaseComObject(propertyAccessor);
+				if (Marshal.IsComObject(propertyAccessor)) Marshal.ReleaseComObject(propertyAccessor);
 			}
 		}
 
@@ -579,7 +579,7 @@ namespace Pellenex.ValvaRo.FilingUI.OutlookMethods
 			}
 			finally
 			{
-				Marshal.ReleaseComObject(propertyAccessor);
+				if (Marshal.IsComObject(propertyAccessor)) Marshal.ReleaseComObject(propertyAccessor);
 			}
 		}
 
@@ -598,7 +598,7 @@ namespace Pellenex.ValvaRo.FilingUI.OutlookMethods
 			}
 			finally
 			{
-				Marshal.ReleaseComObject(propertyAccessor);
+				if (Marshal.IsComObject(propertyAccessor)) Marshal.ReleaseComObject(propertyAccessor);
 			}
 		}
 
@@ -617,7 +617,7 @@ namespace Pellenex.ValvaRo.FilingUI.OutlookMethods
 			}
 			finally
 			{
-				Marshal.ReleaseComObject(propertyAccessor);
+				if (Marshal.IsComObject(propertyAccessor)) Marshal.ReleaseComObject(propertyAccessor);
 			}
 		}
 
@@ -636,7 +636,7 @@ namespace Pellenex.ValvaRo.FilingUI.OutlookMethods
 			}
 			finally
 			{
-				Marshal.ReleaseComObject(propertyAccessor);
+				if (Marshal.IsComObject(propertyAccessor)) Marshal.ReleaseComObject(propertyAccessor);
 			}
 		}
 
@@ -655,7 +655,7 @@ namespace Pellenex.ValvaRo.FilingUI.OutlookMethods
 			}
 			finally
 			{
-				Marshal.ReleaseComObject(propertyAccessor);
+				if (Marshal.IsComObject(propertyAccessor)) Marshal.ReleaseComObject(propertyAccessor);
 			}
 		}
 
@@ -674,7 +674,7 @@ namespace Pellenex.ValvaRo.FilingUI.OutlookMethods
 			}
 			finally
 			{
-				Marshal.ReleaseComObject(propertyAccessor);
+				if (Marshal.IsComObject(propertyAccessor)) Marshal.ReleaseComObject(propertyAccessor);
 			}
 		}
 
@@ -989,13 +989,13 @@ namespace Pellenex.ValvaRo.FilingUI.OutlookMethods
 						}
 						finally
 						{
-							Marshal.ReleaseComObject(attachment);
+							if (Marshal.IsComObject(attachment)) Marshal.ReleaseComObject(attachment);
 						}
 					}
 				}
 				finally
 				{
-					Marshal.ReleaseComObject(attachments);
+					if (Marshal.IsComObject(attachments)) Marshal.ReleaseComObject(attachments);
 				}
 			}
 
@@ -1116,7 +1116,7 @@ namespace Pellenex.ValvaRo.FilingUI.OutlookMethods
 						}
 						finally
 						{
-							Marshal.ReleaseComObject(exchangeUser);
+							if (Marshal.IsComObject(exchangeUser)) Marshal.ReleaseComObject(exchangeUser);
 						}
 					}
 				}
@@ -1244,7 +1244,7 @@ namespace Pellenex.ValvaRo.FilingUI.OutlookMethods
 			{
 				if (receiptPropertyAccessor != null)
 				{
-					Marshal.ReleaseComObject(receiptPropertyAccessor);
+					if (Marshal.IsComObject(receiptPropertyAccessor)) Marshal.ReleaseComObject(receiptPropertyAccessor);
 				}
 			}
 
@@ -1282,7 +1282,7 @@ namespace Pellenex.ValvaRo.FilingUI.OutlookMethods
 			{
 				if (propertyAccessor != null)
 				{
-					Marshal.ReleaseComObject(propertyAccessor);
+					if (Marshal.IsComObject(propertyAccessor)) Marshal.ReleaseComObject(propertyAccessor);
 				}
 			}
 
@@ -1315,7 +1315,7 @@ namespace Pellenex.ValvaRo.FilingUI.OutlookMethods
 			{
 				if (propertyAccessor != null)
 				{
-					Marshal.ReleaseComObject(propertyAccessor);
+					if (Marshal.IsComObject(propertyAccessor)) Marshal.ReleaseComObject(propertyAccessor);
 				}
 			}
 
@@ -1348,7 +1348,7 @@ namespace Pellenex.ValvaRo.FilingUI.OutlookMethods
 			{
 				if (propertyAccessor != null)
 				{
-					Marshal.ReleaseComObject(propertyAccessor);
+					if (Marshal.IsComObject(propertyAccessor)) Marshal.ReleaseComObject(propertyAccessor);
 				}
 			}
 
@@ -1387,7 +1387,7 @@ namespace Pellenex.ValvaRo.FilingUI.OutlookMethods
 			{
 				if (propertyAccessor != null)
 				{
-					Marshal.ReleaseComObject(propertyAccessor);
+					if (Marshal.IsComObject(propertyAccessor)) Marshal.ReleaseComObject(propertyAccessor);
 				}
 			}
 
@@ -1441,7 +1441,7 @@ namespace Pellenex.ValvaRo.FilingUI.OutlookMethods
 			{
 				// The COM object returned by GetItem is released here, after the nested call has
 				// saved or failed. Callers must not keep it.
-				Marshal.ReleaseComObject(mailItem);
+				if (Marshal.IsComObject(mailItem)) Marshal.ReleaseComObject(mailItem);
 			}
 		}
 
@@ -1474,7 +1474,7 @@ namespace Pellenex.ValvaRo.FilingUI.OutlookMethods
 			}
 			finally
 			{
-				Marshal.ReleaseComObject(propertyAccessor);
+				if (Marshal.IsComObject(propertyAccessor)) Marshal.ReleaseComObject(propertyAccessor);
 			}
 		}
 
@@ -1498,7 +1498,7 @@ namespace Pellenex.ValvaRo.FilingUI.OutlookMethods
 			}
 			finally
 			{
-				Marshal.ReleaseComObject(reportItem);
+				if (Marshal.IsComObject(reportItem)) Marshal.ReleaseComObject(reportItem);
 			}
 		}
 
@@ -1528,7 +1528,7 @@ namespace Pellenex.ValvaRo.FilingUI.OutlookMethods
 			}
 			finally
 			{
-				Marshal.ReleaseComObject(propertyAccessor);
+				if (Marshal.IsComObject(propertyAccessor)) Marshal.ReleaseComObject(propertyAccessor);
 			}
 		}
 
@@ -1554,7 +1554,7 @@ namespace Pellenex.ValvaRo.FilingUI.OutlookMethods
 			}
 			finally
 			{
-				Marshal.ReleaseComObject(meetingItem);
+				if (Marshal.IsComObject(meetingItem)) Marshal.ReleaseComObject(meetingItem);
 			}
 		}
 
@@ -1586,7 +1586,7 @@ namespace Pellenex.ValvaRo.FilingUI.OutlookMethods
 			}
 			finally
 			{
-				Marshal.ReleaseComObject(propertyAccessor);
+				if (Marshal.IsComObject(propertyAccessor)) Marshal.ReleaseComObject(propertyAccessor);
 			}
 		}
 
@@ -1612,7 +1612,7 @@ namespace Pellenex.ValvaRo.FilingUI.OutlookMethods
 			}
 			finally
 			{
-				Marshal.ReleaseComObject(appointment);
+				if (Marshal.IsComObject(appointment)) Marshal.ReleaseComObject(appointment);
 			}
 		}
 
@@ -1644,7 +1644,7 @@ namespace Pellenex.ValvaRo.FilingUI.OutlookMethods
 			}
 			finally
 			{
-				Marshal.ReleaseComObject(propertyAccessor);
+				if (Marshal.IsComObject(propertyAccessor)) Marshal.ReleaseComObject(propertyAccessor);
 			}
 		}
 

@@ -22,13 +22,13 @@ namespace Pellenex.SnapnSend.Modules.Editor.ValueConverters
             switch ((DrawingMode)value)
             {
                 case DrawingMode.Selection:
-                    return EditingMode.DrawingAreaSelection;
+                    return EditingMode.Selection;
                 case DrawingMode.Saving:
                     return EditingMode.Saving;
                 case DrawingMode.RectangularText:
                 // Elliptical text uses the same editing mode as rectangular text.
                 case DrawingMode.EllepticalText:
-                    return EditingMode.RectangularText;
+                    return EditingMode.Drawing_OnePoint;
                 case DrawingMode.Line:
                 case DrawingMode.BlockLine:
                 case DrawingMode.Rectangle:
@@ -37,12 +37,12 @@ namespace Pellenex.SnapnSend.Modules.Editor.ValueConverters
                 case DrawingMode.Highlight:
                     // Rectangles, ellipses, callouts and highlights are drawn by dragging from a
                     // start point to an end point, like a line.
-                    return EditingMode.Line;
+                    return EditingMode.Drawing_TwoPoint;
                 case DrawingMode.PolyLine:
                 case DrawingMode.BlockPolyLine:
-                    return EditingMode.PolyLine;
+                    return EditingMode.Drawing_MultiPoint;
                 case DrawingMode.Cloud:
-                    return EditingMode.Cloud;
+                    return EditingMode.Drawing_MultiPoint;
                 default:
                     // A drawing mode with no case here throws, so any new mode must be added
                     // before it can be bound.

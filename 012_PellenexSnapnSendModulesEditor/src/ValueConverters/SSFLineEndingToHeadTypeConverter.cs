@@ -6,8 +6,7 @@ using System.Windows.Data;
 namespace Pellenex.SnapnSend.Modules.Editor.ValueConverters
 {
     /// <summary>
-    /// Maps each model line ending onto the drawing library's head shape; ClosedArrow becomes a
-    /// filled arrow and OpenArrow an unfilled one.
+    /// Maps each model line ending onto the drawing library's head shape of the same name.
     /// </summary>
     [ValueConversion(typeof(LineEnding), typeof(LineHeadType))]
     class SSFLineEndingToHeadTypeConverter : IValueConverter
@@ -22,20 +21,20 @@ namespace Pellenex.SnapnSend.Modules.Editor.ValueConverters
                 LineEnding ssfLineEnding = (LineEnding)value;
                 switch (ssfLineEnding)
                 {
-                    case LineEnding.ClosedArrow:
+                    case LineEnding.LINE_ENDING_FILLEDARROW:
                         lineHeadType = LineHeadType.FilledArrow;
                         break;
-                    case LineEnding.Diamond:
-                        lineHeadType = LineHeadType.Diamond;
+                    case LineEnding.LINE_ENDING_FILLEDDIAMOND:
+                        lineHeadType = LineHeadType.FilledDiamond;
                         break;
-                    case LineEnding.Oval:
-                        lineHeadType = LineHeadType.Circle;
+                    case LineEnding.LINE_ENDING_FILLEDCIRCLE:
+                        lineHeadType = LineHeadType.FilledCircle;
                         break;
-                    case LineEnding.None:
+                    case LineEnding.LINE_ENDING_NONE:
                         lineHeadType = LineHeadType.None;
                         break;
-                    case LineEnding.OpenArrow:
-                        lineHeadType = LineHeadType.UnfilledArrow;
+                    case LineEnding.LINE_ENDING_FILLEDSQUARE:
+                        lineHeadType = LineHeadType.FilledSquare;
                         break;
                     default:
                         // Any LineEnding added to the model must get a case here, or binding will

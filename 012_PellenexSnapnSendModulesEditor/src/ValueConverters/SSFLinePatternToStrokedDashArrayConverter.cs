@@ -22,11 +22,11 @@ namespace Pellenex.SnapnSend.Modules.Editor.ValueConverters
                 LinePattern ssfLinePattern = (LinePattern)value;
                 switch (ssfLinePattern)
                 {
-                    case LinePattern.Dashed:
+                    case LinePattern.LINE_PATTERN_DASHED:
                         strokeDashArray.Add(4);
                         strokeDashArray.Add(2);
                         break;
-                    case LinePattern.Dotted:
+                    case LinePattern.LINE_PATTERN_DOTTED:
                         // A zero-length dash draws as a dot only when the pen has round or square
                         // caps.
                         strokeDashArray.Add(0);

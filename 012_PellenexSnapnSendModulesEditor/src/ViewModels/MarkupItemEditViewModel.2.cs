@@ -18,10 +18,7 @@ using Pellenex.SnapnSendLib;
 using Pellenex.SnapnSendLib.Services;
 using Pellenex.SnapnSendLib.ViewModel;
 using Pellenex.SnapnSend.Infrastructure.Properties;
-using Pellenex.SnapnSendLib.Controls.Toolbox;
-using Pellenex.SnapnSend.Modules.Editor.ViewModels.Items;
 using System.Collections.ObjectModel;
-using Pellenex.SnapnSend.Modules.Editor.Models;
 using System.Timers;
 using Point = Pellenex.SnapnSend.Infrastructure.Models.Point;
 
@@ -38,7 +35,7 @@ namespace Pellenex.SnapnSend.Modules.Editor.ViewModels
             {
                 // The list is built once on first access, and this order is the order shown in the
                 // picker.
-                return _lineEndingList ?? (_lineEndingList = new List<LineEnding> { LineEnding.NoBeginEnd, LineEnding.NoEnd, LineEnding.ClosedArrowhead, LineEnding.NoBegin, LineEnding.OpenArrowhead });
+                return _lineEndingList ?? (_lineEndingList = new List<LineEnding> { LineEnding.LINE_ENDING_NONE, LineEnding.LINE_ENDING_FILLEDARROW, LineEnding.LINE_ENDING_FILLEDCIRCLE, LineEnding.LINE_ENDING_FILLEDSQUARE, LineEnding.LINE_ENDING_FILLEDDIAMOND });
             }
         }
 
@@ -612,7 +609,7 @@ namespace Pellenex.SnapnSend.Modules.Editor.ViewModels
                 // Saving mode is set inside the try, and the finally resets it on every path,
                 // including a cancelled dialog.
                 SelectedDrawingMode = DrawingMode.Saving;
-                var fileDialogResult = _fileDialogService.ShowSaveFileDialog(new FileType(Resources.PDFFileDescription, ".pdf"), DefaultExportFileName);
+                var fileDialogResult = _fileDialogService.ShowSaveFileDialog(new FileType(Infrastructure.Properties.Resources.PDFFileDescription, ".pdf"), DefaultExportFileName);
 
                 if (fileDialogResult.IsValid)
                 {       

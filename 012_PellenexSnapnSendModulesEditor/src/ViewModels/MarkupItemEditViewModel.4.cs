@@ -7,7 +7,6 @@ using Pellenex.SnapnSendLib.ViewModel;
 
 using Microsoft.Practices.Composite.Presentation.Commands;
 using Microsoft.Practices.Composite.Logging;
-using Microsoft.Practices.Unity;
 
 namespace Pellenex.SnapnSend.Modules.Editor.ViewModels
 {

@@ -13,11 +13,9 @@ using System.Windows.Media.Imaging;
 using Cyredor.DmLib.Clr;
 using Microsoft.Practices.Composite.Events;
 using Microsoft.Practices.Composite.Presentation.Commands;
-using Microsoft.Practices.Unity;
 using Pellenex.SnapnSend.Infrastructure;
-using Pellenex.SnapnSend.Infrastructure.Events;
+using Pellenex.SnapnSend.Infrastructure.GlobalEvents;
 using Pellenex.SnapnSend.Infrastructure.GlobalEnums;
-using Pellenex.SnapnSend.Infrastructure.Helpers;
 using Pellenex.SnapnSend.Infrastructure.Models;
 using Pellenex.SnapnSend.Infrastructure.Properties;
 using Pellenex.SnapnSend.Infrastructure.UndoRedo;
@@ -559,9 +557,9 @@ namespace Pellenex.SnapnSend.Modules.Editor.ViewModels
                 return _linePatternList ?? (_linePatternList =
                     new List<LinePattern>
                     {
-                        LinePattern.Solid,
-                        LinePattern.Dotted,
-                        LinePattern.Dashed
+                        LinePattern.LINE_PATTERN_SOLID,
+                        LinePattern.LINE_PATTERN_DOTTED,
+                        LinePattern.LINE_PATTERN_DASHED
                     });
             }
         }
@@ -658,49 +656,15 @@ namespace Pellenex.SnapnSend.Modules.Editor.ViewModels
             }
         }
 
-        private List<LineEnding> _lineEndingList;
-
-        private List<Status> _statusList;
-
-        private ObservableCollection<ExportType> _exportTypeList;
-
-        private ObservableCollection<EmailType> _emailTypeList;
-
-        private ObservableCollection<IntPtr> _windowHandleList;
-
-        /* The index of the next numbered circle. */
-        private int? _nextNumberedCircleIndex;
-
-        private List<Point> _newItemPositions;
-        private Point _newItemCurrentPosition;
-
-        /// <summary>
-        /// Each command field is filled on first use by its property, and the same command is
-        /// reused afterwards.
-        /// </summary>
-        private DelegateCommand<object> _screenCaptureCommand;
-        private DelegateCommand<object> _delayScreenCaptureCommand;
         /// <summary>
         /// The timer is used for the delayed screen capture. It belongs to this instance, along
         /// with the StartupController, which the disposed flag tracks.
         /// </summary>
         private System.Timers.Timer delayTimer;
-        private DelegateCommand<object> _saveCommand;
-        private DelegateCommand<object> _saveToMarkupsRepositoryCommand;
-        private DelegateCommand<object> _saveAsCommand;
-        private DelegateCommand<object> _copyImageToClipboardCommand;
-        private DelegateCommand<object> _exportToSelectedExportTypeCommand;
-        private DelegateCommand<object> _exportToImageCommand;
-        private DelegateCommand<object> _exportToPDFCommand;
-        private DelegateCommand<object> _emailAsSelectedEmailTypeCommand;
-        private DelegateCommand<object> _emailSSFCommand;
-        private DelegateCommand<object> _emailSSFLinkCommand;
-        private DelegateCommand<object> _emailImageCommand;
-        private DelegateCommand<object> _emailImageEmbededCommand;
-        private DelegateCommand<object> _emailPDFCommand;
-        private DelegateCommand<object> _deleteSelectedObjectsCommand;
-        private DelegateCommand<SSFObject> _deleteObjectCommand;
-        private DelegateCommand<object> _setDefaultToolStyleCommand;
+        /// <summary>
+        /// Each command field is filled on first use by its property, and the same command is
+        /// reused afterwards.
+        /// </summary>
         private DelegateCommand<object> _setDefaultFontStyleCommand;
         private DelegateCommand<object> _changeSelectedAnnotationsBorderPatternCommand;
         private DelegateCommand<TextAnnotation> _changeAnnotationBorderPatternCommand;

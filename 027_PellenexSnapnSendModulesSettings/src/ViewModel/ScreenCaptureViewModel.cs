@@ -58,7 +58,7 @@ namespace Pellenex.SnapnSend.Modules.Settings.ViewModel
         /// </summary>
         private void Cancel_Executed(object parameter)
         {
-            _eventAggregator.GetEvent<GlobalEvents.ScreenCaptureCompletedEvent>().Publish(null);
+            _eventAggregator.GetEvent<Infrastructure.GlobalEvents.ScreenCaptureCompletedEvent>().Publish(null);
         }
 
         /**
@@ -76,7 +76,7 @@ namespace Pellenex.SnapnSend.Modules.Settings.ViewModel
                 Utils.SaveBitmapSourceToFile(bitmapSource, localDirectory, System.IO.FileMode.CreateNew);
 
                 // Only reached when the save succeeded.
-                _eventAggregator.GetEvent<GlobalEvents.ScreenCaptureSavedToImageFileEvent>().Publish(localDirectory);
+                _eventAggregator.GetEvent<Infrastructure.GlobalEvents.ScreenCaptureSavedToImageFileEvent>().Publish(localDirectory);
             }
             catch (Exception ex)
             {
@@ -85,7 +85,7 @@ namespace Pellenex.SnapnSend.Modules.Settings.ViewModel
             }
 
             // Published after success and failure alike, so listeners always see the capture end.
-            _eventAggregator.GetEvent<GlobalEvents.ScreenCaptureCompletedEvent>().Publish(null);
+            _eventAggregator.GetEvent<Infrastructure.GlobalEvents.ScreenCaptureCompletedEvent>().Publish(null);
         }
 
         #endregion

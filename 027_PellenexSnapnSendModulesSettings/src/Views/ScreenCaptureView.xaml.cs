@@ -1,4 +1,5 @@
 using Pellenex.SnapnSend.Modules.Settings.ViewModel;
+using System.Windows;
 using System.Windows.Controls;
 
 namespace Pellenex.SnapnSend.Modules.Settings.Views
@@ -16,6 +17,19 @@ namespace Pellenex.SnapnSend.Modules.Settings.Views
             InitializeComponent();
             // Bindings in the XAML resolve against the injected view model.
             DataContext = viewModel;
+        }
+
+        /**
+         * The control's capture and cancel go to the view model's commands
+         */
+        private void OnCaptureSelection(object sender, RoutedEventArgs e)
+        {
+            ((ScreenCaptureViewModel)DataContext).CaptureCommand.Execute(scc.CaptureBitmapSource);
+        }
+
+        private void OnCancelCapture(object sender, RoutedEventArgs e)
+        {
+            ((ScreenCaptureViewModel)DataContext).CancelCommand.Execute(null);
         }
     }
 }

@@ -116,7 +116,7 @@ namespace Pellenex.SnapnSend.Modules.MarkupsRepository.ViewModels
 
        void OnMarkupRemovedFromRepository(object sender, MarkupRemovedEventArgs e)
        {
-           Items.Remove(new MarkupItemViewModel(e.OldMarkup, _eventAggregator));
+           Items.Remove(Items.FirstOrDefault(item => item.Markup == e.OldMarkup));
        }
 
        /// <summary>

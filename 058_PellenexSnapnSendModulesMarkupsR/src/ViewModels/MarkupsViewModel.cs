@@ -250,15 +250,15 @@ namespace Pellenex.SnapnSend.Modules.MarkupsRepository.ViewModels
 
             switch (Infrastructure.Properties.Settings.Default.MarkupCacheLimitType)
             {
-                case GlobalEnums.DiskCacheLimitType.Time:
+                case Infrastructure.GlobalEnums.DiskCacheLimitType.Time:
                     success = DeleteCacheByTime(out errors);
                     break;
 
-                case GlobalEnums.DiskCacheLimitType.Size:
+                case Infrastructure.GlobalEnums.DiskCacheLimitType.Size:
                     success = DeleteCacheBySize(out errors);
                     break;
 
-                case GlobalEnums.DiskCacheLimitType.None:
+                case Infrastructure.GlobalEnums.DiskCacheLimitType.None:
                     break;
 
                 default:

@@ -1,5 +1,5 @@
-using Pellenex.Common.Locations;
-using Pellenex.Common.Utilities;
+using Common.Locations;
+using Common.Utilities;
 using Pellenex.ValvaRo.ConsoleUI.ViewModels;
 using Pellenex.ValvaRo.ConsoleUI.Views;
 using Pellenex.Wpf.Behaviours;

@@ -1,4 +1,4 @@
-using Microsoft.Windows.Controls.Ribbon;
+using System.Windows.Controls.Ribbon;
 using Pellenex.ValvaRo.ConsoleUI.ViewModels;
 using System.Globalization;
 using System.Windows;

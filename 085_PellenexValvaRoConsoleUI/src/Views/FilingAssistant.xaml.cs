@@ -1,4 +1,4 @@
-using Microsoft.Windows.Controls.Ribbon;
+using System.Windows.Controls.Ribbon;
 using System.Globalization;
 using System.Windows;
 using System.Windows.Controls;

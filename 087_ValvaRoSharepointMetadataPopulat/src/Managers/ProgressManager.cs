@@ -66,9 +66,10 @@ namespace ValvaRo.Sharepoint.MetadataPopulator.Managers
         {
             if (!File.Exists(filePath))
             {
-                // MaxValue start and cursor with a MinValue end make the first pass unbounded;
-                // ResetRequired stays false until the cursor reaches MinValue.
-                Progress progress = new Progress { StartLastModifiedTime = DateTime.MaxValue, CurrentLastModifiedTime = DateTime.MaxValue, EndLastModifiedTime = DateTime.MinValue };
+                // A MaxValue cursor with a MinValue end makes the first pass unbounded; ResetRequired
+                // stays false until the cursor reaches MinValue. The start is now, so the next window
+                // ends where this one began.
+                Progress progress = new Progress { StartLastModifiedTime = DateTime.Now, CurrentLastModifiedTime = DateTime.MaxValue, EndLastModifiedTime = DateTime.MinValue };
                 File.WriteAllText(filePath, JsonConvert.SerializeObject(progress));
             }
         }

@@ -37,20 +37,6 @@ namespace Microsoft.Practices.Composite.Presentation.Commands
             OnCanExecuteChanged();
         }
 
-        public virtual void UnregisterCommand(ICommand command)
-        {
-            bool removed;
-            lock (registeredCommands)
-            {
-                removed = registeredCommands.Remove(command);
-            }
-            if (removed)
-            {
-                command.CanExecuteChanged -= OnRegisteredCommandCanExecuteChanged;
-                OnCanExecuteChanged();
-            }
-        }
-
         public virtual bool CanExecute(object parameter)
         {
             bool any = false;

@@ -2,10 +2,9 @@
 // (Microsoft.Practices.Composite.Presentation.Events): an event with a payload whose subscribers run on the
 // publisher's thread, the UI thread or a pool thread, held strongly or weakly.
 using System;
-using System.Linq;
 using System.Reflection;
-using System.Threading;
 using System.Windows;
+using System.Windows.Threading;
 using Microsoft.Practices.Composite.Events;
 
 namespace Microsoft.Practices.Composite.Presentation.Events
@@ -13,27 +12,11 @@ namespace Microsoft.Practices.Composite.Presentation.Events
     public enum ThreadOption
     {
         PublisherThread,
-        UIThread,
-        BackgroundThread
+        UIThread
     }
 
     public class CompositePresentationEvent<TPayload> : EventBase
     {
-        public SubscriptionToken Subscribe(Action<TPayload> action)
-        {
-            return Subscribe(action, ThreadOption.PublisherThread, false);
-        }
-
-        public SubscriptionToken Subscribe(Action<TPayload> action, ThreadOption threadOption)
-        {
-            return Subscribe(action, threadOption, false);
-        }
-
-        public SubscriptionToken Subscribe(Action<TPayload> action, bool keepSubscriberReferenceAlive)
-        {
-            return Subscribe(action, ThreadOption.PublisherThread, keepSubscriberReferenceAlive);
-        }
-
         public virtual SubscriptionToken Subscribe(Action<TPayload> action, ThreadOption threadOption, bool keepSubscriberReferenceAlive)
         {
             return InternalSubscribe(new Subscription(action, threadOption, keepSubscriberReferenceAlive));
@@ -42,27 +25,6 @@ namespace Microsoft.Practices.Composite.Presentation.Events
         public virtual void Publish(TPayload payload)
         {
             InternalPublish(payload);
-        }
-
-        public virtual void Unsubscribe(Action<TPayload> subscriber)
-        {
-            IEventSubscription found;
-            lock (Subscriptions)
-            {
-                found = Subscriptions.Cast<Subscription>().FirstOrDefault(s => s.Matches(subscriber));
-            }
-            if (found != null)
-            {
-                Unsubscribe(found.SubscriptionToken);
-            }
-        }
-
-        public virtual bool Contains(Action<TPayload> subscriber)
-        {
-            lock (Subscriptions)
-            {
-                return Subscriptions.Cast<Subscription>().Any(s => s.Matches(subscriber));
-            }
         }
 
         private class Subscription : IEventSubscription
@@ -107,12 +69,6 @@ namespace Microsoft.Practices.Composite.Presentation.Events
                 }
             }
 
-            public bool Matches(Action<TPayload> other)
-            {
-                Action<TPayload> action = Action;
-                return action != null && action.Method == other.Method && Equals(action.Target, other.Target);
-            }
-
             public Action<object[]> GetExecutionStrategy()
             {
                 Action<TPayload> action = Action;
@@ -128,9 +84,6 @@ namespace Microsoft.Practices.Composite.Presentation.Events
                         case ThreadOption.UIThread:
                             InvokeOnUIThread(action, payload);
                             break;
-                        case ThreadOption.BackgroundThread:
-                            ThreadPool.QueueUserWorkItem(state => action(payload));
-                            break;
                         default:
                             action(payload);
                             break;
@@ -142,14 +95,34 @@ namespace Microsoft.Practices.Composite.Presentation.Events
             // else the publisher's thread.
             private static void InvokeOnUIThread(Action<TPayload> action, TPayload payload)
             {
-                if (Application.Current != null)
+                Dispatcher dispatcher = ApplicationDispatcher();
+                if (dispatcher != null)
                 {
-                    Application.Current.Dispatcher.BeginInvoke(action, payload);
+                    dispatcher.BeginInvoke(action, payload);
                 }
                 else
                 {
                     action(payload);
                 }
+            }
+
+            // Where the WPF framework itself is absent there can be no application.
+            private static Dispatcher ApplicationDispatcher()
+            {
+                try
+                {
+                    return CurrentApplicationDispatcher();
+                }
+                catch (System.IO.FileNotFoundException)
+                {
+                    return null;
+                }
+            }
+
+            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+            private static Dispatcher CurrentApplicationDispatcher()
+            {
+                return Application.Current != null ? Application.Current.Dispatcher : null;
             }
         }
     }

@@ -78,11 +78,6 @@ namespace Microsoft.Practices.Composite.Presentation.Regions
             Activate(view);
             return manager;
         }
-
-        public override void Deactivate(object view)
-        {
-            throw new InvalidOperationException("A view of an AllActiveRegion cannot be deactivated.");
-        }
     }
 
     /// <summary>A region with at most one active view.</summary>

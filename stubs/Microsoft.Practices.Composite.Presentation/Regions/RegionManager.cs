@@ -151,17 +151,6 @@ namespace Microsoft.Practices.Composite.Presentation.Regions
                 region.RegionManager = owner;
             }
 
-            public bool Remove(string regionName)
-            {
-                IRegion region;
-                if (regions.TryGetValue(regionName, out region))
-                {
-                    region.RegionManager = null;
-                    return regions.Remove(regionName);
-                }
-                return false;
-            }
-
             public bool ContainsRegionWithName(string regionName)
             {
                 return regions.ContainsKey(regionName);

@@ -2,28 +2,12 @@
 // (Microsoft.Practices.Composite.Events): the list of subscriptions of one event and its publishing.
 using System;
 using System.Collections.Generic;
-using System.Linq;
 
 namespace Microsoft.Practices.Composite.Events
 {
-    public class SubscriptionToken : IEquatable<SubscriptionToken>
+    /// <summary>Identifies one subscription of an event.</summary>
+    public class SubscriptionToken
     {
-        private readonly Guid token = Guid.NewGuid();
-
-        public bool Equals(SubscriptionToken other)
-        {
-            return other != null && token.Equals(other.token);
-        }
-
-        public override bool Equals(object obj)
-        {
-            return Equals(obj as SubscriptionToken);
-        }
-
-        public override int GetHashCode()
-        {
-            return token.GetHashCode();
-        }
     }
 
     public interface IEventSubscription
@@ -37,11 +21,6 @@ namespace Microsoft.Practices.Composite.Events
     public abstract class EventBase
     {
         private readonly List<IEventSubscription> subscriptions = new List<IEventSubscription>();
-
-        protected ICollection<IEventSubscription> Subscriptions
-        {
-            get { return subscriptions; }
-        }
 
         protected virtual SubscriptionToken InternalSubscribe(IEventSubscription eventSubscription)
         {
@@ -74,22 +53,6 @@ namespace Microsoft.Practices.Composite.Events
             foreach (Action<object[]> strategy in strategies)
             {
                 strategy(arguments);
-            }
-        }
-
-        public virtual void Unsubscribe(SubscriptionToken token)
-        {
-            lock (subscriptions)
-            {
-                subscriptions.RemoveAll(s => s.SubscriptionToken.Equals(token));
-            }
-        }
-
-        public virtual bool Contains(SubscriptionToken token)
-        {
-            lock (subscriptions)
-            {
-                return subscriptions.Any(s => s.SubscriptionToken.Equals(token));
             }
         }
     }

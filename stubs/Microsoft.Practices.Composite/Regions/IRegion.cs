@@ -37,8 +37,6 @@ namespace Microsoft.Practices.Composite.Regions
 
         void Add(IRegion region);
 
-        bool Remove(string regionName);
-
         bool ContainsRegionWithName(string regionName);
     }
 

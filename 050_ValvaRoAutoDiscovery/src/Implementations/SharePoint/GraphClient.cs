@@ -84,23 +84,6 @@ namespace ValvaRo.AutoDiscovery.Implementations.SharePoint
             return authResult.AccessToken;
         }
     }
-    /// <summary>
-    /// Lets each Graph request be signed by the given delegate before it is sent.
-    /// </summary>
-    internal class DelegateAuthenticationProvider : Microsoft.Kiota.Abstractions.Authentication.IAuthenticationProvider
-    {
-        private readonly Func<Microsoft.Kiota.Abstractions.RequestInformation, Task> authenticate;
-
-        public DelegateAuthenticationProvider(Func<Microsoft.Kiota.Abstractions.RequestInformation, Task> authenticate)
-        {
-            this.authenticate = authenticate;
-        }
-
-        public Task AuthenticateRequestAsync(Microsoft.Kiota.Abstractions.RequestInformation request, Dictionary<string, object> additionalAuthenticationContext = null, System.Threading.CancellationToken cancellationToken = default)
-        {
-            return authenticate(request);
-        }
-    }
 
     /// <summary>
     /// Create the authentication provider and supporting methods.

@@ -5,12 +5,12 @@ using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
 
-namespace ValvaRo.Sharepoint.MetadataPopulator
+namespace ValvaRo.Authentication
 {
     /// <summary>
     /// Lets each Graph request be signed by the given delegate before it is sent.
     /// </summary>
-    internal class DelegateAuthenticationProvider : IAuthenticationProvider
+    public class DelegateAuthenticationProvider : IAuthenticationProvider
     {
         private readonly Func<RequestInformation, Task> authenticate;
 

@@ -1,0 +1,134 @@
+using System;
+using System.Collections.ObjectModel;
+using System.IO;
+using System.Linq;
+using Microsoft.Office.Interop.Outlook;
+using Pellenex.ValvaRo.CacheFiler;
+using Pellenex.ValvaRo.FilingUI.Model;
+using Stores = Pellenex.ValvaRo.StoresDb.Stores;
+using Xunit;
+
+namespace ValvaRo.Tests
+{
+    /// <summary>
+    /// Quick filing and the quick-file menu as the add-in calls them, on mails of the Outlook stand-in.
+    /// </summary>
+    [Collection("StoresDb")]
+    public class FilingUITests : IDisposable
+    {
+        private readonly string root = Path.Combine(Path.GetTempPath(), "filingui-" + Guid.NewGuid().ToString("N"));
+
+        public FilingUITests()
+        {
+            Directory.CreateDirectory(root);
+            Directory.CreateDirectory(FilerDb.CacheDirectory);
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(root, true);
+        }
+
+        /// <summary>A received mail in the inbox of a new data file.</summary>
+        private MailItem Mail(string subject)
+        {
+            string pst = Path.Combine(root, Guid.NewGuid().ToString("N") + ".pst");
+            var session = new Application().Session;
+            ((NameSpaceClass)session).SetCurrentUser("Jo Bloggs", "jo@example.com");
+            session.AddStore(pst);
+            MAPIFolder inbox = session.Stores.Cast<Store>().Single(s => s.FilePath == pst).GetDefaultFolder(OlDefaultFolders.olFolderInbox);
+            var mail = (MailItem)inbox.Items.Add(OlItemType.olMailItem);
+            mail.Subject = subject;
+            ((OutlookItem)mail).SenderEmailAddress = "ann@example.com";
+            mail.Save();
+            return mail;
+        }
+
+        /// <summary>A file location in a collection of its own.</summary>
+        private string Location(string name, out string folder)
+        {
+            folder = Directory.CreateDirectory(Path.Combine(root, name)).FullName;
+            string guid = Guid.NewGuid().ToString();
+            StoresDatabase.SaveCollection("Quick " + guid, false, StoresDatabase.Store(guid, name, folder));
+            return guid;
+        }
+
+        /// <summary>What the add-in's module does with a marked item: saves the message into the filing cache under the item's guid.</summary>
+        private static void Cache(MailItem mail, string subject, string key)
+        {
+            string itemGuid;
+            using (var itemData = new ItemDataDb())
+            using (var transaction = itemData.BeginTransaction())
+                itemGuid = ItemDataDb.GetLastUsedItemGuidBySubject(transaction, subject);
+            mail.SaveAs(Path.Combine(FilerDb.CacheDirectory, itemGuid + ".msg"), OlSaveAsType.olMSG);
+            using (var db = new FilerDb())
+            {
+                db.SetItemKey(itemGuid, key);
+                db.UpdateStatus(itemGuid, "Cached");
+            }
+        }
+
+        [Fact]
+        public void QuickFilingASelectedMail_QueuesItAndTheFilerPutsItInTheLocation()
+        {
+            string guid = Location("Projects", out string folder);
+            MailItem mail = Mail("Budget " + guid);
+
+            new FilingProcessor().FileMessagesWithDefaultSettings(new ObservableCollection<object> { mail }, guid, FilingMode.ExplorerFiling);
+
+            Cache(mail, "Budget " + guid, "Budget");
+            using (var processor = new Processor())
+                processor.FileItems(false, false);
+            Assert.Equal("Budget.msg", Path.GetFileName(Directory.GetFiles(folder).Single()));
+        }
+
+        /// <summary>Runs the action with a mirrored setting of the preferences set, then removes it.</summary>
+        private static void WithSetting(string name, object value, Action action)
+        {
+            using (var mirror = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(global::Common.Registry.MirroredSettings.MirrorPath))
+                mirror.SetValue(name, value);
+            try
+            {
+                action();
+            }
+            finally
+            {
+                using (var mirror = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(global::Common.Registry.MirroredSettings.MirrorPath, true))
+                    mirror?.DeleteValue(name, false);
+            }
+        }
+
+        [Fact]
+        public void QuickFileMenu_OffersTheLocationFiledToLastUnderRecentlyUsed()
+        {
+            string used = Location("Tenders", out _);
+            Location("Archive", out _);
+            using (var stores = new Stores())
+                stores.PinStore(used);
+            File.SetLastWriteTimeUtc(Stores.DatabasePath, DateTime.UtcNow.AddSeconds(1));
+            string xml = null;
+
+            // Suggestions by the contacts of the mail (the index-based ones read the registry from parallel tasks,
+            // which Mono's registry does not stand).
+            WithSetting("EnableNewSuggestions", "0", () => xml = QuickFileHelper.GetDynamicMenuXml(new ObservableCollection<object> { Mail("Minutes") }, RibbonMode.Explorer, true));
+
+            var menu = System.Xml.Linq.XElement.Parse(xml);
+            var recent = menu.Elements().SkipWhile(e => (string)e.Attribute("id") != "MenuSeparatorDynamicLastUsed").Skip(1).TakeWhile(e => e.Name.LocalName == "button").ToList();
+            Assert.Contains(recent, button => ((string)button.Attribute("id")).EndsWith(used));
+            Assert.Contains(menu.Elements(), e => (string)e.Attribute("label") == "More locations and options...");
+        }
+
+        [Fact]
+        public void QuickFileMenu_ForAMailOfAnotherMailboxThanTheAllowedOne_OnlySaysItCannotBeFiled()
+        {
+            MailItem mail = Mail("Invoice");
+            string xml = null;
+
+            WithSetting("AllowedMailBoxDisplayName", "Shared Projects", () => xml = QuickFileHelper.GetDynamicMenuXml(new ObservableCollection<object> { mail }, RibbonMode.Explorer, true));
+
+            var button = System.Xml.Linq.XElement.Parse(xml).Elements().Single();
+            Assert.Equal("false", (string)button.Attribute("enabled"));
+            Assert.Equal(Pellenex.ValvaRo.FilingUI.Properties.Resources.WarningNotAllowedMailBoxItem, (string)button.Attribute("label"));
+        }
+    }
+}
