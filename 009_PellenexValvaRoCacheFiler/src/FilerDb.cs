@@ -494,7 +494,7 @@ namespace Pellenex.ValvaRo.CacheFiler
                         record.ItemId = dr.GetValue(0).ToString();
                         record.ItemGuid = (String)dr.GetValue(1);
                         record.LocationGuid = (String)dr.GetValue(2);
-                        record.Key = (String)dr.GetValue(3);
+                        record.Key = dr.GetValue(3) as string;
 
                         if (!dr.IsDBNull(4))
                             record.Filename = (String)dr.GetValue(4);

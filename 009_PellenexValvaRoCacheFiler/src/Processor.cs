@@ -232,6 +232,49 @@ namespace Pellenex.ValvaRo.CacheFiler
         }
 
         /// <summary>
+        /// Caches every "Marked" item for FileItems: saves its message from the running Outlook as
+        /// the item guid's .msg, keys it by its subject and moves it to "Cached". An item Outlook
+        /// no longer finds is flagged with the error, so it is not tried again.
+        /// </summary>
+        public void CacheItems()
+        {
+            CheckDisposed();
+            var session = new Microsoft.Office.Interop.Outlook.Application().Session;
+            foreach (FilingItem item in filingDb.RetrieveItems("Marked", false, false))
+            {
+                dynamic message = null;
+                try
+                {
+                    using (SQLiteTransaction transaction = filingDb.BeginTransaction())
+                    {
+                        message = session.GetItemFromID(FilerDb.GetMapiEntryId(transaction, item.ItemGuid), FilerDb.GetMapiStoreEntryId(transaction, item.ItemGuid));
+                        message.SaveAs(GetSourceMessagePath(item.ItemGuid), Microsoft.Office.Interop.Outlook.OlSaveAsType.olMSG);
+                        string key = MMUtils.StripSubjectTags((string)message.Subject).Trim();
+                        foreach (char invalidChar in Path.GetInvalidFileNameChars())
+                        {
+                            key = key.Replace(invalidChar, '_');
+                        }
+
+                        FilerDb.SetItemKey(transaction, item.ItemGuid, key);
+                        FilerDb.UpdateItemFilename(transaction, item.ItemGuid, key + ".msg");
+                        FilerDb.UpdateStatusWithItemId(transaction, item.ItemId, "Cached");
+                        transaction.Commit();
+                    }
+                }
+                catch (Exception ex)
+                {
+                    filingDb.FlagErrorWithItemId(item.ItemId, ex.Message);
+                    OnAnnounce(new Report(ReportLevelType.error, this, ex.Message, item.ItemGuid));
+                }
+                finally
+                {
+                    if (message != null && System.Runtime.InteropServices.Marshal.IsComObject(message))
+                        System.Runtime.InteropServices.Marshal.ReleaseComObject(message);
+                }
+            }
+        }
+
+        /// <summary>
         /// Queues several items under one store location. Both lists must be the same length and
         /// are paired by index. Nothing is committed unless every item queues.
         /// </summary>

@@ -29,7 +29,7 @@ namespace Pellenex.ValvaRo.Managed
         private static bool enabled;
 
         /// <summary>
-        /// Runs the cache filer: files the queued items whose messages are cached, once a minute.
+        /// Runs the cache filer: caches the marked items' messages and files them, once a minute.
         /// </summary>
         private static System.Threading.Timer filerTimer;
 
@@ -121,6 +121,7 @@ namespace Pellenex.ValvaRo.Managed
 
                 using (var processor = new CacheFiler.Processor())
                 {
+                    processor.CacheItems();
                     processor.FileItems(false, false);
                 }
             }

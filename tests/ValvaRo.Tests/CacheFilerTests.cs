@@ -164,6 +164,23 @@ namespace ValvaRo.Tests
         }
 
         [Fact]
+        public void CachingAMarkedItemOutlookNoLongerHas_LeavesItMarkedWithItsError()
+        {
+            string itemGuid = Guid.NewGuid().ToString();
+            FilingItem gone;
+            using (var processor = new Processor())
+            {
+                processor.QueueForFiling(Mail("Gone"), itemGuid, Guid.NewGuid().ToString(), AfterFilingOptions.AF_MoveAfterFiling, FilingMethod.Default);
+                processor.CacheItems();
+                gone = processor.RetrieveFilingDetails("-1 days").Single(i => i.ItemGuid == itemGuid);
+            }
+
+            Assert.Equal("Marked", Status(itemGuid));
+            Assert.False(string.IsNullOrEmpty(gone.LastError));
+            Assert.False(File.Exists(Path.Combine(FilerDb.CacheDirectory, itemGuid + ".msg")));
+        }
+
+        [Fact]
         public void MarkingAMessageAgain_CancelsItsEarlierQueuedItem()
         {
             var mail = Mail("Budget");

@@ -53,21 +53,6 @@ namespace ValvaRo.Tests
             return guid;
         }
 
-        /// <summary>What the add-in's module does with a marked item: saves the message into the filing cache under the item's guid.</summary>
-        private static void Cache(MailItem mail, string subject, string key)
-        {
-            string itemGuid;
-            using (var itemData = new ItemDataDb())
-            using (var transaction = itemData.BeginTransaction())
-                itemGuid = ItemDataDb.GetLastUsedItemGuidBySubject(transaction, subject);
-            mail.SaveAs(Path.Combine(FilerDb.CacheDirectory, itemGuid + ".msg"), OlSaveAsType.olMSG);
-            using (var db = new FilerDb())
-            {
-                db.SetItemKey(itemGuid, key);
-                db.UpdateStatus(itemGuid, "Cached");
-            }
-        }
-
         [Fact]
         public void QuickFilingASelectedMail_QueuesItAndTheFilerPutsItInTheLocation()
         {
@@ -76,10 +61,12 @@ namespace ValvaRo.Tests
 
             new FilingProcessor().FileMessagesWithDefaultSettings(new ObservableCollection<object> { mail }, guid, FilingMode.ExplorerFiling);
 
-            Cache(mail, "Budget " + guid, "Budget");
             using (var processor = new Processor())
+            {
+                processor.CacheItems();
                 processor.FileItems(false, false);
-            Assert.Equal("Budget.msg", Path.GetFileName(Directory.GetFiles(folder).Single()));
+            }
+            Assert.Equal("Budget " + guid + ".msg", Path.GetFileName(Directory.GetFiles(folder).Single()));
         }
 
         /// <summary>Runs the action with a mirrored setting of the preferences set, then removes it.</summary>

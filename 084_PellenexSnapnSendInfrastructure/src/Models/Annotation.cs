@@ -20,6 +20,7 @@ namespace Pellenex.SnapnSend.Infrastructure.Models
     [System.Xml.Serialization.XmlIncludeAttribute(typeof(EllipseAnnotation))]
     [System.Xml.Serialization.XmlIncludeAttribute(typeof(CloudAnnotation))]
     [System.Xml.Serialization.XmlIncludeAttribute(typeof(PolyLineAnnotation))]
+    [System.Xml.Serialization.XmlIncludeAttribute(typeof(BlockPolyLineAnnotation))]
     [System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "2.0.50727.3038")]
     [System.ComponentModel.DesignerCategoryAttribute("code")]
     public abstract class Annotation : SSFObject
