@@ -144,7 +144,7 @@ namespace ValvaRo.BatchPstFiling
             var locations = new FilingLocationWindow(LocationsMode.BatchFiling);
             if (locations.ShowDialog().GetValueOrDefault())
             {
-                this.FullDestinationFolderPath = (locations.Selected.Protocol == FilingProtocolTypes.File.ToString())
+                this.FullDestinationFolderPath = (locations.Selected.Protocol == ProtocolTypes.File.ToString())
                     ? locations.Selected.FolderName
                     : locations.Selected.Protocol + ":" + locations.Selected.FolderName;
             }
@@ -167,7 +167,7 @@ namespace ValvaRo.BatchPstFiling
         public bool IsDestinationFolderPathValid()
         {
             var destination = Utilities.SetProtocolAndFolderPath(this.FullDestinationFolderPath);
-            bool valid = destination.Item1 == FilingProtocolTypes.File.ToString()
+            bool valid = destination.Item1 == ProtocolTypes.File.ToString()
                 ? Directory.Exists(destination.Item2)
                 : !string.IsNullOrWhiteSpace(destination.Item2);
             if (!valid)
@@ -410,7 +410,7 @@ namespace ValvaRo.BatchPstFiling
                 }
 
                 var mail = (MailItem)session.GetItemFromID(entryId, folder.StoreId);
-                if (folder.Protocol != FilingProtocolTypes.File.ToString())
+                if (folder.Protocol != ProtocolTypes.File.ToString())
                 {
                     summary.NumberOfItemsSkipped++;
                     this.Log.WriteLine("Skipped : " + folder.PstFileName + " " + folder.PstFolderName + " \"" + mail.Subject + "\" (" + folder.Protocol + " locations are not filed from archives)");

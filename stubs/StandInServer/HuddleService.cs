@@ -167,27 +167,12 @@ namespace StandInServer
 
         private Dictionary<long, string> Ids()
         {
-            string file = Path.Combine(root, ".ids");
-            return File.Exists(file)
-                ? File.ReadAllLines(file).Select(l => l.Split('\t')).ToDictionary(l => long.Parse(l[0]), l => l[1])
-                : new Dictionary<long, string>();
+            return Http.Ids(root);
         }
 
         private long IdOf(string path)
         {
-            string relative = path.Substring(root.Length).TrimStart(Path.DirectorySeparatorChar);
-            var ids = Ids();
-            foreach (var pair in ids)
-            {
-                if (pair.Value == relative)
-                {
-                    return pair.Key;
-                }
-            }
-
-            long id = ids.Count == 0 ? 1000 : ids.Keys.Max() + 1;
-            File.AppendAllText(Path.Combine(root, ".ids"), id + "\t" + relative + "\n");
-            return id;
+            return Http.IdOf(root, path, 1000);
         }
 
         private string PathOf(long id)
