@@ -281,12 +281,16 @@ namespace Pellenex.SnapnSend.Modules.Editor.ViewModels
                 return _addNewAnnotationCommand ?? (_addNewAnnotationCommand = new DelegateCommand<object>(
                     positions =>
                     {
+                        UndoRedoManager.LockUndoRedo();
                         _newAnnotation = CreateAnnotation(SelectedDrawingMode);
                         if (_newAnnotation != null)
                         {
-                            UndoRedoManager.LockUndoRedo();
                             SetGeometry(_newAnnotation, (IList<Point>)positions);
                             Markup.SSFObjects.Add(_newAnnotation);
+                        }
+                        else
+                        {
+                            UndoRedoManager.UnLockUndoRedo();
                         }
                     },
                     positions => positions is IList<Point> && ((IList<Point>)positions).Count > 0 && _newAnnotation == null));

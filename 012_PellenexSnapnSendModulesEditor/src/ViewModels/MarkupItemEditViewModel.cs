@@ -77,7 +77,8 @@ namespace Pellenex.SnapnSend.Modules.Editor.ViewModels
 
         /// <summary>
         /// Undo/redo changes are subscribed here and not in the constructor. OnInitialized must run
-        /// once after construction, or this instance never hears of undo/redo changes.
+        /// once after construction, with this markup's undo/redo session current (selected), or
+        /// this instance never hears of undo/redo changes.
         /// </summary>
         public void OnInitialized()
         {

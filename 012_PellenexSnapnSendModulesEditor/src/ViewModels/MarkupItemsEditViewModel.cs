@@ -95,9 +95,9 @@ namespace Pellenex.SnapnSend.Modules.Editor.ViewModels
 
             UndoRedoManager.InitializeSession(markup);
             MarkupItemEditViewModel editItem = new MarkupItemEditViewModel(markup, _messageService, _fileDialogService, _eventAggregator, _mailMessageService);
-            editItem.OnInitialized();
             _items.Add(editItem);
             SelectedItem = editItem;
+            editItem.OnInitialized();
             return editItem;
         }
 
