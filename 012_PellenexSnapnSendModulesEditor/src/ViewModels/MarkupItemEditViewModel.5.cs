@@ -291,10 +291,9 @@ namespace Pellenex.SnapnSend.Modules.Editor.ViewModels
 
         /// <summary>
         /// Sends every selected object to the bottom of the stacking order as one undo step. Each
-        /// object is reinserted at index 0 in the order they were listed, so the selected objects
-        /// end up in reverse of their former relative order. For example, with selected objects at
-        /// indexes 2 and 4, the one from 2 goes to 0 first, then the one from 4 goes in front of
-        /// it.
+        /// object is reinserted at index 0, the top-most first, so the selected objects keep their
+        /// relative order. For example, with selected objects at indexes 2 and 4, the one from 4
+        /// goes to 0 first, then the one from 2 goes to 0 beneath it.
         /// </summary>
         private void SendSelectedSSFObjectsBackCommand_Execute(object parameter)
         {
@@ -304,7 +303,7 @@ namespace Pellenex.SnapnSend.Modules.Editor.ViewModels
                 // The selection is copied to a list first because each move removes and reinserts
                 // items in Markup.SSFObjects. A lazy query over that same collection would be
                 // enumerated while it changes.
-                var selectedSSFObjects = Markup.SSFObjects.Where(ssfObj => ssfObj.IsSelected).ToList();
+                var selectedSSFObjects = Markup.SSFObjects.Where(ssfObj => ssfObj.IsSelected).Reverse().ToList();
                 // Objects already at index 0 are skipped, since they cannot go further back.
                 foreach (var ssfObj in selectedSSFObjects.Where(obj => SendSSFObjectBackCommand.CanExecute(obj)))
                 {
