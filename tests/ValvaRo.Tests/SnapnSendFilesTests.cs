@@ -1,13 +1,18 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using Microsoft.Practices.Composite.Events;
+using Pellenex.SnapnSend.Infrastructure;
 using Pellenex.SnapnSend.Infrastructure.GlobalEnums;
 using Pellenex.SnapnSend.Modules.ImagesRepository;
+using Pellenex.SnapnSend.Modules.MarkupsRepository.ViewModels;
+using Pellenex.SnapnSendLib.Services;
 using Xunit;
 
 namespace ValvaRo.Tests
 {
     /// <summary>
-    /// Snap'n'Send's snap folder, trimmed at exit to the snap cache limit.
+    /// Snap'n'Send's snap folder, trimmed at exit to the snap cache limit, and its markups repository.
     /// </summary>
     public class SnapnSendFilesTests : IDisposable
     {
@@ -57,6 +62,33 @@ namespace ValvaRo.Tests
 
             Assert.True(File.Exists(recent));
             Assert.False(File.Exists(old));
+        }
+
+        private class Messages : IMessageService
+        {
+            public readonly List<string> Errors = new List<string>();
+            public void ShowMessage(string message) { }
+            public void ShowWarning(string message) { }
+            public void ShowError(string message) { lock (Errors) Errors.Add(message); }
+        }
+
+        [Fact]
+        public void DeletingTheSelectedMarkups_GoesOnPastOneThatFails()
+        {
+            // The repository list as it loads it: a markup saved without a preview has an empty preview path.
+            string withoutPreview = Snap("a.ssfx", 10, DateTime.Now);
+            string markup = Snap("b.ssfx", 10, DateTime.Now), preview = Snap("b.png", 10, DateTime.Now);
+            var messages = new Messages();
+            var markups = new MarkupsViewModel(new EventAggregator(), messages, new GlobalCommandsProxy());
+            markups.Items.Add(new MarkupViewModel(withoutPreview, string.Empty) { IsSelected = true });
+            markups.Items.Add(new MarkupViewModel(markup, preview) { IsSelected = true });
+
+            markups.DeleteCommand.Execute(null);
+
+            Assert.False(File.Exists(withoutPreview));
+            Assert.False(File.Exists(markup));
+            Assert.False(File.Exists(preview));
+            Assert.Empty(markups.Items);
         }
     }
 }

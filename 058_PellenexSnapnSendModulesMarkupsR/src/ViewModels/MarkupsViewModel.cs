@@ -181,10 +181,12 @@ namespace Pellenex.SnapnSend.Modules.MarkupsRepository.ViewModels
             // The selection is copied first because the loop removes from Items.
             List<MarkupViewModel> markups = Items.Where(item => item.IsSelected).ToList();
 
-            // One try around the whole loop: the first failure stops the remaining deletions.
-            try
+            // Each markup has its own try, so one failure does not stop the rest. The messages are
+            // joined one per line.
+            string errors = string.Empty;
+            foreach (MarkupViewModel markup in markups)
             {
-                foreach (MarkupViewModel markup in markups)
+                try
                 {
                     FileInfo fileInfo = new FileInfo(markup.FilePath);
                     fileInfo.Delete();
@@ -194,10 +196,15 @@ namespace Pellenex.SnapnSend.Modules.MarkupsRepository.ViewModels
                     FileInfo previewImageInfo = new FileInfo(markup.PreviewImagePath);
                     previewImageInfo.Delete();
                 }
+                catch (Exception exc)
+                {
+                    errors += exc.Message + Environment.NewLine;
+                }
             }
-            catch (Exception exc)
+
+            if (errors != string.Empty)
             {
-                _messageService.ShowError(exc.Message);
+                _messageService.ShowError(errors);
             }
         }
 
