@@ -119,10 +119,7 @@ namespace ValvaRo.Viewpoint
                 ViewpointLogger.Instance.Log("Retrieved containerguid of the location", containerguid);
 
                 //Validate the credentials.
-                Authenticate(out token);
-                // Only an empty token stops here; the validity returned by Authenticate is not
-                // checked on this path.
-                if (string.IsNullOrEmpty(token))
+                if (!Authenticate(out token) || string.IsNullOrEmpty(token))
                 {
                     throw new Exception("Unable to authenticate with the ViewPoint credentials");
                 }
@@ -295,12 +292,16 @@ namespace ValvaRo.Viewpoint
         private static void OverWriteDocument(string token, string sourceFilePath, string destinationFilename, Guid uploadedDocumentId)
         {
             SdkDocument document = new SdkDocument(uploadedDocumentId, token);
-            // A failed add is neither logged nor thrown, so the caller cannot tell it from
-            // success.
             var addResult = document.AddFile(document.CurrentRevisionID, sourceFilePath, true);
             if (addResult.Success)
             {
                 ViewpointLogger.Instance.Log("Upload to ViewPoint is successfully overwritten and completed", addResult.ObjectID.ToString());
+            }
+            else
+            {
+                string errorMessage = "Could not overwrite the document in the ViewPoint Location. Error: " + addResult.Message;
+                ViewpointLogger.Instance.Log(errorMessage, destinationFilename, Pellenex.Diagnostics.ReportLevelType.Error);
+                throw new Exception(errorMessage);
             }
         }
 

@@ -51,13 +51,11 @@ namespace ValvaRo.AutoDiscoveryLocations
 
             foreach (var folder in folders)
             {
-                // Throws if a folder id is not an integer. The parsed value is not used
-                // afterwards.
+                // Throws if a folder id is not an integer.
                 var folderId = long.Parse(folder.FolderId);
                 var description = folder.Description;
-                // The format string applies to the string id, which string formatting ignores, so
-                // the raw id text is appended after the fixed prefix.
-                var id = $"006c2971-5fff-10eb-b000-{folder.FolderId:x12}";
+                // The id is the fixed prefix and the folder id as 12 hex digits, a guid.
+                var id = $"006c2971-5fff-10eb-b000-{folderId:x12}";
                 // Tuple order is id, description, path, matching how GetCollections reads it.
                 locationDetailsList.Add(new Tuple<string,string,string>(id, description, folder.FolderPath));
             }

@@ -196,8 +196,12 @@ namespace ValvaRo.AutoDiscoveryLocations
 
             foreach (var sharePointSetup in sharePointSetupList)
             {
-                // The validation result is not checked here, unlike the file-system path.
-                ValvaRo.AutoDiscoveryLocations.Implementations.SharePointAutoDiscovery.SetupUtilities.ValidateSetup(sharePointSetup);
+                string errorString = ValvaRo.AutoDiscoveryLocations.Implementations.SharePointAutoDiscovery.SetupUtilities.ValidateSetup(sharePointSetup);
+                if (!string.IsNullOrWhiteSpace(errorString))
+                {
+                    AutoDiscoveryLocationsLogger.Instance.Log("One or more discovery setups failed validation: " + errorString, "SharePoint AutoDiscovery aborted", ReportLevelType.Warning);
+                    throw new Exception("One or more discovery setups failed validation: " + errorString);
+                }
             }
 
             foreach (var sharePointSetup in sharePointSetupList)

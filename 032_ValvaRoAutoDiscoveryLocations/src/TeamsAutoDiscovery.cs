@@ -328,8 +328,8 @@ namespace ValvaRo.AutoDiscoveryLocations
                                     string channelDisplayName = channelList[i].DisplayName.Trim();
 
                                     // createdFolder stays null when creation fails. The emails
-                                    // folder step is then skipped, but the channel is still
-                                    // removed at the end of this block.
+                                    // folder step is then skipped, and the channel stays for the
+                                    // FilesFolder pass.
                                     DriveItem createdFolder = null;
                                     try
                                     {
@@ -379,10 +379,10 @@ namespace ValvaRo.AutoDiscoveryLocations
                                         teamsCollection.Locations.Add(new Location(emailFolder.Id, channelDisplayName, emailFolder.WebUrl, Protocol.Teams));
                                     }
 
-                                    // Removal happens whether or not creation succeeded, so a
-                                    // standard channel never reaches the FilesFolder pass once
-                                    // this pass has run.
-                                    channelList.RemoveAt(i); // remove the channel from the list already processed
+                                    if (createdFolder != null)
+                                    {
+                                        channelList.RemoveAt(i); // remove the channel from the list already processed
+                                    }
 
                                     createdFolder = null;
                                 }

@@ -86,9 +86,11 @@ namespace ValvaRo.Authentication.Credential
 						authToken = r["IssueResult"]?["Token"]?.ToString();
 					}
 				}
-				// The credentials are saved even when the request failed or no token came back,
-				// because this line is reached whenever the call does not throw.
-				WindowsCredentialManager.SaveICredentials(resourceIdentifier, credentials);
+				// The credentials are saved only when a token came back.
+				if (!string.IsNullOrEmpty(authToken))
+				{
+					WindowsCredentialManager.SaveICredentials(resourceIdentifier, credentials);
+				}
 				return authToken;
 			}
 			catch (FaultException<FaultInfo> ex)

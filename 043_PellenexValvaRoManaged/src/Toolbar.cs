@@ -195,8 +195,6 @@ namespace Pellenex.ValvaRo.Managed
                 RegistryHelper.SetCurrentUserRegistryValue(keyPath, "Top", explorerCommandBar.Top);
                 RegistryHelper.SetCurrentUserRegistryValue(keyPath, "Left", explorerCommandBar.Left);
                 RegistryHelper.SetCurrentUserRegistryValue(keyPath, "RowIndex", explorerCommandBar.RowIndex);
-                // This writes "Visible", but AdjustToolbarPosition reads "Visibile", so a saved
-                // visibility is not picked up on restore.
                 RegistryHelper.SetCurrentUserRegistryValue(
                     keyPath,
                     "Visible",
@@ -289,7 +287,7 @@ namespace Pellenex.ValvaRo.Managed
             }
 
             bool visible;
-            if (!RegistryHelper.GetCurrentUserRegistryValue(keyPath, "Visibile", out visible))
+            if (!RegistryHelper.GetCurrentUserRegistryValue(keyPath, "Visible", out visible))
             {
                 visible = true;
             }

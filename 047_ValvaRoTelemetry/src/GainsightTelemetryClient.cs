@@ -121,9 +121,6 @@ namespace ValvaRo.Telemetry
                 {
                     Name = !string.IsNullOrWhiteSpace(accountName) ? accountName : pxAccountId
                 };
-                // This overwrites the name set just above, so the account name always equals the
-                // account id and accountName has no effect. pxAccountId is never null here.
-                account.Name = pxAccountId is null ? "" : pxAccountId;
                 // Context is set before Identify so the identify call and session_started carry
                 // it.
                 SetGlobalContext(appVersion, licenseType, installType, authMethod);

@@ -356,13 +356,14 @@ namespace Pellenex.ValvaRo.Workflow
 
         /// <summary>
         /// Writes the log to the local file, uploads it to the target location, and always deletes
-        /// the local file afterwards, even if the upload throws. Unlike Save(), this does not flush
-        /// the message-class counts or create the directory.
+        /// the local file afterwards, even if the upload throws. Like Save(), it flushes the
+        /// message-class counts first.
         /// </summary>
         public void Save(string targetFolderPath, string protocol)
         {
             try
             {
+                this.FlushInvalidMessageClasses();
                 lock (this.contents)
                 {
                     File.WriteAllText(this.FileName, this.contents.ToString());

@@ -80,6 +80,7 @@ namespace ValvaRo.AutoDiscovery
             _worker.DoWork += Worker_DoWork;
             _worker.ProgressChanged += Worker_ProgressChanged;
             _worker.RunWorkerCompleted += Worker_RunWorkerCompleted;
+            _workCompleted = false;
             _worker.RunWorkerAsync(autoDiscovery);
         }
 
@@ -95,8 +96,7 @@ namespace ValvaRo.AutoDiscovery
             autoDiscovery.RunAutoDiscovery(worker, _setupList);
             // Keeps the worker alive until a 0 or 100 progress report sets _workCompleted;
             // RunWorkerCompleted, which closes the window in central mode, only fires after this
-            // loop exits. _workCompleted is never reset, so on a second run this loop returns at
-            // once.
+            // loop exits. _workCompleted is reset before each run starts.
             while (!_workCompleted) { Thread.Sleep(1000); }
         }
 

@@ -378,11 +378,11 @@ namespace ValvaRo.AutoDiscovery
             }
             catch (Exception e)
             {
-                // The first failing copy stops the remaining copies.
+                // The first failing copy stops the remaining copies, and the process exits with 1.
                 LoggerWithTelemetry.Log(LogProtocol.CentralDiscovery, e);
+                this.CloseApplication(1);
             }
 
-            // The process always exits with 0 here, including after a logged exception.
             this.CloseApplication(0);
         }
 

@@ -583,8 +583,7 @@ namespace ValvaRo.AutoDiscovery
         }
 
         /// <summary>
-        /// Stops at the first failed step. Missing USAGE privilege returns false without setting
-        /// _errorEncountered, unlike the exception paths.
+        /// Stops at the first failed step; each failure sets _errorEncountered.
         /// </summary>
         private bool ValidateDatabase()
         {
@@ -615,6 +614,7 @@ namespace ValvaRo.AutoDiscovery
                 else
                 {
                     Logger.Log(LogProtocol.ProjectWise, "Current User Does NOT Have USAGE Privilege");
+                    _errorEncountered = true;
                     return false;
                 }
 
@@ -659,12 +659,12 @@ namespace ValvaRo.AutoDiscovery
         }
 
         /// <summary>
-        /// Only the discovery worker is cancelled. The user cache worker is created with
-        /// cancellation support but is never asked to cancel.
+        /// Both the discovery worker and the user cache worker are asked to cancel.
         /// </summary>
         private void CancelProcesses_Click(object sender, RoutedEventArgs e)
         {
             _autoDiscoveryWorker?.CancelAsync();
+            _userCacheGenerationWorker?.CancelAsync();
         }
 
         private void JsonLocationsCheckBox_Changed(object sender, RoutedEventArgs e)

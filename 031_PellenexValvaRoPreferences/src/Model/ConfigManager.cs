@@ -158,11 +158,10 @@ namespace Pellenex.ValvaRo.Preferences.Model
 
                 foreach (string line in lines)
                 {
-                    string[] tokens = line.Split('=');
+                    string[] tokens = line.Split(new[] { '=' }, 2);
 
-                    // A line with no '=' has one token and aborts the loop; extra '=' characters
-                    // give more tokens, but only the first two are used, so a value containing '='
-                    // is cut at its second '='.
+                    // A line with no '=' has one token and aborts the loop; the value is everything
+                    // after the first '=', so a value may itself contain '='.
                     if (tokens.Length <= 1)
                     {
                         PreferencesLogger.Instance.Log(string.Format(CultureInfo.InvariantCulture, "Tokenising error {0}", tokens[0]), string.Empty, Diagnostics.ReportLevelType.Info);

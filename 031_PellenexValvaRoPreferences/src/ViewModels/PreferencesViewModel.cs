@@ -358,14 +358,14 @@ namespace Pellenex.ValvaRo.Preferences.ViewModels
             get { return new RelayCommand<object>(
                 (d) => 
                 {
-                    // The flag is set before saving, so it stays true even if the save fails.
-                    Settings.IsOkClicked = true;
                     PreferencesLogger.Instance.Log("Ok button clicked on Preferences", string.Empty, Diagnostics.ReportLevelType.Debug);
                     try
                     {
                         // Only UnauthorizedAccessException is caught and shown here. Any other
-                        // exception leaves the command.
+                        // exception leaves the command. The flag is set only once the save has
+                        // not thrown.
                         Settings.SaveSettings(Settings.ConfigFilePath);
+                        Settings.IsOkClicked = true;
                     }
                     catch (UnauthorizedAccessException Ex)
                     {

@@ -286,9 +286,11 @@ namespace Pellenex.ValvaRo.Collections.Utilities.IO
     /// </returns>
     protected static string WriteTempCollectionFile(DataSet dataSet, string comment)
     {
-      // The temp file that GetTempFileName creates is left behind; only the name, with
+      // The empty temp file that GetTempFileName creates is removed; only its name, with
       // ".mmcollection" in place of ".tmp", is written to.
-      string tempFile = Path.GetTempFileName().Replace(".tmp", ".mmcollection");
+      string tempFile = Path.GetTempFileName();
+      File.Delete(tempFile);
+      tempFile = tempFile.Replace(".tmp", ".mmcollection");
 
       CollectionLogger.Instance.Log("Attempt to write temporary collection file", tempFile, Pellenex.Diagnostics.ReportLevelType.Success);
       var writerSettings = new System.Xml.XmlWriterSettings { Indent = true };

@@ -354,11 +354,13 @@ namespace Pellenex.ValvaRo.Collections.Utilities.IO
             var sharePointFolder = collectionFile.Substring(0, lastIndex);
             var sharePointFilename = collectionFile.Substring(lastIndex + 1);
 
-            // The upload result is only logged. A failed upload does not throw, so the caller
-            // treats the save as done.
             var success = Uploader.Upload(sharePointFolder, localTempFile, sharePointFilename, searchDictionary);
 
             CollectionLogger.Instance.Log("Upload into sharepoint:  in retrieving the file: " + (success ? "Success" : "Failed"), sharePointFilename, ReportLevelType.Detailed);
+            if (!success)
+            {
+                throw new IOException(string.Format("Unable to save Collection file to Sharepoint: '{0}'", collectionFile));
+            }
         }
 
         /// <summary>

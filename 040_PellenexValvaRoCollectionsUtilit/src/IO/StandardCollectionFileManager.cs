@@ -335,9 +335,8 @@ namespace Pellenex.ValvaRo.Collections.Utilities.IO
         private void MoveFile(string intermediateCollectionFile, string collectionFile)
         {
             var count = 0;
-            // When the retry setting is 0 or less, the loop never runs: no move happens and no
-            // exception is raised.
-            var maxAttemptsAllowed = UserSettings.CollectionOverwriteRetryAttempts;
+            // One attempt is always made, whatever the retry setting.
+            var maxAttemptsAllowed = Math.Max(1, UserSettings.CollectionOverwriteRetryAttempts);
 
             while (count < maxAttemptsAllowed)
             {

@@ -105,8 +105,7 @@ namespace Pellenex.ValvaRo.Collections.Utilities.IO
 
                     localTempFileName = WriteTempCollectionFile(dataSet, comment);
                     
-                    // The upload result is not checked, so a failed upload is not reported to the
-                    // caller.
+                    // A failed upload throws, so the caller does not take the save as done.
                     ViewPointUpload(collectionFile, localTempFileName, lastWriteTimeOnLoad);
                 }
                 else

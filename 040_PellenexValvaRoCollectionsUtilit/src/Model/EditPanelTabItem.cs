@@ -1466,13 +1466,13 @@ namespace Pellenex.ValvaRo.Collections.Utilities.Model
         }
 
         /// <summary>
-        /// Paths are compared with the dictionary's default case-sensitive comparer, so "C:\A" and
-        /// "c:\a" do not count as duplicates here. The first repeat ends the scan and asks
-        /// DuplicateFound whether saving may continue. With no subscriber, the save is refused.
+        /// Paths are compared ignoring case, as FilingLocation equality does. The first repeat ends
+        /// the scan and asks DuplicateFound whether saving may continue. With no subscriber, the
+        /// save is refused.
         /// </summary>
         private bool VerifyLocations(bool isLoading)
         {
-            Dictionary<string, int> keyvalue = new Dictionary<string, int>();
+            Dictionary<string, int> keyvalue = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
 
             try
             {

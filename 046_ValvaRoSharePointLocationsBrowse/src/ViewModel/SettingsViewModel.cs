@@ -123,14 +123,15 @@ namespace ValvaRo.SharePointLocationsBrowser.ViewModel
         }
 
         /// <summary>
-        /// Pulls one value out of the response text without JSON parsing. The match runs from the
-        /// key to the first comma after it, so "webTitle":"Team A", yields Team A. A value that
-        /// contains a comma is cut at that comma. Throws ArgumentException when the key is absent.
+        /// Pulls one value out of the response text without JSON parsing. A quoted value is taken
+        /// whole up to its closing quote, so "webTitle":"Team A, B", yields Team A, B; any other
+        /// value runs to the first comma after the key. Throws ArgumentException when the key is
+        /// absent.
         /// </summary>
         private static string RetrieveFromRespone(string response, string parameter)
         {
             string parameterValue = string.Empty;
-            string regexText = string.Format("[\"]*{0}[\"]*\\:(.*?),", parameter);
+            string regexText = string.Format("[\"]*{0}[\"]*\\:(\"(?:[^\"\\\\]|\\\\.)*\"|.*?),", parameter);
 
             Match match = Regex.Match(response, regexText);
             if (match.Success)

@@ -68,8 +68,7 @@ namespace ValvaRo.AutoDiscovery.Utilities
         }
 
         /// <summary>
-        /// This overload has no OneDrive case, so OneDrive exceptions are never written, although
-        /// OneDrive text messages are.
+        /// A protocol with no case here is silently dropped.
         /// </summary>
         public static void Log(LogProtocol logProtocol, Exception e)
         {
@@ -97,6 +96,12 @@ namespace ValvaRo.AutoDiscovery.Utilities
                     {
                         if (!Directory.Exists(Globals.MetadataLogsDirectory)) { Directory.CreateDirectory(Globals.MetadataLogsDirectory); }
                         Log(e, Globals.MetadataLogsDirectory);
+                        break;
+                    }
+                case LogProtocol.OneDrive:
+                    {
+                        if (!Directory.Exists(Globals.OneDriveLogsDirectory)) { Directory.CreateDirectory(Globals.OneDriveLogsDirectory); }
+                        Log(e, Globals.OneDriveLogsDirectory);
                         break;
                     }
                 case LogProtocol.CentralDiscovery:

@@ -244,12 +244,10 @@ namespace Pellenex.ValvaRo.Collections.Workflow.ViewModel
                 // get Shared config Folder path from registry key
                 string keyName = "Master Config Folder";
                 string keyPath = "Software\\Pellenex\\ValvaRo";
-                RegistryKey key = Registry.CurrentUser.OpenSubKey(keyPath, true);
+                RegistryKey key = Registry.CurrentUser.OpenSubKey(keyPath);
                 bool force32Bit = true;
                 // The machine-wide value wins. The per-user value under HKCU is read only when
-                // HKLM gives an empty string, and only if the HKCU key could be opened (it is
-                // opened writable, so a read-only HKCU key yields null here and the fallback is
-                // skipped).
+                // HKLM gives an empty string, and only if the HKCU key exists.
                 string SharedConfigFolderPath = GetLocalMachineKeyValue(keyName, force32Bit);
                 if(String.IsNullOrEmpty(SharedConfigFolderPath) && key != null)
                 {

@@ -118,11 +118,13 @@ namespace ValvaRo.AutoDiscoveryLocations.Implementations.SharePointAutoDiscovery
 
 
         /// <summary>
-        /// Walks the tree depth first. It escapes each non-site path and counts nodes by type. Site
-        /// nodes are skipped entirely, so the subsite and root-site counters are never raised here.
+        /// Walks the tree depth first. It counts nodes by type and escapes each non-site path; site
+        /// paths are left as they are.
         /// </summary>
         public static void CorrectPathAndCountSharePointStructs(SharePointStruct @struct)
         {
+            if ((@struct is SharePointSite) && (!((SharePointSite)@struct).IsRootSite)) Stats.SubsiteCount++;
+            if ((@struct is SharePointSite) && (((SharePointSite)@struct).IsRootSite)) Stats.RootSiteCount++;
             if (@struct.SharePointType != SharePointType.Site)
             {
                 var correctedPath = @struct.Path.Replace("%23", "#");
@@ -131,8 +133,6 @@ namespace ValvaRo.AutoDiscoveryLocations.Implementations.SharePointAutoDiscovery
                 @struct.Path = Uri.EscapeUriString(correctedPath).Replace("'", "%27").Replace("[", "%5B").Replace("]", "%5D").Replace("&", "%26").Replace("#", "%23");
                 if (@struct is SharePointFolder) Stats.FolderCount++;
                 if (@struct is SharePointDocLib) Stats.DocLibCount++;
-                if ((@struct is SharePointSite) && (!((SharePointSite)@struct).IsRootSite)) Stats.SubsiteCount++;
-                if ((@struct is SharePointSite) && (((SharePointSite)@struct).IsRootSite)) Stats.RootSiteCount++;
             }
 
             for (var prop = 0; prop < @struct.Children.Count; prop++)
@@ -231,9 +231,8 @@ namespace ValvaRo.AutoDiscoveryLocations.Implementations.SharePointAutoDiscovery
             string docIdValue = string.Empty;
             do
             {
-                // Argument {1} is also not used by the format string. {5} is empty on the first
-                // page, which leaves a trailing "AND " in the query text.
-                var jsonResult = GetResponeStream(String.Format("{0}/_api/search/query?querytext=%27site:%22{1}%22%20AND {3} AND IsDocument=0 AND {5}%27&trimduplicates=false&rowlimit=500&sortlist='[docid]:ascending'&selectproperties='{4}'", sitePath, sitePath, startRow, coreFilter, selectkeys, indexFilter));
+                // {5} brings its own " AND ", so it adds nothing on the first page.
+                var jsonResult = GetResponeStream(String.Format("{0}/_api/search/query?querytext=%27site:%22{1}%22%20AND {3} AND IsDocument=0{5}%27&trimduplicates=false&rowlimit=500&sortlist='[docid]:ascending'&selectproperties='{4}'", sitePath, sitePath, startRow, coreFilter, selectkeys, indexFilter));
                 CountQuery(queryType);
 
                 var results = jsonResult["d"]["query"]["PrimaryQueryResult"]["RelevantResults"]["Table"]["Rows"]["results"];
@@ -257,7 +256,7 @@ namespace ValvaRo.AutoDiscoveryLocations.Implementations.SharePointAutoDiscovery
                     if (lastIndexValue != null)
                     {
                         docIdValue = lastIndexValue["Value"].ToString();
-                        indexFilter = "indexdocid>" + docIdValue;
+                        indexFilter = " AND indexdocid>" + docIdValue;
                     }
                 }
                 startRow = startRow + iPageRowCount;
