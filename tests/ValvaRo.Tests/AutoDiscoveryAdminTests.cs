@@ -91,6 +91,14 @@ namespace ValvaRo.Tests
             Assert.All(stores, s => Assert.EndsWith((string)s.Element("description") + "/Email", ((string)s.Element("folder")).Replace('\\', '/')));
         }
 
+        [Fact]
+        public void OneDriveExceptionIsWrittenToTheOneDriveLog()
+        {
+            ValvaRo.AutoDiscovery.Utilities.Logger.Log(ValvaRo.AutoDiscovery.Utilities.LogProtocol.OneDrive, new InvalidOperationException("drive not found"));
+
+            Assert.Contains("drive not found", File.ReadAllText(Path.Combine(Globals.OneDriveLogsDirectory, "Log.txt")));
+        }
+
         /// <summary>A ProjectWise datasource (the client's folder form) that this machine's user signs in to without a password.</summary>
         private void DataSource(params string[] folders)
         {

@@ -146,6 +146,18 @@ namespace ValvaRo.Tests
             Assert.Equal(before, discovery.GetCollectionCount());
         }
 
+        [Fact]
+        public void SharePointPass_WithAnInvalidSetup_FailsWithoutWriting()
+        {
+            SignIn("graph", "graph-token");
+            File.WriteAllText(Path.Combine(folder, "AutoDiscoverySharePoint.txt"), "site|[c][d]" + Environment.NewLine);
+            var discovery = new SharePointAutoDiscovery();
+            int before = discovery.GetCollectionCount();
+
+            Assert.StartsWith("One or more discovery setups failed validation", Assert.ThrowsAny<Exception>(() => Pass(discovery)).GetBaseException().Message);
+            Assert.Equal(before, discovery.GetCollectionCount());
+        }
+
         private JObject GraphPost(string call, JObject body)
         {
             using (var client = new WebClient())
@@ -156,22 +168,22 @@ namespace ValvaRo.Tests
             }
         }
 
-        /// <summary>Leaves the Graph token a finished Teams sign-in for the tenant leaves in the product's store.</summary>
-        private static void SignInToTeams()
+        /// <summary>Leaves the token a finished sign-in to the tenant (Teams, or Graph for SharePoint) leaves in the product's store.</summary>
+        private static void SignIn(string protocol, string token)
         {
             using (var authStore = new AuthenticationInfoStore())
             {
                 var info = new AuthenticationInfo
                 {
                     CredentialSourceName = new Uri(Tenant).Host,
-                    Protocol = "Teams",
+                    Protocol = protocol,
                     Status = AuthenticationInfoStatus.Available,
-                    AuthenticationToken = ProtectedData.Protect(Encoding.Default.GetBytes("teams-token"), null, DataProtectionScope.CurrentUser),
+                    AuthenticationToken = ProtectedData.Protect(Encoding.Default.GetBytes(token), null, DataProtectionScope.CurrentUser),
                     ExpiresOn = DateTime.UtcNow.AddHours(1)
                 };
                 if (!authStore.CreateAuthenticationInfo(info))
                 {
-                    info.Id = authStore.GetAuthenticationInfo(info.CredentialSourceName, "Teams").Id;
+                    info.Id = authStore.GetAuthenticationInfo(info.CredentialSourceName, protocol).Id;
                     authStore.UpdateAuthenticationInfo(info);
                 }
             }
@@ -180,7 +192,7 @@ namespace ValvaRo.Tests
         [Fact]
         public void TeamsPass_WritesEachChannelsEmailsFolderIntoTheStores()
         {
-            SignInToTeams();
+            SignIn("Teams", "teams-token");
             string team = "Team " + Guid.NewGuid().ToString("N").Substring(0, 6);
             var created = GraphPost("/teams", new JObject { ["displayName"] = team });
             GraphPost("/teams/" + created["id"] + "/channels", new JObject { ["displayName"] = "Design", ["membershipType"] = "standard" });

@@ -182,6 +182,16 @@ namespace ValvaRo.Tests
         }
 
         [Fact]
+        public void ValueContainingEqualsIsReadWholeAndSavedBack()
+        {
+            string file = Open(false, "HuddleEmailsFolderName=Mail=Filed=2024");
+
+            Assert.Equal("Mail=Filed=2024", new HuddlePreferencesModel().HuddleEmailsFolderName.Value);
+            Settings.Save(file);
+            Assert.Contains("HuddleEmailsFolderName=Mail=Filed=2024", Saved(file));
+        }
+
+        [Fact]
         public void DropFoldersPrefixLosesItsQuotesOnReadAndGetsThemBackOnSave()
         {
             string file = Open(false, "DropFoldersPrefix=\"> \"");

@@ -124,6 +124,16 @@ namespace ValvaRo.Tests
         }
 
         [Fact]
+        public void AutoDiscoveredEmailFolderIdIsAGuidEndingInTheFolderIdInHex()
+        {
+            string email = NewFolder();
+            var folder = Utilities.GetEmailFolders().Result.Single(l => l.Description == email);
+
+            var location = new ValvaRo.AutoDiscoveryLocations.QuatatorAutoDiscovery().GetCollections().Single().Locations.Single(l => l.Description == email);
+            Assert.Equal(new Guid("006c2971-5fff-10eb-b000-" + long.Parse(folder.FolderId).ToString("x12")), Guid.Parse(location.ID));
+        }
+
+        [Fact]
         public void KeywordsTakeTheSmtpSenderOrElseTheDisplayNameCutToFiftyCharacters()
         {
             string folder = NewFolder();

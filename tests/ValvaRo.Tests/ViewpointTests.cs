@@ -141,6 +141,23 @@ namespace ValvaRo.Tests
         }
 
         [Fact]
+        public void ContainerPathIsRefusedOnceTheStoredSignInIsReset()
+        {
+            Guid container = new Guid("FFFFFFFF-FFFF-FFFF-FFFF-FFFFFFFFFFFF");
+            foreach (string name in new[] { "Acme", "Tower A", "Emails" })
+            {
+                var tree = (FourProjectsAPI.QueryListService.QueryListResponseInfo)FourProjectsAPI.SdkQueryList.RetrieveTree(container, "vp-token").ResultObject;
+                container = new Guid(FourProjectsAPI.SdkQueryList.ResponseToDictionary(tree).Single(row => row["Name"] == name)["ID"]);
+            }
+            AuthenticationInfoProvider.Instance.ForceResetAuthenticationInfo("ViewPoint", "viewpoint");
+
+            var refused = Assert.ThrowsAny<Exception>(() => Uploader.Upload("containerguid=" + container, MailFile("late"), "late.msg"));
+            Assert.Equal("Unable to authenticate with the ViewPoint credentials", refused.Message);
+            standIn.SignIn("vp-token");
+            Assert.Null(new ViewpointManager(new ViewpointAdapter(Folder)).GetViewPointItem(Folder, "late.msg"));
+        }
+
+        [Fact]
         public void ConfiguredStatusIsSetOnTheFiledDocument_MatchedIgnoringCase()
         {
             const string Mirror = @"Software\brineLix\ValvaRo\EmailSettingsCfg Mirror";
