@@ -80,18 +80,12 @@ namespace ValvaRo.Tests
             Assert.Equal(LocationStatus.Missing, StatusOf(rows[recentGuid]));
         }
 
-        [Theory]
-        [InlineData(true, "", LocationStatus.ReadWrite)]
-        [InlineData(false, "", LocationStatus.Missing)]
-        [InlineData(false, "SharePoint:", LocationStatus.NotSupported)]
-        public void CheckDirectoryAvailable_TellsPresentFromMissingAndUncheckable(bool exists, string prefix, LocationStatus expected)
-        {
-            Assert.Equal(expected, LocationStatusManager.CheckDirectoryAvailable(prefix + Folder(exists)));
-        }
-
         [Fact]
-        public void CheckDirectoryAvailable_LeavesARelativePathUnknown()
+        public void CheckDirectoryAvailable_TellsPresentFromMissingUncheckableAndRelative()
         {
+            Assert.Equal(LocationStatus.ReadWrite, LocationStatusManager.CheckDirectoryAvailable(Folder(true)));
+            Assert.Equal(LocationStatus.Missing, LocationStatusManager.CheckDirectoryAvailable(Folder(false)));
+            Assert.Equal(LocationStatus.NotSupported, LocationStatusManager.CheckDirectoryAvailable("SharePoint:" + Folder(false)));
             Assert.Equal(LocationStatus.Unknown, LocationStatusManager.CheckDirectoryAvailable(Path.Combine("Projects", Guid.NewGuid().ToString("N"))));
         }
 

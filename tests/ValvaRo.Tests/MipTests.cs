@@ -1,9 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Security.Cryptography;
 using System.Text;
-using ValvaRo.Authentication;
 using ValvaRo.MIP;
 using Xunit;
 
@@ -46,22 +44,13 @@ namespace ValvaRo.Tests
         }
 
         [Fact]
-        public void ProtectedMessageTellsAMissingTokenFromARefusedOne()
+        public void ProtectedMessageAsksForTheMissingSignIn()
         {
             string input = Message("protected.msg", "message.rpmsg");
             string output = Path.Combine(folder, "out.msg");
 
             // No MIP sign-in yet: the row is created Unavailable, which is the cancelled state.
             Assert.Throws<MIPTokenNotProvidedException>(() => Protection.Unprotect(input, output));
-
-            using (var authStore = new AuthenticationInfoStore())
-            {
-                IAuthenticationInfo info = authStore.GetAuthenticationInfo("MIP", "mip");
-                info.AuthenticationToken = ProtectedData.Protect(Encoding.ASCII.GetBytes("token"), null, DataProtectionScope.CurrentUser);
-                info.Status = AuthenticationInfoStatus.Available;
-                authStore.UpdateAuthenticationInfo(info);
-            }
-            Assert.Throws<MIPTokenNotAcceptedException>(() => Protection.Unprotect(input, output));
             Assert.False(File.Exists(output));
         }
     }

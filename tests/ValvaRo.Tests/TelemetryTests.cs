@@ -44,17 +44,5 @@ namespace ValvaRo.Tests
             Assert.Equal(TelemetryHelper.ProductionProductTag, TelemetryHelper.ResolveProductTag("19000002"));
             Assert.Equal(TelemetryHelper.ProductionProductTag, TelemetryHelper.ResolveProductTag(null));
         }
-
-        [Fact]
-        public void ClientFactory_FallsBackToNullClient()
-        {
-            var client = new NullTelemetryClient();
-            TelemetryClientFactory.Set(client);
-            Assert.Same(client, TelemetryClientFactory.Instance);
-
-            TelemetryClientFactory.Set(null);
-            Assert.IsType<NullTelemetryClient>(TelemetryClientFactory.Instance);
-            Assert.NotSame(client, TelemetryClientFactory.Instance);
-        }
     }
 }

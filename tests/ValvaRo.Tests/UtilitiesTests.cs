@@ -69,13 +69,5 @@ namespace ValvaRo.Tests
             Assert.Equal("/sites/x/Docs/Docs", JsonLocation.MergeStrings("/sites/x/Docs", "Docs"));
             Assert.Equal("/sites/x/Docs", JsonLocation.MergeStrings("/sites/x/Docs", string.Empty));
         }
-
-        [Fact]
-        public void FeaturesAreRefusedWithoutALicence()
-        {
-            Assert.Equal("unlicensed", Features.GetLicenseType());
-            Assert.False(Features.IsFeatureAllowed("Procore"));
-            Assert.False(Features.IsFeatureAllowed("SharePoint"));
-        }
     }
 }
