@@ -85,12 +85,17 @@ namespace ValvaRo.Protocols
     internal static bool UploadFile(PathInformation destination, string sourcePath, string fileName)
     {
       // The copy keeps the source file name, so the copied file is then renamed to the requested
-      // file name, replacing any file that already has that name.
+      // file name, replacing any file that already has that name; a copy that already has it stays.
       FileMovement.CopyTo(new [] { sourcePath }, destination.Path);
       string destinationPath = Path.Combine(destination.Path, Path.GetFileName(sourcePath));
       if (File.Exists(destinationPath))
       {
         string renamePath = Path.Combine(destination.Path, fileName);
+        if (string.Equals(destinationPath, renamePath, StringComparison.OrdinalIgnoreCase))
+        {
+          return true;
+        }
+
         if (File.Exists(renamePath))
         {
           File.Delete(renamePath);

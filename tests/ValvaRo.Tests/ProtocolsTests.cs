@@ -126,6 +126,36 @@ namespace ValvaRo.Tests
         }
 
         [Fact]
+        public void CopyingAndMovingProjectWiseMailToAFolderKeepsItsName()
+        {
+            // The ProjectWise stand-in's datasource "srv:mail", signed into with this machine's user.
+            string datasource = Path.Combine(folder, "pw", "srv", "mail");
+            Directory.CreateDirectory(Path.Combine(datasource, "Jobs", "Emails"));
+            File.WriteAllText(Path.Combine(datasource, ".users"), Environment.UserName + "\n");
+            File.WriteAllText(Path.Combine(datasource, "Jobs", "Emails", "offer.msg"), "offer");
+            File.WriteAllText(Path.Combine(datasource, "Jobs", "Emails", "memo.msg"), "memo");
+            string target = folder + "Filed" + Separator;
+            Directory.CreateDirectory(target);
+            Environment.SetEnvironmentVariable("PwDataFolder", Path.Combine(folder, "pw"));
+            try
+            {
+                Location Pw(string name) => new Location("Pw", @"\\srv:mail\Documents\Jobs\Emails\" + name, @"\");
+
+                ProtocolHandlers.ProtocolActions["File"].CopyTo(new[] { Pw("offer.msg") }, FileLocation(target));
+                ProtocolHandlers.ProtocolActions["File"].MoveTo(new[] { Pw("memo.msg") }, FileLocation(target));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("PwDataFolder", null);
+            }
+
+            Assert.Equal("offer", File.ReadAllText(target + "offer.msg"));
+            Assert.Equal("memo", File.ReadAllText(target + "memo.msg"));
+            Assert.True(File.Exists(Path.Combine(datasource, "Jobs", "Emails", "offer.msg")));
+            Assert.False(File.Exists(Path.Combine(datasource, "Jobs", "Emails", "memo.msg")));
+        }
+
+        [Fact]
         public void DeletingItemsRemovesTheFileAndTheOutlookMail()
         {
             string file = Eml("old.eml", "Old");
