@@ -125,7 +125,7 @@ namespace ValvaRo.Authentication.Credential
             using (var client = new HttpClient())
             {
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", accessToken);
-                var root = JObject.Parse(client.GetStringAsync("https://graph.microsoft.com/v1.0/sites/root?$select=siteCollection").GetAwaiter().GetResult());
+                var root = JObject.Parse(client.GetStringAsync(global::Common.Registry.UserSettings.GraphBaseUrl.TrimEnd('/') + "/sites/root?$select=siteCollection").GetAwaiter().GetResult());
                 return root["siteCollection"]?["hostname"]?.ToString();
             }
         }

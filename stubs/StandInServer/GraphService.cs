@@ -4,8 +4,8 @@
 // "messages", and a folder per site in "sites" (site.json, then a folder per list with list.json and its items
 // as <id>.json plus the file's content as <id>.bin). Every call needs a bearer token, except the content
 // address handed out as "@microsoft.graph.downloadUrl" and an upload session's address, which are pre-authorised
-// as in Graph. A site is made when it is first named by its address (GET /sites/{host}:/{path}); an upload to
-// its drive makes the "Documents" list.
+// as in Graph. A site is made when it is first named by its address (GET /sites/{host}:/{path}); the one named by
+// its host alone is the tenant's root site (GET /sites/root); an upload to its drive makes the "Documents" list.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -154,6 +154,12 @@ namespace StandInServer
                 string url = Shared(s[1]);
                 JObject site = Sites().Where(x => url.StartsWith((string)x["webUrl"], StringComparison.OrdinalIgnoreCase)).OrderByDescending(x => ((string)x["webUrl"]).Length).FirstOrDefault()
                     ?? throw new Failure(404, "itemNotFound", "The sharing link no longer exists, or you do not have permission to access it.");
+                Http.Write(context, Select(site, query["$select"]));
+            }
+            else if (s.Length == 2 && s[0] == "sites" && s[1] == "root")
+            {
+                JObject site = Sites().FirstOrDefault(x => new Uri((string)x["webUrl"]).AbsolutePath == "/") ?? throw new Failure(404, "itemNotFound", "Requested site could not be found");
+                site["siteCollection"] = new JObject { ["hostname"] = new Uri((string)site["webUrl"]).Host };
                 Http.Write(context, Select(site, query["$select"]));
             }
             else if (s.Length == 2 && s[0] == "sites")

@@ -1,7 +1,11 @@
 using System;
 using System.IO;
+using System.Net;
+using System.Reflection;
 using System.Security.Cryptography;
 using System.Text;
+using Common.Registry;
+using Microsoft.Win32;
 using ValvaRo.Authentication;
 using ValvaRo.Authentication.Credential;
 using Xunit;
@@ -106,6 +110,35 @@ namespace ValvaRo.Tests
             Assert.Equal("graph-access-token", accessToken);
             Assert.InRange(expiresOn.Value, expires.AddSeconds(-2), expires.AddSeconds(2));
             Assert.Contains("graph-access-token", Unprotect(cache));
+        }
+
+        [Fact]
+        public void TheTenancyCheckAsksGraphAtItsSettingForTheRootSite()
+        {
+            using (var server = new SharePointServer())
+            {
+                string graph = server.Root.Replace("/sharepoint", "/graph/v1.0");
+                using (var client = new WebClient())
+                {
+                    // Naming the tenant by its host makes its root site on the stand-in.
+                    client.Headers["Authorization"] = "Bearer setup";
+                    client.DownloadString(graph + "/sites/contoso.sharepoint.com:");
+                }
+                using (var mirror = Registry.CurrentUser.CreateSubKey(MirroredSettings.MirrorPath))
+                    mirror.SetValue("GraphBaseUrl", graph);
+                try
+                {
+                    MethodInfo check = typeof(GraphCredentialManagerBase).GetMethod("IsValidHostNameForTenancy", BindingFlags.NonPublic | BindingFlags.Instance);
+
+                    Assert.True((bool)check.Invoke(new GraphCredentialManager(), new object[] { "graph-token", "contoso.sharepoint.com" }));
+                    Assert.False((bool)check.Invoke(new GraphCredentialManager(), new object[] { "graph-token", "fabrikam.sharepoint.com" }));
+                }
+                finally
+                {
+                    using (var mirror = Registry.CurrentUser.CreateSubKey(MirroredSettings.MirrorPath))
+                        mirror.DeleteValue("GraphBaseUrl", false);
+                }
+            }
         }
 
         [Fact]
