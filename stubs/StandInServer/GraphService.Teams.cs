@@ -1,9 +1,10 @@
 // Part of the Microsoft Graph stand-in (see GraphService.cs): teams with their channels, and drives with
 // their folders and files. A team is "teams/<id>/team.json" with its channels in "teams/<id>/channels";
 // a drive is the folder "drives/<id>" (a team's drive has the team's id, the signed-in user's drive is
-// "me"), and its items are the plain folders and files below it, an item's id being its path in the
-// drive (URL-safe base64, "root" for the root). Lists honour $top (paged with @odata.nextLink) and
-// $search (name contains the text); both are also taken without "$".
+// "me"), and its items are the plain folders and files below it, an item's id being its drive and its path
+// in the drive (URL-safe base64; "root" also names the root), so each item has an id of its own. Lists
+// honour $top (paged with @odata.nextLink) and $search (name contains the text); both are also taken
+// without "$".
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -61,19 +62,19 @@ namespace StandInServer
                     result = Item(authority, p[1], string.Empty);
                     break;
                 case "GET drives/{}/items/{}":
-                    result = Item(authority, p[1], PathOf(p[3]));
+                    result = Item(authority, p[1], ItemPath(p[1], p[3]));
                     break;
                 case "GET drives/{}/root/children":
                     result = Children(authority, p[1], string.Empty);
                     break;
                 case "GET drives/{}/items/{}/children":
-                    result = Children(authority, p[1], PathOf(p[3]));
+                    result = Children(authority, p[1], ItemPath(p[1], p[3]));
                     break;
                 case "POST drives/{}/root/children":
                     result = CreateFolder(authority, p[1], string.Empty, Json(body));
                     break;
                 case "POST drives/{}/items/{}/children":
-                    result = CreateFolder(authority, p[1], PathOf(p[3]), Json(body));
+                    result = CreateFolder(authority, p[1], ItemPath(p[1], p[3]), Json(body));
                     break;
                 default:
                     return false;
@@ -147,12 +148,12 @@ namespace StandInServer
                 throw new Failure(404, "itemNotFound", "The resource could not be found.");
             var item = new JObject
             {
-                ["id"] = IdOf(path),
+                ["id"] = IdOf(driveId + "/" + path),
                 ["name"] = path.Length == 0 ? "root" : Path.GetFileName(path),
                 ["webUrl"] = WebUrl(authority, driveId, path),
                 ["parentReference"] = path.Length == 0
                     ? new JObject { ["driveId"] = driveId }
-                    : new JObject { ["driveId"] = driveId, ["id"] = IdOf(Path.GetDirectoryName(path).Replace('\\', '/')) },
+                    : new JObject { ["driveId"] = driveId, ["id"] = IdOf(driveId + "/" + Path.GetDirectoryName(path).Replace('\\', '/')) },
             };
             if (isFolder)
                 item["folder"] = new JObject { ["childCount"] = Directory.GetFileSystemEntries(full).Length };
@@ -223,6 +224,15 @@ namespace StandInServer
         private static string IdOf(string path)
         {
             return path.Length == 0 ? "root" : Convert.ToBase64String(Encoding.UTF8.GetBytes(path)).TrimEnd('=').Replace('+', '-').Replace('/', '_');
+        }
+
+        /// <summary>The path in the drive of an item id of that drive.</summary>
+        private static string ItemPath(string driveId, string id)
+        {
+            string path = id == "root" ? driveId + "/" : PathOf(id);
+            if (!path.StartsWith(driveId + "/", StringComparison.Ordinal))
+                throw new Failure(404, "itemNotFound", "The resource could not be found.");
+            return path.Substring(driveId.Length + 1);
         }
 
         private static string PathOf(string id)

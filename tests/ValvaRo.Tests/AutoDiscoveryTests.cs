@@ -193,21 +193,28 @@ namespace ValvaRo.Tests
         public void TeamsPass_WritesEachChannelsEmailsFolderIntoTheStores()
         {
             SignIn("Teams", "teams-token");
-            string team = "Team " + Guid.NewGuid().ToString("N").Substring(0, 6);
-            var created = GraphPost("/teams", new JObject { ["displayName"] = team });
-            GraphPost("/teams/" + created["id"] + "/channels", new JObject { ["displayName"] = "Design", ["membershipType"] = "standard" });
-            JToken designFolder;
-            using (var client = new WebClient())
+            // Two teams whose Design channels have an emails folder of the same path in each team's drive.
+            var emails = new List<string>();
+            foreach (string team in new[] { "Team A ", "Team B " }.Select(name => name + Guid.NewGuid().ToString("N").Substring(0, 6)))
             {
-                client.Headers["Authorization"] = "Bearer setup";
-                designFolder = JObject.Parse(client.DownloadString(graph + "/drives/" + created["id"] + "/root/children"))["value"].First(i => (string)i["name"] == "Design");
+                var created = GraphPost("/teams", new JObject { ["displayName"] = team });
+                GraphPost("/teams/" + created["id"] + "/channels", new JObject { ["displayName"] = "Design", ["membershipType"] = "standard" });
+                JToken designFolder;
+                using (var client = new WebClient())
+                {
+                    client.Headers["Authorization"] = "Bearer setup";
+                    designFolder = JObject.Parse(client.DownloadString(graph + "/drives/" + created["id"] + "/root/children"))["value"].First(i => (string)i["name"] == "Design");
+                }
+                emails.Add("Design|SharePoint:" + (string)GraphPost("/drives/" + created["id"] + "/items/" + designFolder["id"] + "/children", new JObject { ["name"] = "Email Messages", ["folder"] = new JObject() })["webUrl"]);
             }
-            var emails = GraphPost("/drives/" + created["id"] + "/items/" + designFolder["id"] + "/children", new JObject { ["name"] = "Email Messages", ["folder"] = new JObject() });
 
-            int id = Pass(new TeamsAutoDiscovery()).Single();
+            List<int> ids = Pass(new TeamsAutoDiscovery());
 
-            // The General channel has no emails folder and creating one is off, so only Design is a location.
-            Assert.Equal(new[] { "Design|SharePoint:" + (string)emails["webUrl"] }, Stored(id, out bool unloaded));
+            // One collection a team. The General channels have no emails folder and creating one is off, so only each
+            // Design is a location.
+            Assert.Equal(2, ids.Count);
+            bool unloaded = false;
+            Assert.Equal(emails.OrderBy(e => e), ids.SelectMany(id => Stored(id, out unloaded)).OrderBy(e => e));
             Assert.False(unloaded);
         }
     }
