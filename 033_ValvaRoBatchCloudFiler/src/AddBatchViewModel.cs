@@ -302,14 +302,16 @@ namespace ValvaRo.BatchCloudFiler
                     ddd = filingRoot.Substring(indexOfLastBackSlash + 1);
                 }
 
+                // The names SharePointImportLocation reads, as the cloud locations give them: the web
+                // address, the library's server-relative address and the folder in the library.
                 var sharePointImportLocation = new SharePointImportLocation(JsonConvert.SerializeObject(new
                 {
-                    Collection = ddd,
-                    WebUrl = webTitle,
-                    Path = new Uri(webTitle).PathAndQuery + '/' + folderName2,
-                    ServerRelativeUrl = filingRoot,
-                    WebTitle = sharePointLocation,
-                    DrivePath = ""
+                    collection = ddd,
+                    site = webTitle,
+                    path = new Uri(webTitle).PathAndQuery + '/' + folderName2,
+                    folder = filingRoot,
+                    description = sharePointLocation,
+                    library_urn = new Uri(webTitle).AbsolutePath + '/' + folderName2
 
                 }, Formatting.None));
 

@@ -335,6 +335,7 @@ namespace ValvaRo.BatchCloudFiler
                         StringContent filingRequestPostData = new StringContent(filingRequest.GetJSONString(), Encoding.UTF8, "application/json");
 
                         var cts = new CancellationTokenSource();
+                        response = null;
                         try
                         {
                             response = await client.PostAsync(uri, filingRequestPostData, cts.Token);
@@ -388,8 +389,8 @@ namespace ValvaRo.BatchCloudFiler
                             }
                         }
 
-                        // A WebException leaves response unchanged. When that happens, the status
-                        // check reads the previous item's response, or null on the first request.
+                        // After a WebException response is null, and the status check throws, which
+                        // ends this pass.
                         if (response.StatusCode == HttpStatusCode.OK)
                         {
                             Logger.Log("SUCCESS", false);
@@ -759,11 +760,15 @@ namespace ValvaRo.BatchCloudFiler
             }
             _emailFolderList.Add(emailFolder);
 
-            // Only the first page of child folders is requested here.
+            // Every page of child folders is followed, as with the messages above.
             MailFolderCollectionResponse childFolders = await graphServiceClient.Users[mailboxSmtpAddress].MailFolders[mailFolder.Id].ChildFolders.GetAsync(r => r.QueryParameters.Select = _mailFolderSelectExpression);
-            foreach (var childFolder in childFolders.Value)
+            while (childFolders != null)
             {
-                await EnumerateEmailsInSharedMailboxFolder(worker, graphServiceClient, childFolder, emailFolder.Path + "/" + SanitiseStringForSharePoint(childFolder.DisplayName), mailboxSmtpAddress);
+                foreach (var childFolder in childFolders.Value)
+                {
+                    await EnumerateEmailsInSharedMailboxFolder(worker, graphServiceClient, childFolder, emailFolder.Path + "/" + SanitiseStringForSharePoint(childFolder.DisplayName), mailboxSmtpAddress);
+                }
+                childFolders = childFolders.OdataNextLink == null ? null : await graphServiceClient.Users[mailboxSmtpAddress].MailFolders[mailFolder.Id].ChildFolders.WithUrl(childFolders.OdataNextLink).GetAsync();
             }
         }
 
@@ -814,9 +819,10 @@ namespace ValvaRo.BatchCloudFiler
             }
             catch (Exception exception)
             {
-                // After a logged failure, results is still null, so the next line throws and ends
-                // the enumeration.
+                // A folder whose items cannot be listed is logged and skipped with its
+                // subfolders; the enumeration goes on with the others.
                 Logger.Log(exception);
+                return;
             }
             
             emailFolder.EmailIdList.AddRange(results.Items.Select(email => email.Id.ToString()).ToList());

@@ -131,10 +131,9 @@ namespace ValvaRo.BatchCloudFiler
 
         private void CanExecuteMigrateButton(object sender, CanExecuteRoutedEventArgs e)
         {
-            // && binds tighter than ||, so any batch ticked for migration enables the button even
-            // when not signed in or nothing is selected.
-            e.CanExecute = _viewModel.Authenticated && _viewModel.SelectedBatch != null && _viewModel.SelectedBatch.Status != BatchStatus.Complete ||
-                _viewModel.BatchesForMigration.Count > 0;
+            // Signed in, and an unfinished batch selected or a batch ticked for migration.
+            e.CanExecute = _viewModel.Authenticated && (_viewModel.SelectedBatch != null && _viewModel.SelectedBatch.Status != BatchStatus.Complete ||
+                _viewModel.BatchesForMigration.Count > 0);
             e.Handled = true;
         }
 

@@ -270,13 +270,13 @@ namespace ValvaRo.BatchCloudFiler
                 List<ImportLocation> sharepointImportLocations = locations.Result.ToList();
 
                 Items = new ObservableCollection<ImportLocation>(sharepointImportLocations);
+                _retryAttempt = 0;
 
                 InfoLabelContent = "Import locations retrieved.";
             }
             else
             {
-                // _retryAttempt is never reset, so an instance gets at most 3 retries over its
-                // whole life. That is 4 attempts in all.
+                // A fetch is retried up to 3 times, 4 attempts in all; a success resets the count.
                 if (_retryAttempt < 3)
                 {
                     _retryAttempt++;
