@@ -183,7 +183,7 @@ namespace ValvaRo.SharePointSiteCollections
                     clientContext.Load(solutionGallery);
 
                     string assemblyFileLocation = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-                    // The package file must sit next to the executing assembly; if it is absent,
+                    // The package file ships next to the executing assembly; if it is absent,
                     // opening the stream throws and no subsite is created.
                     FileStream getUserSolution = new FileStream(Path.Combine(assemblyFileLocation, "ValvaRoSiteTemplate.wsp"), FileMode.Open, FileAccess.Read);
 

@@ -94,22 +94,19 @@ namespace ValvaRo.Tests
         public void SubsiteIsMadeFromTheValvaRoTemplateWhichIsInstalledOnlyOnce()
         {
             string[] site = NewSiteCollection();
+            // The runner loads a shadow copy of the assembly: the package goes beside it as it ships beside the original.
+            string shipped = Path.Combine(Path.GetDirectoryName(new Uri(typeof(ManageSiteCollection).Assembly.CodeBase).LocalPath), "ValvaRoSiteTemplate.wsp");
             string package = Path.Combine(Path.GetDirectoryName(typeof(ManageSiteCollection).Assembly.Location), "ValvaRoSiteTemplate.wsp");
-            System.IO.File.WriteAllText(package, "package");
-            try
-            {
-                ManageSiteCollection.SolutionDeploy("Team", site[0], site[1], "Team mail", "team");
-            }
-            finally
-            {
-                System.IO.File.Delete(package);
-            }
+            if (package != shipped)
+                System.IO.File.Copy(shipped, package, true);
 
-            // The template is installed now, so a second subsite needs no package file.
+            // The first subsite uploads the package to the Solution Gallery and installs it.
+            ManageSiteCollection.SolutionDeploy("Team", site[0], site[1], "Team mail", "team");
             ManageSiteCollection.SolutionDeploy("Board", site[0], site[1], "Board mail", "board");
 
             Assert.Equal("Team", (string)server.Get(site[1] + "/team/_api/web/title")["d"]["Title"]);
             string folder = Path.Combine(server.Data, "sharepoint", "sites", new Uri(site[1]).Segments.Last());
+            Assert.Equal(System.IO.File.ReadAllBytes(shipped), System.IO.File.ReadAllBytes(Path.Combine(folder, "_catalogs", "solutions", "ValvaRoSiteTemplate.wsp")));
             foreach (string web in new[] { "team", "board" })
                 Assert.EndsWith("#ValvaRoSiteTemplate", (string)JObject.Parse(System.IO.File.ReadAllText(Path.Combine(folder, web, ".web.json")))["WebTemplate"]);
         }
