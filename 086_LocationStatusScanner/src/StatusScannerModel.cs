@@ -3,6 +3,7 @@ namespace LocationStatusScanner
     using System;
     using System.Collections.Concurrent;
     using System.Collections.Generic;
+    using System.ComponentModel;
     using System.Data;
     using System.Diagnostics;
     using System.Globalization;
@@ -21,7 +22,7 @@ namespace LocationStatusScanner
     /// <summary>
     /// Handles the model scanning for file locations
     /// </summary>
-    public class StatusScannerModel : IDisposable
+    public class StatusScannerModel : IDisposable, INotifyPropertyChanged
     {
         /// <summary>
         /// The Registry key path
@@ -52,16 +53,6 @@ namespace LocationStatusScanner
         /// The is stopped
         /// </summary>
         private bool isStopped;
-
-        /// <summary>
-        /// The filing locations
-        /// </summary>
-        private List<Location> filingLocations;
-
-        /// <summary>
-        /// The network locations
-        /// </summary>
-        private List<Location> networkLocations;
 
         /// <summary>
         /// The database manager
@@ -175,8 +166,6 @@ namespace LocationStatusScanner
         {
             this.localAppDataPath = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
             this.databaseManager = new LocationsStatusDB();
-            this.filingLocations = new List<Location>();
-            this.networkLocations = new List<Location>();
             // Intervals: local checks every 60 s, network checks and saves every 30 s, and the
             // completion check every 5 minutes.
             this.localTimer = new Timer(60000);
@@ -194,16 +183,21 @@ namespace LocationStatusScanner
         }
 
         /// <summary>
+        /// Raised for FileLocations and NetworkLocations when a scan has read the locations.
+        /// </summary>
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        /// <summary>
         /// Gets the file locations.
         /// </summary>
         /// <value>
-        /// The file locations.
+        /// The local locations being scanned.
         /// </value>
         public IEnumerable<Location> FileLocations
         {
             get
             {
-                    return this.filingLocations;
+                    return this.localLocaitonItems;
             }
         }
 
@@ -211,13 +205,13 @@ namespace LocationStatusScanner
         /// Gets the network locations.
         /// </summary>
         /// <value>
-        /// The network locations.
+        /// The network locations being scanned.
         /// </value>
         public IEnumerable<Location> NetworkLocations
         {
             get
             {
-                    return this.networkLocations;
+                    return this.networkLocationItems;
             }
         }
 
@@ -287,6 +281,9 @@ namespace LocationStatusScanner
             this.localLocaitonItems = (from item in this.locationItems
                                        where item.IsNetworkPath == false
                                        select item).ToList<Location>();
+
+            this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(this.FileLocations)));
+            this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(this.NetworkLocations)));
         }
 
         /// <summary>
@@ -625,6 +622,7 @@ namespace LocationStatusScanner
                         List<Location> itemslist = ((from item in this.locationItems
                                                      where item.LocationStatusUpdate == LocationStatusUpdate.Status
                                                      select item).ToList<Location>());
+                        var scannedTimes = itemslist.Select(item => item.LastScannedTime).ToList();
 
                         if (itemslist.Count > 0)
                         {
@@ -636,13 +634,15 @@ namespace LocationStatusScanner
                                 this.CheckStoresforUpdate();
 
                                 // After items are updated in the database, changing the status of the item
-                                itemslist.AsParallel().ForAll(item =>
+                                Enumerable.Range(0, itemslist.Count).AsParallel().ForAll(i =>
                                 {
                                     // Marking items as saved keeps the next tick and
-                                    // SaveLeftOverItems from writing them again. Any item
-                                    // re-checked between the save and this line also loses its
-                                    // pending flag.
-                                    item.LocationStatusUpdate = LocationStatusUpdate.UpdatedInDatabase;
+                                    // SaveLeftOverItems from writing them again. An item
+                                    // re-checked since the list was taken keeps its pending flag.
+                                    if (itemslist[i].LastScannedTime == scannedTimes[i])
+                                    {
+                                        itemslist[i].LocationStatusUpdate = LocationStatusUpdate.UpdatedInDatabase;
+                                    }
                                 });
                             }
                         }

@@ -141,6 +141,33 @@ namespace ValvaRo.Tests
         }
 
         /// <summary>The status as the code reads it back; a status has an earlier name too, and either may be stored.</summary>
+        [Fact]
+        public void ScannerWindow_ListsTheLocationsBeingScanned()
+        {
+            string present = Folder(true), missing = Folder(false);
+            StoresDatabase.SaveCollection("Listed", false, StoresDatabase.Store(Guid.NewGuid().ToString(), "Present", present), StoresDatabase.Store(Guid.NewGuid().ToString(), "Missing", missing));
+            var model = new StatusScannerModel();
+            var changed = new List<string>();
+            // The window binds the two lists before the scan has read them, so it relies on the change notices.
+            model.PropertyChanged += (sender, e) => changed.Add(e.PropertyName);
+
+            model.Initialize();
+            try
+            {
+                for (int i = 0; i < 300 && changed.Count < 2; i++)
+                    Thread.Sleep(100);
+            }
+            finally
+            {
+                model.WindowClosingCommand.Execute(null);
+            }
+
+            Assert.Equal(new[] { "FileLocations", "NetworkLocations" }, changed);
+            Assert.Contains(present, model.FileLocations.Select(location => location.LocationPath));
+            Assert.Contains(missing, model.FileLocations.Select(location => location.LocationPath));
+            Assert.DoesNotContain(model.NetworkLocations, location => location.LocationPath == present);
+        }
+
         private static LocationStatus StatusOf(DataRow row) => (LocationStatus)Enum.Parse(typeof(LocationStatus), (string)row["Status"], true);
 
         public void Dispose()
