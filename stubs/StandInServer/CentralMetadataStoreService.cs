@@ -1,7 +1,6 @@
-// Stands in for the user validation service, the central metadata store, the central index and the metadata
-// columns call of the service API ("apibase"). Accepted graph
+// Stands in for the user validation service, the central metadata store and the central index. Accepted graph
 // tokens are listed one a line in ".users"; "validateuser" answers with this service's store ("cms") and index
-// ("ci") addresses. Each document is a JSON file in "cms" or "ci", named from its Id; sessions are files in
+// ("ci") addresses and the service API's ("apibase", the cloud service's prefix given to it). Each document is a JSON file in "cms" or "ci", named from its Id; sessions are files in
 // "sessions" and each query's result list (document file names, in order) is a file in "handles".
 using System;
 using System.Collections.Generic;
@@ -18,12 +17,14 @@ namespace StandInServer
     {
         private readonly string folder;
         private readonly string prefix;
+        private readonly string apiPrefix;
         private readonly object sync = new object();
 
-        public CentralMetadataStoreService(string folder, string prefix)
+        public CentralMetadataStoreService(string folder, string prefix, string apiPrefix)
         {
             this.folder = folder;
             this.prefix = prefix;
+            this.apiPrefix = apiPrefix;
             foreach (string sub in new[] { "cms", "ci", "sessions", "handles" })
                 Directory.CreateDirectory(Path.Combine(folder, sub));
         }
@@ -36,14 +37,14 @@ namespace StandInServer
                 JObject request;
                 using (var reader = new StreamReader(context.Request.InputStream, Encoding.UTF8))
                     request = JObject.Parse(reader.ReadToEnd());
-                string token = call == "validateuser" || call == "api/createmetadatacolumns" ? (string)request["graphToken"] : (context.Request.Headers["Authorization"] ?? string.Empty).Replace("Bearer ", string.Empty);
+                string token = call == "validateuser" ? (string)request["graphToken"] : (context.Request.Headers["Authorization"] ?? string.Empty).Replace("Bearer ", string.Empty);
                 string users = Path.Combine(folder, ".users");
                 bool known = !string.IsNullOrEmpty(token) && File.Exists(users) && File.ReadAllLines(users).Contains(token);
                 JObject response;
                 if (call == "validateuser")
                 {
                     string root = context.Request.Url.GetLeftPart(UriPartial.Authority) + prefix;
-                    response = new JObject { ["authorised"] = known, ["apibase"] = root, ["cmsapibase"] = root + "/cms", ["ciapibase"] = root + "/ci" };
+                    response = new JObject { ["authorised"] = known, ["apibase"] = context.Request.Url.GetLeftPart(UriPartial.Authority) + apiPrefix + "/", ["cmsapibase"] = root + "/cms", ["ciapibase"] = root + "/ci" };
                 }
                 else if (!known)
                 {
@@ -88,10 +89,6 @@ namespace StandInServer
                 case "cms/session/terminate":
                     File.Delete(Path.Combine(folder, "sessions", (string)request["SessionKey"]));
                     return Reply("SessionTerminateResponse", new JObject());
-                case "api/createmetadatacolumns":
-                    // The libraries whose mail columns were asked for, one "siteId listId" a line.
-                    File.AppendAllText(Path.Combine(folder, "metadatacolumns"), request["siteId"] + " " + request["listId"] + "\n");
-                    return new JObject();
                 case "cms/documents/addorupdate":
                     return Reply("DocumentsAddOrUpdateResponse", Store("cms", request));
                 case "cms/documents/query":

@@ -1,8 +1,10 @@
 // Stands in for the ValvaRo cloud filing service under the prefix /cloud: "validateuser" hands a signed-in
 // user (any non-empty Graph token) this service's address as the API base, "api/locations/t1231" lists the
-// filing locations kept in "locations.json" of the service folder (a JSON array), and "api/file" files mail
+// filing locations kept in "locations.json" of the service folder (a JSON array), "api/file" files mail
 // items into a folder of a SharePoint site's library of the Graph stand-in: a message of a Graph stand-in
-// mailbox ("emailProtocol" "graph") or an item of the EWS stand-in ("ews").
+// mailbox ("emailProtocol" "graph") or an item of the EWS stand-in ("ews"), and "api/createmetadatacolumns"
+// gives a library ("siteId", "listId") of the Graph stand-in the mail columns it lacks (201, or 200 when it
+// has them all).
 using System;
 using System.Diagnostics;
 using System.IO;
@@ -19,6 +21,17 @@ namespace StandInServer
         private readonly string prefix;
         private readonly GraphService graph;
         private readonly EwsService ews;
+
+        /// <summary>The mail columns of a library, in the group "EmColumns": the column type, then the names.</summary>
+        private static readonly string[][] MailColumns =
+        {
+            new[] { "text", "EmFrom", "EmFromSMTPAddress", "EmTo", "EmToSMTPAddress", "EmCC", "EmCCSMTPAddress", "EmSubject", "EmCanonicalSubject", "EmTitle", "EmLocation",
+                "EmConversationID", "EmConversationIndex", "EmComment", "EmAttachmentNames", "EmBCC", "EmBCCSMTPAddress", "EmType", "EmCategory", "EmSensitivity", "EmID",
+                "EmReceivedByName", "EmToAddress", "EmReplyRecipients", "EmCon", "EmFromName", "EmReplyRecipientNames", "EmSentOnBehalfOfName", "EmBody", "EmReceivedOnBehalfOfName" },
+            new[] { "dateTime", "EmDateSent", "EmDateReceived", "EmDate" },
+            new[] { "number", "EmAttachCount", "EmImportance" },
+            new[] { "boolean", "EmEncrypted", "EmHasAttachments" },
+        };
 
         public CloudFilerService(string folder, string prefix, GraphService graph, EwsService ews)
         {
@@ -53,6 +66,11 @@ namespace StandInServer
                     break;
                 case "api/file":
                     FileItems(context, request);
+                    break;
+                case "api/createmetadatacolumns":
+                    context.Response.StatusCode = graph.AddColumns((string)request["siteId"], (string)request["listId"],
+                        MailColumns.SelectMany(type => type.Skip(1).Select(name => new JObject { ["name"] = name, ["columnGroup"] = "EmColumns", [type[0]] = new JObject() })));
+                    Http.Write(context, new JObject());
                     break;
                 default:
                     context.Response.StatusCode = 404;

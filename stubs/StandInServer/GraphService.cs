@@ -297,6 +297,31 @@ namespace StandInServer
 
         // ---- sites, lists, items ----
 
+        /// <summary>Adds to a site's list the columns it lacks (kept by name in its list.json): 201 when any was added, 200 when it had them all, 404 without the list.</summary>
+        internal int AddColumns(string siteId, string listId, IEnumerable<JObject> columns)
+        {
+            lock (sync)
+            {
+                string file;
+                try
+                {
+                    file = Path.Combine(List(Site(siteId, false), listId), "list.json");
+                }
+                catch (Failure)
+                {
+                    return 404;
+                }
+
+                JObject list = Read(file);
+                var have = (JArray)list["columns"] ?? new JArray();
+                var added = columns.Where(c => !have.Any(h => string.Equals((string)h["name"], (string)c["name"], StringComparison.OrdinalIgnoreCase))).ToList();
+                added.ForEach(have.Add);
+                list["columns"] = have;
+                File.WriteAllText(file, list.ToString());
+                return added.Count > 0 ? 201 : 200;
+            }
+        }
+
         private IEnumerable<JObject> Sites()
         {
             return Directory.GetDirectories(Path.Combine(root, "sites")).Select(d => Read(Path.Combine(d, "site.json")));

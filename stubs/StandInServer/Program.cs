@@ -34,7 +34,7 @@ namespace StandInServer
                 { "/sharepoint-admin/", new SharePointService(Path.Combine(data, "sharepoint-admin"), "/sharepoint-admin", sharePoint).Handle },
                 { "/huddle/", new HuddleService(Path.Combine(data, "huddle"), "/huddle").Handle },
                 { "/viewpoint/", new ViewpointService(Path.Combine(data, "viewpoint"), "/viewpoint").Handle },
-                { "/cms/", new CentralMetadataStoreService(Path.Combine(data, "cms"), "/cms").Handle },
+                { "/cms/", new CentralMetadataStoreService(Path.Combine(data, "cms"), "/cms", "/cloud").Handle },
                 { "/synergy/", new SynergyService(Path.Combine(data, "synergy"), "/synergy").Handle },
                 { "/graph/", graph.Handle },
                 { "/ews/", ews.Handle },

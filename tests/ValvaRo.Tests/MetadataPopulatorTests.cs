@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Security.Cryptography;
 using System.Text;
@@ -15,7 +16,7 @@ namespace ValvaRo.Tests
 {
     /// <summary>
     /// The SharePoint metadata populator run as its program against the stand-in server: Graph at /graph, the user
-    /// validation and column calls at /cms, the graph token already in the token store.
+    /// validation at /cms, the column call at the service API it names (/cloud), the graph token already in the token store.
     /// </summary>
     public class MetadataPopulatorTests : IClassFixture<SharePointServer>, IClassFixture<AuthStoreFolder>, IDisposable
     {
@@ -98,6 +99,13 @@ namespace ValvaRo.Tests
             }
         }
 
+        /// <summary>The stand-in Graph's record of the site's "Documents" library.</summary>
+        private JObject Documents(string site)
+        {
+            return Directory.GetDirectories(Path.Combine(server.Data, "graph", "sites", site)).Select(list => JObject.Parse(File.ReadAllText(Path.Combine(list, "list.json"))))
+                .Single(list => (string)list["name"] == "Documents");
+        }
+
         /// <summary>Saves a sent mail as .msg and uploads it to the site's drive; returns the site's id.</summary>
         private string Upload(string site, string name, string subject, bool onePlace = false)
         {
@@ -130,7 +138,8 @@ namespace ValvaRo.Tests
             Assert.Equal("RE: Quarterly report", (string)fields["EmSubject"]);
             Assert.Equal("Quarterly report", (string)fields["EmCanonicalSubject"]);
             Assert.Contains("ann@contoso.com", (string)fields["EmFromSMTPAddress"]);
-            Assert.Contains(site + " ", File.ReadAllText(Path.Combine(server.Data, "cms", "metadatacolumns")));
+            // The service API made the mail columns on the library.
+            Assert.Contains(Documents(site)["columns"], column => (string)column["name"] == "EmSubject" && column["text"] != null);
         }
 
         [Fact]
@@ -164,8 +173,7 @@ namespace ValvaRo.Tests
             Assert.Null(fields["OPCount"]);
             Assert.False((bool)fields["OPHasAttachments"]);
             Assert.Null(fields["EmSubject"]);
-            string columns = Path.Combine(server.Data, "cms", "metadatacolumns");
-            Assert.DoesNotContain(site, File.Exists(columns) ? File.ReadAllText(columns) : string.Empty);
+            Assert.Null(Documents(site)["columns"]);
         }
     }
 }
