@@ -213,6 +213,11 @@ namespace StandInServer
             {
                 JObject parameters = (JObject)JObject.Parse(Encoding.UTF8.GetString(body))["parameters"];
                 string folder = Path.Combine(web, (string)parameters["Url"]);
+                if (File.Exists(Path.Combine(folder, ".web.json")))
+                {
+                    throw new Failure(400, "The Web site address \"" + Url(folder) + "\" is already in use.");
+                }
+
                 Directory.CreateDirectory(folder);
                 Save(Path.Combine(folder, ".web.json"), new JObject { ["Id"] = Guid.NewGuid().ToString(), ["Title"] = parameters["Title"], ["WebTemplate"] = parameters["WebTemplate"] });
                 WriteJson(context, D(new JObject { ["Title"] = parameters["Title"], ["ServerRelativeUrl"] = Url(folder), ["Url"] = authority + Url(folder) }));

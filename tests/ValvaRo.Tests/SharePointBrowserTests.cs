@@ -103,6 +103,8 @@ namespace ValvaRo.Tests
             // The first subsite uploads the package to the Solution Gallery and installs it.
             ManageSiteCollection.SolutionDeploy("Team", site[0], site[1], "Team mail", "team");
             ManageSiteCollection.SolutionDeploy("Board", site[0], site[1], "Board mail", "board");
+            var refused = Assert.Throws<ServerException>(() => ManageSiteCollection.SolutionDeploy("Team again", site[0], site[1], "Team mail", "team"));
+            Assert.Contains("is already in use", refused.Message);
 
             Assert.Equal("Team", (string)server.Get(site[1] + "/team/_api/web/title")["d"]["Title"]);
             string folder = Path.Combine(server.Data, "sharepoint", "sites", new Uri(site[1]).Segments.Last());
