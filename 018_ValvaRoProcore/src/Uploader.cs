@@ -63,11 +63,12 @@ namespace ValvaRo.Procore
             multipartFormData.Add(new StringContent(fileName), "file[name]");
             multipartFormData.Add(new StringContent("true"), "file[is_tracked]");
             multipartFormData.Add(new StringContent(folder_id), "file[parent_id]");
-            // The file handle is owned by the multipart content, which is never disposed here, so
-            // the file stays open until finalization.
+            // The file handle is owned by the multipart content, which is disposed with the client,
+            // so the file is closed once the upload ends.
             StreamContent fileContent = new StreamContent(File.Open(sourceFilePath, FileMode.Open, FileAccess.Read));
             multipartFormData.Add(fileContent, "file[data]", "file[data]");
 
+            using (multipartFormData)
             using (var client = Utilities.CreateProcoreClient())
             {
                 Utilities.ApplyProcoreAuthHeaders(client, accessToken, companyId);
@@ -82,9 +83,6 @@ namespace ValvaRo.Procore
 
                 HttpResponseMessage response = await client.PostAsync(url, multipartFormData);
                 string responseString = await response.Content.ReadAsStringAsync();
-                // Parsing runs before any status checks, so a non-JSON error body throws instead
-                // of returning false.
-                JObject jObj = JObject.Parse(responseString);
                 // The duplicate case is found by exact string equality with this body; any change
                 // in formatting or extra fields makes it count as a plain failure.
                 var duplicateFileResponse = "{\"errors\":{\"name\":[\"has already been taken\"]}}";
@@ -106,6 +104,8 @@ namespace ValvaRo.Procore
                     return false;
                 }
 
+                // Parsed only after the status checks, so an error body that is not JSON gives false.
+                JObject jObj = JObject.Parse(responseString);
             }
             ProcoreLogger.Instance.Log("CreateOneStepUpload completed ok", fileName, Pellenex.Diagnostics.ReportLevelType.Trace);
 
@@ -273,7 +273,8 @@ namespace ValvaRo.Procore
 
 
             // A second client is used for the storage URL with no auth headers; only the API calls
-            // carry the token.
+            // carry the token. Disposing the multipart content closes the file.
+            using (multipartFormData)
             using (var client = Utilities.CreateProcoreClient())
             {
                 HttpResponseMessage response = await client.PostAsync(url, multipartFormData);

@@ -181,6 +181,36 @@ namespace ValvaRo.Tests
         }
 
         [Fact]
+        public void AnUploadLetsGoOfTheFile_AndARefusalThatIsNotJsonGivesFalse()
+        {
+            string folder = EmailsFolder();
+            string mail = MailFile("memo");
+            try
+            {
+                Assert.True(Uploader.Upload(folder, mail, "kept-1.msg"));
+                File.WriteAllText(mail, "edited");
+                OneStepUploads(true);
+                Assert.True(Uploader.Upload(folder, mail, "kept-2.msg"));
+                File.WriteAllText(mail, "edited again");
+
+                // The service cannot store a name holding a folder and answers 500 with no body.
+                Assert.False(Uploader.Upload(folder, mail, "sub/refused.msg"));
+            }
+            finally
+            {
+                OneStepUploads(false);
+                File.Delete(mail);
+            }
+        }
+
+        /// <summary>Switches the upload in one request on or off, as its registry value does.</summary>
+        private static void OneStepUploads(bool on)
+        {
+            using (var key = Registry.CurrentUser.CreateSubKey("Software\\\\ValvaRo\\\\RCS\\\\general"))
+                key.SetValue("procore: use one step uploads", on ? 1 : 0, RegistryValueKind.DWord);
+        }
+
+        [Fact]
         public void BothLinkFormsMapToProjectAndFolder()
         {
             Utilities.GetFolderDetails(UserSettings.ProcoreBrowserUrl + "/562/project/documents?folder_id=7781", out string companyId, out string projectId, out string folderId);
