@@ -5,6 +5,7 @@ using Microsoft.Office.Interop.Outlook;
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 
 using Cyredor.DmLib.Clr;
 
@@ -86,15 +87,15 @@ namespace ValvaRo.Protocols
     /// </summary>
     public virtual void MoveTo(IEnumerable<PathInformation> sources, PathInformation destination)
     {
+      // Comparing folder names ignoring case blocks a move into the same folder; every source is
+      // checked before any is moved, so a refused move leaves all of them in place.
+      if (sources.Any(source => source.FolderName.Equals(destination.FolderName, StringComparison.OrdinalIgnoreCase)))
+      {
+        throw new System.Exception("Source and destination are the same: " + destination.FolderName);
+      }
+
       foreach (PathInformation source in sources)
       {
-        // Comparing folder names ignoring case blocks a move into the same folder; one such source
-        // aborts the whole loop, and sources already processed stay moved.
-        if (source.FolderName.Equals(destination.FolderName, StringComparison.OrdinalIgnoreCase))
-        {
-          throw new System.Exception("Source and destination are the same: " + destination.FolderName);
-        }
-
         // The source is assumed to be a Location; any other PathInformation gives null here and a
         // NullReferenceException below.
         Location? sourceLocation = source as Location;
@@ -158,7 +159,8 @@ namespace ValvaRo.Protocols
     }
 
     /// <summary>
-    /// Same flow as MoveTo without deleting the source; the upload result is not checked.
+    /// Same flow as MoveTo without deleting the source; an upload that fails throws, as a source
+    /// that cannot be retrieved does.
     /// </summary>
     public virtual void CopyTo(IEnumerable<PathInformation> sources, PathInformation destination)
     {
@@ -202,7 +204,10 @@ namespace ValvaRo.Protocols
           else
           {
             string? fileName = ProtocolHandlers.ProtocolActions[sourceLocation.Protocol].GetFileName(source);
-            ProtocolHandlers.ProtocolActions[destinationLocation.Protocol].UploadFile(destination, downloadPath, fileName);
+            if (!ProtocolHandlers.ProtocolActions[destinationLocation.Protocol].UploadFile(destination, downloadPath, fileName))
+            {
+              throw new System.Exception("Unable to copy " + sourceLocation.Protocol + " item to " + destination.FolderName);
+            }
           }
         }
         finally
@@ -216,8 +221,8 @@ namespace ValvaRo.Protocols
     }
 
     /// <summary>
-    /// Copies every source to each destination in turn; the sources are enumerated once per
-    /// destination, so a one-shot enumerable is only fully copied to the first one.
+    /// Copies every source to each destination in turn; the sources are read once, so each
+    /// destination gets all of them.
     /// </summary>
     public virtual void CopyTo(IEnumerable<PathInformation> sources, IEnumerable<PathInformation> destinations)
     {
@@ -226,9 +231,10 @@ namespace ValvaRo.Protocols
         throw new ArgumentNullException(nameof(destinations));
       }
 
+      var sourceList = new List<PathInformation>(sources);
       foreach (PathInformation destination in destinations)
       {
-        CopyTo(sources, destination);
+        CopyTo(sourceList, destination);
       }
     }
 

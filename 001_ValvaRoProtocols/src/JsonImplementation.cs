@@ -317,9 +317,10 @@ namespace ValvaRo.Protocols
                 throw new ArgumentOutOfRangeException("path", path, "Path is not an item");
             }
 
-            // Only the arguments are validated; no remote lookup is made, so every valid item path
-            // reports that it exists.
-            return true;
+            // The item is looked for in the location's library folder, the folder Delete addresses.
+            JsonLocation jsonLocation = JsonConvert.DeserializeObject<JsonLocation>(path.FolderName.TrimEnd('\\'));
+            return jsonLocation.Protocol == Protocol.Json && Uploader.CheckFileExistsAndUpdateMetadata(
+                JsonLocation.MergeStrings(jsonLocation.Site, JsonLocation.MergeStrings(jsonLocation.Library_urn, jsonLocation.Folder)), path.ItemName, null, out string displayFormUrl);
         }
 
         /// <summary>

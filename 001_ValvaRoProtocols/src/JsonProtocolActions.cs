@@ -56,7 +56,6 @@ namespace ValvaRo.Protocols
         /// <returns>true if the item exists, otherwise false.</returns>
         public override bool ItemExists(PathInformation path)
         {
-            // This is always true for a valid item path, because no remote check is made.
             return JsonImplementation.ItemExists(path);
         }
 

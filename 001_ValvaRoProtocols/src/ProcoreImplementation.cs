@@ -38,8 +38,6 @@ namespace ValvaRo.Protocols
                 List<string> tempItemPaths = new List<string>();
                 foreach (PathInformation source in sources)
                 {
-                    // Only the first source whose protocol is "Procore" is copied, because the
-                    // loop breaks after it; other selected items are ignored.
                     if ((source as Location).Protocol.Equals(
                         "Procore",
                         StringComparison.OrdinalIgnoreCase))
@@ -50,7 +48,6 @@ namespace ValvaRo.Protocols
                         {
                             tempItemPaths.Add(GetItem(source));
                         }).Wait();
-                        break;
                     }
                 }
 
@@ -129,8 +126,6 @@ namespace ValvaRo.Protocols
                 // Reading Result blocks until the delete completes; Delete runs this on a worker
                 // task for that reason.
                 var deleteResult = Procore.Utilities.DeleteFile(companyId, projectId, inboxFolderId, itemName).Result;
-                // Only the first path is deleted, because the loop breaks after one iteration.
-                break;
             }
         }
 
@@ -144,6 +139,22 @@ namespace ValvaRo.Protocols
             {
                 DeleteSyncro(paths);
             }).Wait();
+        }
+
+        /// <summary>
+        /// Checks whether the Procore folder, or a folder below it, holds the item: an indexed item
+        /// is named "fileId&amp;subject", an item copied in is named by its file name alone.
+        /// </summary>
+        /// <param name="path">The item.</param>
+        /// <returns>true when the item is found, otherwise false.</returns>
+        internal static bool ItemExists(PathInformation path)
+        {
+            IList<ProcoreItem> items = null;
+            Task.Factory.StartNew(() =>
+            {
+                items = new ProcoreManager(path.FolderName.TrimEnd('\\')).GetAllEmails(DateTime.MinValue);
+            }).Wait();
+            return items.Any(item => path.ItemName == item.DocumentId + "&" + item.ItemName || path.ItemName.Equals(item.ItemName, StringComparison.OrdinalIgnoreCase));
         }
 
         /// <summary>

@@ -41,11 +41,10 @@ namespace ValvaRo.Protocols
         /// Check whether the specified item exists.
         /// </summary>
         /// <param name="path">The item.</param>
-        /// <returns>Always true.</returns>
+        /// <returns>true when the item is found in Procore, otherwise false.</returns>
         public override bool ItemExists(PathInformation path)
         {
-            // No lookup is made, so every path reports that it exists.
-            return true;
+            return ProcoreImplementation.ItemExists(path);
         }
 
         /// <summary>
@@ -54,7 +53,6 @@ namespace ValvaRo.Protocols
         /// <param name="paths">The paths to delete.</param>
         public override void Delete(IEnumerable<PathInformation> paths)
         {
-            // Only the first of the given paths is deleted.
             ProcoreImplementation.Delete(paths);
         }
 

@@ -7,6 +7,7 @@ using Pellenex.Wpf.Themes.CustomControls.MessageBox;
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Threading.Tasks;
 
 using Cyredor.DmLib.Clr;
@@ -65,12 +66,9 @@ namespace ValvaRo.Protocols
         var tempItemPaths = new List<string>();
         foreach (PathInformation source in sources)
         {
-          // Only the first Quatator source is fetched, because of the break; other sources are not
-          // added to the copy list.
           if ((source as Location).Protocol.Equals("Quatator", StringComparison.OrdinalIgnoreCase))
           {
             Task.Factory.StartNew(() => { tempItemPaths.Add(GetItem(source)); }).Wait();
-            break;
           }
         }
 
@@ -134,10 +132,18 @@ namespace ValvaRo.Protocols
 
         var quatatorManager = new QuatatorManager(path.FolderName.TrimEnd('\\'));
         quatatorManager.DeleteItem(docNum);
-
-        // Only the first path is deleted, because of the return; later paths are ignored.
-        return;
       }
+    }
+
+    /// <summary>
+    /// Checks the folder's documents for the item: an indexed item is keyed "docNum&amp;fileName", an
+    /// item copied in by its file name alone.
+    /// </summary>
+    internal static bool ItemExists(PathInformation path)
+    {
+      IList<QuatatorItem> items = null;
+      Task.Factory.StartNew(() => { items = new QuatatorManager(path.FolderName.TrimEnd('\\')).GetAllEmails(DateTime.MinValue); }).Wait();
+      return items.Any(item => path.ItemName == item.DocumentId + "&" + item.QuatatorItemName || path.ItemName.Equals(item.QuatatorItemName, StringComparison.OrdinalIgnoreCase));
     }
 
     internal static void Delete(IEnumerable<PathInformation> paths)

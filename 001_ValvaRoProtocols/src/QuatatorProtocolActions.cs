@@ -23,8 +23,7 @@ namespace ValvaRo.Protocols
 
     public override bool ItemExists(PathInformation path)
     {
-      // Always reports the item as present, without checking the store.
-      return true;
+      return QuatatorImplementation.ItemExists(path);
     }
 
     public override void Delete(IEnumerable<PathInformation> paths)

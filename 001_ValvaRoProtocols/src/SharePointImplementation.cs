@@ -203,9 +203,10 @@ namespace ValvaRo.Protocols
         {
             if (paths == null) throw new ArgumentNullException("paths");
 
-            int iCount = 0;
+            int iCount = 0, total = 0;
             foreach (var path in paths)
             {
+                total++;
                 var pathToDelete = string.Empty;
                 // An item name with exactly one "/" is treated as relative to the folder, so the
                 // library path has to be rebuilt in front of it.
@@ -231,11 +232,14 @@ namespace ValvaRo.Protocols
                     pathToDelete = path.ItemName;
                 }
 
-                // The delete count is kept but never returned; a failed delete leaves no trace for
-                // the caller.
-                if (Uploader.DeleteItem(path.FolderName.TrimEnd('*'), pathToDelete))
+                // An item that is already gone counts as deleted.
+                if (Uploader.DeleteItem(path.FolderName.TrimEnd('*'), pathToDelete) || !ItemExists(path))
                     iCount++;
             }
+
+            // Every item is tried first; the caller then learns of the ones that are still there.
+            if (iCount < total)
+                throw new Exception("Unable to delete " + (total - iCount) + " of " + total + " SharePoint items");
         }
 
         /// <summary>
@@ -249,9 +253,14 @@ namespace ValvaRo.Protocols
 
             if (!path.IsItem)
                 throw new ArgumentOutOfRangeException("path", path, "Path is not an item");
-            // Always reports true without contacting SharePoint.
-            return true;
-
+            // A server-relative item name is joined to the folder's host; a bare name, or one with a
+            // single "/", sits in the folder itself.
+            var folderUrl = path.FolderName.TrimEnd('*');
+            var itemUrl = path.ItemName.Count(f => f == '/') > 1
+                ? new Uri(folderUrl).GetLeftPart(UriPartial.Authority) + path.ItemName
+                : folderUrl.TrimEnd('/') + "/" + path.ItemName.TrimStart('/');
+            var split = itemUrl.LastIndexOf('/');
+            return Uploader.CheckFileExistsAndUpdateMetadata(itemUrl.Substring(0, split), itemUrl.Substring(split + 1), null, out string displayFormUrl);
         }
 
         #endregion

@@ -73,6 +73,16 @@ namespace ValvaRo.Protocols
             return path.ItemName;
         }
 
+        internal static bool ItemExists(PathInformation path)
+        {
+            SynergyItem item = null;
+            Task.Factory.StartNew(() =>
+                                                {
+                                                    item = new SynergyManager(path.FolderName.TrimEnd('\\')).GetSynergyItemFromFileName(path.ItemName);
+                                                }).Wait();
+            return item != null;
+        }
+
         internal static string GetDownloadItem(PathInformation path)
         {
             string downloadedFilePath = string.Empty;

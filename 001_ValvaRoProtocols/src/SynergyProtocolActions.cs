@@ -60,14 +60,13 @@ namespace ValvaRo.Protocols
         }
 
         /// <summary>
-        /// Reports the given Synergy item as existing.
+        /// Checks whether the Synergy folder holds the given item.
         /// </summary>
         /// <param name="path">The <see cref="PathInformation"/> object of the given Synergy item.</param>
-        /// <returns>Always True.</returns>
+        /// <returns>True if the folder holds a document of the item's name, False otherwise.</returns>
         public override bool ItemExists(PathInformation path)
         {
-            // No lookup is made, so this returns true for any path, including null.
-            return true;
+            return SynergyImplementation.ItemExists(path);
         }
 
         /// <summary>

@@ -133,8 +133,7 @@ namespace ValvaRo.Protocols
             if (!path.IsItem)
                 throw new ArgumentOutOfRangeException("path", path, "Path is not an item");
 
-            // Any item path counts as existing; the service is not queried.
-            return true;
+            return new ViewpointManager(new ViewpointAdapter(path.FolderName)).GetViewPointItem(path.FolderName, GetFileName(path)) != null;
         }
 
         public static void ShellExecute(string verb, string path)
@@ -169,16 +168,13 @@ namespace ValvaRo.Protocols
 
         public static bool Delete(IEnumerable<PathInformation> paths)
         {
-            bool success = false;
+            bool success = true;
 
-            // Only the first path is deleted and its result returned; an empty sequence returns
-            // false.
             foreach (var path in paths)
             {
                 // Path.GetFileName also splits on '\', unlike GetFileName below.
                 string vpFilePath = Path.GetFileName(path.ItemName).Trim();
-                success = new ViewpointManager(new ViewpointAdapter(path.FolderName)).DeleteEmail(path.FolderName, vpFilePath);
-                break;
+                success &= new ViewpointManager(new ViewpointAdapter(path.FolderName)).DeleteEmail(path.FolderName, vpFilePath);
             }
 
             return success;

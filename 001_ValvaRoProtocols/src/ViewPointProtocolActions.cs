@@ -23,7 +23,6 @@ namespace ValvaRo.Protocols
 
         public override bool ItemExists(PathInformation path)
         {
-            // Reports true for any item path without contacting the service.
             return ViewPointImplementation.ItemExists(path);
         }
 

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Net.Http;
 using System.Security.Cryptography;
 using System.Text;
+using System.Windows.Forms;
 using Common.Registry;
 using Microsoft.Win32;
 using ValvaRo.Authentication;
@@ -181,6 +182,33 @@ namespace ValvaRo.Tests
         }
 
         [Fact]
+        public void SelectedMailIsCopiedFoundAndDeletedAllTogether()
+        {
+            string folder = EmailsFolder();
+            var manager = new ProcoreManager(folder);
+            var items = new[] { "memo-a.msg", "memo-b.msg" }.Select(name =>
+            {
+                string mail = MailFile(name);
+                Assert.True(Uploader.Upload(folder, mail, name));
+                File.Delete(mail);
+                // As the index names a Procore item: file id, '&', file name.
+                return new ValvaRo.Search.Location("Procore", folder + "\\", manager.GetFileByName(name).DocumentId + "&" + name, "\\");
+            }).ToList();
+            var actions = Protocols.ProtocolHandlers.ProtocolActions["Procore"];
+
+            actions.Copy(items);
+            Assert.Equal(new[] { "memo-a.msg", "memo-b.msg" }, Clipboard.GetFileDropList().Cast<string>().Select(File.ReadAllText));
+            Assert.True(items.All(Protocols.ProtocolHandlers.ItemExists));
+            Assert.True(actions.ItemExists(new ValvaRo.Search.PathInformation(folder + "\\", "memo-b.msg", "\\")));
+
+            actions.Delete(items);
+
+            Assert.Null(manager.GetFileByName("memo-a.msg"));
+            Assert.Null(manager.GetFileByName("memo-b.msg"));
+            Assert.DoesNotContain(items, Protocols.ProtocolHandlers.ItemExists);
+        }
+
+        [Fact]
         public void AnUploadLetsGoOfTheFile_AndARefusalThatIsNotJsonGivesFalse()
         {
             string folder = EmailsFolder();
@@ -195,6 +223,24 @@ namespace ValvaRo.Tests
 
                 // The service cannot store a name holding a folder and answers 500 with no body.
                 Assert.False(Uploader.Upload(folder, mail, "sub/refused.msg"));
+            }
+            finally
+            {
+                OneStepUploads(false);
+                File.Delete(mail);
+            }
+        }
+
+        [Fact]
+        public void CopyingToAFolderProcoreNoLongerHasIsReported()
+        {
+            Utilities.GetFolderDetails(EmailsFolder(), out string companyId, out string projectId, out string folderId);
+            var gone = new ValvaRo.Search.Location("Procore", "Acme/Tower A/Old&companyId=" + companyId + "&projectId=" + projectId + "&folderId=999999\\", "\\");
+            string mail = MailFile("copy");
+            OneStepUploads(true);
+            try
+            {
+                Assert.ThrowsAny<Exception>(() => Protocols.ProtocolHandlers.ProtocolActions[gone.Protocol].CopyTo(new[] { new ValvaRo.Search.Location("File", mail, Path.DirectorySeparatorChar.ToString()) }, gone));
             }
             finally
             {

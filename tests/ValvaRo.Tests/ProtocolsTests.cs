@@ -178,6 +178,29 @@ namespace ValvaRo.Tests
         }
 
         [Fact]
+        public void ASharePointItemIsFoundUntilItIsDeleted()
+        {
+            string site = server.CreateSite("Mail");
+            string mail = Eml("notice.eml", "Notice");
+            Assert.True(RestUploader.Upload(site + "/Shared Documents/Mail", mail, "notice.eml", new Dictionary<string, string>()));
+            Location item = SharePointItem(site, "notice.eml");
+            // As the copy and move commands look for a copied file: by its name in the destination folder.
+            var copied = new PathInformation(SharePointFolder(site).FolderName, "notice.eml", "*");
+            // The same library as a location described in JSON.
+            var json = new Location("Json", "{\"site\":\"" + site + "\",\"library_urn\":\"Shared Documents\",\"folder\":\"Mail\"}\\", "notice.eml", "\\");
+            Assert.True(ProtocolHandlers.ItemExists(item));
+            Assert.True(ProtocolHandlers.ProtocolActions[item.Protocol].ItemExists(copied));
+            Assert.True(ProtocolHandlers.ItemExists(json));
+
+            ProtocolHandlers.ProtocolActions[item.Protocol].Delete(new[] { item });
+
+            Assert.False(File.Exists(Stored(site, "notice.eml")));
+            Assert.False(ProtocolHandlers.ItemExists(item));
+            Assert.False(ProtocolHandlers.ProtocolActions[item.Protocol].ItemExists(copied));
+            Assert.False(ProtocolHandlers.ItemExists(json));
+        }
+
+        [Fact]
         public void CopyingFilesPutsThemOnTheClipboardToBePasted()
         {
             string first = Eml("a.eml", "A");
@@ -203,12 +226,17 @@ namespace ValvaRo.Tests
         }
 
         [Fact]
-        public void MovingIntoTheSourceFolderIsRefusedAndLeavesTheFile()
+        public void MovingIntoTheSourceFolderIsRefusedAndLeavesTheFiles()
         {
+            string inbox = folder + "Inbox" + Separator;
+            Directory.CreateDirectory(inbox);
+            string other = inbox + "other.eml";
+            File.WriteAllText(other, "other");
             string mail = Eml("same.eml", "Same");
 
-            Assert.Throws<Exception>(() => ProtocolHandlers.ProtocolActions["File"].MoveTo(new[] { FileLocation(mail) }, FileLocation(folder)));
+            Assert.Throws<Exception>(() => ProtocolHandlers.ProtocolActions["File"].MoveTo(new[] { FileLocation(other), FileLocation(mail) }, FileLocation(folder)));
 
+            Assert.True(File.Exists(other));
             Assert.True(File.Exists(mail));
         }
 

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Net;
 using System.Security.Cryptography;
 using System.Text;
+using System.Windows.Forms;
 using Common.Registry;
 using Microsoft.Win32;
 using Newtonsoft.Json.Linq;
@@ -209,6 +210,32 @@ namespace ValvaRo.Tests
 
             Assert.ThrowsAny<Exception>(() => Utilities.GetEmailFolders().Result);
             Assert.False(UserProfile.AuthenticateFromStore(out string token));
+        }
+
+        [Fact]
+        public void SelectedDocumentsAreCopiedFoundAndDeletedAllTogether()
+        {
+            string folder = NewFolder();
+            foreach (string name in new[] { "memo-a.msg", "memo-b.msg" })
+            {
+                string mail = MailFile(name);
+                Assert.True(Uploader.Upload(folder, mail, name));
+                File.Delete(mail);
+            }
+            // As the index names a Quatator item: document id, '&', file name.
+            var items = new QuatatorManager(folder).GetAllEmails(DateTime.MinValue).OrderBy(i => i.QuatatorItemName)
+                .Select(i => new ValvaRo.Search.Location("Quatator", folder + "\\", i.DocumentId + "&" + i.QuatatorItemName, "\\")).ToList();
+            var actions = Protocols.ProtocolHandlers.ProtocolActions["Quatator"];
+
+            actions.Copy(items);
+            Assert.Equal(new[] { "memo-a.msg", "memo-b.msg" }, Clipboard.GetFileDropList().Cast<string>().Select(File.ReadAllText));
+            Assert.True(items.All(Protocols.ProtocolHandlers.ItemExists));
+            Assert.True(actions.ItemExists(new ValvaRo.Search.PathInformation(folder + "\\", "memo-b.msg", "\\")));
+
+            actions.Delete(items);
+
+            Assert.Empty(new QuatatorManager(folder).GetAllEmails(DateTime.MinValue));
+            Assert.DoesNotContain(items, Protocols.ProtocolHandlers.ItemExists);
         }
 
         [Fact]

@@ -102,6 +102,15 @@ namespace ValvaRo.Tests
         }
 
         [Fact]
+        public void AnItemIsFoundByItsNameInItsFolder()
+        {
+            var actions = Protocols.ProtocolHandlers.ProtocolActions["Synergy"];
+
+            Assert.True(actions.ItemExists(new ValvaRo.Search.Location("Synergy", Inbound + "\\", "site visit.msg", "\\")));
+            Assert.False(actions.ItemExists(new ValvaRo.Search.Location("Synergy", Inbound + "\\", "gone.msg", "\\")));
+        }
+
+        [Fact]
         public void AFiledMailIsUploadedAndDownloadedBack()
         {
             string folder = "Acme\"\\\"Tower A\"\\\"Emails";

@@ -191,6 +191,27 @@ namespace ValvaRo.Tests
         }
 
         [Fact]
+        public void FiledMailIsFoundAndDeletedAllTogether()
+        {
+            foreach (string name in new[] { "memo-a.msg", "memo-b.msg" })
+            {
+                string mail = MailFile(name);
+                Uploader.Upload(Folder, mail, name);
+                File.Delete(mail);
+            }
+            // As the scanner names the folder's mail.
+            var items = new[] { "memo-a.msg", "memo-b.msg" }.Select(name => new Location("Viewpoint", @"Acme\Tower A\Emails\", name, "\\")).ToList();
+            Assert.True(items.All(Protocols.ProtocolHandlers.ItemExists));
+
+            Protocols.ProtocolHandlers.ProtocolActions["Viewpoint"].Delete(items);
+
+            Assert.DoesNotContain(items, Protocols.ProtocolHandlers.ItemExists);
+            var manager = new ViewpointManager(new ViewpointAdapter(Folder));
+            Assert.Null(manager.GetViewPointItem(Folder, "memo-a.msg"));
+            Assert.Null(manager.GetViewPointItem(Folder, "memo-b.msg"));
+        }
+
+        [Fact]
         public void RejectedTokenResetsTheStoredSignIn()
         {
             standIn.SignIn("expired-token");
