@@ -998,9 +998,8 @@ namespace ValvaRo.ElectronSearch.Core
 
         /// <summary>
         /// Each protocol's handler receives only its own items, and an empty list is also passed
-        /// on. SharePoint, Outlook, Json, Procore and Quatator deletions are reported without
-        /// checking whether they succeeded. Only File items are confirmed as gone through
-        /// CheckExistence.
+        /// on. Only items confirmed as gone through CheckExistence are reported as deleted, except
+        /// Outlook items: a deleted mail moves to Deleted Items, where its entry id still resolves.
         /// </summary>
         private void DocumentsCommand_Delete_Execute(IEnumerable<DisplayDocument> documents)
         {
@@ -1028,6 +1027,7 @@ namespace ValvaRo.ElectronSearch.Core
             var sharepointLocations = FilterLocationsBySharepointProtocol(documentLocations).ToList();
 
             ValvaRo.Protocols.ProtocolHandlers.ProtocolActions["Sharepoint"].Delete(sharepointLocations);
+            sharepointLocations = sharepointLocations.Except(CheckExistence(sharepointLocations)).ToList();
 
             if (sharepointLocations.Count > 0)
             {
@@ -1053,6 +1053,7 @@ namespace ValvaRo.ElectronSearch.Core
             var jsonLocations = FilterLocationsByJsonProtocol(documentLocations).ToList();
 
             ValvaRo.Protocols.ProtocolHandlers.ProtocolActions["Json"].Delete(jsonLocations);
+            jsonLocations = jsonLocations.Except(CheckExistence(jsonLocations)).ToList();
 
             if (jsonLocations.Count > 0)
             {
@@ -1067,6 +1068,7 @@ namespace ValvaRo.ElectronSearch.Core
             var procoreLocations = FilterLocationsByProcoreProtocol(documentLocations).ToList();
 
             ValvaRo.Protocols.ProtocolHandlers.ProtocolActions["Procore"].Delete(procoreLocations);
+            procoreLocations = procoreLocations.Except(CheckExistence(procoreLocations)).ToList();
 
             if (procoreLocations.Count > 0)
             {
@@ -1080,6 +1082,7 @@ namespace ValvaRo.ElectronSearch.Core
             var quatatorLocations = FilterLocationsByQuatatorProtocol(documentLocations).ToList();
 
             ValvaRo.Protocols.ProtocolHandlers.ProtocolActions["Quatator"].Delete(quatatorLocations);
+            quatatorLocations = quatatorLocations.Except(CheckExistence(quatatorLocations)).ToList();
 
             if (quatatorLocations.Count > 0)
             {
@@ -1242,10 +1245,8 @@ namespace ValvaRo.ElectronSearch.Core
                 }
                 catch (Exception e)
                 {
+                    // A failed item is logged and the export goes on; the totals below count it.
                     Logger.Instance.Log($"{fileName} | Failure: {e.Message}", "DocumentsCommand_ExportResultsToZip_Execute", ReportLevelType.Error);
-                    // Rethrowing stops the whole export at the first failure, so the failure total
-                    // logged below is never reached when a failure actually happens.
-                    throw;
                 }
                 finally
                 {

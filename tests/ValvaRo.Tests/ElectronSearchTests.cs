@@ -131,6 +131,40 @@ namespace ValvaRo.Tests
         }
 
         [Fact]
+        public void ExportResultsToZip_PacksEveryResultItCanRead_PastOneItCannot()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "zip-" + Guid.NewGuid().ToString("N")) + "/", guid = Guid.NewGuid().ToString();
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(folder + "a.msg", "a");
+            File.WriteAllText(folder + "c.msg", "c");
+            StoresDatabase.SaveCollection("Zip", false, StoresDatabase.Store(guid, "Zip", folder));
+            StoresDatabase.LoadManager().AllLocations.Single(l => l.Guid == guid).Touch();
+            Call(SearchManager.Initialize, "InitializeRequest", new { });
+            using (Cyredor.Search.Index index = Index.Create())
+            using (Writer writer = index.BuildIndexWriter())
+            {
+                // b.msg is in the index but its file is gone.
+                foreach (string name in new[] { "a.msg", "b.msg", "c.msg" })
+                {
+                    var mail = new Metadata(index);
+                    mail["Protocol"] = "File";
+                    mail["Location"] = folder + name;
+                    mail["Subject"] = name;
+                    writer.AddDocument(mail.Document);
+                }
+                writer.Commit();
+            }
+            string handle = (string)Call(SearchManager.DocumentsQuery, "DocumentsQueryRequest",
+                new { LocationIds = new[] { guid }, Sort = new { Column = "Subject", Order = "Ascending" } })["Handle"];
+
+            Assert.Equal("DocumentsCommandsExecuteResponse", (string)Call(SearchManager.DocumentsCommandsExecute, "DocumentsCommandsExecuteRequest",
+                new { Handle = handle, DocumentIndices = new[] { 0, 1, 2 }, Command = new { Code = "ExportResultsToZip", Parameter = folder } })["Type"]);
+            using (var zip = Ionic.Zip.ZipFile.Read(Directory.GetFiles(folder, "*.zip").Single()))
+                Assert.Equal(new[] { "a", "c" }, zip.Entries.Select(e => { using (var reader = new StreamReader(e.OpenReader())) return reader.ReadToEnd(); }));
+            Directory.Delete(folder, true);
+        }
+
+        [Fact]
         public void AddEditComment_WritesTheCommentIntoTheFiledMessage_WhereTheNextEditReadsIt()
         {
             string folder = Path.Combine(Path.GetTempPath(), "comment-" + Guid.NewGuid().ToString("N")) + "/", guid = Guid.NewGuid().ToString();
