@@ -154,11 +154,11 @@ namespace ValvaRo.SharePoint.SearchUtilities
 
                 if (File.Exists(itemPath))
                 {
-                    modifiedTime = File.GetLastAccessTimeUtc(destinationFolderPath + @"\" + fileName);
+                    modifiedTime = File.GetLastWriteTimeUtc(destinationFolderPath + @"\" + fileName);
                 }
 
-                // The local file's last access time, not its write time, is the reference. A
-                // missing file compares against DateTime.MinValue, so it is always downloaded.
+                // The local file's last write time is the reference. A missing file compares
+                // against DateTime.MinValue, so it is always downloaded.
                 if (fileDetails.TimeLastModified > modifiedTime)
                 {
                     downloadUrl = urlBuilder.GetListItemDownloadUrl(fileDetails.RelativeUri);
@@ -307,6 +307,9 @@ namespace ValvaRo.SharePoint.SearchUtilities
 
             try
             {
+                // Each call lists the folder afresh, so an earlier call's files are not taken again.
+                sharePointFilesList.Clear();
+                sharePointFoldersList.Clear();
                 var path = new Uri(fullPath);
                 var hostPath = path.GetLeftPart(UriPartial.Authority);
 
@@ -341,8 +344,8 @@ namespace ValvaRo.SharePoint.SearchUtilities
 
                     foreach (var fileget in sharePointFilesList)                    {
                         // Downloads when the local copy is missing or older than the server item,
-                        // compared against the local file's last access time in UTC.
-                        if (!File.Exists(destinationFolderPath + @"\" + fileget.MessageSubject) || !(fileget.TimeLastModified <= File.GetLastAccessTimeUtc(destinationFolderPath + @"\" + fileget.MessageSubject)))                        {
+                        // compared against the local file's last write time in UTC.
+                        if (!File.Exists(destinationFolderPath + @"\" + fileget.MessageSubject) || !(fileget.TimeLastModified <= File.GetLastWriteTimeUtc(destinationFolderPath + @"\" + fileget.MessageSubject)))                        {
                             var urlBuilder = new SharePointUrlBuilder(serverPath);
                             var downloadUrl = urlBuilder.GetListItemDownloadUrl(fileget.RelativeUri);
                             var sharepointCredentials = FetchSharePointCredentials(sharepointUserCredentials);
@@ -351,9 +354,7 @@ namespace ValvaRo.SharePoint.SearchUtilities
                         }
                     }
 
-                    // Count is never negative, so this resets returnValue to false even after
-                    // downloads. The method therefore returns false whenever no exception occurs.
-                    if (sharePointFilesList != null && sharePointFilesList.Count >= 0)                    {
+                    if (sharePointFilesList != null && sharePointFilesList.Count == 0)                    {
                         returnValue = false;
                     }
                 }                else                {
@@ -370,7 +371,7 @@ namespace ValvaRo.SharePoint.SearchUtilities
                     BuildAllFilesUnderSubFolders(serverPath, folderName, sharepointUserCredentials, lastScannedTime);
 
                     foreach (var fileget in sharePointFilesList)                    {
-                        if (!File.Exists(destinationFolderPath + @"\" + fileget.MessageSubject) || !(fileget.TimeLastModified <= File.GetLastAccessTimeUtc(destinationFolderPath + @"\" + fileget.MessageSubject)))                        {
+                        if (!File.Exists(destinationFolderPath + @"\" + fileget.MessageSubject) || !(fileget.TimeLastModified <= File.GetLastWriteTimeUtc(destinationFolderPath + @"\" + fileget.MessageSubject)))                        {
                             var urlBuilder = new SharePointUrlBuilder(serverPath);
                             var downloadUrl = urlBuilder.GetListItemDownloadUrl(fileget.RelativeUri);
                             var sharepointCredentials = FetchSharePointCredentials(sharepointUserCredentials);
@@ -379,7 +380,7 @@ namespace ValvaRo.SharePoint.SearchUtilities
                         }
                     }
 
-                    if (sharePointFilesList != null && sharePointFilesList.Count >= 0)                    {
+                    if (sharePointFilesList != null && sharePointFilesList.Count == 0)                    {
                         returnValue = false;
                     }
                 }
@@ -507,9 +508,7 @@ namespace ValvaRo.SharePoint.SearchUtilities
                 blnOnlineSharepointAuthenticationSucceeded = RetrieveDataUsingOnlineCredentials(sharepointFolderPath.AbsoluteUri, out sharepointOnlineCredentials, out credential);
             }
 
-            // isOnPremiseAthenticationSucceded is always false here, because the success path
-            // above already returned.
-            if (isOnPremiseAthenticationSucceded || blnOnlineSharepointAuthenticationSucceeded)            {
+            if (blnOnlineSharepointAuthenticationSucceeded)            {
                 if (sharepointCredentials == null)                {
                     sharepointCredentials = new SharePointUserCredentials();
                 }
@@ -621,8 +620,8 @@ namespace ValvaRo.SharePoint.SearchUtilities
                     throw new ArgumentException("Display Server path is either null or empty", sharepointFolderPath);
                 }
 
-                // The counters live in a static dictionary and are never reset here. Once a server
-                // hits the limit, later calls in this process skip the login.
+                // The counters live in a static dictionary and a successful login clears them. Once
+                // a server hits the limit, later calls in this process skip the login.
                 do
                 {
                     if (ShouldContinueToLogin(sharepointServer))
@@ -632,6 +631,7 @@ namespace ValvaRo.SharePoint.SearchUtilities
                             returnValue = UserProfile.Authenticate(sharepointFolderPath, sharepointServer, out credentials);
                             if (returnValue)
                             {
+                                loginFailedLog.Remove(sharepointServer);
                                 return returnValue;
                             }
 
@@ -1004,10 +1004,10 @@ namespace ValvaRo.SharePoint.SearchUtilities
                             SharepointListItem messageItem = new SharepointListItem();
                             messageItem.MessageSubject = token2["FileLeafRef"].ToString();
                             messageItem.RelativeUri = token2["FileRef"].ToString();
-                            // Unlike the first page, Modified here is always converted as local
-                            // time. The SharepointLastModifiedTimeAssumeUniversal setting is not
-                            // applied.
-                            messageItem.TimeLastModified = DateTime.Parse(token2["Modified"].ToString()).ToUniversalTime();
+                            // As on the first page, the SharepointLastModifiedTimeAssumeUniversal
+                            // setting takes a Modified value without an offset as UTC.
+                            var modified = DateTime.Parse(token2["Modified"].ToString());
+                            messageItem.TimeLastModified = (UserSettings.SharepointLastModifiedTimeAssumeUniversal && modified.Kind == DateTimeKind.Unspecified ? DateTime.SpecifyKind(modified, DateTimeKind.Utc) : modified).ToUniversalTime();
 
                             int length = 0;
                             int.TryParse(token2["FileSizeDisplay"].ToString(), out length);
@@ -1223,9 +1223,9 @@ namespace ValvaRo.SharePoint.SearchUtilities
                         {
                             string fileWithDirectory = webServerRelativePath;
                             string fileName = item["Title"].Value<string>();
-                            // In this branch only .msg entries are reported. Deleted .eml files
-                            // are not returned here.
-                            if (fileName.IndexOf(".msg", StringComparison.InvariantCultureIgnoreCase) >= 0)
+                            // As in the branch above, both .msg and .eml recycle-bin entries are
+                            // reported.
+                            if (fileName.IndexOf(".msg", StringComparison.InvariantCultureIgnoreCase) >= 0 || fileName.IndexOf(".eml", StringComparison.InvariantCultureIgnoreCase) >= 0)
                             {
                                 if (item["DirNamePath"] != null && (item["DirNamePath"]["DecodedUrl"] != null) && (item["DirNamePath"]["DecodedUrl"].Value<string>() != null))
                                 {
@@ -1618,10 +1618,9 @@ namespace ValvaRo.SharePoint.SearchUtilities
                         }
                         else if (httpResponse.StatusCode == HttpStatusCode.Forbidden)
                         {
-                            // The post-decrement runs before the other conditions, so each
-                            // Forbidden response uses up one of the three resets on this instance,
-                            // even when the reset is then skipped.
-                            if (MaxSharepointAuthenticationReset-- > 0 && UserSettings.AllowSharePointForbiddenReset && Utilities.IsRootSiteForbidden(folderPath))
+                            // Only a reset that is taken uses up one of the three resets on this
+                            // instance.
+                            if (UserSettings.AllowSharePointForbiddenReset && Utilities.IsRootSiteForbidden(folderPath) && MaxSharepointAuthenticationReset-- > 0)
                             {
                                 SharePointLogger.Instance.Log("Rootsite Forbidden. Resetting the authentication: " + MaxSharepointAuthenticationReset.ToString(), folderPath, ReportLevelType.Default);
                                 UserProfile.ResetAuthentication(folderPath);
@@ -1766,7 +1765,7 @@ namespace ValvaRo.SharePoint.SearchUtilities
                         }
                         else if (httpResponse.StatusCode == HttpStatusCode.Forbidden)
                         {
-                            if (MaxSharepointAuthenticationReset-- > 0 && UserSettings.AllowSharePointForbiddenReset && Utilities.IsRootSiteForbidden(folderPath))
+                            if (UserSettings.AllowSharePointForbiddenReset && Utilities.IsRootSiteForbidden(folderPath) && MaxSharepointAuthenticationReset-- > 0)
                             {
                                 SharePointLogger.Instance.Log("Rootsite Forbidden. Resetting the authentication: " + MaxSharepointAuthenticationReset.ToString(), folderPath, ReportLevelType.Default);
                                 UserProfile.ResetAuthentication(folderPath);
@@ -2019,8 +2018,7 @@ namespace ValvaRo.SharePoint.SearchUtilities
         }
 
         /// <summary>
-        /// Lists files in every collected folder and appends them to sharePointFilesList. This
-        /// field grows across calls on the same instance and is never cleared.
+        /// Lists files in every collected folder and appends them to sharePointFilesList.
         /// </summary>
         private void BuildAllFilesUnderSubFolders(string serverPath, string folderName, SharePointUserCredentials credentials, DateTime lastScannedTime)        {
             foreach (var folder in sharePointFoldersList)            {
