@@ -22,8 +22,8 @@ namespace Pellenex.ValvaRo.ProjectWise
         private readonly Pellenex.ProjectWise.PwDotNet projectWiseDotNetWrapper = new PwDotNet();
         private IList<ProjectWiseItem> projectWiseFolders;
         /// <summary>
-        /// Static, so a token obtained once is reused by every instance for every later token login
-        /// in the process.
+        /// Static, so a token obtained once is reused by every instance for later token logins in
+        /// the process, until a login with it fails.
         /// </summary>
         private static string projectWiseToken;
         public ProjectWiseAdapter()
@@ -412,8 +412,8 @@ namespace Pellenex.ValvaRo.ProjectWise
                     }
                     else if (Common.Registry.UserSettings.AllowBentleyIMSAuthentication)
                     {
-                        // The token is requested only once per process and reused after that. A
-                        // stale token is not refreshed here.
+                        // The token is requested when there is none and reused after that; a
+                        // login that fails with it clears it, so the next login asks for a new one.
                         if (string.IsNullOrEmpty(projectWiseToken))
                         {
                             projectWiseToken = ConnectionClientToken.GetLoginToken(destinationDocumentAddress);
@@ -426,6 +426,7 @@ namespace Pellenex.ValvaRo.ProjectWise
 
                         if (!PwDotNet.LoginToProjectWiseUsingToken(destinationDocumentAddress, projectWiseToken))
                         {
+                            projectWiseToken = null;
                             throw new InvalidOperationException("Could not login into Projectwise using Bentley IMS. Error: " + GetLastErrorCompleteDetails());
                         }
                     }

@@ -19,9 +19,9 @@ namespace Pellenex.ValvaRo.ProjectWise
         /// </summary>
         private readonly PwDotNet projectWiseDotNetWrapper;
         /// <summary>
-        /// Static, so every Uploader in the process shares one token. It is fetched once, on the
-        /// first IMS login that finds it empty, and is never cleared. A stale token keeps being
-        /// reused until the process restarts.
+        /// Static, so every Uploader in the process shares one token. It is fetched on the first
+        /// IMS login that finds it empty, and cleared when a login with it fails, so the next login
+        /// fetches a new one.
         /// </summary>
         private static string projectWiseToken;
 
@@ -196,6 +196,7 @@ namespace Pellenex.ValvaRo.ProjectWise
                         var loginSuccessFull = PwDotNet.LoginToProjectWiseUsingToken(destinationDocumentAddress, projectWiseToken);
                         if (loginSuccessFull == false)
                         {
+                            projectWiseToken = null;
                             throw new InvalidOperationException(string.Format("Could not login into Projectwise using Bentley IMS. Error: {0}", this.GetLastErrorCompleteDetails()));
                         }
                     }

@@ -19,9 +19,9 @@ namespace Pellenex.ValvaRo.ProjectWise
         private const int ErrorCancelled = 1223;
 
         /// <summary>
-        /// The failure counts are keyed by data source and never reset, so after three failed
-        /// attempts no more prompts are shown for that data source until the process restarts. The
-        /// dictionary is static and not synchronised.
+        /// The failure counts are keyed by data source and cleared by a successful login, so after
+        /// three failed attempts in a row no more prompts are shown for that data source until the
+        /// process restarts. The dictionary is static and not synchronised.
         /// </summary>
         private static Dictionary<string, int> loginFailedLog = new Dictionary<string, int>();
 
@@ -320,6 +320,7 @@ namespace Pellenex.ValvaRo.ProjectWise
                         else
                         {
                             ProjectWiseLogger.Instance.Log("Login successful", string.Empty, ReportLevelType.InformationMessage);
+                            loginFailedLog.Remove(projectWiseLocationDataSource);
                         }
                     }
                 }
