@@ -5,7 +5,6 @@ using Pellenex.ValvaRo.SharePoint.Base;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Text.RegularExpressions;
 
 namespace ValvaRo.SharePoint.REST
 {
@@ -23,60 +22,48 @@ namespace ValvaRo.SharePoint.REST
             bool hasAuthenticated = false;
             var graphEndpoint = string.Empty;
             SharePointOnlineCredentials spo = null;
-            // Greedy up to the last ".com", so the key is the scheme and host up to that point;
-            // paths without ".com" return null.
-            string matchPattern = @"(.*)\.com";
-            Match match = Regex.Match(sharepointPath, matchPattern);
+            // The key is the scheme and host of the path.
+            graphEndpoint = new Uri(sharepointPath).GetLeftPart(UriPartial.Authority);
 
-            if (match.Success)
+            bool retryForAuthentication = true;
+            do
             {
-                graphEndpoint = match.Value;
-
-                if (string.IsNullOrEmpty(graphEndpoint))
+                // The failure count is keyed on the server, so all paths on one server
+                // share the limit of 3.
+                if (!loginFailedList.Keys.Contains(graphEndpoint) || loginFailedList[graphEndpoint] < credentialsRequestLimtPerServerPath)
                 {
-                    return null;
-                }
-
-                bool retryForAuthentication = true;
-                do
-                {
-                    // The failure count is keyed on the matched prefix, so all paths on one server
-                    // share the limit of 3.
-                    if (!loginFailedList.Keys.Contains(graphEndpoint) || loginFailedList[graphEndpoint] < credentialsRequestLimtPerServerPath)
+                    try
                     {
-                        try
+                        hasAuthenticated = UserProfile.Authenticate(sharepointPath, graphEndpoint, out spo);
+
+                        if (!hasAuthenticated)
                         {
-                            hasAuthenticated = UserProfile.Authenticate(sharepointPath, graphEndpoint, out spo);
-
-                            if (!hasAuthenticated)
+                            // retryForAuthentication is never set false here, so this break is
+                            // not taken.
+                            if (!retryForAuthentication)
                             {
-                                // retryForAuthentication is never set false here, so this break is
-                                // not taken.
-                                if (!retryForAuthentication)
-                                {
-                                    break;
-                                }
+                                break;
+                            }
 
-                                if (loginFailedList.Keys.Contains(graphEndpoint))
-                                {
-                                    int failedCount = loginFailedList[graphEndpoint];
-                                    loginFailedList[graphEndpoint] = ++failedCount;
-                                }
-                                else
-                                {
-                                    loginFailedList.Add(graphEndpoint, 1);
-                                }
+                            if (loginFailedList.Keys.Contains(graphEndpoint))
+                            {
+                                int failedCount = loginFailedList[graphEndpoint];
+                                loginFailedList[graphEndpoint] = ++failedCount;
+                            }
+                            else
+                            {
+                                loginFailedList.Add(graphEndpoint, 1);
                             }
                         }
-                        catch (Exception exception)
-                        {
-                            // An exception does not raise the count; if no failure has been
-                            // recorded yet, the loop condition throws KeyNotFoundException.
-                            SharePointLogger.Instance.Log("Authentication failed for user. Will be prompted for credentials" + sharepointPath, exception, ReportLevelType.WARN);
-                        }
                     }
-                } while (!hasAuthenticated && loginFailedList[graphEndpoint] < credentialsRequestLimtPerServerPath);
-            }
+                    catch (Exception exception)
+                    {
+                        // An exception counts as a failed attempt.
+                        loginFailedList[graphEndpoint] = loginFailedList.TryGetValue(graphEndpoint, out int failedCount) ? failedCount + 1 : 1;
+                        SharePointLogger.Instance.Log("Authentication failed for user. Will be prompted for credentials" + sharepointPath, exception, ReportLevelType.WARN);
+                    }
+                }
+            } while (!hasAuthenticated && loginFailedList[graphEndpoint] < credentialsRequestLimtPerServerPath);
 
             return spo;
         }

@@ -1522,8 +1522,15 @@ namespace ValvaRo.SharePoint.REST
             {
                 // Index 3 is the fourth non-empty path segment. For example,
                 // "/personal/u/Documents/A" splits to [personal, u, Documents, A] and picks "A". A
-                // local path with fewer than four segments throws IndexOutOfRangeException.
-                string matchedSegment = localPath.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries)[3];
+                // local path with fewer than four segments (a library root) is the base itself.
+                string[] segments = localPath.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries);
+                if (segments.Length < 4)
+                {
+                    baseUrl = decodedUrl;
+                    return;
+                }
+
+                string matchedSegment = segments[3];
                 int index = decodedUrl.IndexOf(matchedSegment, StringComparison.OrdinalIgnoreCase);
                 if (index >= 0)
                 {
@@ -1725,8 +1732,7 @@ namespace ValvaRo.SharePoint.REST
                     && response.StartsWith(listUrl, StringComparison.InvariantCultureIgnoreCase))
                 {
                     // The folder is whatever follows the list URL. It is kept only when it starts
-                    // with a separator, which is then removed. Text after the list URL without a
-                    // leading separator is still assigned here and is not cleared.
+                    // with a separator, which is then removed.
                     folder = response.Substring(listUrl.Length);
 
                     if (!string.IsNullOrEmpty(folder) && (folder.StartsWith("\\") || folder.StartsWith("/")))
@@ -1734,6 +1740,8 @@ namespace ValvaRo.SharePoint.REST
                         folder = folder.Substring(1);
                         return;
                     }
+
+                    folder = string.Empty;
                 }
                 else
                 {
@@ -2041,9 +2049,7 @@ namespace ValvaRo.SharePoint.REST
         private static string RetrieveRelativeFolder(string sharepointFolderPath, string serverpath)
         {
             string relativefolderpath = string.Empty;
-            // RootFolder is matched only when an '&' follows it, so a RootFolder that is the last
-            // query parameter falls through to the later patterns.
-            string idPattern = @"RootFolder=(.*?)&";
+            string idPattern = @"RootFolder=([^&]*)";
             string idHashPattern = @"id=([^&]*)";
             string idPatternToMatchFor = @"id";
             string pattern = @"_layouts/15/(.*).aspx#/(.*)/Forms";

@@ -141,6 +141,31 @@ namespace ValvaRo.Tests
         }
 
         [Fact]
+        public void ALibraryLinkResolvesToTheFolderItsRootFolderNames()
+        {
+            string site = server.CreateSite("Mail");
+            string library = new Uri(site).AbsolutePath + "/Shared Documents";
+
+            // RootFolder as the last query parameter.
+            RestUtilities.RetrieveSharePointFolderDetails(site + "/Shared Documents/Forms/AllItems.aspx?RootFolder=" + Uri.EscapeDataString(library + "/Mail"), out string serverPath, out string documentLibrary, out string subFolder);
+            Assert.Equal(site, serverPath);
+            Assert.Equal("Shared Documents", documentLibrary);
+            Assert.Equal("Mail", subFolder);
+
+            // A folder of another library whose name begins with this one's is no folder of this library.
+            RestUtilities.RetrieveSharePointPathDetails(site + "/Shared Documents/Forms/AllItems.aspx?RootFolder=" + Uri.EscapeDataString(library + "2/Mail") + "&View=x", out serverPath, out string listUrl, out string listTitle, out string folder);
+            Assert.Equal(library, listUrl);
+            Assert.Equal(string.Empty, folder);
+        }
+
+        [Fact]
+        public void OnlineSignInThatCannotGetCredentialsGivesNoneAfterItsAttempts()
+        {
+            Assert.False(RestUploader.RetrieveDataUsingOnlineCredentials("https://contoso.sharepoint.com/sites/Team/Shared Documents", out SharePointOnlineCredentials credentials));
+            Assert.Null(credentials);
+        }
+
+        [Fact]
         public void MailIsUploadedWithTheColumnsTheLibraryHas()
         {
             string site = server.CreateSite("Mail", "Subject", "Sent Date");
@@ -261,6 +286,11 @@ namespace ValvaRo.Tests
             Assert.Equal("/mail/2024", SharePointPathUtility.GetSubFolderSigment(url));
             Assert.Equal("https://contoso.example/Docs", SharePointPathUtility.TrimProtocol("SharePoint:https://contoso.example/Docs"));
             Assert.Throws<PellenexSharePointException>(() => SharePointPathUtility.ValidateUrl(new Uri("https://contoso.example/sites/Team/Shared%20Documents")));
+
+            // A OneDrive library root is its own base, with no folder.
+            RestUtilities.RetrieveSharePointFolderDetails("https://contoso-my.sharepoint.com/personal/ann_contoso_com/Documents", out string baseUrl, out string folders);
+            Assert.Equal("https://contoso-my.sharepoint.com/personal/ann_contoso_com/Documents", baseUrl);
+            Assert.Equal(string.Empty, folders);
         }
 
         [Fact]
