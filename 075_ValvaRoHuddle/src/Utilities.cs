@@ -255,10 +255,7 @@ namespace ValvaRo.Huddle
 
                 if (folderModificationTimes.ContainsKey(folderURi))
                 {
-                    // The folder's own Last-Modified value is sent back in RFC 1123 form ("r"). A
-                    // 304 Not Modified answer counts as a failure for EnsureSuccessStatusCode
-                    // below, so an unchanged folder ends with an exception rather than an empty
-                    // list.
+                    // The folder's own Last-Modified value is sent back in RFC 1123 form ("r").
                     client.DefaultRequestHeaders.Add("If-Modified-Since", folderModificationTimes[folderURi].ToUniversalTime().ToString("r"));
                 }
 
@@ -269,6 +266,11 @@ namespace ValvaRo.Huddle
                 {
                     HuddleLogger.Instance.Log("Api throttled", apiEndpoint, ReportLevelType.Error);
                     ThrottledTimes[apiEndpoint] = DateTime.UtcNow;
+                }
+                // An unchanged folder (304 Not Modified) has the items of the last scan.
+                if (folderscanResponse.StatusCode == HttpStatusCode.NotModified)
+                {
+                    return huddleItemsDictionary.TryGetValue(folderURi, out List<HuddleItem> unchanged) ? unchanged : items;
                 }
                 folderscanResponse.EnsureSuccessStatusCode();
 
@@ -338,18 +340,8 @@ namespace ValvaRo.Huddle
                 }
             }
 
-            if (!huddleItemsDictionary.ContainsKey(folderURi))
-            {
-                huddleItemsDictionary.Add(folderURi, items);
-            }
-            else
-            {
-                // Each call adds to the list first stored for this folder and never writes the
-                // result back, so a rescan returns the new items plus whatever the first scan
-                // found. When the folder is unchanged, the server answers with no new items and
-                // the stored items fill the result.
-                items.AddRange(huddleItemsDictionary[folderURi]);
-            }
+            // The folder's items replace those of the last scan.
+            huddleItemsDictionary[folderURi] = items;
 
             return items;
         }

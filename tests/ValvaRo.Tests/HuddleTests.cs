@@ -80,6 +80,19 @@ namespace ValvaRo.Tests
         }
 
         [Fact]
+        public void ARescanListsTheFolderAsItIsNow()
+        {
+            string folder = Folder("Rescan", "Emails", "kept.msg", "removed.msg");
+            var location = Discover("Rescan");
+            Assert.Equal(2, new HuddleManager(location.Item2).GetAllEmails(DateTime.MinValue).Count);
+
+            File.Delete(Path.Combine(folder, "removed.msg"));
+            File.WriteAllText(Path.Combine(folder, "added.eml"), "mail added.eml");
+
+            Assert.Equal(new[] { "added.eml", "kept.msg" }, new HuddleManager(location.Item2).GetAllEmails(DateTime.MinValue).Select(i => i.ItemName).OrderBy(n => n));
+        }
+
+        [Fact]
         public void FiledMailIsStoredAndDownloadedBackById()
         {
             string folder = Folder("Filing", "Emails");
