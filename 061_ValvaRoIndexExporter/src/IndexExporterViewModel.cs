@@ -198,16 +198,17 @@ namespace ValvaRo.IndexExporter
 
                 this.Announcement = string.Empty; // clean previous announcement list
 
-                // Cancelling this dialog keeps the previous destination, and the export still
-                // proceeds with it.
+                // Cancelling this dialog cancels the export.
                 using (System.Windows.Forms.FolderBrowserDialog fb = new System.Windows.Forms.FolderBrowserDialog())
                 { 
                     fb.SelectedPath = this.DestinationIndexLocation;
                     
-                    if (System.Windows.Forms.DialogResult.OK == fb.ShowDialog())
+                    if (System.Windows.Forms.DialogResult.OK != fb.ShowDialog())
                     {
-                        this.DestinationIndexLocation = fb.SelectedPath;
+                        return;
                     }
+
+                    this.DestinationIndexLocation = fb.SelectedPath;
                 }
 
                 // source

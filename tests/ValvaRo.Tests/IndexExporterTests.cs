@@ -53,19 +53,24 @@ namespace ValvaRo.Tests
                 if (!model.IsExporting) done.Set();
             };
 
-            // The export asks for the destination folder first; the dialog is cancelled, which keeps the one set.
-            var cancel = new Thread(() =>
+            // The export asks for the destination folder first: cancelling it exports nothing, confirming the one set exports.
+            foreach (DialogResult answer in new[] { DialogResult.Cancel, DialogResult.OK })
             {
-                for (int wait = 0; wait < 600; wait++, Thread.Sleep(50))
+                var close = new Thread(() =>
                 {
-                    Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault();
-                    if (dialog != null) { dialog.Invoke(new Action(dialog.Close)); return; }
-                }
-            });
-            cancel.Start();
-            model.ExportCommand.Execute(null);
+                    for (int wait = 0; wait < 600; wait++, Thread.Sleep(50))
+                    {
+                        Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault();
+                        if (dialog != null) { dialog.Invoke(new Action(() => dialog.DialogResult = answer)); return; }
+                    }
+                });
+                close.Start();
+                model.ExportCommand.Execute(null);
+                close.Join();
+                if (answer == DialogResult.Cancel)
+                    Assert.False(done.Wait(3000));
+            }
             Assert.True(done.Wait(60000));
-            cancel.Join();
 
             Assert.Equal(new[] { true, false }, states);
             using (var directory = FSDirectory.Open(new CustomIndexLocation(destination).IndexDirectory))
