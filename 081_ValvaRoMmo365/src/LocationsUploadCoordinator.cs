@@ -89,14 +89,11 @@ namespace ValvaRo.Mmo365
                 UsageBatchDecision decision = UsageChangeBatcher.Decide(
                     effectiveClassification, pendingUsageCount, usageThreshold);
 
-                // Advance the usage state baseline regardless of whether this
-                // round also uploads.
-                store.SetLastUsageFingerprint(newUsageStateFingerprint);
-
-                // The usage baseline is already advanced, so if an upload below throws, the next
-                // round with the same payload sees no usage-state change.
+                // The usage state baseline advances on this no-upload path, and after the
+                // uploads succeed, so a usage change whose upload throws is seen again.
                 if (!decision.DidUpload)
                 {
+                    store.SetLastUsageFingerprint(newUsageStateFingerprint);
                     // The pending count is stored only on this no-upload path; the upload path
                     // does not set it here.
                     store.SetPendingUsageCount(decision.NewPendingUsageCount);
@@ -135,6 +132,7 @@ namespace ValvaRo.Mmo365
 
                 // Reached only if every upload was called without throwing.
                 store.RecordSuccessfulUpload(payloadJson);
+                store.SetLastUsageFingerprint(newUsageStateFingerprint);
 
                 log.Info($"PushLocations: uploaded {uploadedFiles.Count} file(s)");
                 return new PushResult(true, uploadedFiles, null);

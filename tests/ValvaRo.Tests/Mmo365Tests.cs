@@ -190,6 +190,14 @@ namespace ValvaRo.Tests
 
             uploader.Fail = false;
             Assert.Equal(3, (await coordinator.PushAsync(Payload("\"used\":false"))).UploadedFiles.Count);
+
+            // A usage change whose upload fails is uploaded by the next push of the same payload.
+            Assert.Empty((await coordinator.PushAsync(Payload("\"used\":true"))).UploadedFiles);
+            uploader.Fail = true;
+            string usedToday = "\"used\":true,\"lastusedtime\":\"2026-01-02T10:00:00Z\"";
+            Assert.False((await coordinator.PushAsync(Payload(usedToday))).Success);
+            uploader.Fail = false;
+            Assert.Equal(new[] { "valvaro-desktop-locations.json" }, (await coordinator.PushAsync(Payload(usedToday))).UploadedFiles);
         }
     }
 }
