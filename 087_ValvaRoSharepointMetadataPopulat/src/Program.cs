@@ -146,10 +146,12 @@ namespace ValvaRo.Sharepoint.MetadataPopulator
             {
                 Logger.Instance.Log("Main", "End", ReportLevelType.Info);
                 Logger.Instance.Flush();
-                // The process waits for a key press on every exit path, so an unattended run never
-                // ends by itself.
-                Console.Write("Press any key to continue...");
-                Console.ReadKey();
+                // Only a run at a console waits for a key press; an unattended run ends by itself.
+                if (Environment.UserInteractive && !Console.IsInputRedirected)
+                {
+                    Console.Write("Press any key to continue...");
+                    Console.ReadKey();
+                }
             }
         }
 
@@ -173,9 +175,9 @@ namespace ValvaRo.Sharepoint.MetadataPopulator
             // A copy is used so that one source moving its checkpoint forward does not shift the
             // window that later sources start from.
             var progressCopy = progress.ShallowCopy();
+            var startLastModifiedTime = progressCopy.CurrentLastModifiedTime;
             while (true)
             {
-                var startLastModifiedTime = progressCopy.CurrentLastModifiedTime;
                 var endLastModifiedTime = progressCopy.EndLastModifiedTime;
                 Managers.BatchInfo batchInfo = null;
                 // Only 500 and 503 are retried, waiting 1s and then 2s between the three attempts;
@@ -246,9 +248,13 @@ namespace ValvaRo.Sharepoint.MetadataPopulator
                     }
                     finally
                     {
-                        // The checkpoint moves forward even for failed files, so a failed file is
-                        // not retried on resume unless GetNextBatch returns it again.
-                        progressCopy.CurrentLastModifiedTime = fileInfo.LastModifiedTime;
+                        // The next batch starts after every file, but the saved checkpoint stops
+                        // before the first failed file of this source, so a resume retries it.
+                        startLastModifiedTime = fileInfo.LastModifiedTime;
+                        if (errorCount == _errorCount)
+                        {
+                            progressCopy.CurrentLastModifiedTime = startLastModifiedTime;
+                        }
                         processedCount++;
                     }
                 }

@@ -74,7 +74,10 @@ namespace ValvaRo.Tests
             }
         }
 
-        /// <summary>Runs the program with its settings and temp folders below the work folder; returns its output.</summary>
+        /// <summary>
+        /// Runs the program unattended (input redirected, no key given) with its settings and temp folders below the work
+        /// folder; returns its output.
+        /// </summary>
         private string Run()
         {
             string exe = Path.Combine(Path.GetDirectoryName(new Uri(typeof(MetadataPopulatorTests).Assembly.CodeBase).LocalPath), "ValvaRo.Sharepoint.MetadataPopulator.exe");
@@ -91,10 +94,10 @@ namespace ValvaRo.Tests
             using (var program = Process.Start(start))
             {
                 var errors = program.StandardError.ReadToEndAsync();
-                program.StandardInput.WriteLine();
-                program.StandardInput.Close();
                 string output = program.StandardOutput.ReadToEnd();
                 Assert.True(program.WaitForExit(120000), output);
+                // An unattended run ends without asking for a key.
+                Assert.DoesNotContain("Press any key", output);
                 return output + errors.Result;
             }
         }
