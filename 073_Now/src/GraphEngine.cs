@@ -671,11 +671,11 @@ internal class GraphEngine
                         else
                         {
                             // The store is looked up in the registry under the profile's mail
-                            // value. A missing value stops the whole batch, including on-send
-                            // items that do not use it.
+                            // value. A missing value stops the batch, except on-send items, which
+                            // do not use it.
                             string mapiStoreValue = (string)registryKey.GetValue(user2.Mail);
                             string mail = mapiStoreValue;
-                            if (mail == null)
+                            if (mail == null && !onSend)
                             {
                                 Util.Log("Error: unable to obtain mapi store for " + user2.Mail, null);
                             }

@@ -21,9 +21,8 @@ class Program
             if (args.Length != 1)
             {
                 Util.Log("syntax:  ValvaRo.Now.Filer <tenant>");
-                // Exits with code 0 on wrong argument count, so a bad invocation is not reported
-                // as a failure.
-                Environment.Exit(0);
+                // A wrong argument count is reported as a failure.
+                Environment.Exit(1);
             }
 
             // Created before any notification so the duplicate check covers the whole process

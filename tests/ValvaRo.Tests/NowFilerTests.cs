@@ -155,6 +155,9 @@ namespace ValvaRo.Tests
             using (var mirror = Registry.CurrentUser.CreateSubKey(MirroredSettings.MirrorPath))
                 mirror.SetValue("FilingPrompt", "1");
             Queue queue = Mailbox();
+            // On-send items do not use the mailbox's MAPI store, so a mailbox without one still files them.
+            using (var stores = Registry.CurrentUser.OpenSubKey(StoresKey, true))
+                stores.DeleteValue("ann@contoso.com");
             string guid = Guid.NewGuid().ToString();
             const string sendingGuid = "String {00020386-0000-0000-C000-000000000046} Name mmsendingitemguid";
             const string filedBy = "String {00020386-0000-0000-C000-000000000046} Name mmfiledby";
@@ -187,6 +190,21 @@ namespace ValvaRo.Tests
             }
 
             Assert.Equal("Ann Archer", (string)written?["value"]);
+        }
+
+        [Fact]
+        public void TheProgramWithoutATenantExitsWithAFailure()
+        {
+            string exe = Path.Combine(Path.GetDirectoryName(new Uri(typeof(PubSub).Assembly.CodeBase).LocalPath), "ValvaRo.Now.Filer.exe");
+            var start = new System.Diagnostics.ProcessStartInfo("mono", "\"" + exe + "\"") { UseShellExecute = false, RedirectStandardOutput = true };
+            start.EnvironmentVariables["MONO_IOMAP"] = "all";
+            using (var program = System.Diagnostics.Process.Start(start))
+            {
+                string output = program.StandardOutput.ReadToEnd();
+                Assert.True(program.WaitForExit(60000), output);
+                Assert.Contains("syntax:  ValvaRo.Now.Filer <tenant>", output);
+                Assert.Equal(1, program.ExitCode);
+            }
         }
     }
 }
