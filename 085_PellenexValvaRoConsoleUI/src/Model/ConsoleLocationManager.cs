@@ -81,9 +81,8 @@ namespace Pellenex.ValvaRo.ConsoleUI.Model
 
 				foreach ( string protocol in protocols )
 				{
-					// ToTitleCase leaves all-capital words as they are, so "PW" or "JSON" stays
-					// unchanged and does not match "Pw" or "Json".
-					string protocolDisplayName = ti.ToTitleCase ( protocol.Trim () );
+					// Lower-cased first, because ToTitleCase leaves all-capital words as they are.
+					string protocolDisplayName = ti.ToTitleCase ( protocol.Trim ().ToLowerInvariant () );
 
 					if ( folderSeparators.ContainsKey ( protocolDisplayName ) )
 					{
