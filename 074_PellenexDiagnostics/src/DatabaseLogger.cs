@@ -263,13 +263,13 @@ namespace Pellenex.Diagnostics
             // Levels are stored as enum names, and the views and the PopulateFrom filter match
             // them as text, so renaming enum members changes what those filters find.
             command.Parameters["@reportLevel"].Value = message.ReportLevel.ToString("G") ;
-            command.Parameters["@context"].Value = message.Context ;
+            command.Parameters["@context"].Value = message.Context ?? string.Empty ;
             command.Parameters["@privacyLevel"].Value = message.PrivacyLevel.ToString("G") ;
-            command.Parameters["@message"].Value = message.Message ;
-            // Data is the only nullable column. A null Context, Message or ThreadName makes the
-            // insert fail, and with it the whole flush transaction.
+            command.Parameters["@message"].Value = message.Message ?? string.Empty ;
+            // Data is the only nullable column, so a null Context, Message or ThreadName is
+            // written as an empty string.
             command.Parameters["@data"].Value = message.Data ;
-            command.Parameters["@thread"].Value = message.ThreadName ;
+            command.Parameters["@thread"].Value = message.ThreadName ?? string.Empty ;
         }
 
         protected virtual void OnMessageLogged(DateTime time, Report message)

@@ -97,10 +97,12 @@ namespace ValvaRo.Tests
             using (var logger = new DatabaseLogger(path, TimeSpan.FromHours(1), 7))
             {
                 logger.Log(new Report(ReportLevelType.Warning, "ctx", PrivacyLevelType.Open, "queued", null));
+                // A report without text does not cost the flush the reports around it.
+                logger.Log(new Report(ReportLevelType.Warning, null, PrivacyLevelType.Open, null, null, null));
                 Assert.False(File.Exists(path));
 
                 logger.Log(new Report(ReportLevelType.Exception, "ctx", PrivacyLevelType.Open, "failed", null));
-                Assert.Equal(new[] { "queued", "failed" }, Read(path, "SELECT Message FROM Messages ORDER BY MessageId"));
+                Assert.Equal(new[] { "queued", "", "failed" }, Read(path, "SELECT Message FROM Messages ORDER BY MessageId"));
             }
         }
 
