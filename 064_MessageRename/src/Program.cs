@@ -4,6 +4,7 @@ namespace MessageRename
     using System.Collections.Generic;
     using System.Globalization;
     using System.Reflection;
+    using System.Web;
     using Cyredor.Search.Mm;
     using Pellenex.Diagnostics;
     using Pellenex.ValvaRo.BatchFiling;
@@ -168,20 +169,19 @@ namespace MessageRename
 
             if (message.ReportLevel >= level)
             {
-                string context = message.Context;
+                // The text values are escaped for the quoted fields.
+                string context = HttpUtility.JavaScriptStringEncode(message.Context);
                 ReportLevelType reportLevel = message.ReportLevel;
                 PrivacyLevelType privacyLevel = message.PrivacyLevel;
-                string text = message.Message;
+                string text = HttpUtility.JavaScriptStringEncode(message.Message);
                 string data = message.Data;
-                string thread = message.ThreadName;
+                string thread = HttpUtility.JavaScriptStringEncode(message.ThreadName);
 
                 string result;
 
                 if (data != null)
                 {
-                    // The values are inserted without escaping, so a quote or backslash in the
-                    // text or data ends up unescaped inside the quoted fields.
-                    result = string.Format(CultureInfo.CurrentCulture, "{{reportLevel: \"{1}\", privacyLevel: \"{3}\", threadName: \"{4}\", context: \"{0}\", message: \"{2}\", data: \"{5}\"}}", context, reportLevel.ToString("G"), text, privacyLevel.ToString("G"), thread, data);
+                    result = string.Format(CultureInfo.CurrentCulture, "{{reportLevel: \"{1}\", privacyLevel: \"{3}\", threadName: \"{4}\", context: \"{0}\", message: \"{2}\", data: \"{5}\"}}", context, reportLevel.ToString("G"), text, privacyLevel.ToString("G"), thread, HttpUtility.JavaScriptStringEncode(data));
                 }
                 else
                 {

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using Common.Registry;
 using Microsoft.Win32;
 using Pellenex.ValvaRo.BatchFiling;
@@ -50,14 +51,14 @@ namespace ValvaRo.Tests
             return mail;
         }
 
-        private string Rename()
+        private string Rename(bool jsonOutput = false)
         {
             var data = new MessageRenameHelper.Data
             {
                 debug = true,
                 delimiter = ",",
                 reuseOutlookSession = false,
-                jsonOutput = false,
+                jsonOutput = jsonOutput,
                 Cleaner = new MessageRenameHelper.Cleaner { root = root.TrimEnd(Path.DirectorySeparatorChar) + @"\", deleteFolder = @"Deleted\", suffixLimit = 3, extensions = ".msg" },
             };
             string config = Path.Combine(Path.GetTempPath(), "message_rename" + Guid.NewGuid().ToString() + ".json");
@@ -109,6 +110,17 @@ namespace ValvaRo.Tests
             Assert.True(File.Exists(root + @"Deleted/copy.msg"), log);
             Assert.True(File.Exists(root + "2021-03-05_Carl Diaz_Invoice_1.msg"), log);
             Assert.Equal(2, Directory.GetFiles(root).Length);
+        }
+
+        [Fact]
+        public void TheJsonLogHasOneJsonObjectPerLine()
+        {
+            Mail("Quote").SaveAs(root + "a.msg", Outlook.OlSaveAsType.olMSG);
+
+            string[] lines = Rename(true).Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
+
+            // The configured root ends in a backslash.
+            Assert.Contains(lines.Select(line => Newtonsoft.Json.Linq.JObject.Parse(line)), entry => (string)entry["data"] == root.TrimEnd(Path.DirectorySeparatorChar) + @"\");
         }
 
         /// <summary>The keys MessageRenameHelper writes are the ones the renamer reads.</summary>
