@@ -211,11 +211,10 @@ namespace Pellenex.ValvaRo.BackgroundIndexer
                     // also, has to lock on a different object because is already
                     // locked by the worker thread that is calling the change occurred
                     // event
-                    Send();
-                    // Cleared only after Send returns inside the lock. A change reported during
-                    // the send may therefore be cleared without being published until the next
-                    // change.
+                    // Cleared before the send, so a change reported during the send is published
+                    // on a later tick.
                     changePending = false;
+                    Send();
                 }
             }
 		}

@@ -136,8 +136,10 @@ namespace Pellenex.SnapnSendCustomControlLib.Gadget
                 _dragThumb.DragCompleted += _dragThumb_DragCompleted;
             }
 
-            // These subscriptions run on every template application, so re-applying the template
-            // adds duplicate handlers.
+            // Detached first, so re-applying the template does not add duplicate handlers.
+            Loaded -= OnLoaded;
+            MouseEnter -= OnMouseEnter;
+            MouseLeave -= OnMouseLeave;
             Loaded += OnLoaded;
             MouseEnter += OnMouseEnter;
             MouseLeave += OnMouseLeave;

@@ -109,18 +109,16 @@ namespace Pellenex.SnapnSend.Modules.Settings.ViewModels
             get { return this._snapCacheLimitSize; }
             set
             {
-                // The warning shows when either cache limit exceeds 2147483648 bytes, so
-                // 3000000000 here shows it even if the markup limit is small.
+                // Both warnings show when either cache limit exceeds 2147483648 bytes, so
+                // 3000000000 here shows them even if the markup limit is small.
                 if (value > (long) 2147483648 || MarkupCacheLimitSize > (long) 2147483648)
                 {
-                    SnapLimitWarningVisibility = Visibility.Visible;
+                    SnapLimitWarningVisibility = MarkupLimitWarningVisibility = Visibility.Visible;
                 }
                 else
                 {
-                    SnapLimitWarningVisibility = Visibility.Hidden;
+                    SnapLimitWarningVisibility = MarkupLimitWarningVisibility = Visibility.Hidden;
                 }
-                // The warning is set before the field, so the snap warning does not update when
-                // only the markup limit changes and stays as last set by this setter.
                 this._snapCacheLimitSize = value;
                 this.OnPropertyChanged("SnapCacheLimitSize");
             }
@@ -141,15 +139,15 @@ namespace Pellenex.SnapnSend.Modules.Settings.ViewModels
             get { return this._markupCacheLimitSize; }
             set
             {
-                // Mirrors the snap check: either limit above 2147483648 shows the markup warning,
+                // Mirrors the snap check: either limit above 2147483648 shows both warnings,
                 // computed against the snap limit already stored.
                 if (value > (long) 2147483648 || SnapCacheLimitSize > (long) 2147483648)
                 {
-                    MarkupLimitWarningVisibility = Visibility.Visible;
+                    MarkupLimitWarningVisibility = SnapLimitWarningVisibility = Visibility.Visible;
                 }
                 else
                 {
-                    MarkupLimitWarningVisibility = Visibility.Hidden;
+                    MarkupLimitWarningVisibility = SnapLimitWarningVisibility = Visibility.Hidden;
                 }
                 this._markupCacheLimitSize = value;
                 this.OnPropertyChanged("MarkupCacheLimitSize");
