@@ -1439,12 +1439,14 @@ namespace Pellenex.ValvaRo.Indexer.Components
 
             OnAnnounce(new Report(sender, "Server Communicator: pause server finite"));
 
-            // The paused notification is sent even when PauseFinite ignored the request because
-            // the indexer was already paused.
             PauseFinite();
 
-            // Announce the pausing of the indexer to any server communicator's clients.
-            ExecuteCommunicatorLocked(() => serverCommunicator.NotifyIndexerPaused());
+            // Announce the pausing of the indexer to any server communicator's clients, only when
+            // PauseFinite took effect.
+            if (finiteResumption)
+            {
+                ExecuteCommunicatorLocked(() => serverCommunicator.NotifyIndexerPaused());
+            }
         }
 
         private void ServerCommunicator_ReduceRateServer(object sender, ReduceRateEventArgs e)

@@ -115,22 +115,22 @@ namespace Pellenex.ValvaRo.Indexer.Components
       if (locations == null)
         throw new ArgumentNullException("locations");
       CheckDisposed();
-      try
-      {
-        // The first WebException ends the loop, and the locations after it in this batch are not
-        // sent, because the set was already cleared.
-        foreach (var location in locations)
+      // Each location is sent on its own, so a failure for one does not lose the others in this
+      // batch.
+      foreach (var location in locations)
+        try
+        {
           Notify(location);
-      }
-      // We can safely ignore attempts to timeout (we set this for faster responses) and communications errors.
-      catch (WebException e)
-      {
-        var response = e.Response as HttpWebResponse;
-        if (response != null)
-          OnAnnounce(new Report(ReportLevelType.Error, this, PrivacyLevelType.Private, "Index server responded", response.StatusDescription));
-        else
-          OnAnnounce(new Report(ReportLevelType.Error, this, PrivacyLevelType.Private, "Index server communication problem", e.Message));
-      }
+        }
+        // We can safely ignore attempts to timeout (we set this for faster responses) and communications errors.
+        catch (WebException e)
+        {
+          var response = e.Response as HttpWebResponse;
+          if (response != null)
+            OnAnnounce(new Report(ReportLevelType.Error, this, PrivacyLevelType.Private, "Index server responded", response.StatusDescription));
+          else
+            OnAnnounce(new Report(ReportLevelType.Error, this, PrivacyLevelType.Private, "Index server communication problem", e.Message));
+        }
     }
 
     private void Notify(IndexerFilingLocation location)

@@ -16,7 +16,7 @@ namespace Pellenex.ValvaRo.Indexer.Components
     {
         /// <summary>Temporary state, not persisted</summary>
         [NonSerialized]
-        private static readonly Stopwatch LastBuildItemTimer = new Stopwatch();
+        private readonly Stopwatch LastBuildItemTimer = new Stopwatch();
 
         /// <summary>Temporary state, not persisted</summary>
         [NonSerialized]
@@ -147,8 +147,7 @@ namespace Pellenex.ValvaRo.Indexer.Components
             this.skippedItemCount = location.skippedItemCount;
             this.rejectedItemCount = location.rejectedItemCount;
             this.lastBuilt = location.lastBuilt;
-            // hadDiscardedItems is not copied here, so the new instance keeps the field's initial
-            // value of false and not the source's value.
+            this.hadDiscardedItems = location.hadDiscardedItems;
             this.hadBuilderQueueItems = location.hadBuilderQueueItems;
             this.interestPoint = location.interestPoint;
             this.subordinate = location.subordinate;
@@ -980,10 +979,11 @@ namespace Pellenex.ValvaRo.Indexer.Components
         public void RunCommitAdjustment()
         {
             // The pending updates are folded into the indexed total and then cleared. For example,
-            // 100 indexed and 5 pending becomes 105 indexed and 0 pending. These two steps are not
-            // atomic with the Interlocked counters, so an increment made in between can be lost.
-            this.IndexedItemCount += this.CommitPendingItemCount;
-            this.CommitPendingItemCount = 0;
+            // 100 indexed and 5 pending becomes 105 indexed and 0 pending. Both steps use the
+            // Interlocked counters, so an increment made in between is kept.
+            Interlocked.Add(ref indexedItemCount, Interlocked.Exchange(ref commitPendingItemCount, 0));
+            OnPropertyChanged("IndexedItemCount");
+            OnPropertyChanged("CommitPendingItemCount");
         }
 
         /// <summary>Updates the statistics at the start of a location hold</summary>
@@ -1059,8 +1059,8 @@ namespace Pellenex.ValvaRo.Indexer.Components
         /// <summary>Starts the build item timer</summary>
         public void StartBuildItemTimer()
         {
-            // Restart both zeroes and starts the shared timer, so any earlier unfinished timing is
-            // lost.
+            // Restart both zeroes and starts this location's timer, so any earlier unfinished timing
+            // here is lost.
             LastBuildItemTimer.Restart();
 
             // This snapshot is what StopBuildItemTimer compares against to decide whether the
@@ -1072,8 +1072,6 @@ namespace Pellenex.ValvaRo.Indexer.Components
         /// <remarks>If the build fails, the build time is discarded</remarks>
         public void StopBuildItemTimer()
         {
-            // The stopwatch is static, so every instance shares one timer; a Start on one location
-            // restarts timing for all of them, and only one build can be timed at a time.
             LastBuildItemTimer.Stop();
 
             // A build counts as successful only if BuildingErrorCount did not change since

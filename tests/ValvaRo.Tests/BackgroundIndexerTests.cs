@@ -183,6 +183,90 @@ namespace ValvaRo.Tests
             }
         }
 
+        [Fact]
+        public void AFinitePauseOfAPausedIndexerSendsTheClientsNoSecondPausedNotice()
+        {
+            Run(indexer =>
+            {
+                var subscribed = new ManualResetEventSlim();
+                var pinged = new ManualResetEventSlim();
+                int paused = 0;
+                indexer.ServerCommunicator.Subscription += (s, e) => subscribed.Set();
+                indexer.ServerCommunicator.PingRequest += (s, e) => pinged.Set();
+                // The server reports each paused notice it broadcasts to its clients.
+                indexer.Announce += (s, e) => { if (e.Message.Message == "Indexer paused (broadcast)") Interlocked.Increment(ref paused); };
+                var client = new SqlClient(ClientType.Commanding, ((IndexLocation)indexer.IndexerDelivery.IndexData.Location).CommunicationDirectory);
+                try
+                {
+                    client.Go();
+                    Assert.True(subscribed.Wait(Wait));
+
+                    // The server takes the commands in order, so the ping comes after both pauses.
+                    client.RequestPauseServer();
+                    client.RequestPauseServerFinite();
+                    client.RequestPing();
+
+                    Assert.True(pinged.Wait(Wait));
+                    Assert.Equal(1, paused);
+                }
+                finally
+                {
+                    client.Dispose();
+                }
+            });
+        }
+
+        [Fact]
+        public void IndexServerNotificationsGoOutForEveryLocationOfATickWhenOneFails()
+        {
+            // A port with nothing listening: every notification fails at once.
+            var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            var notified = new List<string>();
+            using (var tuning = IndexerTuning.Create())
+            using (var notification = new IndexServerNotification(TimeSpan.FromMilliseconds(100), "http", "127.0.0.1", port))
+            {
+                notification.Announce += (s, e) => { lock (notified) if (e.Message.Message == "Notifying index server") notified.Add(e.Message.Data); };
+                foreach (string name in new[] { "Tenders", "Minutes" })
+                {
+                    var location = Location(tuning, name);
+                    location.UpdateMostRecentIndexItemTime(DateTime.UtcNow);
+                    notification.AddNotification(location);
+                }
+
+                notification.Start();
+                var clock = System.Diagnostics.Stopwatch.StartNew();
+                while (notified.Count < 2 && clock.Elapsed < TimeSpan.FromSeconds(10))
+                    Thread.Sleep(100);
+            }
+
+            lock (notified) Assert.Equal(new[] { "Minutes", "Tenders" }, notified.OrderBy(name => name));
+        }
+
+        [Fact]
+        public void EachLocationTimesItsOwnItemBuilds()
+        {
+            using (var tuning = IndexerTuning.Create())
+            {
+                IndexerFilingLocation first = Location(tuning, "Tenders"), second = Location(tuning, "Minutes");
+
+                // The builder times items of two locations that overlap.
+                first.StartBuildItemTimer();
+                Thread.Sleep(300);
+                second.StartBuildItemTimer();
+                first.StopBuildItemTimer();
+                second.StopBuildItemTimer();
+
+                Assert.True(first.LastItemBuildTime >= TimeSpan.FromMilliseconds(250), first.LastItemBuildTime.ToString());
+                Assert.True(second.LastItemBuildTime < first.LastItemBuildTime);
+            }
+        }
+
+        static IndexerFilingLocation Location(IndexerTuning tuning, string name) =>
+            new IndexerFilingLocation(tuning, new Pellenex.ValvaRo.Locations.FilingLocation(Guid.NewGuid().ToString(), 0L, "Indexed", name, "File", @"C:\" + name + @"\", @"\", DateTime.UtcNow));
+
         /// <summary>Runs the indexer as the background indexer does, from MAPI start to stop, around the action.</summary>
         static void Run(Action<CombinedIndexer> action)
         {
