@@ -69,6 +69,29 @@ namespace ValvaRo.Tests
             Assert.Equal("Budget " + guid + ".msg", Path.GetFileName(Directory.GetFiles(folder).Single()));
         }
 
+        [Fact]
+        public void FilingWithTags_WritesATagRepeatedInTheTagsOnce()
+        {
+            MailItem mail = Mail("Tower survey");
+            var messages = new MessagesProcessor(new ObservableCollection<object> { mail }, new Pellenex.ValvaRo.FilingUI.WPFNativeMethods.Communicator(), true, false);
+            messages.CategoryTags = "Survey,survey,Tower";
+            var options = new FilingOptions(false, false, AfterFilingOptions.None, FileAttachmentOptions.None);
+
+            // As the filing window queues the items on OK.
+            using (var processor = new Processor())
+            using (var filerDb = new FilerDb())
+            using (var filerTransaction = filerDb.BeginTransaction())
+            using (var itemData = new ItemDataDb())
+            using (var itemTransaction = itemData.BeginTransaction())
+            {
+                new FilingProcessor(messages).FileMailItems(filerTransaction, itemTransaction, messages.FilingMailItems, new System.Collections.Generic.List<string> { Location("Surveys", out _) }, options, processor, false, false);
+                itemTransaction.Commit();
+                filerTransaction.Commit();
+            }
+
+            Assert.Equal("Survey,Tower", Pellenex.ValvaRo.FilingUI.OutlookMethods.Message.GetCategories(mail.PropertyAccessor));
+        }
+
         /// <summary>Runs the action with a mirrored setting of the preferences set, then removes it.</summary>
         private static void WithSetting(string name, object value, Action action)
         {

@@ -220,9 +220,7 @@ namespace Pellenex.ValvaRo.FilingUI.IO
         /// <returns>Returns the entire table</returns>
         private DataTable GetTable(string tableName)
         {
-            using SQLiteDataAdapter da = this.BuildDataAdapter("AttachmentFolders", MissingSchemaAction.AddWithKey);
-            // Fill always queries the AttachmentFolders table, whatever tableName is; tableName
-            // only names the DataTable inside the dataset.
+            using SQLiteDataAdapter da = this.BuildDataAdapter(tableName, MissingSchemaAction.AddWithKey);
             da.Fill(this.dataset, tableName);
             return this.dataset.Tables[tableName];
         }

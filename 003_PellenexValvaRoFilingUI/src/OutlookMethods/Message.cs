@@ -1687,11 +1687,12 @@ namespace Pellenex.ValvaRo.FilingUI.OutlookMethods
 			{
 				// Matching is case-insensitive, so "Red" is not appended when "red" already
 				// exists. Example: existing "Red,Blue" plus selected "blue,Green" gives
-				// "Red,Blue,Green". Tags within the selected text are not checked against each
-				// other, so a tag repeated there is appended twice.
+				// "Red,Blue,Green". An appended tag joins the existing ones, so a tag repeated in
+				// the selected text is appended once.
 				if (!existingTags.Exists(existing => string.Equals(existing, tag, StringComparison.OrdinalIgnoreCase)))
 				{
 					mergedText = mergedText + "," + tag;
+					existingTags.Add(tag);
 				}
 			}
 
