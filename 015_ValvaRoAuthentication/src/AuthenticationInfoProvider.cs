@@ -63,8 +63,6 @@ namespace ValvaRo.Authentication
             {
                 AuthenticationLogger.Instance.Log($"AuthenticationInfo not found for {protocol}:{credentialSourceName}",
                     "about to create", Pellenex.Diagnostics.ReportLevelType.Information);
-                // Can return null if the insert is ignored and the next lookup still finds
-                // nothing, and the Status check below would then throw.
                 authenticationInfo = CreateAuthenticationInfo(credentialSourceName, protocol);
                 ValvaRo.Common.Native.Wrappers.BroadcastRegisteredMessage(WM_COLLECTIONS_UPDATE);
             }

@@ -83,9 +83,9 @@ namespace ValvaRo.Authentication
         {
             this.CheckDisposed();
             string credentialSourceName = authStoreInfo.CredentialSourceName;
-            // SharePoint source names are normalised first so personal and admin sites map onto
-            // the main site's record.
-            if (authStoreInfo.Protocol.ToLower() == "sharepoint")
+            // SharePoint-style source names are normalised first, as GetAuthenticationInfo does, so
+            // personal and admin sites map onto the main site's record.
+            if ((new List<string> { "sharepoint", "graph", "sharepointgraph", "teams" }).Any(p => p.Equals(authStoreInfo.Protocol, StringComparison.OrdinalIgnoreCase)))
             {
                 credentialSourceName = this.ResolveOneDriveAndAdminLocation(credentialSourceName);
             }
@@ -136,7 +136,7 @@ namespace ValvaRo.Authentication
             string credentialSourceName = string.Empty;
             // Uses the same normalisation as CreateAuthenticationInfo, so an update cannot
             // reintroduce a "-my" or "-admin" name that lookups would miss.
-            if (authStoreInfo.Protocol.ToLower() == "sharepoint")
+            if ((new List<string> { "sharepoint", "graph", "sharepointgraph", "teams" }).Any(p => p.Equals(authStoreInfo.Protocol, StringComparison.OrdinalIgnoreCase)))
             {
                 credentialSourceName = this.ResolveOneDriveAndAdminLocation(authStoreInfo.CredentialSourceName);
             }
@@ -290,8 +290,8 @@ namespace ValvaRo.Authentication
         {
             this.CheckDisposed();
             IAuthenticationInfo authenticationProperties = null;
-            // These protocols use SharePoint-style names and are normalised before the lookup.
-            // CreateAuthenticationInfo and UpdateAuthenticationInfo only normalise "sharepoint".
+            // These protocols use SharePoint-style names and are normalised before the lookup, as
+            // CreateAuthenticationInfo and UpdateAuthenticationInfo do.
             if ((new List<string> { "sharepoint", "graph", "sharepointgraph", "teams" }).Any(p => p.Equals(protocol, StringComparison.OrdinalIgnoreCase)))
                 credentialSourceName = this.ResolveOneDriveAndAdminLocation(credentialSourceName);
             using (var sqlAuthStoreDb = this.CheckDatabaseConnection())

@@ -92,11 +92,15 @@ namespace ValvaRo.Tests
 
             IAuthenticationInfo stored = AuthenticationInfoProvider.Instance.GetAuthenticationInfo("Qeep", "qeep");
             IAuthenticationInfo missing = AuthenticationInfoProvider.Instance.GetAuthenticationInfo("Procore", "procore");
+            // A OneDrive host's Graph row is made under the tenant's name, which is the name it is read back by.
+            IAuthenticationInfo personal = AuthenticationInfoProvider.Instance.GetAuthenticationInfo("tailspin-my.sharepoint.com", "graph");
 
             Assert.Equal(AuthenticationInfoStatus.ValidAccessToken, stored.Status);
             Assert.Equal("qeep-token", stored.AuthenticationTokenAsString);
             Assert.Equal(AuthenticationInfoStatus.Unavailable, missing.Status);
             Assert.NotEqual(0, new AuthenticationInfoStore().GetAuthenticationInfo("procore", "PROCORE").Id);
+            Assert.Equal(AuthenticationInfoStatus.Unavailable, personal.Status);
+            Assert.Equal("tailspin.sharepoint.com", personal.CredentialSourceName);
         }
 
         [Fact]
