@@ -362,13 +362,13 @@ namespace Pellenex.ValvaRo.Managed
                     //Release each mail item in the selection
                     foreach (object element in selectedOutlookItems)
                     {
-                        System.Runtime.InteropServices.Marshal.ReleaseComObject(element);
+                        if (System.Runtime.InteropServices.Marshal.IsComObject(element)) System.Runtime.InteropServices.Marshal.ReleaseComObject(element);
                     }
                 }
             }
             finally
             {
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(selection);
+                if (System.Runtime.InteropServices.Marshal.IsComObject(selection)) System.Runtime.InteropServices.Marshal.ReleaseComObject(selection);
                 ManagedAddInLogger.Instance.Log("OnQuickFileExplorerEmails DONE (seconds)",
 
                     (DateTime.Now - timeNow).Seconds.ToString(), ReportLevelType.Info);
@@ -412,12 +412,12 @@ namespace Pellenex.ValvaRo.Managed
                 }
                 finally
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(selectedOutlookItem);
+                    if (System.Runtime.InteropServices.Marshal.IsComObject(selectedOutlookItem)) System.Runtime.InteropServices.Marshal.ReleaseComObject(selectedOutlookItem);
                 }
             }
             finally
             {
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(inspector);
+                if (System.Runtime.InteropServices.Marshal.IsComObject(inspector)) System.Runtime.InteropServices.Marshal.ReleaseComObject(inspector);
                 ManagedAddInLogger.Instance.Log("OnQuickFileInspectorEmail DONE (seconds)",
                    (DateTime.Now - timeNow).Seconds.ToString(), ReportLevelType.Info);
             }
@@ -547,14 +547,14 @@ namespace Pellenex.ValvaRo.Managed
                     // Dispose outlook item merged and duplicate removed item                   
                     foreach (object item in selectedOutlookItems)
                     {
-                        System.Runtime.InteropServices.Marshal.ReleaseComObject(item);
+                        if (System.Runtime.InteropServices.Marshal.IsComObject(item)) System.Runtime.InteropServices.Marshal.ReleaseComObject(item);
                     }
                 }
 
             }
             finally
             {
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(selection);
+                if (System.Runtime.InteropServices.Marshal.IsComObject(selection)) System.Runtime.InteropServices.Marshal.ReleaseComObject(selection);
             }
         }
 
@@ -585,12 +585,12 @@ namespace Pellenex.ValvaRo.Managed
                 }
                 finally
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(selectedOutlookItem);
+                    if (System.Runtime.InteropServices.Marshal.IsComObject(selectedOutlookItem)) System.Runtime.InteropServices.Marshal.ReleaseComObject(selectedOutlookItem);
                 }
             }
             finally
             {
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(inspector);
+                if (System.Runtime.InteropServices.Marshal.IsComObject(inspector)) System.Runtime.InteropServices.Marshal.ReleaseComObject(inspector);
             }
         }
 
@@ -605,7 +605,7 @@ namespace Pellenex.ValvaRo.Managed
             finally
             {
                 // Released in finally so the inline response is freed even if the dialog throws.
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(commentedConversation);
+                if (System.Runtime.InteropServices.Marshal.IsComObject(commentedConversation)) System.Runtime.InteropServices.Marshal.ReleaseComObject(commentedConversation);
             }
         }
 
@@ -640,7 +640,7 @@ namespace Pellenex.ValvaRo.Managed
                             // throws, so an item is freed as soon as it has been handled. continue
                             // then skips the type checks that follow, because the element has
                             // already been matched.
-                            System.Runtime.InteropServices.Marshal.FinalReleaseComObject(mailItem);
+                            if (System.Runtime.InteropServices.Marshal.IsComObject(mailItem)) System.Runtime.InteropServices.Marshal.FinalReleaseComObject(mailItem);
                             mailItem = null;
                         }
                         continue;
@@ -656,7 +656,7 @@ namespace Pellenex.ValvaRo.Managed
                         }
                         finally
                         {
-                            System.Runtime.InteropServices.Marshal.FinalReleaseComObject(meetingItem);
+                            if (System.Runtime.InteropServices.Marshal.IsComObject(meetingItem)) System.Runtime.InteropServices.Marshal.FinalReleaseComObject(meetingItem);
                             meetingItem = null;
                         }
                         continue;
@@ -672,7 +672,7 @@ namespace Pellenex.ValvaRo.Managed
                         }
                         finally
                         {
-                            System.Runtime.InteropServices.Marshal.FinalReleaseComObject(reportItem);
+                            if (System.Runtime.InteropServices.Marshal.IsComObject(reportItem)) System.Runtime.InteropServices.Marshal.FinalReleaseComObject(reportItem);
                             reportItem = null;
                         }
                         continue;
@@ -696,7 +696,7 @@ namespace Pellenex.ValvaRo.Managed
             }
             finally
             {
-                System.Runtime.InteropServices.Marshal.FinalReleaseComObject(selection);
+                if (System.Runtime.InteropServices.Marshal.IsComObject(selection)) System.Runtime.InteropServices.Marshal.FinalReleaseComObject(selection);
             }
         }
 
@@ -749,7 +749,7 @@ namespace Pellenex.ValvaRo.Managed
             }
             finally
             {
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(selection);
+                if (System.Runtime.InteropServices.Marshal.IsComObject(selection)) System.Runtime.InteropServices.Marshal.ReleaseComObject(selection);
             }
         }
 
@@ -766,8 +766,8 @@ namespace Pellenex.ValvaRo.Managed
             finally
             {
                 // The current item is released before the inspector that supplied it.
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(commentedMessage);
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(inspector);
+                if (System.Runtime.InteropServices.Marshal.IsComObject(commentedMessage)) System.Runtime.InteropServices.Marshal.ReleaseComObject(commentedMessage);
+                if (System.Runtime.InteropServices.Marshal.IsComObject(inspector)) System.Runtime.InteropServices.Marshal.ReleaseComObject(inspector);
             }
         }
 
@@ -788,7 +788,7 @@ namespace Pellenex.ValvaRo.Managed
                     }
                     finally
                     {
-                        System.Runtime.InteropServices.Marshal.FinalReleaseComObject(message);
+                        if (System.Runtime.InteropServices.Marshal.IsComObject(message)) System.Runtime.InteropServices.Marshal.FinalReleaseComObject(message);
                     }
                     return;
                 }
@@ -802,7 +802,7 @@ namespace Pellenex.ValvaRo.Managed
                     }
                     finally
                     {
-                        System.Runtime.InteropServices.Marshal.FinalReleaseComObject(meetingItem);
+                        if (System.Runtime.InteropServices.Marshal.IsComObject(meetingItem)) System.Runtime.InteropServices.Marshal.FinalReleaseComObject(meetingItem);
                     }
                     return;
                 }
@@ -816,14 +816,14 @@ namespace Pellenex.ValvaRo.Managed
                     }
                     finally
                     {
-                        System.Runtime.InteropServices.Marshal.FinalReleaseComObject(reportItem);
+                        if (System.Runtime.InteropServices.Marshal.IsComObject(reportItem)) System.Runtime.InteropServices.Marshal.FinalReleaseComObject(reportItem);
                     }
                     return;
                 }
             }
             finally
             {
-                System.Runtime.InteropServices.Marshal.FinalReleaseComObject(inspector);
+                if (System.Runtime.InteropServices.Marshal.IsComObject(inspector)) System.Runtime.InteropServices.Marshal.FinalReleaseComObject(inspector);
             }
         }
         #endregion

@@ -60,7 +60,7 @@ namespace Pellenex.ValvaRo.Managed
 								}
 								finally
 								{
-									Marshal.ReleaseComObject( mailItem );
+									if ( Marshal.IsComObject( mailItem ) ) Marshal.ReleaseComObject( mailItem );
 								}
 							}
 						}
@@ -76,7 +76,7 @@ namespace Pellenex.ValvaRo.Managed
 								}
 								finally
 								{
-									Marshal.ReleaseComObject( meetingItem );
+									if ( Marshal.IsComObject( meetingItem ) ) Marshal.ReleaseComObject( meetingItem );
 								}
 							}
 						}
@@ -92,7 +92,7 @@ namespace Pellenex.ValvaRo.Managed
 								}
 								finally
 								{
-									Marshal.ReleaseComObject( reportItem );
+									if ( Marshal.IsComObject( reportItem ) ) Marshal.ReleaseComObject( reportItem );
 								}
 							}
 						}
@@ -172,7 +172,7 @@ namespace Pellenex.ValvaRo.Managed
 						}
 						finally
 						{
-							Marshal.ReleaseComObject( mailItem );
+							if ( Marshal.IsComObject( mailItem ) ) Marshal.ReleaseComObject( mailItem );
 						}
 					}
 				}
@@ -187,7 +187,7 @@ namespace Pellenex.ValvaRo.Managed
 						}
 						finally
 						{
-							Marshal.ReleaseComObject( meetingItem );
+							if ( Marshal.IsComObject( meetingItem ) ) Marshal.ReleaseComObject( meetingItem );
 						}
 					}
 				}
@@ -202,7 +202,7 @@ namespace Pellenex.ValvaRo.Managed
 						}
 						finally
 						{
-							Marshal.ReleaseComObject( reportItem );
+							if ( Marshal.IsComObject( reportItem ) ) Marshal.ReleaseComObject( reportItem );
 						}
 					}
 				}

@@ -77,6 +77,8 @@ namespace ValvaRo.Tests
                 return (MailItem)mail;
             }).ToArray();
             inbox.Display();
+            // The filing UI keeps the Outlook it first met; the add-in runs in this one.
+            Pellenex.ValvaRo.FilingUI.Utilities.ApplicationObject = outlook;
             connect = new Connect();
             Array custom = new object[0];
             connect.OnConnection(outlook, ext_ConnectMode.ext_cm_Startup, null, ref custom);
@@ -215,6 +217,36 @@ namespace ValvaRo.Tests
             }
         }
 
+        /// <summary>Reviewing and commenting the selected mails (the comment typed into the dialog) mark each of them.</summary>
+        [Fact]
+        public void ReviewAndCommentMarkEachSelectedMail()
+        {
+            MailItem[] mails = Connected("Site visit minutes", "Drawing revision C");
+            foreach (MailItem mail in mails)
+                outlook.ActiveExplorer().AddToSelection(mail);
+            EventHandler answer = (sender, e) =>
+            {
+                foreach (var dialog in System.Windows.Forms.Application.OpenForms.OfType<Pellenex.UserInterface.CommentDialog>().ToList())
+                {
+                    dialog.Controls.OfType<System.Windows.Forms.TextBox>().Single().Text = "Checked on site";
+                    dialog.DialogResult = System.Windows.Forms.DialogResult.OK;
+                }
+            };
+            System.Windows.Forms.Application.Idle += answer;
+            try
+            {
+                new UIActions().ControlCommonAction("ReviewExplorerButton");
+                new UIActions().ControlCommonAction("CommentExplorerButton");
+            }
+            finally
+            {
+                System.Windows.Forms.Application.Idle -= answer;
+            }
+
+            Assert.All(mails, mail => Assert.Contains("[Reviewed by Dana Reyes ", mail.Subject));
+            Assert.All(mails, mail => Assert.Equal("Checked on site", Message.GetComment(mail.PropertyAccessor)));
+        }
+
         /// <summary>The quick search of an open mail offers its subject without the reply prefix, its sender and the sender's domain.</summary>
         [Fact]
         public void TheQuickSearchMenuOffersTheSubjectSenderAndDomainOfTheOpenMail()
@@ -264,6 +296,29 @@ namespace ValvaRo.Tests
 
                     var recent = menu.Elements().SkipWhile(e => (string)e.Attribute("id") != "MenuSeparatorDynamicLastUsed").Skip(1).TakeWhile(e => e.Name.LocalName == "button");
                     Assert.Contains(recent, button => ((string)button.Attribute("id")).EndsWith(guid, StringComparison.Ordinal));
+                }
+            }
+
+            /// <summary>A location picked from the explorer's quick-file menu gets each selected mail filed to it.</summary>
+            [Fact]
+            public void FilesEachSelectedMailToThePickedLocation()
+            {
+                using (var addin = new AddinActionsTests())
+                {
+                    string guid = Guid.NewGuid().ToString();
+                    string folder = Directory.CreateDirectory(Path.Combine(addin.root, "Tenders")).FullName;
+                    StoresDatabase.SaveCollection("Quick " + guid, false, StoresDatabase.Store(guid, "Tenders", folder));
+                    foreach (MailItem mail in addin.Connected("Site visit " + guid, "Drawing " + guid))
+                        addin.outlook.ActiveExplorer().AddToSelection(mail);
+
+                    UIActions.OnQuickFileExplorerEmails(guid);
+                    using (var processor = new Pellenex.ValvaRo.CacheFiler.Processor())
+                    {
+                        processor.CacheItems();
+                        processor.FileItems(false, false);
+                    }
+
+                    Assert.Equal(new[] { "Drawing " + guid + ".msg", "Site visit " + guid + ".msg" }, Directory.GetFiles(folder).Select(Path.GetFileName).OrderBy(n => n));
                 }
             }
         }

@@ -157,7 +157,7 @@ namespace Pellenex.ValvaRo.FilingUI.Model
                                 {
                                     // The COM folder is released even if reading FolderPath
                                     // throws.
-                                    Marshal.ReleaseComObject(folder);
+                                    if (Marshal.IsComObject(folder)) Marshal.ReleaseComObject(folder);
                                 }
                             }
                             else
@@ -216,7 +216,7 @@ namespace Pellenex.ValvaRo.FilingUI.Model
             }
             finally
             {
-                Marshal.ReleaseComObject(mapi);
+                if (Marshal.IsComObject(mapi)) Marshal.ReleaseComObject(mapi);
             }
         }
 

@@ -709,7 +709,7 @@ namespace Pellenex.ValvaRo.FilingUI.Model
             finally
             {
                 if (Marshal.IsComObject(mapiNameSpace)) Marshal.ReleaseComObject(mapiNameSpace);
-                if (inboxFolder != null) Marshal.ReleaseComObject(inboxFolder);
+                if (inboxFolder != null && Marshal.IsComObject(inboxFolder)) Marshal.ReleaseComObject(inboxFolder);
             }
 
             return subFolder;
