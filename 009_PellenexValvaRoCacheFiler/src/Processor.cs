@@ -239,6 +239,7 @@ namespace Pellenex.ValvaRo.CacheFiler
         public void CacheItems()
         {
             CheckDisposed();
+            Directory.CreateDirectory(FilerDb.CacheDirectory);
             var session = new Microsoft.Office.Interop.Outlook.Application().Session;
             foreach (FilingItem item in filingDb.RetrieveItems("Marked", false, false))
             {

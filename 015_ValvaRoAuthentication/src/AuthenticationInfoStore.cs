@@ -350,6 +350,8 @@ namespace ValvaRo.Authentication
                                    ,Status INT    
                                    ,[CreateTime]        TIMESTAMP   DEFAULT CURRENT_TIMESTAMP NOT NULL
                                    ,[UpdateTime]        TIMESTAMP   DEFAULT CURRENT_TIMESTAMP, UNIQUE(CredentialSourceName, Protocol))";
+            // SQLite creates the file but not its folder, which a new profile lacks.
+            Directory.CreateDirectory(LocalApplicationDataDirectory);
             using (var sqlAuthStoreDb = this.CheckDatabaseConnection())
             {
                 sqlAuthStoreDb.Open();

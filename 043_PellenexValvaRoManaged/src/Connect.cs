@@ -69,6 +69,8 @@ namespace Pellenex.ValvaRo.Managed
 
             try
             {
+                // The data folder of the stores, filer and item databases, which a new profile lacks.
+                System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(Pellenex.ValvaRo.StoresDb.Stores.DatabasePath));
                 startupController = new StartupController("ValvaRo", Assembly.GetExecutingAssembly());
                 StartManagers();
                 enabled = true;

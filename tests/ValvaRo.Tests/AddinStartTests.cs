@@ -53,6 +53,8 @@ namespace ValvaRo.Tests
                     string[] steps = { "OnConnection: ValvaRo.Managed connected", "OnStartupComplete", "GetCustomUI(Microsoft.Outlook.Explorer): ribbon XML served", "Selected 2 mails", "NoSuchControl: no such control in the ribbon", "OnBeginShutdown", "OnDisconnection: ValvaRo.Managed shut down", "Outlook closed" };
                     int[] at = steps.Select(step => Array.FindIndex(lines, l => l.StartsWith(step, StringComparison.Ordinal))).ToArray();
                     Assert.True(at.All(i => i >= 0) && at.SequenceEqual(at.OrderBy(i => i)), string.Join("\n", lines));
+                    // A new profile's data folder, made at the add-in's start.
+                    Assert.True(Directory.Exists(Path.Combine(home, ".local", "share", "Pellenex", "ValvaRo")));
                 }
             }
             finally

@@ -24,7 +24,6 @@ namespace ValvaRo.Tests
         {
             Folder = Path.Combine(Path.GetTempPath(), "auth-" + Guid.NewGuid().ToString("N"));
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Folder);
-            Directory.CreateDirectory(Path.Combine(Folder, "brineLix", "ValvaRo"));
             new AuthenticationInfoStore(true).Dispose();
         }
 

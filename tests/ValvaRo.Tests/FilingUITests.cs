@@ -21,7 +21,6 @@ namespace ValvaRo.Tests
         public FilingUITests()
         {
             Directory.CreateDirectory(root);
-            Directory.CreateDirectory(FilerDb.CacheDirectory);
         }
 
         public void Dispose()
