@@ -51,6 +51,8 @@ namespace Microsoft.Office.Interop.Outlook
         {
             this.outlook = outlook;
             StoresList = new StoresClass();
+            // Outlook logs on to the profile's default data file.
+            AddStore(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Microsoft", "Outlook", "Outlook.pst"));
         }
 
         internal Running Outlook => outlook;

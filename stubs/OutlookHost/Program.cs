@@ -38,8 +38,6 @@ namespace OutlookHost
                 var session = (NameSpaceClass)outlook.Session;
                 session.Logon("Outlook", Type.Missing, false, true);
                 session.SetCurrentUser("Dana Reyes", "dana.reyes@example.com");
-                string dataFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Microsoft", "Outlook", "Outlook.pst");
-                session.AddStore(dataFile);
                 var inbox = session.GetDefaultFolder(OlDefaultFolders.olFolderInbox);
                 Deliver(inbox, "Site visit minutes", "Minutes of Tuesday's site visit.", "Ann Lee", "ann.lee@example.com", DateTime.Now.AddHours(-3));
                 Deliver(inbox, "RE: Drawing revision C", "Revision C is attached to the portal.", "Bob Kerr", "bob.kerr@example.com", DateTime.Now.AddHours(-1));

@@ -122,7 +122,8 @@ namespace ValvaRo.Tests
         [Fact]
         public void Oom_OpensANotificationMailForANotifyItemAndCompletesIt()
         {
-            ((NameSpaceClass)new Application().Session).AddStore(Path.Combine(root, "oom.pst"));
+            // Oom starts its own Outlook, which opens the profile's data file.
+            new ApplicationClass().Quit();
             string itemGuid = Guid.NewGuid().ToString(), subject = "Tender " + itemGuid;
             using (var processor = new Processor())
                 processor.QueueForFiling(Mail(subject), itemGuid, Guid.NewGuid().ToString(), AfterFilingOptions.AF_DeleteAfterFiling, FilingMethod.Default);
