@@ -50,9 +50,9 @@ namespace Pellenex.ValvaRo.Filing
 			try
 			{
 				this.deletedItemsFolder = Settings.BuildDeletedItemsFolder(session);
-				// The vault settings are built on the Outlook dispatcher thread, and Invoke blocks
+				// The vault settings are built on the Outlook dispatcher thread, and InvokeOutlook blocks
 				// until that work finishes.
-				this.OutlookThread.Invoke(new ThreadStart(delegate
+				InvokeOutlook(this.OutlookThread, new ThreadStart(delegate
 					{
 						this.enterpriseVaultSettings = Settings.BuildEnterpriseVaultSettings(this.StartingFolder);
 					}));

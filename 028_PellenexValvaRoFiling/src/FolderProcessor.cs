@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;
+using System.Threading;
 using System.Windows.Threading;
 
 using Microsoft.Office.Interop.Outlook;
@@ -90,6 +91,46 @@ namespace Pellenex.ValvaRo.Filing
 			get { return this.outlookThread; }
 		}
 
+		/// <summary>
+		/// Runs the work on the Outlook thread and waits for it, rethrowing its failure on the
+		/// calling thread, as Dispatcher.Invoke does. Mono's dispatcher has no blocking Invoke, so
+		/// the work is queued and waited for.
+		/// </summary>
+		public static void InvokeOutlook(Dispatcher outlookThread, ThreadStart work)
+		{
+			if (outlookThread.CheckAccess())
+			{
+				work();
+				return;
+			}
+
+			Exception exception = null;
+			using (ManualResetEvent done = new ManualResetEvent(false))
+			{
+				outlookThread.BeginInvoke(DispatcherPriority.Send, new ThreadStart(delegate
+					{
+						try
+						{
+							work();
+						}
+						catch (Exception ex)
+						{
+							exception = ex;
+						}
+						finally
+						{
+							done.Set();
+						}
+					}));
+				done.WaitOne();
+			}
+
+			if (exception != null)
+			{
+				throw exception;
+			}
+		}
+
 		public Folder StartingFolder
 		{
 			get { return this.startingFolder; }
@@ -176,15 +217,22 @@ namespace Pellenex.ValvaRo.Filing
 
 				if (this.descentType == FolderDescentType.Deep)
 				{
-					// Subfolders here are not released, unlike in Process(Folders).
+					// Each subfolder is released after its subtree, as in Process(Folders).
 					foreach (Folder subfolder in folder.Folders)
 					{
-						if (this.Stop)
+						try
 						{
-							break;
-						}
+							if (this.Stop)
+							{
+								break;
+							}
 
-						this.ProcessEx(subfolder, folderMessageEntryIds);
+							this.ProcessEx(subfolder, folderMessageEntryIds);
+						}
+						finally
+						{
+							if (Marshal.IsComObject(subfolder)) Marshal.ReleaseComObject(subfolder);
+						}
 					}
 				}
 

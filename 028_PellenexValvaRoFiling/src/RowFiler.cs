@@ -324,7 +324,7 @@ namespace Pellenex.ValvaRo.Filing
         private void InvokeOutlook(Delegate method)
         {
             Exception exception = null;
-            this.OutlookThread.Invoke(new ThreadStart(
+            FolderProcessor.InvokeOutlook(this.OutlookThread, new ThreadStart(
                 delegate
                 {
                     try

@@ -175,7 +175,7 @@ namespace Pellenex.ValvaRo.Workflow
                 Dictionary<string, List<string>> messages = null;
                 if (UserSettings.EnableNewBatchFiler)
                 {
-                    this.outlookThread.Invoke(new ThreadStart(() => messages = this.ListMessages(this.folder, request.InputDescentType)));
+                    FolderProcessor.InvokeOutlook(this.outlookThread, new ThreadStart(() => messages = this.ListMessages(this.folder, request.InputDescentType)));
                 }
 
                 var scanner = new FolderScanner(this.outlookThread, this.folder, request);

@@ -2,17 +2,19 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Windows.Threading;
 using Microsoft.Office.Interop.Outlook;
 using Pellenex.ValvaRo.Filing;
+using Pellenex.ValvaRo.Workflow;
 using Xunit;
 
 namespace ValvaRo.Tests
 {
     /// <summary>
-    /// The folder filer's engine on an Outlook folder of the stand-in. The filer window and its view model
-    /// run the walk on a worker thread and reach Outlook through the window's dispatcher, which Mono does not
-    /// run, so the scans run here directly and each message is filed by the processor the filer creates for it.
+    /// The folder filer's engine on an Outlook folder of the stand-in: its view model as the window starts it
+    /// (the walk on a worker thread, Outlook reached through the window's dispatcher), and its scans and the
+    /// processor it creates for each message run directly.
     /// </summary>
     [Collection("StoresDb")]
     public class BatchFilingTests : IDisposable
@@ -48,6 +50,31 @@ namespace ValvaRo.Tests
 
         private static Dictionary<string, List<string>> Messages(MAPIFolder folder) =>
             new[] { folder }.Concat(folder.Folders.Cast<MAPIFolder>()).ToDictionary(f => f.EntryID, f => f.Items.OfType<MailItem>().Select(m => m.EntryID).ToList());
+
+        [Fact]
+        public void ARun_FilesTheFolderAndItsSubfoldersUnderTheirNames()
+        {
+            Folder inbox = Inbox();
+            Dispatcher outlookThread = null;
+            using (var ready = new ManualResetEvent(false))
+            {
+                new Thread(() => { outlookThread = Dispatcher.CurrentDispatcher; ready.Set(); Dispatcher.Run(); }) { IsBackground = true }.Start();
+                ready.WaitOne();
+            }
+            var filer = new FolderFilerViewModel(outlookThread, inbox) { RootDirectory = root, InputDescentType = FolderDescentType.Deep, OutputDescentType = FolderDescentType.Deep };
+            try
+            {
+                Assert.True(filer.Start().Wait(60000));
+            }
+            finally
+            {
+                outlookThread.BeginInvoke(DispatcherPriority.Send, new System.Action(Dispatcher.ExitAllFrames));
+            }
+
+            Assert.Equal(3, filer.NumberOfItemsFiled);
+            Assert.Equal(new[] { "Budget.msg", "Minutes.msg" }, Directory.GetFiles(Path.Combine(root, "Inbox"), "*.msg").Select(f => f.Substring(f.LastIndexOf("__") + 2)).OrderBy(n => n));
+            Assert.EndsWith("__Tender.msg", Directory.GetFiles(Path.Combine(root, "Inbox", "Projects"), "*.msg").Single());
+        }
 
         [Fact]
         public void DryRun_CountsTheMessagesOfTheFolderAndItsSubfoldersAndFilesNothing()
