@@ -883,8 +883,8 @@ namespace Pellenex.ValvaRo.FilingUI.Model
                 }
                 finally
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(propertyAccessor);
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(mailItem);
+                    if (System.Runtime.InteropServices.Marshal.IsComObject(propertyAccessor)) System.Runtime.InteropServices.Marshal.ReleaseComObject(propertyAccessor);
+                    if (System.Runtime.InteropServices.Marshal.IsComObject(mailItem)) System.Runtime.InteropServices.Marshal.ReleaseComObject(mailItem);
                 }
             }
         }
