@@ -4,8 +4,6 @@ using System.Data.SQLite;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Security.Cryptography;
-using System.Text;
 using Common.Registry;
 using Microsoft.Win32;
 using Newtonsoft.Json.Linq;
@@ -171,22 +169,7 @@ namespace ValvaRo.Tests
         /// <summary>Leaves the token a finished sign-in to the tenant (Teams, or Graph for SharePoint) leaves in the product's store.</summary>
         private static void SignIn(string protocol, string token)
         {
-            using (var authStore = new AuthenticationInfoStore())
-            {
-                var info = new AuthenticationInfo
-                {
-                    CredentialSourceName = new Uri(Tenant).Host,
-                    Protocol = protocol,
-                    Status = AuthenticationInfoStatus.Available,
-                    AuthenticationToken = ProtectedData.Protect(Encoding.Default.GetBytes(token), null, DataProtectionScope.CurrentUser),
-                    ExpiresOn = DateTime.UtcNow.AddHours(1)
-                };
-                if (!authStore.CreateAuthenticationInfo(info))
-                {
-                    info.Id = authStore.GetAuthenticationInfo(info.CredentialSourceName, protocol).Id;
-                    authStore.UpdateAuthenticationInfo(info);
-                }
-            }
+            AuthStoreFolder.SignIn(new Uri(Tenant).Host, protocol, token, expiresOn: DateTime.UtcNow.AddHours(1));
         }
 
         [Fact]

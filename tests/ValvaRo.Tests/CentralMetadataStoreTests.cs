@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Security.Cryptography;
-using System.Text;
 using Common.Registry;
 using Microsoft.Win32;
 using Newtonsoft.Json;
@@ -35,16 +33,7 @@ namespace ValvaRo.Tests
                 mirror.SetValue("CentralMetadataStoreValidationUrl", server.Root.Replace("/sharepoint", "/cms") + "/validateuser");
             }
 
-            using (var store = new AuthenticationInfoStore())
-            {
-                var info = store.GetAuthenticationInfo("cms.example", "graph") ?? new AuthenticationInfo { CredentialSourceName = "cms.example", Protocol = "graph" };
-                info.Status = AuthenticationInfoStatus.Available;
-                info.AuthenticationToken = ProtectedData.Protect(Encoding.Default.GetBytes("graph-token"), null, DataProtectionScope.CurrentUser);
-                if (info.Id == 0)
-                    store.CreateAuthenticationInfo(info);
-                else
-                    store.UpdateAuthenticationInfo(info);
-            }
+            AuthStoreFolder.SignIn("cms.example", "graph", "graph-token");
         }
 
         public void Dispose()

@@ -29,6 +29,42 @@ namespace ValvaRo.Tests
 
         public string Folder { get; }
 
+        private static byte[] Protect(string text) => ProtectedData.Protect(Encoding.ASCII.GetBytes(text), null, DataProtectionScope.CurrentUser);
+
+        /// <summary>Writes the row a finished sign-in leaves through the product's store, or updates the row there is.</summary>
+        public static IAuthenticationInfo SignIn(string source, string protocol, string accessToken, string cache = null, DateTime? expiresOn = null, AuthenticationInfoStatus status = AuthenticationInfoStatus.Available)
+        {
+            using (var authStore = new AuthenticationInfoStore())
+            {
+                var info = authStore.GetAuthenticationInfo(source, protocol) ?? new AuthenticationInfo { CredentialSourceName = source, Protocol = protocol };
+                info.Status = status;
+                info.AuthenticationToken = accessToken == null ? null : Protect(accessToken);
+                info.Token = cache == null ? info.Token : Protect(cache);
+                info.ExpiresOn = expiresOn;
+                if (info.Id == 0)
+                    authStore.CreateAuthenticationInfo(info);
+                else
+                    authStore.UpdateAuthenticationInfo(info);
+                return authStore.GetAuthenticationInfo(source, protocol);
+            }
+        }
+
+        private static string B64(string json) => Convert.ToBase64String(Encoding.UTF8.GetBytes(json)).TrimEnd('=').Replace('+', '-').Replace('/', '_');
+
+        /// <summary>An MSAL (v3) token cache as an interactive Graph sign-in of GraphCredentialManager leaves it.</summary>
+        public static string MsalCache(string accessToken, DateTime expires)
+        {
+            long exp = new DateTimeOffset(expires).ToUnixTimeSeconds();
+            const string client = "00000000-0000-0000-0000-000000000000";
+            string idToken = B64("{\"alg\":\"none\"}") + "." + B64("{\"aud\":\"" + client + "\",\"iss\":\"https://login.microsoftonline.com/utid/v2.0\",\"tid\":\"utid\",\"oid\":\"uid\",\"preferred_username\":\"user@contoso.com\",\"exp\":" + exp + "}") + ".";
+            string common = "\"home_account_id\":\"uid.utid\",\"environment\":\"login.microsoftonline.com\",\"realm\":\"utid\",\"client_id\":\"" + client + "\"";
+            return "{\"Account\":{\"a\":{\"home_account_id\":\"uid.utid\",\"environment\":\"login.microsoftonline.com\",\"realm\":\"utid\",\"local_account_id\":\"uid\",\"username\":\"user@contoso.com\",\"authority_type\":\"MSSTS\"}}," +
+                   "\"RefreshToken\":{\"r\":{\"home_account_id\":\"uid.utid\",\"environment\":\"login.microsoftonline.com\",\"client_id\":\"" + client + "\",\"credential_type\":\"RefreshToken\",\"secret\":\"rt\"}}," +
+                   "\"IdToken\":{\"i\":{" + common + ",\"credential_type\":\"IdToken\",\"secret\":\"" + idToken + "\"}}," +
+                   "\"AccessToken\":{\"t\":{" + common + ",\"credential_type\":\"AccessToken\",\"secret\":\"" + accessToken + "\",\"target\":\"Files.ReadWrite.All Sites.ReadWrite.All Mail.ReadWrite User.Read MailboxSettings.ReadWrite Mail.Read.Shared\"," +
+                   "\"cached_at\":\"" + DateTimeOffset.UtcNow.ToUnixTimeSeconds() + "\",\"expires_on\":\"" + exp + "\",\"extended_expires_on\":\"" + exp + "\"}}}";
+        }
+
         public void Dispose()
         {
             AuthenticationLogger.ReleaseCurrentInstance();
@@ -46,48 +82,12 @@ namespace ValvaRo.Tests
             this.store = store;
         }
 
-        private static byte[] Protect(string text) => ProtectedData.Protect(Encoding.ASCII.GetBytes(text), null, DataProtectionScope.CurrentUser);
-
         private static string Unprotect(byte[] data) => Encoding.ASCII.GetString(ProtectedData.Unprotect(data, null, DataProtectionScope.CurrentUser));
-
-        /// <summary>Writes a row through the product's store, as a finished sign-in leaves it.</summary>
-        private static IAuthenticationInfo Seed(string source, string protocol, string accessToken, string cache, DateTime? expiresOn, AuthenticationInfoStatus status = AuthenticationInfoStatus.Available)
-        {
-            using (var authStore = new AuthenticationInfoStore())
-            {
-                authStore.CreateAuthenticationInfo(new AuthenticationInfo
-                {
-                    CredentialSourceName = source,
-                    Protocol = protocol,
-                    Status = status,
-                    AuthenticationToken = accessToken == null ? null : Protect(accessToken),
-                    Token = cache == null ? null : Protect(cache),
-                    ExpiresOn = expiresOn
-                });
-                return authStore.GetAuthenticationInfo(source, protocol);
-            }
-        }
-
-        private static string B64(string json) => Convert.ToBase64String(Encoding.UTF8.GetBytes(json)).TrimEnd('=').Replace('+', '-').Replace('/', '_');
-
-        /// <summary>An MSAL (v3) token cache as an interactive Graph sign-in of GraphCredentialManager leaves it.</summary>
-        private static string MsalCache(string accessToken, DateTime expires)
-        {
-            long exp = new DateTimeOffset(expires).ToUnixTimeSeconds();
-            const string client = "00000000-0000-0000-0000-000000000000";
-            string idToken = B64("{\"alg\":\"none\"}") + "." + B64("{\"aud\":\"" + client + "\",\"iss\":\"https://login.microsoftonline.com/utid/v2.0\",\"tid\":\"utid\",\"oid\":\"uid\",\"preferred_username\":\"user@contoso.com\",\"exp\":" + exp + "}") + ".";
-            string common = "\"home_account_id\":\"uid.utid\",\"environment\":\"login.microsoftonline.com\",\"realm\":\"utid\",\"client_id\":\"" + client + "\"";
-            return "{\"Account\":{\"a\":{\"home_account_id\":\"uid.utid\",\"environment\":\"login.microsoftonline.com\",\"realm\":\"utid\",\"local_account_id\":\"uid\",\"username\":\"user@contoso.com\",\"authority_type\":\"MSSTS\"}}," +
-                   "\"RefreshToken\":{\"r\":{\"home_account_id\":\"uid.utid\",\"environment\":\"login.microsoftonline.com\",\"client_id\":\"" + client + "\",\"credential_type\":\"RefreshToken\",\"secret\":\"rt\"}}," +
-                   "\"IdToken\":{\"i\":{" + common + ",\"credential_type\":\"IdToken\",\"secret\":\"" + idToken + "\"}}," +
-                   "\"AccessToken\":{\"t\":{" + common + ",\"credential_type\":\"AccessToken\",\"secret\":\"" + accessToken + "\",\"target\":\"Files.ReadWrite.All Sites.ReadWrite.All Mail.ReadWrite User.Read MailboxSettings.ReadWrite Mail.Read.Shared\"," +
-                   "\"cached_at\":\"" + DateTimeOffset.UtcNow.ToUnixTimeSeconds() + "\",\"expires_on\":\"" + exp + "\",\"extended_expires_on\":\"" + exp + "\"}}}";
-        }
 
         [Fact]
         public void StoredTokenIsReadBackByTheProviderAndAMissingRowIsCreated()
         {
-            Seed("Qeep", "qeep", "qeep-token", null, DateTime.UtcNow.AddHours(1));
+            AuthStoreFolder.SignIn("Qeep", "qeep", "qeep-token", null, DateTime.UtcNow.AddHours(1));
 
             IAuthenticationInfo stored = AuthenticationInfoProvider.Instance.GetAuthenticationInfo("Qeep", "qeep");
             IAuthenticationInfo missing = AuthenticationInfoProvider.Instance.GetAuthenticationInfo("Procore", "procore");
@@ -106,7 +106,7 @@ namespace ValvaRo.Tests
         public void GraphManagerReturnsTheStoredAccessTokenWithoutAWindow()
         {
             DateTime expires = DateTime.UtcNow.AddHours(1);
-            Seed("contoso.sharepoint.com", "graph", "old", MsalCache("graph-access-token", expires), expires);
+            AuthStoreFolder.SignIn("contoso.sharepoint.com", "graph", "old", AuthStoreFolder.MsalCache("graph-access-token", expires), expires);
 
             object accessToken = new GraphCredentialManager().GetAuthToken("contoso.sharepoint.com", null, out DateTime? expiresOn, out byte[] cache);
 
@@ -147,8 +147,8 @@ namespace ValvaRo.Tests
         [Fact]
         public void ExpiredAndUndatedSynergyTokensAreResetToUnavailable()
         {
-            Seed("vp-expired", "viewpoint", "vp-token", null, DateTime.UtcNow.AddMinutes(-1));
-            Seed("Synergy", "synergy", "{}", null, null);
+            AuthStoreFolder.SignIn("vp-expired", "viewpoint", "vp-token", null, DateTime.UtcNow.AddMinutes(-1));
+            AuthStoreFolder.SignIn("Synergy", "synergy", "{}", null, null);
 
             IAuthenticationInfo expired = AuthenticationInfoProvider.Instance.GetAuthenticationInfo("vp-expired", "viewpoint");
             IAuthenticationInfo undated = AuthenticationInfoProvider.Instance.GetAuthenticationInfo("Synergy", "synergy");
@@ -186,8 +186,8 @@ namespace ValvaRo.Tests
         public void EnsureCredentialCreatesRepairsAndReadsTheCachedIdToken()
         {
             var manager = new GraphCredentialManager();
-            Seed("broken.sharepoint.com", "graph", "x", "not a cache", DateTime.UtcNow.AddHours(1));
-            Seed("fresh.sharepoint.com", "graph", "x", MsalCache("x", DateTime.UtcNow.AddHours(1)), DateTime.UtcNow.AddHours(1));
+            AuthStoreFolder.SignIn("broken.sharepoint.com", "graph", "x", "not a cache", DateTime.UtcNow.AddHours(1));
+            AuthStoreFolder.SignIn("fresh.sharepoint.com", "graph", "x", AuthStoreFolder.MsalCache("x", DateTime.UtcNow.AddHours(1)), DateTime.UtcNow.AddHours(1));
 
             Assert.Equal(EnsureCredentialOutcome.Created, manager.EnsureCredential("new.sharepoint.com"));
             Assert.Equal(EnsureCredentialOutcome.AwaitingRefresh, manager.EnsureCredential("new.sharepoint.com"));

@@ -1,8 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Security.Cryptography;
-using System.Text;
 using Common.Registry;
 using Microsoft.Win32;
 using ValvaRo.Authentication;
@@ -37,17 +35,7 @@ namespace ValvaRo.Tests
         /// <summary>Writes the Huddle row through the product's store, as a finished sign-in leaves it.</summary>
         private static void SignIn(DateTime? expiresOn)
         {
-            using (var store = new AuthenticationInfoStore())
-            {
-                var info = store.GetAuthenticationInfo("Huddle", "huddle") ?? new AuthenticationInfo { CredentialSourceName = "Huddle", Protocol = "huddle" };
-                info.Status = AuthenticationInfoStatus.Available;
-                info.AuthenticationToken = ProtectedData.Protect(Encoding.Default.GetBytes("huddle-token"), null, DataProtectionScope.CurrentUser);
-                info.ExpiresOn = expiresOn;
-                if (info.Id == 0)
-                    store.CreateAuthenticationInfo(info);
-                else
-                    store.UpdateAuthenticationInfo(info);
-            }
+            AuthStoreFolder.SignIn("Huddle", "huddle", "huddle-token", expiresOn: expiresOn);
         }
 
         private string Folder(string workspace, string folder, params string[] files)

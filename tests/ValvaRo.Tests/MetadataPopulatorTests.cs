@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Security.Cryptography;
 using System.Text;
 using Common.Registry;
 using Microsoft.Win32;
@@ -38,16 +37,7 @@ namespace ValvaRo.Tests
                 mirror.Flush();
             }
 
-            using (var store = new AuthenticationInfoStore())
-            {
-                var info = store.GetAuthenticationInfo("contoso.sharepoint.com", "graph") ?? new AuthenticationInfo { CredentialSourceName = "contoso.sharepoint.com", Protocol = "graph" };
-                info.Status = AuthenticationInfoStatus.Available;
-                info.AuthenticationToken = ProtectedData.Protect(Encoding.Default.GetBytes(Token), null, DataProtectionScope.CurrentUser);
-                if (info.Id == 0)
-                    store.CreateAuthenticationInfo(info);
-                else
-                    store.UpdateAuthenticationInfo(info);
-            }
+            AuthStoreFolder.SignIn("contoso.sharepoint.com", "graph", Token);
 
             File.WriteAllText(Path.Combine(server.Data, "cms", ".users"), Token + "\n");
         }

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Security.Cryptography;
-using System.Text;
 using System.Threading.Tasks;
 using Common.Registry;
 using Microsoft.Win32;
@@ -31,20 +29,8 @@ namespace ValvaRo.Tests
                 mirror.SetValue(Settings[1], Server.Root.Replace("/sharepoint", "/cloud") + "/validateuser");
             }
 
-            using (var authStore = new AuthenticationInfoStore())
-            {
-                foreach (string protocol in new[] { "sharepoint", "graph" })
-                {
-                    authStore.CreateAuthenticationInfo(new AuthenticationInfo
-                    {
-                        CredentialSourceName = Tenant,
-                        Protocol = protocol,
-                        Status = AuthenticationInfoStatus.Available,
-                        AuthenticationToken = ProtectedData.Protect(Encoding.ASCII.GetBytes(protocol + "-token"), null, DataProtectionScope.CurrentUser),
-                        ExpiresOn = DateTime.UtcNow.AddHours(1)
-                    });
-                }
-            }
+            foreach (string protocol in new[] { "sharepoint", "graph" })
+                AuthStoreFolder.SignIn(Tenant, protocol, protocol + "-token", expiresOn: DateTime.UtcNow.AddHours(1));
         }
 
         public const string Tenant = "contoso.sharepoint.com";

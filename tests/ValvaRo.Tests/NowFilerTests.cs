@@ -5,8 +5,6 @@ using System.Linq;
 using System.IO;
 using System.Net;
 using System.Reflection;
-using System.Security.Cryptography;
-using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using Common.Registry;
@@ -44,18 +42,7 @@ namespace ValvaRo.Tests
                 mirror.SetValue("GraphBaseUrl", graph);
             }
 
-            using (var store = new AuthenticationInfoStore())
-            {
-                var info = store.GetAuthenticationInfo("contoso.sharepoint.com", "graph") ?? new AuthenticationInfo { CredentialSourceName = "contoso.sharepoint.com", Protocol = "graph" };
-                info.Status = AuthenticationInfoStatus.Available;
-                info.AuthenticationToken = Protect(Token);
-                info.Token = Protect(MsalCache(Token, DateTime.UtcNow.AddHours(1)));
-                info.ExpiresOn = DateTime.UtcNow.AddHours(1);
-                if (info.Id == 0)
-                    store.CreateAuthenticationInfo(info);
-                else
-                    store.UpdateAuthenticationInfo(info);
-            }
+            AuthStoreFolder.SignIn("contoso.sharepoint.com", "graph", Token, AuthStoreFolder.MsalCache(Token, DateTime.UtcNow.AddHours(1)), DateTime.UtcNow.AddHours(1));
         }
 
         public void Dispose()
@@ -71,23 +58,6 @@ namespace ValvaRo.Tests
             Registry.CurrentUser.DeleteSubKeyTree(StoresKey, false);
         }
 
-        private static byte[] Protect(string text) => ProtectedData.Protect(Encoding.Default.GetBytes(text), null, DataProtectionScope.CurrentUser);
-
-        private static string B64(string json) => Convert.ToBase64String(Encoding.UTF8.GetBytes(json)).TrimEnd('=').Replace('+', '-').Replace('/', '_');
-
-        /// <summary>An MSAL (v3) token cache as the Graph sign-in leaves it, with the user's ID token.</summary>
-        private static string MsalCache(string accessToken, DateTime expires)
-        {
-            long exp = new DateTimeOffset(expires).ToUnixTimeSeconds();
-            const string client = "00000000-0000-0000-0000-000000000000";
-            string idToken = B64("{\"alg\":\"none\"}") + "." + B64("{\"aud\":\"" + client + "\",\"iss\":\"https://login.microsoftonline.com/utid/v2.0\",\"tid\":\"utid\",\"oid\":\"uid\",\"preferred_username\":\"user@contoso.com\",\"exp\":" + exp + "}") + ".";
-            string common = "\"home_account_id\":\"uid.utid\",\"environment\":\"login.microsoftonline.com\",\"realm\":\"utid\",\"client_id\":\"" + client + "\"";
-            return "{\"Account\":{\"a\":{\"home_account_id\":\"uid.utid\",\"environment\":\"login.microsoftonline.com\",\"realm\":\"utid\",\"local_account_id\":\"uid\",\"username\":\"user@contoso.com\",\"authority_type\":\"MSSTS\"}}," +
-                   "\"RefreshToken\":{\"r\":{\"home_account_id\":\"uid.utid\",\"environment\":\"login.microsoftonline.com\",\"client_id\":\"" + client + "\",\"credential_type\":\"RefreshToken\",\"secret\":\"rt\"}}," +
-                   "\"IdToken\":{\"i\":{" + common + ",\"credential_type\":\"IdToken\",\"secret\":\"" + idToken + "\"}}," +
-                   "\"AccessToken\":{\"t\":{" + common + ",\"credential_type\":\"AccessToken\",\"secret\":\"" + accessToken + "\",\"target\":\"Files.ReadWrite.All Sites.ReadWrite.All Mail.ReadWrite User.Read MailboxSettings.ReadWrite Mail.Read.Shared\"," +
-                   "\"cached_at\":\"" + DateTimeOffset.UtcNow.ToUnixTimeSeconds() + "\",\"expires_on\":\"" + exp + "\",\"extended_expires_on\":\"" + exp + "\"}}}";
-        }
 
         private string Call(string method, string url, string body)
         {

@@ -2,8 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
-using System.Security.Cryptography;
-using System.Text;
 using System.Windows.Forms;
 using Common.Registry;
 using Microsoft.Win32;
@@ -41,22 +39,7 @@ namespace ValvaRo.Tests
         /// <summary>Leaves the row a finished Procore sign-in leaves.</summary>
         public void SignIn()
         {
-            using (var authStore = new AuthenticationInfoStore())
-            {
-                var info = new AuthenticationInfo
-                {
-                    CredentialSourceName = "Procore",
-                    Protocol = "procore",
-                    Status = AuthenticationInfoStatus.Available,
-                    AuthenticationToken = ProtectedData.Protect(Encoding.Default.GetBytes("procore-token"), null, DataProtectionScope.CurrentUser),
-                    ExpiresOn = DateTime.UtcNow.AddHours(1)
-                };
-                if (!authStore.CreateAuthenticationInfo(info))
-                {
-                    info.Id = authStore.GetAuthenticationInfo("Procore", "procore").Id;
-                    authStore.UpdateAuthenticationInfo(info);
-                }
-            }
+            AuthStoreFolder.SignIn("Procore", "procore", "procore-token", expiresOn: DateTime.UtcNow.AddHours(1));
         }
 
         public void Dispose()

@@ -1,8 +1,6 @@
 using System;
 using System.IO;
 using System.Net;
-using System.Security.Cryptography;
-using System.Text;
 using Common.Registry;
 using Microsoft.Win32;
 using Newtonsoft.Json.Linq;
@@ -34,15 +32,7 @@ namespace ValvaRo.Tests
             string token;
             using (var client = new WebClient())
                 token = (string)JObject.Parse(client.UploadString(api + "/token", "username=ann&password=secret&grant_type=password"))["access_token"];
-            using (var authStore = new AuthenticationInfoStore())
-            {
-                var info = authStore.GetAuthenticationInfo("Qeep", "qeep");
-                if (info == null)
-                    authStore.CreateAuthenticationInfo(info = new AuthenticationInfo { CredentialSourceName = "Qeep", Protocol = "qeep" });
-                info.Status = status;
-                info.AuthenticationToken = ProtectedData.Protect(Encoding.Default.GetBytes(token), null, DataProtectionScope.CurrentUser);
-                authStore.UpdateAuthenticationInfo(info);
-            }
+            AuthStoreFolder.SignIn("Qeep", "qeep", token, status: status);
 
             return token;
         }

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Security.Cryptography;
-using System.Text;
 using System.Windows.Forms;
 using Common.Registry;
 using Microsoft.Win32;
@@ -41,16 +39,7 @@ namespace ValvaRo.Tests
             string token;
             using (var client = new WebClient())
                 token = (string)JObject.Parse(client.UploadString(api + "/token", "username=ann&password=secret"))["access_token"];
-            using (var authStore = new AuthenticationInfoStore())
-            {
-                var info = authStore.GetAuthenticationInfo("Quatator", "quatator") ?? new AuthenticationInfo { CredentialSourceName = "Quatator", Protocol = "quatator" };
-                info.Status = AuthenticationInfoStatus.Available;
-                info.AuthenticationToken = ProtectedData.Protect(Encoding.Default.GetBytes(token), null, DataProtectionScope.CurrentUser);
-                if (authStore.GetAuthenticationInfo("Quatator", "quatator") == null)
-                    authStore.CreateAuthenticationInfo(info);
-                else
-                    authStore.UpdateAuthenticationInfo(info);
-            }
+            AuthStoreFolder.SignIn("Quatator", "quatator", token);
         }
 
         private JToken Call(string method, string call, string form)
@@ -201,12 +190,7 @@ namespace ValvaRo.Tests
         [Fact]
         public void RejectedTokenResetsTheStoredSignIn()
         {
-            using (var authStore = new AuthenticationInfoStore())
-            {
-                var info = authStore.GetAuthenticationInfo("Quatator", "quatator");
-                info.AuthenticationToken = ProtectedData.Protect(Encoding.Default.GetBytes("forged"), null, DataProtectionScope.CurrentUser);
-                authStore.UpdateAuthenticationInfo(info);
-            }
+            AuthStoreFolder.SignIn("Quatator", "quatator", "forged");
 
             Assert.ThrowsAny<Exception>(() => Utilities.GetEmailFolders().Result);
             Assert.False(UserProfile.AuthenticateFromStore(out string token));

@@ -2,8 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
-using System.Security.Cryptography;
-using System.Text;
 using Common.Registry;
 using Microsoft.Win32;
 using ValvaRo.Authentication;
@@ -42,22 +40,7 @@ namespace ValvaRo.Tests
         /// <summary>Leaves the row a finished Synergy sign-in leaves: the token service's JSON, with its expiry.</summary>
         public void SignIn()
         {
-            using (var authStore = new AuthenticationInfoStore())
-            {
-                var info = new AuthenticationInfo
-                {
-                    CredentialSourceName = "Synergy",
-                    Protocol = "synergy",
-                    Status = AuthenticationInfoStatus.Available,
-                    AuthenticationToken = ProtectedData.Protect(Encoding.Default.GetBytes("{\"accessToken\":\"synergy-token\",\"refreshToken\":\"refresh\",\"expires\":\"1/01/2099 1:00:00 PM\"}"), null, DataProtectionScope.CurrentUser),
-                    ExpiresOn = DateTime.UtcNow.AddHours(1)
-                };
-                if (!authStore.CreateAuthenticationInfo(info))
-                {
-                    info.Id = authStore.GetAuthenticationInfo("Synergy", "synergy").Id;
-                    authStore.UpdateAuthenticationInfo(info);
-                }
-            }
+            AuthStoreFolder.SignIn("Synergy", "synergy", "{\"accessToken\":\"synergy-token\",\"refreshToken\":\"refresh\",\"expires\":\"1/01/2099 1:00:00 PM\"}", expiresOn: DateTime.UtcNow.AddHours(1));
         }
 
         public static void Set(string name, string value)

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Security.Cryptography;
-using System.Text;
 using Common.Registry;
 using Microsoft.Win32;
 using Cyredor.Search;
@@ -46,22 +44,7 @@ namespace ValvaRo.Tests
         /// <summary>Leaves the row a finished ViewPoint sign-in leaves.</summary>
         public void SignIn(string token)
         {
-            using (var authStore = new AuthenticationInfoStore())
-            {
-                var info = new AuthenticationInfo
-                {
-                    CredentialSourceName = "ViewPoint",
-                    Protocol = "viewpoint",
-                    Status = AuthenticationInfoStatus.Available,
-                    AuthenticationToken = ProtectedData.Protect(Encoding.Default.GetBytes(token), null, DataProtectionScope.CurrentUser),
-                    ExpiresOn = DateTime.UtcNow.AddHours(1)
-                };
-                if (!authStore.CreateAuthenticationInfo(info))
-                {
-                    info.Id = authStore.GetAuthenticationInfo("ViewPoint", "viewpoint").Id;
-                    authStore.UpdateAuthenticationInfo(info);
-                }
-            }
+            AuthStoreFolder.SignIn("ViewPoint", "viewpoint", token, expiresOn: DateTime.UtcNow.AddHours(1));
         }
 
         public void Dispose()
