@@ -27,7 +27,7 @@ namespace Cyredor.Search
 				Field.TermVector.NO,
 				FieldType.DateTime,
 				CompressionType.Uncompressed,
-				LoadType.Never,
+				LoadType.Lazy,
 				QueryFieldType.NonDefault,
 				SimilarityFieldType.No,
 				analyzer);

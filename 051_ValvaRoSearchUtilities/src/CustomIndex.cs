@@ -39,7 +39,7 @@ namespace ValvaRo.Search.Utilities
 				Field.TermVector.NO,
 				FieldType.DateTime,
 				CompressionType.Uncompressed,
-				LoadType.Never,
+				LoadType.Always,
 				QueryFieldType.Default,
 				SimilarityFieldType.Yes,
 				new KeywordAnalyzer());

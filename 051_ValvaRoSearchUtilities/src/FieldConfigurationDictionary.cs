@@ -83,7 +83,7 @@ namespace ValvaRo.Search.Utilities
 				Field.TermVector.NO,
 				global::Cyredor.Search.FieldType.DateTime,
 				global::Cyredor.Search.CompressionType.Uncompressed,
-				global::Cyredor.Search.LoadType.Never,
+				global::Cyredor.Search.LoadType.Always,
 				global::Cyredor.Search.QueryFieldType.Default,
 				global::Cyredor.Search.SimilarityFieldType.Yes,
 				KeywordAnalyzer);
@@ -210,7 +210,7 @@ namespace ValvaRo.Search.Utilities
 				Field.TermVector.NO,
 				global::Cyredor.Search.FieldType.Text,
 				global::Cyredor.Search.CompressionType.Uncompressed,
-				global::Cyredor.Search.LoadType.Never,
+				global::Cyredor.Search.LoadType.Always,
 				global::Cyredor.Search.QueryFieldType.Default,
 				global::Cyredor.Search.SimilarityFieldType.Yes,
 				KeywordAnalyzer);
@@ -220,7 +220,7 @@ namespace ValvaRo.Search.Utilities
 				Field.TermVector.NO,
 				global::Cyredor.Search.FieldType.DateTime,
 				global::Cyredor.Search.CompressionType.Uncompressed,
-				global::Cyredor.Search.LoadType.Never,
+				global::Cyredor.Search.LoadType.Always,
 				global::Cyredor.Search.QueryFieldType.Default,
 				global::Cyredor.Search.SimilarityFieldType.Yes,
 				KeywordAnalyzer);
@@ -230,7 +230,7 @@ namespace ValvaRo.Search.Utilities
 				Field.TermVector.NO,
 				global::Cyredor.Search.FieldType.DateTime,
 				global::Cyredor.Search.CompressionType.Uncompressed,
-				global::Cyredor.Search.LoadType.Never,
+				global::Cyredor.Search.LoadType.Always,
 				global::Cyredor.Search.QueryFieldType.Default,
 				global::Cyredor.Search.SimilarityFieldType.Yes,
 				KeywordAnalyzer);
@@ -240,7 +240,7 @@ namespace ValvaRo.Search.Utilities
 				Field.TermVector.NO,
 				global::Cyredor.Search.FieldType.Text,
 				global::Cyredor.Search.CompressionType.Uncompressed,
-				global::Cyredor.Search.LoadType.Never,
+				global::Cyredor.Search.LoadType.Always,
 				global::Cyredor.Search.QueryFieldType.Default,
 				global::Cyredor.Search.SimilarityFieldType.Yes,
 				DefaultAnalyzer);
@@ -250,7 +250,7 @@ namespace ValvaRo.Search.Utilities
 				Field.TermVector.NO,
 				global::Cyredor.Search.FieldType.Text,
 				global::Cyredor.Search.CompressionType.Uncompressed,
-				global::Cyredor.Search.LoadType.Never,
+				global::Cyredor.Search.LoadType.Always,
 				global::Cyredor.Search.QueryFieldType.Default,
 				global::Cyredor.Search.SimilarityFieldType.Yes,
 				KeywordAnalyzer);
@@ -261,7 +261,7 @@ namespace ValvaRo.Search.Utilities
 				Field.TermVector.NO,
 				global::Cyredor.Search.FieldType.Int,
 				global::Cyredor.Search.CompressionType.Uncompressed,
-				global::Cyredor.Search.LoadType.Never,
+				global::Cyredor.Search.LoadType.Always,
 				global::Cyredor.Search.QueryFieldType.Default,
 				global::Cyredor.Search.SimilarityFieldType.Yes,
 				KeywordAnalyzer);
@@ -271,7 +271,7 @@ namespace ValvaRo.Search.Utilities
 				Field.TermVector.NO,
 				global::Cyredor.Search.FieldType.Int,
 				global::Cyredor.Search.CompressionType.Uncompressed,
-				global::Cyredor.Search.LoadType.Never,
+				global::Cyredor.Search.LoadType.Always,
 				global::Cyredor.Search.QueryFieldType.Default,
 				global::Cyredor.Search.SimilarityFieldType.Yes,
 				KeywordAnalyzer);
@@ -281,7 +281,7 @@ namespace ValvaRo.Search.Utilities
 				Field.TermVector.NO,
 				global::Cyredor.Search.FieldType.Int,
 				global::Cyredor.Search.CompressionType.Uncompressed,
-				global::Cyredor.Search.LoadType.Never,
+				global::Cyredor.Search.LoadType.Always,
 				global::Cyredor.Search.QueryFieldType.Default,
 				global::Cyredor.Search.SimilarityFieldType.Yes,
 				KeywordAnalyzer);
@@ -291,7 +291,7 @@ namespace ValvaRo.Search.Utilities
 				Field.TermVector.NO,
 				global::Cyredor.Search.FieldType.Text,
 				global::Cyredor.Search.CompressionType.Uncompressed,
-				global::Cyredor.Search.LoadType.Never,
+				global::Cyredor.Search.LoadType.Always,
 				global::Cyredor.Search.QueryFieldType.Default,
 				global::Cyredor.Search.SimilarityFieldType.Yes,
 				KeywordAnalyzer);

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Reflection;
 using Cyredor.Search;
 using Newtonsoft.Json.Linq;
@@ -50,6 +51,7 @@ namespace ValvaRo.Tests
                     mail["Location"] = folder + Guid.NewGuid().ToString("N") + ".msg";
                     mail["Subject"] = subject;
                     mail["SentDate"] = new DateTime(2021, 5, day, 9, 0, 0, DateTimeKind.Utc);
+                    mail["LastWriteTime"] = new DateTime(2021, 6, day, 8, 0, 0, DateTimeKind.Utc);
                     writer.AddDocument(mail.Document);
                 }
                 writer.Commit();
@@ -75,6 +77,20 @@ namespace ValvaRo.Tests
             page = Call(SearchManager.DocumentsResults, "DocumentsResultsRequest", new { Handle = sorted, StartIndex = 1, MaxCount = 20 });
             Assert.Equal(1, (int)page["StartIndex"]);
             Assert.Equal(new[] { "Bolts for the crane", "Crane report" }, Subjects(page));
+        }
+
+        [Fact]
+        public void DocumentsResultsAndPreview_CarryTheMailsSentDates()
+        {
+            string location = Start(("Crane report", 3), ("Anchor crane", 1));
+            string handle = (string)Call(SearchManager.DocumentsQuery, "DocumentsQueryRequest",
+                new { LocationIds = new[] { location }, Sort = new { Column = "SentDateUtc", Order = "Descending" } })["Handle"];
+
+            JObject page = Call(SearchManager.DocumentsResults, "DocumentsResultsRequest", new { Handle = handle, StartIndex = 0, MaxCount = 20 });
+            Assert.Equal(new[] { new DateTime(2021, 5, 3, 9, 0, 0), new DateTime(2021, 5, 1, 9, 0, 0) }, page["Results"].Select(d => (DateTime)d["SentDateUtc"]));
+            DateTime sent = Metadata.UtcToLocalTime(new DateTime(2021, 5, 1, 9, 0, 0, DateTimeKind.Utc));
+            string preview = WebUtility.HtmlDecode((string)Call(SearchManager.DocumentsPreview, "DocumentsPreviewRequest", new { Handle = handle, Index = 1 })["Html"]);
+            Assert.Contains(sent.ToShortDateString() + " " + sent.ToLongTimeString(), preview);
         }
 
         [Fact]
@@ -125,6 +141,9 @@ namespace ValvaRo.Tests
             Assert.Equal(2, selected.Length);
             Assert.Contains("Subject", selected[0]);
             Assert.Contains("Anchor crane", selected[1]);
+            string[] columns = selected[0].Split(','), cells = selected[1].Split(',');
+            Assert.Equal("\"2021-05-01T09:00:00Z\"", cells[Array.IndexOf(columns, "\"SentDate\"")]);
+            Assert.Equal("\"2021-06-01T08:00:00Z\"", cells[Array.IndexOf(columns, "\"LastWriteTime\"")]);
             string[] all = Export(new int[0]);
             Assert.Equal(3, all.Length);
             Assert.Contains("Crane report", all[1]);
