@@ -73,7 +73,7 @@ namespace Cyredor.Search
 		{
 			String protocol, indexKey = "File";
 			protocol = "File";
-			m_scanner.ScanFolder(new Location(protocol, BackupDirectory, IndexData[indexKey]));
+			m_scanner.ScanFolder(new Location(protocol, PathInformation.TrailFolderSeparator(BackupDirectory, IndexData[indexKey]), IndexData[indexKey]));
 			GC.KeepAlive(this);
 		}
 

@@ -371,13 +371,10 @@ namespace Cyredor.Search
 					length = input.Length;
 					if (length > 1)
 					{
-						// parsed is set before the number is checked, so an input like "xd" with a
-						// non-numeric amount returns true and yields DateTime.MinValue converted
-						// to UTC.
-						parsed = true;
 						unit = input[length - 1];
 						if (TryParse(input.Substring(0, length - 1), ref amount))
 						{
+							parsed = true;
 							switch (unit)
 							{
 								case 'D':

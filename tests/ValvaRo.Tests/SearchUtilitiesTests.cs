@@ -138,6 +138,26 @@ namespace ValvaRo.Tests
         }
 
         [Fact]
+        public void IndexBackupThenRestore_UnderTheProductBackupFolder_GivesTheMailsBackWithTheirDates()
+        {
+            CyIndex index = Custom("backedup"), restored = Custom("restored");
+            Assert.EndsWith("BackupIndex\\", index.Location.BackupDirectory);
+            Write(index,
+                Mail(index, "r1", "Alice Smith <alice@harbour.com>", "Bob Jones <bob@crane.com>", "Crane report", Utc(2020, 1, 10), 100, body: "The crane passed inspection."),
+                Mail(index, "r2", "Bob Jones <bob@crane.com>", "Alice Smith <alice@harbour.com>", "Lunch", Utc(2021, 6, 1), 5000));
+
+            using (var backup = new IndexBackup(index)) backup.Execute();
+            using (var restore = new IndexRestore(restored)) restore.Execute();
+            restored.RefreshSearcher();
+
+            Assert.Equal(new[] { "r1", "r2" }, Find(restored, new QueryEventArgs()));
+            Assert.Equal(new[] { "r1" }, Find(restored, new QueryEventArgs { RawQuery = "inspection" }));
+            Assert.Equal(new[] { "r2" }, Find(restored, new QueryEventArgs(), "20210101", "maximum"));
+            using (var runner = new QueryRunner(restored, new QueryBuilder(new[] { Inbox }, new QueryEventArgs { From = "bob" }, "minimum", "maximum")))
+                Assert.Equal(Utc(2021, 6, 1), Hits(restored, runner).Single().LastUpdated);
+        }
+
+        [Fact]
         public void Suggestions_RankTheLocationSubjectAndRecipientOfTheBestHits()
         {
             string folder = "/suggest-" + Guid.NewGuid().ToString("N") + "/";
