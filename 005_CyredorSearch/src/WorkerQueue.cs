@@ -127,8 +127,8 @@ namespace Cyredor.Search {
       Report report = new Report(ReportLevelType.Summary, this, "Item enqueue");
       OnAnnounce(report);
       // Blocks while the queue is held, so producers stall rather than add items until Release is
-      // called or the worker finishes. Throws if the worker has not started, because the holding
-      // event is only created in OnBeginWork.
+      // called or the worker finishes. Throws if the worker has not been started, because the
+      // holding event is only created in Start.
       WaitForRelease();
       bool queued = false;
       lock (WorkLock) {
@@ -220,7 +220,7 @@ namespace Cyredor.Search {
     /// <param name="limit">Maximum queue item count...</param>
     protected WorkerQueue(int limit) {
       // The holding event is not created here. Enqueue and Dequeue therefore fail until the worker
-      // has begun work.
+      // has been started.
       m_holdingLock = new object();
       m_queue = new MaximumPriorityCollection<T>();
       m_limit = limit;
@@ -420,15 +420,12 @@ namespace Cyredor.Search {
     }
 
     /// <summary>
-    /// Derived classes may override this method in order to perform
-    /// any <see langword="virtual"/> construction necessary in the body
-    /// of this method. When this method is invoke, the calling thread
-    /// context becomes the wora thread context...
+    /// Creates the holding event before the worker thread starts, so items can be queued as soon
+    /// as Go returns.
     /// </summary>
-    protected override void OnBeginWork(){
-      base.OnBeginWork();
+    protected override void Start(){
       lock (m_holdingLock) {
-        // The event exists only between OnBeginWork and OnEndWork. A second begin without an end
+        // The event exists only between Start and OnEndWork. A second start without an end
         // is treated as a misuse and throws.
         if (m_holding != null)
           throw new InvalidOperationException("Manual reset event holding is not null");
@@ -436,6 +433,7 @@ namespace Cyredor.Search {
         // through.
         m_holding = new ManualResetEvent(true);
       }
+      base.Start();
     }
 
     /// <summary>
@@ -448,7 +446,7 @@ namespace Cyredor.Search {
       {
         // Lock this...
         lock (m_holdingLock) {
-          // This mirrors the check in OnBeginWork, so an end without a matching begin throws
+          // This mirrors the check in Start, so an end without a matching begin throws
           // before the base end runs.
           if (m_holding == null)
             throw new InvalidOperationException("Manual reset event holding is null");
