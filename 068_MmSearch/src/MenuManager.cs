@@ -1038,15 +1038,9 @@ namespace MmSearch
 								}
 							}
 						}
-						catch (IOException ioe)
+						catch (IOException)
 						{
-							// Only the file-in-use case is shown to the user, and it is matched on
-							// the English message text; every other IOException is swallowed
-							// silently.
-							if (ioe.Message.EndsWith("because it is being used by another process.", StringComparison.CurrentCultureIgnoreCase))
-							{
-								CustomMessageBox.Show(Properties.Resources.ExportResultsCaption, Properties.Resources.ExportResultsError, Properties.Resources.ExportResultsSolution);
-							}
+							CustomMessageBox.Show(Properties.Resources.ExportResultsCaption, Properties.Resources.ExportResultsError, Properties.Resources.ExportResultsSolution);
 						}
 					}
 				}
