@@ -139,12 +139,16 @@ namespace Pellenex.ProjectWise
             }
         }
 
+        /// <summary>Whether the path's datasource has a session; that session becomes the active one, as after a login.</summary>
         public static bool IsLoggedIn(string path)
         {
             lock (sync)
             {
                 var segments = Segments(path);
-                return segments.Length > 0 && Session(segments[0]).Value != null;
+                var session = segments.Length == 0 ? default(KeyValuePair<IntPtr, Datasource>) : Session(segments[0]);
+                if (session.Value != null)
+                    active = session.Key;
+                return session.Value != null;
             }
         }
 

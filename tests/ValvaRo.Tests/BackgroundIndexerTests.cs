@@ -190,19 +190,22 @@ namespace ValvaRo.Tests
             {
                 var subscribed = new ManualResetEventSlim();
                 var pinged = new ManualResetEventSlim();
+                var pausedOnce = new ManualResetEventSlim();
                 int paused = 0;
                 indexer.ServerCommunicator.Subscription += (s, e) => subscribed.Set();
                 indexer.ServerCommunicator.PingRequest += (s, e) => pinged.Set();
                 // The server reports each paused notice it broadcasts to its clients.
-                indexer.Announce += (s, e) => { if (e.Message.Message == "Indexer paused (broadcast)") Interlocked.Increment(ref paused); };
+                indexer.Announce += (s, e) => { if (e.Message.Message == "Indexer paused (broadcast)") { Interlocked.Increment(ref paused); pausedOnce.Set(); } };
                 var client = new SqlClient(ClientType.Commanding, ((IndexLocation)indexer.IndexerDelivery.IndexData.Location).CommunicationDirectory);
                 try
                 {
                     client.Go();
                     Assert.True(subscribed.Wait(Wait));
 
-                    // The server takes the commands in order, so the ping comes after both pauses.
+                    // The pause waits for the indexer's current work; the finite pause follows it, and the ping
+                    // comes after both.
                     client.RequestPauseServer();
+                    Assert.True(pausedOnce.Wait(Wait));
                     client.RequestPauseServerFinite();
                     client.RequestPing();
 
