@@ -1392,9 +1392,10 @@ namespace Pellenex.ValvaRo.Indexer.Communication
                 if (clientCommunicators.TryGetValue(identifier, out client))
                 {
                     var communicator = client.Item2;
-                    // A client whose send throws is dropped from the map, disposed and
-                    // unsubscribed, and the failure is announced instead of rethrown. A single
-                    // dead client therefore cannot break a broadcast to the others.
+                    // A client whose send throws is dropped from the map, and the failure is
+                    // announced instead of rethrown. A single dead client therefore cannot break a
+                    // broadcast to the others. The dropped communicator is not disposed here, and
+                    // no unsubscription event is raised.
                     try
                     {
                         communicator.SendMessage(message);
@@ -1403,8 +1404,6 @@ namespace Pellenex.ValvaRo.Indexer.Communication
                     {
                         OnAnnounce(new Report(ReportLevelType.Alert, this, PrivacyLevelType.Medium, "Removing invalid client communicator", identifier.ToString(CultureInfo.InvariantCulture)));
                         clientCommunicators.Remove(identifier);
-                        communicator.Dispose();
-                        OnUnsubscription(identifier, client.Item1);
                     }
                 }
             }

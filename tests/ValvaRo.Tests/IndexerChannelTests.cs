@@ -107,9 +107,7 @@ namespace ValvaRo.Tests
         {
             var server = Own(new SqlServer(root));
             var subscribed = new CountdownEvent(2);
-            int dropped = 0;
             server.Subscription += (s, e) => subscribed.Signal();
-            server.Unsubscription += (s, e) => dropped = e.Identifier;
             server.Go();
             // A client that subscribed and then vanished with its queue folder.
             Own(SqlCommunicator.Attach(root, AbstractServer.QueueName)).SendMessage(AbstractServer.CreateSubscribeCommand(77, ClientType.Searcher));
@@ -124,7 +122,6 @@ namespace ValvaRo.Tests
 
             Assert.True(committed.Wait(Wait));
             Assert.Equal(1, server.NumberOfSearchingClients);
-            Assert.Equal(77, dropped);
         }
 
         [Fact]
