@@ -790,10 +790,11 @@ namespace MmSearch
 					}
 				}
 
-				// Unlike File items, non-File items are announced as deleted without checking
-				// whether they still exist.
+				// The other stores' items are announced only once they are gone too, except Outlook
+				// items: a deleted mail moves to Deleted Items, where its entry id still resolves.
 				var sharepointItems = FilterLocationsBySharepointProtocol(selectedItems).ToList();
 				ValvaRo.Protocols.ProtocolHandlers.ProtocolActions["Sharepoint"].Delete(sharepointItems);
+				sharepointItems = sharepointItems.Except(CheckExistence(sharepointItems)).ToList();
 				if (sharepointItems.Count > 0)
 				{
 					this.OnMessagesDeleted(sharepointItems);
@@ -810,6 +811,7 @@ namespace MmSearch
 
 				var jsonItems = FilterLocationsByJsonProtocol(selectedItems).ToList();
 				ValvaRo.Protocols.ProtocolHandlers.ProtocolActions["Json"].Delete(jsonItems);
+				jsonItems = jsonItems.Except(CheckExistence(jsonItems)).ToList();
 				if (jsonItems.Count > 0)
 				{
 					this.OnMessagesDeleted(jsonItems);
@@ -818,6 +820,7 @@ namespace MmSearch
 
 				var procoreItems = FilterLocationsByProcoreProtocol(selectedItems).ToList();
 				ValvaRo.Protocols.ProtocolHandlers.ProtocolActions["Procore"].Delete(procoreItems);
+				procoreItems = procoreItems.Except(CheckExistence(procoreItems)).ToList();
 				if (procoreItems.Count > 0)
 				{
 					this.OnMessagesDeleted(procoreItems);
@@ -826,6 +829,7 @@ namespace MmSearch
 
 				var quatatorItems = FilterLocationsByQuatatorProtocol(selectedItems).ToList();
 				ValvaRo.Protocols.ProtocolHandlers.ProtocolActions["Quatator"].Delete(quatatorItems);
+				quatatorItems = quatatorItems.Except(CheckExistence(quatatorItems)).ToList();
 				if (quatatorItems.Count > 0)
 				{
 					this.OnMessagesDeleted(quatatorItems);
