@@ -465,6 +465,7 @@ namespace Pellenex.ValvaRo.BackupAndRestore.Model
             BackupRestoreLogger.Instance.Profile();
             try
             {
+                Directory.CreateDirectory(this.localApplicationDataPath + "\\Temp");
                 this.filesWriter = File.CreateText(this.tempCopiedfilesLogPath);
                 foreach (string eachLine in this.copiedFilesMap)
                 {
