@@ -347,7 +347,7 @@ namespace ValvaRo.Protocols
                 throw new ArgumentNullException("path");
             }
 
-            // The worker records its managed thread id so that a blocked check can be cancelled
+            // The worker records its native thread id so that a blocked check can be cancelled
             // from outside the task.
             int threadId = -1;
             bool exists = false;
@@ -355,20 +355,24 @@ namespace ValvaRo.Protocols
             {
                 using (var checkExistsTask = new System.Threading.Tasks.Task(() =>
                     {
-                        threadId = System.Threading.Thread.CurrentThread.ManagedThreadId;
+                        threadId = AppDomain.GetCurrentThreadId();
                         exists = File.Exists(path);
                     }))
                 {
                     checkExistsTask.Start();
 
                     // If the check does not finish in time, its pending synchronous I/O is
-                    // cancelled and the task is then awaited without a limit, so the using block
-                    // never disposes a running task.
+                    // cancelled, and again after each further timeout until the task ends, so a
+                    // worker that started late is cancelled too and the using block never
+                    // disposes a running task.
                     if (!checkExistsTask.Wait(timeout))
                     {
                         // This will ensure the task thread exits
                         Wrappers.CancelSynchronousIo((uint)threadId);
-                        checkExistsTask.Wait();
+                        while (!checkExistsTask.Wait(timeout))
+                        {
+                            Wrappers.CancelSynchronousIo((uint)threadId);
+                        }
                     }
                 }
             }
