@@ -223,7 +223,7 @@ namespace ValvaRo.Protocols
                     }
                     else
                     {
-                        var site = path.FolderName.IndexOf(".com/") + 4;
+                        var site = path.FolderName.IndexOf('/', path.FolderName.IndexOf("://") + 3);
                         pathToDelete = path.FolderName.Substring(site).TrimEnd('*') + path.ItemName;
                     }
                 }
@@ -296,11 +296,11 @@ namespace ValvaRo.Protocols
             try
             {
                 threadId = -1;
-                using (var task = new Task(delegate { threadId = System.Threading.Thread.CurrentThread.ManagedThreadId; exists = File.Exists(path); }))
+                using (var task = new Task(delegate { threadId = AppDomain.GetCurrentThreadId(); exists = File.Exists(path); }))
                 {
                     task.Start();
-                    // On timeout the worker's I/O is cancelled through its recorded thread id,
-                    // which is the managed id and may still be -1.
+                    // On timeout the worker's I/O is cancelled through its recorded native thread
+                    // id, which may still be -1.
                     if (!task.Wait(timeout))
                     {
                         // if it doesn't complete, cancel its I/O using the native thread id
