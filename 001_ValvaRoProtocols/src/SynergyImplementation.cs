@@ -121,7 +121,6 @@ namespace ValvaRo.Protocols
                                                 {
                                                     tempItemPaths.Add(GetItem(source));
                                                 }).Wait();
-                        break;
                     }
                 }
 
