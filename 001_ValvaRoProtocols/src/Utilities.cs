@@ -58,7 +58,7 @@ namespace ValvaRo.Protocols
                 fields.Add("Cc", BuildDisplayValueFromAddress(mimeMessage.Cc));
                 // Uses the same format string as GetSentTime, so both branches give the same text
                 // shape.
-                fields.Add("Sent Date", mimeMessage.Date.ToString("yyyy-MM-ddTHH:mm:ssZ", CultureInfo.InvariantCulture));
+                fields.Add("Sent Date", mimeMessage.Date.UtcDateTime.ToString("yyyy-MM-ddTHH:mm:ssZ", CultureInfo.InvariantCulture));
                 return fields;
             }
 
