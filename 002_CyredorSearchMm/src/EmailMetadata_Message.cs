@@ -201,14 +201,16 @@ namespace Cyredor.Search.Mm
             // "Fwd:" stay. A null subject becomes an empty string first so Replace cannot throw.
             Set("Normalised_Subject", (message.Subject ?? string.Empty).Replace("FW:", email).Replace("RE:", email));
             
-            // Every text part is written to "Body" in turn, so with text and HTML alternatives the
-            // last part seen is the one stored.
+            // The first plain-text part that is not an attachment is the one stored in "Body";
+            // without one, the last other text part (such as the HTML body) is stored.
             foreach (MimeKit.MimeEntity mimeEn in message.BodyParts)
             {
-                if (mimeEn is MimeKit.TextPart)
+                if (mimeEn is MimeKit.TextPart && !mimeEn.IsAttachment)
                 {
                     var bp = (mimeEn as MimeKit.TextPart);
                     Set("Body", bp.Text);
+                    if (bp.IsPlain)
+                        break;
                 }
             }
             Set("MessageClass", "IPM.Note");
