@@ -340,12 +340,12 @@ namespace Pellenex.ValvaRo.FilingUI.IO
                 // loop through list here
                 if (row != null)
                 {
-                    // This deletes every database row with this exact folder text, including the
-                    // first occurrence when its casing is identical. The matching is
-                    // case-sensitive, unlike the key used to find the duplicates.
+                    // This deletes the last database row with this exact folder text, so the
+                    // first occurrence is kept. The matching is case-sensitive, unlike the key
+                    // used to find the duplicates.
                     string cellPath = row["folder"].ToString();
                     using SQLiteCommand command = this.databaseConnection.CreateCommand();
-                    command.CommandText = "DELETE FROM AttachmentFolders WHERE folder = @folder";
+                    command.CommandText = "DELETE FROM AttachmentFolders WHERE rowid = (SELECT MAX(rowid) FROM AttachmentFolders WHERE folder = @folder)";
                     // The folder value is passed as a parameter, so quotes in a path cannot break
                     // the statement.
                     command.Parameters.AddWithValue("@folder", cellPath);
