@@ -31,7 +31,7 @@ namespace Pellenex.ValvaRo.FilingUI.IO
                 stream = new StreamReader(filePath);
                 isFileReadable = true;
             }
-            catch (UnauthorizedAccessException)
+            catch (Exception ex) when (ex is UnauthorizedAccessException || ex is IOException)
             {
                 isFileReadable = false;
             }
@@ -69,9 +69,9 @@ namespace Pellenex.ValvaRo.FilingUI.IO
             {
                 // Try to read the attribute
                 DirectoryInfo directoryInfo = new DirectoryInfo(directoryPath);
-                // The result is true only when the directory carries the ReadOnly attribute. A
-                // directory without that attribute returns false even though it exists.
-                isReadable = (directoryInfo.Attributes & FileAttributes.ReadOnly) == FileAttributes.ReadOnly;
+                // The result is true when the attributes can be read and show a directory; a
+                // denied read ends in the catch below.
+                isReadable = (directoryInfo.Attributes & FileAttributes.Directory) == FileAttributes.Directory;
             }
             catch (UnauthorizedAccessException)
             {
