@@ -561,6 +561,7 @@ namespace Pellenex.ValvaRo.FilingUI.Model
             MailItem messageInOutlook = null;
             MAPIFolder vaultFolder = null;
             var dummyOutlookAttachments = new List<string>();
+            var dummyOutlookAttachmentFolders = new List<string>();
             var destination = MMUtils.GetTemporaryFile("Start", ".msg", 2, "MMMCMessage");
             const string folderName = "MMVault";
             try
@@ -574,13 +575,18 @@ namespace Pellenex.ValvaRo.FilingUI.Model
                     {
                         // An empty or unusable name would make the temp path the temp folder
                         // itself, so a GUID is used in its place. Two attachments that share a
-                        // real name still map to the same temp path, and the later save writes
-                        // over the earlier file.
+                        // real name are kept apart by saving the later one in its own subfolder.
                         var guid = Guid.NewGuid();
                         fileName = guid.ToString();
                     }
                     ManagedAddInLogger.Instance.Log("Saving attachment to temporary folder", fileName, ReportLevelType.Debug);
                     var dummmyOutlookAttachmentName = System.IO.Path.Combine(System.IO.Path.GetTempPath(), fileName);
+                    if (dummyOutlookAttachments.Contains(dummmyOutlookAttachmentName, StringComparer.OrdinalIgnoreCase))
+                    {
+                        var uniqueFolder = Directory.CreateDirectory(System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
+                        dummyOutlookAttachmentFolders.Add(uniqueFolder);
+                        dummmyOutlookAttachmentName = System.IO.Path.Combine(uniqueFolder, fileName);
+                    }
                     attachment.SaveAsFile(dummmyOutlookAttachmentName);
                     dummyOutlookAttachments.Add(dummmyOutlookAttachmentName);
                 }
@@ -646,6 +652,14 @@ namespace Pellenex.ValvaRo.FilingUI.Model
                     {
                         File.SetAttributes(attachmentTempPath, FileAttributes.Normal);
                         File.Delete(attachmentTempPath);
+                    }
+                }
+
+                foreach (var attachmentTempFolder in dummyOutlookAttachmentFolders)
+                {
+                    if (Directory.Exists(attachmentTempFolder))
+                    {
+                        Directory.Delete(attachmentTempFolder, true);
                     }
                 }
 
