@@ -204,7 +204,7 @@ namespace Pellenex.ValvaRo.FilingUI.Model
                 newValue = null;
             }
 
-            this.groupBySubject.SetSelection(newValue);
+            this.groupBySubject?.SetSelection(newValue);
 
             // A null (mixed) value converts to false, so include-all is reported as on only when
             // every attachment is selected.
@@ -219,7 +219,7 @@ namespace Pellenex.ValvaRo.FilingUI.Model
         {
             bool value = (bool)parameter;
 
-            this.groupBySubject.SetSelection(value);
+            this.groupBySubject?.SetSelection(value);
 
             foreach(var eachFilingAttachment in this.FilingAttachments)
             {
