@@ -539,6 +539,7 @@ namespace Pellenex.ValvaRo.FilingUI.Model
             catch (COMException exception)
             {
                 ManagedAddInLogger.Instance.Log("COMException occurred", exception, ReportLevelType.Warning);
+                throw;
             }
             catch (System.Exception exception)
             {
