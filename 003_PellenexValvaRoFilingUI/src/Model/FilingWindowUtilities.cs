@@ -787,20 +787,28 @@ namespace Pellenex.ValvaRo.FilingUI.Model
                 {
                     //remove the \ in the path (stored locations will have filen as C:\\Locations\\ hence need to be removed)
                     folderPath = folderPath.TrimEnd('\\');
-                    var jsonlocation = Common.Utilities.JsonLocation.GetLocationFromPath(protocol + ":" + folderPath);
-                    var path = jsonlocation.GetFullPath();
-                    // Validate the resolved path - could be HTTP or local file path
-                    string sanitizedPath;
-                    if (Uri.TryCreate(path, UriKind.Absolute, out Uri parsedUri) &&
-                        (parsedUri.Scheme == Uri.UriSchemeHttp || parsedUri.Scheme == Uri.UriSchemeHttps))
+                    try
                     {
-                        sanitizedPath = Common.Utilities.UriValidator.ValidateHttpUrl(path, nameof(path));
+                        var jsonlocation = Common.Utilities.JsonLocation.GetLocationFromPath(protocol + ":" + folderPath);
+                        var path = jsonlocation.GetFullPath();
+                        // Validate the resolved path - could be HTTP or local file path
+                        string sanitizedPath;
+                        if (Uri.TryCreate(path, UriKind.Absolute, out Uri parsedUri) &&
+                            (parsedUri.Scheme == Uri.UriSchemeHttp || parsedUri.Scheme == Uri.UriSchemeHttps))
+                        {
+                            sanitizedPath = Common.Utilities.UriValidator.ValidateHttpUrl(path, nameof(path));
+                        }
+                        else
+                        {
+                            sanitizedPath = Common.Utilities.ProcessSanitizer.SanitizeFilePath(path, nameof(path));
+                        }
+                        Process.Start(new ProcessStartInfo { FileName = sanitizedPath, UseShellExecute = true });
                     }
-                    else
+                    catch (Exception ex) when (ex is ArgumentException || ex is System.Security.SecurityException || ex is Win32Exception)
                     {
-                        sanitizedPath = Common.Utilities.ProcessSanitizer.SanitizeFilePath(path, nameof(path));
+                        ManagedAddInLogger.Instance.Log("Unable to open Json location in Explore", ex, ReportLevelType.Warning);
+                        MessageBox.Show("The specified path is not valid. Please check the path.", "ValvaRo", MessageBoxIcon.Warning);
                     }
-                    Process.Start(new ProcessStartInfo { FileName = sanitizedPath, UseShellExecute = true });
                     return;
                 }
                 else if (!(Directory.Exists(folderPath)))
@@ -1441,7 +1449,7 @@ namespace Pellenex.ValvaRo.FilingUI.Model
                         this.scrollChangedTimer.Start();
                     }
 
-                    this.getItemsTask = new Task(() => this.GetItemsInView(grid, first, last));
+                    this.getItemsTask = new Task(() => this.window.Dispatcher.Invoke(() => this.GetItemsInView(grid, first, last)));
                 }
             }
         }
