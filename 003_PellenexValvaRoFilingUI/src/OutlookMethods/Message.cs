@@ -259,10 +259,10 @@ namespace Pellenex.ValvaRo.FilingUI.OutlookMethods
 				//NextGen sent item detection algorithm, detects sent item from SenderEntryId and Received By fields
 				string senderEntryId = GetSenderEntryId(propertyAccessor);
 				string receivedByEntryId = GetReceivedbyEntryId(propertyAccessor);
-				// The item counts as received only when both entry ids are present and equal,
+				// The item counts as received only when both entry ids are present and differ,
 				// compared case-insensitively. An empty id on either side leaves the result
 				// unchanged.
-				if (!string.IsNullOrEmpty(senderEntryId) && !string.IsNullOrEmpty(receivedByEntryId) && senderEntryId.Equals(receivedByEntryId, StringComparison.OrdinalIgnoreCase))
+				if (!string.IsNullOrEmpty(senderEntryId) && !string.IsNullOrEmpty(receivedByEntryId) && !senderEntryId.Equals(receivedByEntryId, StringComparison.OrdinalIgnoreCase))
 				{
 					isSentItem = false;
 				}
