@@ -85,19 +85,9 @@ namespace Pellenex.ValvaRo.SharePoint.Base
             spCookie.CookieCreatedTimeUtc = DateTime.UtcNow;
             spCookie.SharePointCookie = newCookieContainer;
 
-            if (!spAuthCookieCollection.ContainsKey(webUri.AbsolutePath))
+            lock (spAuthCookieCollection)
             {
-                lock (spAuthCookieCollection)
-                {
-                    spAuthCookieCollection.Add(webUri.AbsolutePath, spCookie);
-                }
-            }
-            else
-            {
-                lock (spAuthCookieCollection)
-                {
-                    spAuthCookieCollection[webUri.AbsolutePath] = spCookie;
-                }
+                spAuthCookieCollection[webUri.AbsolutePath] = spCookie;
             }
         }
 
@@ -166,6 +156,7 @@ namespace Pellenex.ValvaRo.SharePoint.Base
         private static CookieContainer GetCookieContainerFromCache(Uri webUri)
         {
             if(spAuthCookieCollection != null)
+            lock (spAuthCookieCollection)
             if (spAuthCookieCollection.ContainsKey(webUri.AbsolutePath))
             {
                 SharePointCookieInfo existingSPCookie = spAuthCookieCollection[webUri.AbsolutePath];
