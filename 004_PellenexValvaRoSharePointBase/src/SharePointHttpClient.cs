@@ -83,20 +83,20 @@ namespace Pellenex.ValvaRo.SharePoint.Base {
                     StringContent content = new StringContent(JsonConvert.SerializeObject((object)payload));
                     content.Headers.ContentType = MediaTypeHeaderValue.Parse("application/json;odata=verbose");
                     // A write needs a form digest, so each POST first makes a separate POST to
-                    // contextinfo. Headers added to DefaultRequestHeaders apply to every later
-                    // request made through this client, not just this one.
-                    DefaultRequestHeaders.Add("X-RequestDigest", RequestFormDigest());
+                    // contextinfo. The digest and caller headers are set on this request only.
+                    HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = content };
+                    request.Headers.Add("X-RequestDigest", RequestFormDigest());
                     if (headers != null)
                     {
                         foreach (var entry in headers)
                         {
-                            DefaultRequestHeaders.Add(entry.Key, entry.Value);
+                            request.Headers.Add(entry.Key, entry.Value);
                         }
                     }
 
                     // .Result blocks the calling thread. A failure in sending surfaces wrapped in
                     // an AggregateException.
-                    response = this.PostAsync(requestUri, content).Result;
+                    response = this.SendAsync(request).Result;
                     break;
                 case "GET":
                     response = this.GetAsync(requestUri).Result;
@@ -156,18 +156,19 @@ namespace Pellenex.ValvaRo.SharePoint.Base {
                     StringContent content = new StringContent(JsonConvert.SerializeObject((object)payload));
                     content.Headers.ContentType = MediaTypeHeaderValue.Parse("application/json;odata=verbose");
                     
-                    DefaultRequestHeaders.Add("X-RequestDigest", RequestFormDigest());
+                    HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = content };
+                    request.Headers.Add("X-RequestDigest", RequestFormDigest());
 
                     if (headers != null)
                     {
                         foreach (var entry in headers)
                         {
-                            DefaultRequestHeaders.Add(entry.Key, entry.Value);
+                            request.Headers.Add(entry.Key, entry.Value);
                         }
                     }
 
                     // The task is not awaited here. The status check below blocks on it.
-                    response = this.PostAsync(requestUri, content);
+                    response = this.SendAsync(request);
                     break;
                 case "GET":
                     response = this.GetAsync(requestUri);
