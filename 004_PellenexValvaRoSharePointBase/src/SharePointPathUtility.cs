@@ -74,7 +74,11 @@ namespace Pellenex.ValvaRo.SharePoint.Base
                 if (!string.IsNullOrWhiteSpace(rootFolder))
                 {
                     string[] words = { string.Format(CultureInfo.CurrentCulture, "{0}", (GetDocumentLibraryUrlSegmentUnescaped(documentLibraryUrl).ToLower(CultureInfo.CurrentCulture))) };
-                    subFolderTemp = rootFolder.ToLower(CultureInfo.CurrentCulture).Split(words, StringSplitOptions.RemoveEmptyEntries)[1];
+                    string[] parts = rootFolder.ToLower(CultureInfo.CurrentCulture).Split(words, StringSplitOptions.RemoveEmptyEntries);
+                    if (parts.Length > 1)
+                    {
+                        subFolderTemp = parts[1];
+                    }
                 }
             }
             return subFolderTemp;
