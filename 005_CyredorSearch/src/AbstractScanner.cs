@@ -494,6 +494,8 @@ namespace Cyredor.Search
 			// end event nor the cleanup happens.
 			OnBeginScanningFolder(folder);
 
+			bool added = false;
+
 			try
 			{
 				FolderScan?.Invoke(this, new LocationEventArgs(folder));
@@ -502,6 +504,7 @@ namespace Cyredor.Search
 				// find its list. AddFolder uses Dictionary.Add, so scanning the same path again
 				// before it ends throws ArgumentException.
 				AddFolder(folder);
+				added = true;
 
 				try
 				{
@@ -520,8 +523,12 @@ namespace Cyredor.Search
 			finally
 			{
 				// This always runs, even when a FolderScan handler or AddFolder throws, so
-				// EndScanningFolder always pairs with the earlier BeginScanningFolder.
-				OnEndScanningFolder(folder);
+				// EndScanningFolder always pairs with the earlier BeginScanningFolder. The
+				// tracked state is only dropped when this call registered the folder.
+				if (added)
+					OnEndScanningFolder(folder);
+				else
+					EndScanningFolder?.Invoke(this, new FolderEventArgs(folder, null, null));
 			}
 		}
 
