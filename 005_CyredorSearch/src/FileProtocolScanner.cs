@@ -12,9 +12,9 @@ namespace Cyredor.Search {
       public override void RescanPath(PathInformation path) {
          FindInfo info = FileFinder.BuildInformation(path.Path);
 
-         // Nothing is done for directories, and a path that is not found makes info null, which
-         // throws here.
-         if (!info.Directory) {
+         // Nothing is done for directories, or for a path that is not found, which makes info
+         // null.
+         if (info != null && !info.Directory) {
             ScanFile(info);
          }
       }
