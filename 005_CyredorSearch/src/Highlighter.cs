@@ -11,7 +11,7 @@ namespace Cyredor.Search
 {
     /// <summary>
     /// Marks query matches in one stored field, wrapping each match in the given prefix and suffix.
-    /// Returns the stored text unchanged when nothing can be highlighted.
+    /// Returns the stored text HTML-escaped, without marks, when nothing can be highlighted.
     /// </summary>
     public sealed class Highlighter
     {
@@ -40,8 +40,9 @@ namespace Cyredor.Search
 
             if (text.Length > 0)
             {
-                // RewrittenQuery stays null until a search has built it. Until then the raw text
-                // is returned, and that text is not escaped.
+                text = text.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;");
+                // RewrittenQuery stays null until a search has built it. Until then the escaped text
+                // is returned without marks.
                 Lucene.Net.Search.Query query = queryProcessor.RewrittenQuery;
                 if (query != null)
                 {
@@ -53,7 +54,7 @@ namespace Cyredor.Search
                     highlighter.TextFragmenter = m_fragmenter;
                     // The angle brackets are escaped before highlighting, so that markup inside
                     // the mail text cannot mix with the inserted prefix and suffix. Ampersands are
-                    // left as they are.
+                    // escaped as well.
                     string toEsc = "<";
                     string replacedChar = "&lt;";
                     var escapedText = text.Replace(toEsc, replacedChar);
