@@ -385,7 +385,7 @@ namespace Cyredor.Search
                     return true;
                 }
 
-                if (retval)
+                if (retval || m_searcher.IndexReader != m_reader)
                 {
                     ReopenSearcher();
 
