@@ -480,7 +480,12 @@
         // Verify that the given parent location exists in the indexed folders
         folder = null;
         // A parent folder that is not tracked has no extra sub-folders to remove.
-        if (this.IndexedItems.TryGetFolder(folderLocation, ref folder)) {
+        List<string> keys = null;
+        lock (this.IndexedItems) {
+          if (this.IndexedItems.TryGetFolder(folderLocation, ref folder))
+            keys = new List<string>(folder.Keys);
+        }
+        if (keys != null) {
           // Get information
           string protocol = folderLocation.Protocol;
           string parent = folderLocation.Path;
@@ -491,7 +496,7 @@
           sorted.Sort(StringComparer.OrdinalIgnoreCase);
           // The keys are copied first because DeleteFolder removes entries from this dictionary
           // during the loop.
-          foreach (string item in new List<string>(folder.Keys)) {
+          foreach (string item in keys) {
             id = item;
             if (this.Finish)
               break;
@@ -1522,7 +1527,7 @@
         Metadata item = e.Item;
         item.LoadDocument(this.m_selector);
         ScannedLocation location = item.DocumentScannedLocation;
-        if (!this.WasIndexedDocument(location)) {
+        if (!this.WasIndexedDocument(location) && !this.m_deletedDuplicateItems.ContainsKey(location)) {
           // We have an up-to-date item: either it is a duplicate, or its true.  The true one is not in the hash table, so the
           // easiest method is to delete the item and record it as deleted.
           // If there are zero size document locations, these should be deleted from the index immediately, as this indicates incorrect scanning.
@@ -1548,6 +1553,7 @@
           // at that location is deleted by query, including the first copy, and the scanner will
           // queue it again as new.
           this.DeleteLocation(location);
+          this.RemoveIndexTimestamp(location);
 
           // Items already in the indexed item timestamp tracking that have not been deleted before are deleted and recorded.
           this.m_deletedDuplicateItems[location] = 1;
