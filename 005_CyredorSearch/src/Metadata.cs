@@ -72,6 +72,8 @@ namespace Cyredor.Search {
                 }
 
                 m_document.RemoveFields(key);
+                m_lastKey = null;
+                m_lastValue = null;
             }
             GC.KeepAlive(this);
         }
@@ -120,6 +122,8 @@ namespace Cyredor.Search {
         public void UnloadDocument() {
 
             m_document = null;
+            m_lastKey = null;
+            m_lastValue = null;
         }
 
         public Document Document {
@@ -202,6 +206,8 @@ namespace Cyredor.Search {
             }
             set {
                 m_documentId = value;
+                m_lastKey = null;
+                m_lastValue = null;
             }
         }
 
@@ -379,9 +385,8 @@ namespace Cyredor.Search {
 
         protected object Get(string key) {
 
-            // Single-entry cache of the last read key. Set does not clear it, so reading a key
-            // right after setting it can return the older value until another key is read or
-            // Squash runs.
+            // Single-entry cache of the last read key. Adding or removing fields, unloading the
+            // document, changing DocumentId or Squash clears it.
             if (m_lastKey == key) {
                 GC.KeepAlive(this);
                 return m_lastValue;
@@ -886,6 +891,8 @@ namespace Cyredor.Search {
             }
 
             m_document.Add(fieldable);
+            m_lastKey = null;
+            m_lastValue = null;
             GC.KeepAlive(this);
         }
 
