@@ -169,9 +169,9 @@ namespace Cyredor.Search
             bool success = TryPeek(ref item);
             if (success)
             {
-                // Uses a plain Remove, not RemoveRobustly, so an item whose key changed after
-                // insertion can be returned while remaining in the set.
-                Remove(item);
+                // Uses RemoveRobustly so an item whose key changed after insertion is still
+                // removed from the set.
+                RemoveRobustly(item);
             }
             return success;
         }
@@ -184,6 +184,14 @@ namespace Cyredor.Search
             // current key. This costs O(n log n), and it throws if a changed key now collides with
             // another item's key.
             var reInsertStore = this.ToList();
+            var clashCheck = new System.Collections.Generic.SortedSet<T>(Comparer);
+            foreach (var item in reInsertStore)
+            {
+                if (!clashCheck.Add(item))
+                {
+                    throw new ArgumentOutOfRangeException("item", item, "Priority collection, add failed (clash?)");
+                }
+            }
             Clear();
             foreach (var item in reInsertStore)
             {
