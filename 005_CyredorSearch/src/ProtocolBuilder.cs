@@ -122,6 +122,7 @@ namespace Cyredor.Search {
           // A builder that was registered but never used gets neither call.
           if (m_initialisedBuilders.Contains(entry.Key)) entry.Value.Terminate();
         }
+        m_initialisedBuilders.Clear();
       } finally {
         base.OnEndWork();
       }
