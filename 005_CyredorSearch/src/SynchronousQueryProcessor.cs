@@ -67,8 +67,8 @@ namespace Cyredor.Search
 		private void Begin(object sender, ProcessResultsEventArgs e)
 		{
 			// Pre-sizes the list to the reported total so adding hits does not keep reallocating.
-			// This throws if the total is smaller than the number of items already collected.
-			m_results.Capacity = e.TotalHits;
+			// The new hits are added after the items already collected.
+			m_results.Capacity = m_results.Count + e.TotalHits;
 			GC.KeepAlive(this);
 		}
 
