@@ -131,8 +131,10 @@ namespace Cyredor.Search {
       // holding event is only created in Start.
       WaitForRelease();
       bool queued = false;
+      bool first = false;
       lock (WorkLock) {
         queued = m_queue.TryAdd(item);
+        first = queued && m_queue.Count == 1;
       }
       if (queued) {
         // The add happens before the trim, so the count can briefly reach Limit + 1. With a limit
@@ -142,7 +144,7 @@ namespace Cyredor.Search {
         // A count of one means the queue has just gone from empty to non-empty, and the worker may
         // be blocked in Wait, so it is nudged. Later adds rely on the worker's inner loop draining
         // the queue without further nudges.
-        if (Count == 1) Nudge();
+        if (first) Nudge();
         OnWorkItemQueued(item);
       }
       return queued;
@@ -471,13 +473,18 @@ namespace Cyredor.Search {
     protected virtual void WaitForRelease() {
       bool event_set;
       do {
+        ManualResetEvent manualResetEvent;
         // Want this locked...
         lock (m_holdingLock) {
-          var manualResetEvent = m_holding;
+          manualResetEvent = m_holding;
           if (manualResetEvent == null)
             throw new InvalidOperationException("Manual reset event holding is null");
-          // Check to see if resume processing is called...
+        }
+        // Check to see if resume processing is called, outside the lock so Hold and Release can run...
+        try {
           event_set = manualResetEvent.WaitOne(500);
+        } catch (ObjectDisposedException) {
+          event_set = false;
         }
       } while (!event_set && !Finish);
       GC.KeepAlive(this);
