@@ -1068,6 +1068,10 @@ namespace Pellenex.ValvaRo.CacheFiler
                     logger.Profile();
                     success = global::ValvaRo.Qeep.Uploader.Upload(source, collectionKey, newfilename);
                     logger.Log("Uploading document " + (success ? "Success" : "Failed"), storepath + "\\" + newfilename, ReportLevelType.success);
+                    if (!success)
+                    {
+                        return false;
+                    }
 
                     itemLocationType = "qp";
                     logger.Profile();
@@ -1092,7 +1096,7 @@ namespace Pellenex.ValvaRo.CacheFiler
                         // next number to use. FileShare.None keeps other processes from reading
                         // the same number while this copy runs. The number is written back only
                         // after File.Copy succeeds, so a failed copy does not use up a number.
-                        FileStream fstreamfilenum = new FileStream(filenumberpath, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None);
+                        using FileStream fstreamfilenum = new FileStream(filenumberpath, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None);
                         BinaryReader bin = new BinaryReader(fstreamfilenum);
                         BinaryWriter bout = new BinaryWriter(fstreamfilenum);
                         // A new or empty FileCount file is seeded with 1. The seek below then
