@@ -267,7 +267,7 @@ namespace Pellenex.ValvaRo.CacheFiler
                     string fullCacheFilePath = Path.Combine(FilerDb.CacheDirectory, filename + ".msg");
 
                     // clear the read-only attribute to allow deletion
-                    File.SetAttributes(fullCacheFilePath, ~FileAttributes.ReadOnly);
+                    File.SetAttributes(fullCacheFilePath, File.GetAttributes(fullCacheFilePath) & ~FileAttributes.ReadOnly);
 
                     File.Delete(fullCacheFilePath);
 
