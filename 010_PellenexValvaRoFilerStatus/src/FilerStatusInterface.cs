@@ -90,7 +90,10 @@ namespace Pellenex.ValvaRo.Filer.Status
 
 		private void FilerStatusView_Closing(object sender, CancelEventArgs e)
 		{
-			CheckDisposed();
+			if (disposed)
+			{
+				return;
+			}
 			
 			indexView.Hide();
 			// Cancelling the close keeps the window usable, so later calls to Show still work.
