@@ -941,6 +941,7 @@ namespace Pellenex.SnapnSend.Modules.Editor.ViewModels
         #region DeleteSelectedObjectsCommand
 
         DelegateCommand<object> _deleteSelectedObjectsCommand;
+        EventHandler _deleteSelectedObjectsRequeryHandler;
         public DelegateCommand<object> DeleteSelectedObjectsCommand
         {
             get
@@ -952,7 +953,8 @@ namespace Pellenex.SnapnSend.Modules.Editor.ViewModels
                     // so re-evaluate it on every WPF requery. This keeps the delete button in step
                     // with the current selection. The handler is attached only once, when the
                     // command is first created.
-                    CommandManager.RequerySuggested += (s, e) => _deleteSelectedObjectsCommand.RaiseCanExecuteChanged();
+                    _deleteSelectedObjectsRequeryHandler = (s, e) => _deleteSelectedObjectsCommand.RaiseCanExecuteChanged();
+                    CommandManager.RequerySuggested += _deleteSelectedObjectsRequeryHandler;
                 }
 
                 return _deleteSelectedObjectsCommand;
