@@ -164,9 +164,9 @@ namespace ValvaRo.ElectronSearch.Core
             DocumentsPreviewRequest request = JsonConvert.DeserializeObject<DocumentsPreviewRequest>(requestString);
 
             cachedResults.ValidateDocumentsHandle(request);
-            // The generated preview is HTML-encoded before it is serialized, so the client
-            // receives it as encoded text.
-            string previewHtml = WebUtility.HtmlEncode(GetPreviewHtml(request));
+            // The generated preview is serialized as is, so the client
+            // receives it as HTML.
+            string previewHtml = GetPreviewHtml(request);
 
             return JsonConvert.SerializeObject(new DocumentsPreviewResponse(cachedResults.DocumentsHandle, previewHtml));
         }
