@@ -39,7 +39,7 @@ namespace ValvaRo.ElectronSearch.Core
                 if (String.IsNullOrWhiteSpace(valueJson))
                     return String.Empty;
                 // validate if valid JSON (throws exception otherwise)
-                JObject.Parse(valueJson);
+                JToken.Parse(valueJson);
                 return valueJson;
             }
         }
@@ -54,7 +54,7 @@ namespace ValvaRo.ElectronSearch.Core
             var filePath = Path.Combine(preferencesDir, fileName);
             string valueJson = request.ValueJson;
             // validate if valid JSON (throws exception otherwise)
-            JObject.Parse(valueJson);
+            JToken.Parse(valueJson);
             using (var writer = new StreamWriter(filePath, false))
                 writer.Write(valueJson);
         }
