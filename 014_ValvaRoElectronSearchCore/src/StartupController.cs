@@ -135,11 +135,11 @@ namespace ValvaRo.ElectronSearch.Core
                 this.OnAnnounce(new Report(this, "Begin closing sub-controllers"));
                 // Closes in reverse of the opening order in Start, so each controller closes
                 // before those opened ahead of it.
-                this.controllerProtocols.Dispose();
-                this.controllerIndexerComponents.Dispose();
-                this.controllerCacheFiler.Dispose();
-                this.controllerShellExtension.Dispose();
-                this.controllerCyredor.Dispose();
+                if (this.controllerProtocols != null) this.controllerProtocols.Dispose();
+                if (this.controllerIndexerComponents != null) this.controllerIndexerComponents.Dispose();
+                if (this.controllerCacheFiler != null) this.controllerCacheFiler.Dispose();
+                if (this.controllerShellExtension != null) this.controllerShellExtension.Dispose();
+                if (this.controllerCyredor != null) this.controllerCyredor.Dispose();
                 this.OnAnnounce(new Report(this, "Finished closing sub-controllers"));
 
                 // Avoid repetition
