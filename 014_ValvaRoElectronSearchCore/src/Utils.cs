@@ -33,11 +33,11 @@ namespace ValvaRo.ElectronSearch.Core
                 var hash = 17;
                 const Int32 Multiplier = 23;
 
-                hash = (hash * Multiplier) + location.Guid?.GetHashCode() ?? 0;
-                hash = (hash * Multiplier) + location.Description?.GetHashCode() ?? 0;
-                hash = (hash * Multiplier) + location.Protocol?.GetHashCode() ?? 0;
-                hash = (hash * Multiplier) + location.Path?.GetHashCode() ?? 0;
-                hash = (hash * Multiplier) + location.Collection?.GetHashCode() ?? 0;
+                hash = (hash * Multiplier) + (location.Guid?.GetHashCode() ?? 0);
+                hash = (hash * Multiplier) + (location.Description?.GetHashCode() ?? 0);
+                hash = (hash * Multiplier) + (location.Protocol?.GetHashCode() ?? 0);
+                hash = (hash * Multiplier) + (location.Path?.GetHashCode() ?? 0);
+                hash = (hash * Multiplier) + (location.Collection?.GetHashCode() ?? 0);
                 hash = (hash * Multiplier) + location.Used.GetHashCode();
 
                 return hash;
