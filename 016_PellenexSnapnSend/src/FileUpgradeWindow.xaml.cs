@@ -96,13 +96,14 @@ namespace Pellenex.SnapnSend
         {
             // With no errors the window closes itself. Otherwise the list stays on screen until
             // Continue is pressed.
-            if (string.IsNullOrEmpty((string)e.Result))
+            string result = e.Error != null ? e.Error.Message : (string)e.Result;
+            if (string.IsNullOrEmpty(result))
             {
                 this.Close();
             }
             else
             {
-                errorTextBox.Text = (string)e.Result;
+                errorTextBox.Text = result;
                 errorLabel.Visibility = Visibility.Visible;
                 errorTextBox.Visibility = Visibility.Visible;
                 continueButton.Visibility = Visibility.Visible;
