@@ -244,13 +244,13 @@ namespace Common.Registry
                 }
                 else
                 {
-                    if (ReadMirroredInt32("MidRankingThresholdValue") >= HighRankingThresholdValue)
+                    if (ReadMirroredInt32("MidRankingThresholdValue") >= (ReadMirroredInt32("HighRankingThresholdValue") ?? 12))
                     {
-                        midRankingThreshold = HighRankingThresholdValue - 1;
+                        midRankingThreshold = (ReadMirroredInt32("HighRankingThresholdValue") ?? 12) - 1;
                     }
-                    else if (ReadMirroredInt32("MidRankingThresholdValue") <= LowRankingThresholdValue)
+                    else if (ReadMirroredInt32("MidRankingThresholdValue") <= (ReadMirroredInt32("LowRankingThresholdValue") ?? 6))
                     {
-                        midRankingThreshold = LowRankingThresholdValue + 1;
+                        midRankingThreshold = (ReadMirroredInt32("LowRankingThresholdValue") ?? 6) + 1;
                     }
                     else
                     {
