@@ -335,12 +335,12 @@ namespace ValvaRo.Procore
                         string projectName = project["name"].ToString();
                         string projectDisplayName = project["display_name"].ToString();
                         string emailsFolderName = UserSettings.ProcoreEmailsFolderName;
-                        string projfolderSubpath = "&companyId=" + companyId + "&projectId=" + projectId;
+                        string projfolderSubpath = "&companyId=" + companyId + "&projectId=" + projectId + "&folderId=";
                         // A saved location belongs to the project when its DisplayPath contains
-                        // "&companyId=..&projectId=.." after the name part. The test is > 0
+                        // "&companyId=..&projectId=..&folderId=" after the name part. The test is > 0
                         // because the path always begins with the company name. Bare ids could
                         // match a longer id, for example projectId=12 inside projectId=123, so the
-                        // companyId part is kept in the pattern.
+                        // following "&folderId=" part is kept in the pattern.
                         var existingProjectLocations = allProcoreLocations.Where(x => x.DisplayPath.IndexOf(projfolderSubpath, StringComparison.OrdinalIgnoreCase) > 0);
                         if (existingProjectLocations.Count() > 0)
                         {
