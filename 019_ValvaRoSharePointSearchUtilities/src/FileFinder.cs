@@ -146,7 +146,7 @@ namespace ValvaRo.SharePoint.SearchUtilities
                 IList<SharepointListItem> subFolders =
                     sharepointManager.GetAllFolders(new Uri(urlHost), documentLibrary, userCredentials, this.lastScannedTime);
                 this.BuildFoldersRecursive(new Uri(urlHost), subFolders, userCredentials);
-                this.BuildMailItemsUnderSubFolders(userCredentials, this.lastScannedTime);
+                this.BuildMailItemsUnderSubFolders(this.mainDirectory, userCredentials, this.lastScannedTime);
             }
         }
 
@@ -195,7 +195,7 @@ namespace ValvaRo.SharePoint.SearchUtilities
                 IList<SharepointListItem> subFolders =
                     sharepointManager.GetAllFolders(new Uri(serverPath), fullRelativeFolderPath, userCredentials, this.lastScannedTime);
                 this.BuildFoldersRecursive(new Uri(serverPath), subFolders, userCredentials);
-                this.BuildMailItemsUnderSubFolders(userCredentials, this.lastScannedTime);
+                this.BuildMailItemsUnderSubFolders(fullRelativeFolderPath, userCredentials, this.lastScannedTime);
             }
         }
 
@@ -315,7 +315,7 @@ namespace ValvaRo.SharePoint.SearchUtilities
         /// Asks for each folder gathered by BuildFoldersRecursive separately, so cost grows with
         /// the number of folders.
         /// </summary>
-        private void BuildMailItemsUnderSubFolders(SharePointUserCredentials credentials, DateTime lastScannedTime)
+        private void BuildMailItemsUnderSubFolders(string mainDirectory, SharePointUserCredentials credentials, DateTime lastScannedTime)
         {
             foreach (var item in this.sharePointFoldersList)
             {
@@ -325,7 +325,7 @@ namespace ValvaRo.SharePoint.SearchUtilities
 
                 foreach (var mailItem in mailItems)
                 {
-                    this.files.Add(new FindInfo(this.mainDirectory, mailItem.RelativeUri, mailItem.TimeLastModified, mailItem.Length));
+                    this.files.Add(new FindInfo(mainDirectory, mailItem.RelativeUri, mailItem.TimeLastModified, mailItem.Length));
                 }
             }
         }
