@@ -190,6 +190,10 @@ namespace ValvaRo.SharePoint.SearchUtilities
                 try
                 {
                     GetListItems(graphServiceClient, lastScannedTimeForCache, tryUseCacheItemThreshold, out int totalCount, out List<ListItem> listItems);
+                    if (Finish)
+                    {
+                        return false;
+                    }
                     // totalCount is the server's total hit count, not the number loaded; a library
                     // above the threshold leaves the cache empty with a MaxValue cutoff, so every
                     // scan falls back to search until the interval passes again.
@@ -283,14 +287,16 @@ namespace ValvaRo.SharePoint.SearchUtilities
             List<FolderInfo> allFoldersInList = GetAllFoldersInList(graphServiceClient, listId);
 
             List<FolderInfo> filteredFolders = new List<FolderInfo>();
+            // The root folder goes first so that files directly inside it are searched as well.
+            filteredFolders.Add(new FolderInfo(folderId, folderParentId, folderWebUrl));
             foreach (FolderInfo subFolder in allFoldersInList)
             {
                 FolderInfo parent = subFolder; 
                 do
                 {
                     // Walks up the parents until it reaches folderId or a folder whose parent is
-                    // not in the list; folderId itself is never added, because its walk starts one
-                    // level above it.
+                    // not in the list; folderId itself is not matched by the walk, because its walk
+                    // starts one level above it, so it is added separately.
                     FolderInfo folderParent = allFoldersInList.FirstOrDefault(f => f.Id.Equals(parent.ParentId, StringComparison.OrdinalIgnoreCase));
                     if (folderParent == null)
                     {
