@@ -92,7 +92,7 @@ namespace ValvaRo.SharePoint.SearchUtilities
                 // Entries with no LastScannedTime fail the comparison and are never chosen; the
                 // most recently scanned come first.
                 locations = this.scanDictionary
-                    .Where(pair => pair.Value.LastScannedTime < DateTime.UtcNow)
+                    .Where(pair => pair.Value.LastScannedTime + rescanTimerInterval < DateTime.UtcNow)
                     .OrderByDescending(pair => pair.Value.LastScannedTime)
                     .Select(pair => pair.Key)
                     .ToList();
