@@ -265,12 +265,17 @@ namespace ValvaRo.SharePoint.SearchUtilities
                 fileFinder.ItemFound += new EventHandler<FindInfoEventArgs>(OnItemFound_Delegate);
                 fileFinder.Process();
 
-                // The time is recorded after the listing but before files are indexed, so a
-                // failure while indexing still advances the last scanned time.
-                SetLastScannedTime(folder, DateTime.UtcNow);
+                // The time is taken after the listing but recorded only after files are indexed, so a
+                // failure or a stop while indexing keeps the old last scanned time.
+                DateTime listedTime = DateTime.UtcNow;
 
                 ScanFiles(folder, fileFinder.Files);
                 ScanDirectories(fileFinder.Directories);
+
+                if (!Finish)
+                {
+                    SetLastScannedTime(folder, listedTime);
+                }
 
                 fileFinder.ItemFound -= new EventHandler<FindInfoEventArgs>(OnItemFound_Delegate);
 
@@ -300,11 +305,10 @@ namespace ValvaRo.SharePoint.SearchUtilities
 
                 // Sign-in is reset only for online sites with the credential manager enabled;
                 // other sites just report the error.
-                if (SharePointUtility.IsCredManagerEnabled && Utilities.IsOnlineSite(folder))
+                if (SharePointUtility.IsCredManagerEnabled && Utilities.IsOnlineSite(folder) && wex.Response is HttpWebResponse)
                 {
                     using (var response = wex.Response)
                     {
-                        // This cast assumes the web exception carries an HTTP response.
                         var httpResponse = (HttpWebResponse)response;
                         if (httpResponse.StatusCode == HttpStatusCode.Unauthorized)
                         {
@@ -351,6 +355,7 @@ namespace ValvaRo.SharePoint.SearchUtilities
             }
             finally
             {
+                scanningInProgress = false;
                 WriteDiagnosticMessage("In finally block. Scanning finished for location", folder);
 
                 DateTime end = DateTime.Now;
@@ -481,6 +486,7 @@ namespace ValvaRo.SharePoint.SearchUtilities
             }
             finally
             {
+                scanningInProgress = false;
                 WriteDiagnosticMessage("In finally block. Re-scanning finished for location", folderPathToRescan);
 
                 DateTime end = DateTime.Now;
