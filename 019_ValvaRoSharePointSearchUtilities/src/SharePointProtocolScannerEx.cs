@@ -64,7 +64,7 @@ namespace ValvaRo.SharePoint.SearchUtilities
           // rethrow below.
           using (WebResponse exResponse = ex.Response)
           {
-            if (((HttpWebResponse)exResponse).StatusCode == HttpStatusCode.Unauthorized)
+            if (exResponse is HttpWebResponse && ((HttpWebResponse)exResponse).StatusCode == HttpStatusCode.Unauthorized)
             {
               #region :: LOGGER ::
               SharePointLogger.Instance.Log("RescanPath unauthorized, about to reset authentication", path.ToString(), ReportLevelType.Error);
@@ -130,16 +130,20 @@ namespace ValvaRo.SharePoint.SearchUtilities
         try
         {
           finder.Process();
-
-          #region :: UPDATE THE SCANNED TIME ::
-          // Stored right after Process and before the files and subfolders are reported. A failure
-          // or Finish during ScanFiles or ScanDirectories leaves the new time in place.
-          SetLastScannedTime(folder, DateTime.UtcNow);
-          #endregion
+          DateTime scannedTime = DateTime.UtcNow;
 
           // Files of this folder are reported before any subfolder is scanned.
           ScanFiles(folder, finder.Files);
           ScanDirectories(finder.Directories);
+
+          #region :: UPDATE THE SCANNED TIME ::
+          // Stored only after the files and subfolders are reported. A failure or Finish during
+          // ScanFiles or ScanDirectories leaves the previous time in place.
+          if (!Finish)
+          {
+            SetLastScannedTime(folder, scannedTime);
+          }
+          #endregion
         }
         finally
         {
@@ -170,7 +174,7 @@ namespace ValvaRo.SharePoint.SearchUtilities
           using (WebResponse exResponse = exSharepoint.Response)
           {
             HttpWebResponse httpResponse = (HttpWebResponse)exResponse;
-            if (httpResponse.StatusCode == HttpStatusCode.Unauthorized)
+            if (httpResponse != null && httpResponse.StatusCode == HttpStatusCode.Unauthorized)
             {
               #region :: LOGGER ::
               SharePointLogger.Instance.Log("ScanProtocolFolder unauthorized. About to reset authentication", string.Empty);
@@ -178,7 +182,7 @@ namespace ValvaRo.SharePoint.SearchUtilities
 
               UserProfile.ResetAuthentication(folder);
             }
-            else if (httpResponse.StatusCode == HttpStatusCode.Forbidden)
+            else if (httpResponse != null && httpResponse.StatusCode == HttpStatusCode.Forbidden)
             {
               #region :: LOGGER ::
               SharePointLogger.Instance.Log("ScanProtocolFolder forbidden", string.Empty);
