@@ -29,6 +29,7 @@ namespace ValvaRo.SharePoint.SearchUtilities
     /// </summary>
     public SharePointScanCacheDb()
     {
+      Directory.CreateDirectory(Path.GetDirectoryName(ScanCacheDatabasePath));
       scanCachedb = new SQLiteConnection(
           string.Format(CultureInfo.InvariantCulture,
               "Data Source={0};PRAGMA auto_vacuum=FULL",
