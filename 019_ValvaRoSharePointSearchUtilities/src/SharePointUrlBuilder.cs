@@ -383,7 +383,7 @@ public class SharePointUrlBuilder
       if (lastScannedTime != DateTime.MinValue)
       {
         // The "o" suffix depends on Kind: "Z" for Utc, an offset for Local, none for Unspecified.
-        this.restUrl = this.restUrl + "?$filter=DeletedDate gt datetime'" + lastScannedTime.ToString("o") + "'";
+        this.restUrl = this.restUrl + "?$filter=DeletedDate gt datetime'" + lastScannedTime.ToString("o").Replace("+", "%2B") + "'";
       }
 
       return this.restUrl;
