@@ -91,9 +91,8 @@ namespace ValvaRo.CentralMetadataStore.SearchUtilities
            where U : Response
         {
             var authenticationInfo = AuthenticationInfoProvider.Instance.GetAuthenticationInfo(this.centralIndexTenantUrl, @"graph");
-            // The token is fetched on every call, so a refreshed token replaces the one left by
-            // the previous request.
-            httpClient.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue(@"Bearer", authenticationInfo.AuthenticationTokenAsString);
+            // The token is fetched on every call and attached to this request only.
+            var authorizationHeader = new System.Net.Http.Headers.AuthenticationHeaderValue(@"Bearer", authenticationInfo.AuthenticationTokenAsString);
 
             // Null properties are left out of the JSON rather than sent as null.
             string jsonString = JsonConvert.SerializeObject(request, Formatting.None, new JsonSerializerSettings
@@ -103,7 +102,9 @@ namespace ValvaRo.CentralMetadataStore.SearchUtilities
             var httpContent = new StringContent(jsonString, Encoding.UTF8, @"application/json");
             // Running the call on the thread pool avoids waiting on a captured synchronization
             // context.
-            var postResponseTask = Task.Run(() => httpClient.PostAsync(url, httpContent));
+            var requestMessage = new HttpRequestMessage(HttpMethod.Post, url) { Content = httpContent };
+            requestMessage.Headers.Authorization = authorizationHeader;
+            var postResponseTask = Task.Run(() => httpClient.SendAsync(requestMessage));
             postResponseTask.Wait();
 
             var postResponse = postResponseTask.Result;
