@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Net.Http;
 using System.Text;
@@ -96,7 +97,7 @@ namespace ValvaRo.CentralMetadataStore.SearchUtilities
             };
             // The "Z" is literal text, not a conversion, so lastModifiedTime should already be
             // UTC.
-            request.Fields.StartLastWriteTime = lastModifiedTime.ToString(@"yyyy-MM-ddTHH:mm:ssZ");
+            request.Fields.StartLastWriteTime = lastModifiedTime.ToString(@"yyyy-MM-ddTHH:mm:ssZ", CultureInfo.InvariantCulture);
             // Ascending by LastWriteTime, so the last document read has the newest time to save as
             // the next scan start.
             request.Sort = new DocumentsQueryRequestSort
@@ -142,9 +143,8 @@ namespace ValvaRo.CentralMetadataStore.SearchUtilities
             where U : Response
         {
             var authenticationInfo = AuthenticationInfoProvider.Instance.GetAuthenticationInfo(this.centralMetadataStoreTenantSite, @"graph");
-            // The token is fetched on every call, so a refreshed token replaces the earlier
-            // header.
-            httpClient.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue(@"Bearer", authenticationInfo.AuthenticationTokenAsString);
+            // The token is fetched on every call and attached to this request only.
+            var authorizationHeader = new System.Net.Http.Headers.AuthenticationHeaderValue(@"Bearer", authenticationInfo.AuthenticationTokenAsString);
 
             // Null properties are left out of the JSON rather than sent as null.
             string jsonString = JsonConvert.SerializeObject(request, Formatting.None, new JsonSerializerSettings
@@ -154,7 +154,9 @@ namespace ValvaRo.CentralMetadataStore.SearchUtilities
             var httpContent = new System.Net.Http.StringContent(jsonString, Encoding.UTF8, @"application/json");
             // Running the call on the thread pool avoids waiting on a captured synchronization
             // context.
-            var postResponseTask = Task.Run(() => httpClient.PostAsync(url, httpContent));
+            var requestMessage = new HttpRequestMessage(HttpMethod.Post, url) { Content = httpContent };
+            requestMessage.Headers.Authorization = authorizationHeader;
+            var postResponseTask = Task.Run(() => httpClient.SendAsync(requestMessage));
             postResponseTask.Wait();
 
             var postResponse = postResponseTask.Result;
