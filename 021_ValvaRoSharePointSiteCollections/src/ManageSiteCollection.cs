@@ -115,15 +115,22 @@ namespace ValvaRo.SharePointSiteCollections
                 Tenant tenant = new Tenant(clientContext);
                 // Passing "0" as the start index and true for details returns the first page of
                 // site properties with titles filled in.
-                SPOSitePropertiesEnumerable sites = tenant.GetSitePropertiesFromSharePoint("0", true);
-
-                clientContext.Load(sites);
-                clientContext.ExecuteQuery();
-                foreach (SiteProperties prop in sites)
+                string startIndex = "0";
+                do
                 {
-                    siteTitles.Add(prop.Title.ToString());
-                    siteUrls.Add(prop.Url);
+                    SPOSitePropertiesEnumerable sites = tenant.GetSitePropertiesFromSharePoint(startIndex, true);
+
+                    clientContext.Load(sites);
+                    clientContext.ExecuteQuery();
+                    foreach (SiteProperties prop in sites)
+                    {
+                        siteTitles.Add(prop.Title.ToString());
+                        siteUrls.Add(prop.Url);
+                    }
+
+                    startIndex = sites.NextStartIndexFromSharePoint;
                 }
+                while (!string.IsNullOrEmpty(startIndex));
 
                 // Both static arrays are rebuilt together so index i in the titles matches index i
                 // in the URLs; callers rely on that pairing.

@@ -113,14 +113,20 @@ namespace Microsoft.Online.SharePoint.TenantAdministration
             this.includeDetail = includeDetail;
         }
 
+        /// <summary>Where the next page starts; null when this page is the last.</summary>
+        public string NextStartIndexFromSharePoint { get; private set; }
+
         internal override void Retrieve()
         {
             var filter = new JObject { ["speFilter"] = new JObject { ["StartIndex"] = startIndex, ["IncludeDetail"] = includeDetail } };
             Items.Clear();
-            foreach (JToken site in Context.Request("POST", "Microsoft.Online.SharePoint.TenantAdministration.Tenant/GetSitePropertiesFromSharePointByFilters", filter)["d"]["results"])
+            JToken page = Context.Request("POST", "Microsoft.Online.SharePoint.TenantAdministration.Tenant/GetSitePropertiesFromSharePointByFilters", filter)["d"];
+            foreach (JToken site in page["results"])
             {
                 Items.Add(new SiteProperties(Context, (string)site["Title"], (string)site["Url"]));
             }
+
+            NextStartIndexFromSharePoint = (string)page["NextStartIndexFromSharePoint"];
         }
     }
 }
