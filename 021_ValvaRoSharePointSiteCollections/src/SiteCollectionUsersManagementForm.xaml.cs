@@ -229,6 +229,7 @@ namespace ValvaRo.SharePointSiteCollections
             DataGridForUsers.Items.Clear();
             labelUserName.Content = "";
             labelUserNameAdd.Content = "";
+            getGroupName = "";
         }
         #endregion
     }
