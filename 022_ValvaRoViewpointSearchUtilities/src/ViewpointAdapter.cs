@@ -47,7 +47,7 @@ namespace ValvaRo.Viewpoint.SearchUtilities
             Utilities.GetTokenAndContainerGuid(folder, out token, out containerGuid);
             containerGuid = containerGuid.Replace("\\", String.Empty);
             var containerGuidValue = new Guid(containerGuid);
-            var lastScanDate = lastScannedTime.ToString("yyyy-MM-ddTHH:mm:ssZ");
+            var lastScanDate = lastScannedTime.ToString("yyyy-MM-ddTHH:mm:ssZ", System.Globalization.CultureInfo.InvariantCulture);
 
             var emailDocuments = new List<ViewpointItem>();
             var queryResult = SdkQueryList.Search(new QueryListRequestInfo() { SearchString = string.Format("select name, id, Size, FullPath, DateModified from document where ModifiedOnOrAfter=\"{0}\"", lastScanDate), SearchContext = containerGuidValue, RecursiveSearch = false, LatestRevisionOnly = true }, token);
@@ -95,7 +95,7 @@ namespace ValvaRo.Viewpoint.SearchUtilities
             var searchString =
                 string.Format(
                     "select Id from document where NAME=\"{0}\"",
-                    itemName.Split('/').Where(item => item.IndexOf(".msg") > 0).First().TrimStart().TrimEnd());
+                    itemName.Split('/').Where(item => item.IndexOf(".msg", StringComparison.OrdinalIgnoreCase) > 0 || item.IndexOf(".eml", StringComparison.OrdinalIgnoreCase) > 0).First().TrimStart().TrimEnd());
             var queryResult = SdkQueryList.Search(new QueryListRequestInfo() { SearchString = searchString, SearchContext = containerGuidValue, RecursiveSearch = false, LatestRevisionOnly = true }, token);
             if(queryResult.Success)
             {
