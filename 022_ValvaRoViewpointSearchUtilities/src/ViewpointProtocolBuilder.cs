@@ -46,6 +46,12 @@ namespace ValvaRo.Viewpoint.SearchUtilities
             
             string sourcePath = path;
 
+            if (!docFile.Success)
+            {
+                CleanUpFileItem(sourcePath);
+                throw new IOException(string.Format("Document could not be downloaded. Location {0}", item.NormalisedPath));
+            }
+
             var metadata = base.Build(sourcePath, item);
 
             CleanUpFileItem(sourcePath);
