@@ -714,6 +714,8 @@ namespace Pellenex.ValvaRo.Indexer.Components
             serverCommunicator.ConfigurationUpdated += ServerCommunicator_ConfigurationUpdated;
             serverCommunicator.Announce += RelayAnnouncement;
             serverCommunicator.Go();
+
+            OnCommunicatorBecameAvailable();
         }
 
         /// <summary>
@@ -1128,7 +1130,7 @@ namespace Pellenex.ValvaRo.Indexer.Components
                 AddAwaitingClient(e.Identifier);
 
                 // Force a commit to occur since we've issued what may be our last commit for a little bit.
-                Indexer.Commit();
+                ExecuteIndexerLocked(() => Indexer.Commit());
             }
         }
 
@@ -1167,7 +1169,7 @@ namespace Pellenex.ValvaRo.Indexer.Components
                 AddAwaitingClient(e.Identifier);
 
                 // Force a commit to occur since we've issued what may be our last commit for a little bit.
-                Indexer.Commit();
+                ExecuteIndexerLocked(() => Indexer.Commit());
             }
         }
 
@@ -1238,7 +1240,7 @@ namespace Pellenex.ValvaRo.Indexer.Components
                 AddAwaitingClient(e.Identifier);
 
                 // Force a commit to occur since we've issued what may be our last commit for a little bit.
-                Indexer.Commit();
+                ExecuteIndexerLocked(() => Indexer.Commit());
             }
         }
 
