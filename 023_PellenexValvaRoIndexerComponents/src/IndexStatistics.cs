@@ -304,7 +304,9 @@ namespace Pellenex.ValvaRo.Indexer.Components
     private static TimeSpan TimeSpanFromSeconds(double seconds)
     {
       // The cast drops the fractional part. A rate of zero gives an infinite or NaN remaining
-      // time, and casting that to int does not give a meaningful number.
+      // time, which has no estimate and is reported as zero instead of being cast to int.
+      if (double.IsNaN(seconds) || double.IsInfinity(seconds))
+        return TimeSpan.Zero;
       return TimeSpanFromSeconds((int)seconds);
     }
 
@@ -441,11 +443,14 @@ namespace Pellenex.ValvaRo.Indexer.Components
           // A known location resets the insertion anchor to its position; new locations that
           // follow it are inserted after that anchor, in order.
           if (oldGuidPositions.TryGetValue(location.Guid, out guidPosition))
-            headInsertOffset = guidPosition;
+          {
+            headInsertOffset = oldLocations.IndexOf(oldIndex[location.Guid]);
+            headInsertLimit = 0;
+          }
           else if (headInsertOffset == -1)
-            oldLocations.Add(location);
+            oldLocations.Insert(headInsertLimit++, location);
           else
-            oldLocations.Insert(headInsertOffset + headInsertLimit++, location);
+            oldLocations.Insert(headInsertOffset + 1 + headInsertLimit++, location);
         }
       }
     }
