@@ -195,7 +195,7 @@ namespace Pellenex.ValvaRo.Indexer.Components
 					}
 
 					// Parent is subordinate to child if child matches (subordination rules)
-					else if (parent.Path.StartsWith(child.Path, StringComparison.OrdinalIgnoreCase))
+					else if (parent.Path.StartsWith(child.Path, StringComparison.OrdinalIgnoreCase) && IsFolderBoundary(parent.Path, child.Path.Length))
 					{
 						// The set holds locations found inside another location. For example, with
 						// "C:\A" and "C:\A\B", only "C:\A\B" is added.
@@ -205,6 +205,16 @@ namespace Pellenex.ValvaRo.Indexer.Components
 				}
 			}
 			return subordinates;
+		}
+
+		/// <summary>
+		/// Checks whether a path prefix of the given length ends at a folder boundary
+		/// </summary>
+		private static bool IsFolderBoundary(string path, int length)
+		{
+			return length == 0 || length == path.Length
+				|| path[length - 1] == '\\' || path[length - 1] == '/'
+				|| path[length] == '\\' || path[length] == '/';
 		}
 
 		/// <summary>
