@@ -285,6 +285,7 @@ namespace Pellenex.ValvaRo.Indexer.Components
 				throw new ArgumentNullException("indexer");
 			}
 			CheckDisposed();
+			CheckInitialised();
 			// The non-short-circuit | makes the counter advance on every call, even when the queue
 			// is empty. Worked example: with modulus 2, calls with a busy queue are allowed on
 			// every second call overall.
