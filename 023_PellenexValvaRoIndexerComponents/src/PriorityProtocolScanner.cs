@@ -192,6 +192,10 @@ namespace Pellenex.ValvaRo.Indexer.Components {
             OnAnnounce(new Report(ReportLevelType.Error, this,
               "Cannot start service, not found", exception.
               ToString()));
+          } catch(System.ServiceProcess.TimeoutException exception) {
+            OnAnnounce(new Report(ReportLevelType.Error, this,
+              "Cannot start service, timed out", exception.
+              ToString()));
           }
         }
       } finally {
