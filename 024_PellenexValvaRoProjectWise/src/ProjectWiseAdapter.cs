@@ -620,9 +620,10 @@ namespace Pellenex.ValvaRo.ProjectWise
                 var projectGuid = PwDotNet.aaApi_GetProjectGuidProperty((int)PwDotNet.ProjectProperty.ProjectGuid, projectIndex);
                 var projectId = PwDotNet.aaApi_GetProjectNumericProperty(PwDotNet.ProjectProperty.ProjectId, projectIndex);
                 
-                // The access mask is checked only on the first discovery of the data source. Later
-                // passes take paths from the cache and leave ReadOnly null, meaning unknown.
-                if (Common.Registry.UserSettings.DiscoverProjectWiseWriteOnlyFolders && !discoveryViaRegitryFirst)
+                // The access mask is checked on the first discovery of the data source, or when the
+                // folder is not in the cache. Later passes take paths from the cache and leave
+                // ReadOnly null, meaning unknown.
+                if (Common.Registry.UserSettings.DiscoverProjectWiseWriteOnlyFolders && (!discoveryViaRegitryFirst || !allLocationsKnown.Any(a => a.Guid == "PW" + projectGuid.ToString())))
                 {
                     var accessMask = (PwDotNet.AccessMasks)PwDotNet.aaApi_GetProjectNumericProperty(PwDotNet.ProjectProperty.AccessMask, projectIndex);
                     // Either the authorization right or the add/delete right is enough to count as
