@@ -361,6 +361,7 @@ namespace Pellenex.ValvaRo.ProjectWise
                 {
                     // We have credentials, lets login
                     authenticated = ProjectWiseLogin(credential, documentPath);
+                    credentialReadSuccess = true;
                 }
                 else
                 {
@@ -373,8 +374,8 @@ namespace Pellenex.ValvaRo.ProjectWise
                 ProjectWiseLogger.Instance.Log("Exception occured during ProjectWise login", ex, ReportLevelType.InformationMessageWithStackStrace);
             }
 
-            // Uses a non-short-circuit AND. The prompt is reached only when no stored credential
-            // was found, not when a stored credential failed or the read threw.
+            // Uses a non-short-circuit AND. The prompt is reached when no stored credential
+            // was found or a stored credential failed, not when the read threw.
             if (!authenticated & credentialReadSuccess)
             {
                 try
@@ -556,8 +557,8 @@ namespace Pellenex.ValvaRo.ProjectWise
 
             if (result == ErrorSuccess)
             {
-                // The sizes are passed in characters, but the buffers below are allocated with
-                // those numbers as byte counts. The unpack call returns the counts it needs.
+                // The sizes are passed in characters, and the buffers below are allocated with
+                // two bytes per character. The unpack call returns the counts it needs.
                 var maximumUserName = 255;
                 var maximumPassword = 255;
                 var maximumDomainName = 255;
@@ -566,9 +567,9 @@ namespace Pellenex.ValvaRo.ProjectWise
                 var password = IntPtr.Zero;
                 var domainName = IntPtr.Zero;
 
-                username = Marshal.AllocCoTaskMem(maximumUserName);
-                password = Marshal.AllocCoTaskMem(maximumPassword);
-                domainName = Marshal.AllocCoTaskMem(maximumDomainName);
+                username = Marshal.AllocCoTaskMem(maximumUserName * 2);
+                password = Marshal.AllocCoTaskMem(maximumPassword * 2);
+                domainName = Marshal.AllocCoTaskMem(maximumDomainName * 2);
 
                 // The first argument comes from save, which is always true here, so it is 1.
                 bool bRet = CredUnPackAuthenticationBuffer(save ? 1 : 0, outCredBuffer, outCredSize, username, ref maximumUserName, domainName, ref maximumDomainName, password, ref maximumPassword);
@@ -580,9 +581,9 @@ namespace Pellenex.ValvaRo.ProjectWise
                     // the first call returned, and the unpack is tried once more.
                     if (lastError == ErrorInsufficientBuffer)
                     {
-                        username = Marshal.ReAllocCoTaskMem(username, maximumUserName);
-                        password = Marshal.ReAllocCoTaskMem(password, maximumPassword);
-                        domainName = Marshal.ReAllocCoTaskMem(domainName, maximumDomainName);
+                        username = Marshal.ReAllocCoTaskMem(username, maximumUserName * 2);
+                        password = Marshal.ReAllocCoTaskMem(password, maximumPassword * 2);
+                        domainName = Marshal.ReAllocCoTaskMem(domainName, maximumDomainName * 2);
 
                         bRet = CredUnPackAuthenticationBuffer(save ? 1 : 0, outCredBuffer, outCredSize, username, ref maximumUserName, domainName, ref maximumDomainName, password, ref maximumPassword);
                         if (!bRet)
