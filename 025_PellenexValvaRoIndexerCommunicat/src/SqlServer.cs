@@ -89,6 +89,9 @@ namespace Pellenex.ValvaRo.Indexer.Communication {
             if (DateTime.UtcNow - databaseInfo.LastWriteTimeUtc > new TimeSpan(1, 0, 0, 0)) {
               Directory.Delete(directory, true);
             }
+          } catch (UnauthorizedAccessException ex) {
+            // Failure on one folder is reported and the scan carries on with the rest.
+            this.OnAnnounce(new Report(ReportLevelType.Error, this, PrivacyLevelType.Public, "Problem removing client communication directory", ex.Message));
           } catch (IOException ex) {
             // Failure on one folder is reported and the scan carries on with the rest.
             this.OnAnnounce(new Report(ReportLevelType.Error, this, PrivacyLevelType.Public, "Problem removing client communication directory", ex.Message));
