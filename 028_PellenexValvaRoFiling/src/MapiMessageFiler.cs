@@ -27,6 +27,7 @@ namespace Pellenex.ValvaRo.Filing
 		private string _fileName = string.Empty;
 		private string _destinationFolderPath = string.Empty;
 		private string _subfolder = string.Empty;
+		private bool _skippedOnArgumentError;
 
 		public MapiMessageFiler(Dispatcher outlookThread, string storeId, string folderId, string sourceFolderName, string entryId, int retryCount, string protocol, FolderFilingRequest filingRequest, string subfolder, bool cacheFolder, bool isSelectedFilingCategory)
 			: base(outlookThread, storeId, folderId, sourceFolderName, entryId, retryCount, protocol, cacheFolder)
@@ -123,9 +124,10 @@ namespace Pellenex.ValvaRo.Filing
 					HandleMessageError(_fileName, _sourceFolderName, _destinationFolderPath, error);
 				}
 
-				// A skipped message (null) is still deleted under Move; only a false save keeps
-				// the original.
-				if (saveResult != false && this._folderFilingType == FolderFilingType.Move)
+				// A message skipped because it is already there (null) is still deleted under Move;
+				// a false save, or a skip after an argument error (nothing uploaded), keeps the
+				// original.
+				if (saveResult != false && !_skippedOnArgumentError && this._folderFilingType == FolderFilingType.Move)
 				{
 					this.DeleteOriginal();
 				}
@@ -205,6 +207,7 @@ namespace Pellenex.ValvaRo.Filing
 			catch (ArgumentException)
 			{
 				HandleSkipMessage(_fileName, _sourceFolderName);
+				_skippedOnArgumentError = true;
 				return null;
 			}
 			catch (PathTooLongException pathTooLong)
