@@ -45,8 +45,8 @@ namespace Pellenex.ValvaRo.Preferences.IO
         }
 
         /// <summary>
-        /// A change is written straight to the registry under the HKCU key. If that key was not
-        /// opened, SetKeyValue hits a NullReferenceException, which it does not catch.
+        /// A change is written straight to the registry under the HKCU key, which Initialize opens
+        /// and creates when it is missing.
         /// </summary>
         public static string LastUsedAdminPreferencesPath
         {  
@@ -139,7 +139,7 @@ namespace Pellenex.ValvaRo.Preferences.IO
         {
             PreferencesLogger.Instance.Log("Started loading Registry settings", string.Empty, ReportLevelType.Details);
 
-            key = Registry.CurrentUser.OpenSubKey(registryKeyPath, true);
+            key = Registry.CurrentUser.CreateSubKey(registryKeyPath);
             pellenexKey = Registry.CurrentUser.OpenSubKey(pellenexRegistryKeyPath, true);
 
             // The 32-bit view reads the WOW6432Node copy on 64-bit Windows, which is where a
