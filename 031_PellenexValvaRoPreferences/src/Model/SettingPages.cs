@@ -31,7 +31,7 @@ namespace Pellenex.ValvaRo.Preferences.Model
             get
             {
                 string displayName = EnumAttributes.GetDescription(page);
-                return PreferenceItems.Find(p => p.DisplayName.Equals(displayName, StringComparison.OrdinalIgnoreCase));
+                return PreferenceItems.Find(p => p.DisplayName.Trim().Equals(displayName, StringComparison.OrdinalIgnoreCase));
             }
         }
 
@@ -95,8 +95,7 @@ namespace Pellenex.ValvaRo.Preferences.Model
             {
                 var adminSettings = new PreferenceGroup("", "  Filename patterns:");
                 // The four leading spaces indent these names under the "Filename patterns:"
-                // header; the indexer matches on this padded text, so the padding must equal the
-                // description's own.
+                // header; the indexer ignores this padding when matching on the description.
                 prefItems.Add(new PreferencePage("Advanced Filename Attachment", string.Format(CultureInfo.CurrentCulture, "    {0}", EnumAttributes.GetDescription(SettingPage.AdvancedAttachment)), adminSettings));
                 prefItems.Add(new PreferencePage("Advanced Filename Calendar Items", string.Format(CultureInfo.CurrentCulture, "    {0}", EnumAttributes.GetDescription(SettingPage.AdvancedCalendarItems)), adminSettings));
                 prefItems.Add(new PreferencePage("Advanced Filename Received messages", string.Format(CultureInfo.CurrentCulture, "    {0}", EnumAttributes.GetDescription(SettingPage.AdvancedReceivedMessages)), adminSettings));
