@@ -41,8 +41,8 @@ namespace Pellenex.ValvaRo.Preferences.Model
         }
 
         /// <summary>
-        /// Writes a temporary file, deletes the config, then moves the temporary file in. If the
-        /// move fails after the delete, the config file is gone. Argument, IO and access errors are
+        /// Writes a temporary file, copies it over the config, then deletes the temporary file. If the
+        /// copy fails, the existing config file is kept. Argument, IO and access errors are
         /// logged and rethrown, so false is never actually returned.
         /// </summary>
         public override bool SaveSettings(List<string> itemsList)
@@ -57,14 +57,14 @@ namespace Pellenex.ValvaRo.Preferences.Model
                 File.WriteAllLines(tempFile, itemsList, Encoding.Unicode);
                 PreferencesLogger.Instance.Log("Writing to temporary file path successful");
 
-                // File.Delete does not throw when the file is missing, so the first save also
-                // works.
-                File.Delete(ConfigFilepath);
-                PreferencesLogger.Instance.Log(string.Format(CultureInfo.InvariantCulture, "Delete on \"{0}\" successful", ConfigFilepath));
+                // File.Copy with overwrite works whether or not the config exists, so the first
+                // save also works and the existing config stays if the copy fails.
+                File.Copy(tempFile, ConfigFilepath, true);
+                PreferencesLogger.Instance.Log(string.Format(CultureInfo.InvariantCulture, "Copy to \"{0}\" successful", ConfigFilepath));
 
-                // File.Move fails if the target exists, hence the delete first.
-                File.Move(tempFile, ConfigFilepath);
-                PreferencesLogger.Instance.Log(string.Format(CultureInfo.InvariantCulture, "Moving temporary settings file \"{0}\" to \"{1}\" successful", tempFile, ConfigFilepath));
+                // The temporary file is no longer needed once the config holds its content.
+                File.Delete(tempFile);
+                PreferencesLogger.Instance.Log(string.Format(CultureInfo.InvariantCulture, "Deleting temporary settings file \"{0}\" successful", tempFile));
                 result = true;
             }
             catch (ArgumentException ex)
