@@ -89,13 +89,13 @@ namespace Pellenex.ValvaRo.Preferences.ViewModels
 
         public ICommand EditCommand
         {
-            get { return new RelayCommand<object>(OnEdit); }
+            get { return new RelayCommand<object>(OnEdit, d => SelectedIndex >= 0 && SelectedIndex < Items.Count); }
         }
 
         public ICommand DeleteCommand
         {
-            // Delete is disabled only when the list is empty.
-            get { return new RelayCommand<object>(OnDelete, d => Items.Count > 0); }
+            // Delete is disabled when the list is empty or no item is selected.
+            get { return new RelayCommand<object>(OnDelete, d => SelectedIndex >= 0 && SelectedIndex < Items.Count); }
         }
 
         public ICommand MoveUpCommand
