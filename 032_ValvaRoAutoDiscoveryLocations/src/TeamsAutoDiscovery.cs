@@ -251,6 +251,8 @@ namespace ValvaRo.AutoDiscoveryLocations
                                 // Channels DO have their root folder in the same drive as the team's root folder, so we have to jump one more level and search all the folders
                                 var channelFolders = new List<DriveItem>();
 
+                                try
+                                {
                                 var channelFoldersCollectionPage = await graphClient.Drives[filesFolder.ParentReference.DriveId].Items[filesFolder.Id].Children
                                 .GetAsync(searchQueryOptions);
 
@@ -297,6 +299,18 @@ namespace ValvaRo.AutoDiscoveryLocations
                                 // so when we go over the remaining channels some will end up with
                                 // no files folder registered
                                 channelList.RemoveAt(i);
+                                }
+                                catch (ServiceException se)
+                                {
+                                    if (se.Error.Code == "accessDenied")
+                                    {
+                                        accessDeniedErrorCount++;
+                                    }
+
+                                    // A failed listing or folder creation skips only this channel.
+                                    channelList.RemoveAt(i);
+                                    continue;
+                                }
                             }
                         }
                     }
@@ -532,6 +546,8 @@ namespace ValvaRo.AutoDiscoveryLocations
                                 {
                                     AutoDiscoveryLocationsLogger.Instance.Log($"Emails folder does not exist. Creating folder: " + emailsFolderName, $"Team:" + team.DisplayName + " Channel:" + channel.DisplayName, ReportLevelType.Debug);
 
+                                    try
+                                    {
                                     emailsFolder = await graphClient.Drives[channelFilesFolder.ParentReference.DriveId]
                                                             .Items[channelFilesFolder.Id]
                                                             .Children
@@ -540,6 +556,17 @@ namespace ValvaRo.AutoDiscoveryLocations
                                                                 Name = emailsFolderName,
                                                                 Folder = new Folder()
                                                             });
+                                    }
+                                    catch (ServiceException se)
+                                    {
+                                        if (se.Error.Code == "accessDenied")
+                                        {
+                                            accessDeniedErrorCount++;
+                                        }
+
+                                        // A failed folder creation skips only this channel.
+                                        continue;
+                                    }
                                 }
                                 else
                                 {
