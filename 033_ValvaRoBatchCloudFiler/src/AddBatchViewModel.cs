@@ -326,6 +326,7 @@ namespace ValvaRo.BatchCloudFiler
             catch (Exception ex2)
             {
                 Logger.Log("Error - Failed to get SharePoint location - '" + ex2.Message + "'", false);
+                UploadRows.Add(new Tuple<string, string>(csvRow, "Failed to get SharePoint location - '" + ex2.Message + "'"));
                 return;
             }
 
