@@ -763,6 +763,7 @@ namespace ValvaRo.BatchCloudFiler
                 case 0: // error encountered
                     {
                         this.ProgressLabelContent = "Error Encountered.";
+                        this.BatchDataGridIsHitTestVisible = true;
                         _workCompleted = true;
                         break;
                     }
@@ -885,10 +886,16 @@ namespace ValvaRo.BatchCloudFiler
             this.MigrationButtonIsEnabled = true;
             this.MigrationUIControlsAreEnabled = true;
             worker.Dispose();
+            if (e.Error != null)
+            {
+                Logger.Log(e.Error);
+                this.ProgressLabelContent = "Error Encountered.";
+                this.BatchDataGridIsHitTestVisible = true;
+            }
 
             // if not cancelled and more batches are present,
             // continue.
-            if (!_workCancelled)
+            if (!_workCancelled && e.Error == null)
             {
                 this.ContinueBatchMigrations();
             }
@@ -899,10 +906,11 @@ namespace ValvaRo.BatchCloudFiler
         {
             // check for next batch
             BatchesForMigration.Remove(SelectedBatch);
+            SelectedBatch.IsSelectedForMigration = false;
             Batch nextBatch = null;
             // The next batch is the first one still checked, not Complete and not the one just
-            // run. Code 100 unchecks a finished batch. A batch that ended Incomplete stays checked
-            // and is skipped only by the Id test.
+            // run. Code 100 unchecks a finished batch. The batch just run is unchecked above, so
+            // a batch that ended Incomplete is not run again.
             nextBatch = BatchesForMigration.FirstOrDefault(
                                 b => b.Id != SelectedBatch.Id &&
                                 b.IsSelectedForMigration &&
