@@ -201,6 +201,11 @@ namespace ValvaRo.BatchCloudFiler
 
         private void StartSearch()
         {
+            if (Items == null)
+            {
+                return;
+            }
+
             // The filter is set on the default view, so every control bound to Items sees it.
             var collectionView = CollectionViewSource.GetDefaultView(Items);
 
@@ -336,7 +341,7 @@ namespace ValvaRo.BatchCloudFiler
                         Logger.Log("TIMEOUT");
                     }
 
-                    return cloudFilingLocationsList;
+                    throw;
                 }
 
 
