@@ -777,6 +777,11 @@ namespace ValvaRo.Authentication.Credential
             {
                 return (locationProtocol.Equals(authenticationInfoProtocol, StringComparison.OrdinalIgnoreCase));
             }
+
+            if (authenticationInfoProtocol.Equals("Huddle", StringComparison.OrdinalIgnoreCase))
+            {
+                return (locationProtocol.Equals(authenticationInfoProtocol, StringComparison.OrdinalIgnoreCase));
+            }
             // Any protocol not listed throws. This is reached only for locations whose protocol
             // already matched the row (see the Any call at the end of HasLoadedLocations), so the
             // protocol set here has to cover every protocol a location can carry.
@@ -795,10 +800,11 @@ namespace ValvaRo.Authentication.Credential
                 DateTime? expiresOn;
                 byte[] token;
                 var generatedToken = credentialManager.GetAuthToken(missingAuthenticationInfo.CredentialSourceName, credentialsForMissingAuthenticationInfo, out expiresOn, out token);
-                // A null token neither counts as an attempt nor saves anything, and the method
+                // A null or empty token counts as an attempt and saves nothing, and the method
                 // returns false.
-                if (generatedToken == null)
+                if (generatedToken == null || string.IsNullOrEmpty(generatedToken.ToString()))
                 {
+                    IncrementAuthenticationAttemptCount(missingAuthenticationInfo);
                     AuthenticationLogger.Instance.Log($"Error occured while getting authentication token for {GetAuthenticationInfoKey(missingAuthenticationInfo)}" , "authentication token is null", ReportLevelType.Error);
                 }
                 else if (!string.IsNullOrEmpty(generatedToken.ToString()))
@@ -1054,6 +1060,7 @@ namespace ValvaRo.Authentication.Credential
             // Graph rows can only be refreshed when one of these features or NowMode is on.
             if (UserSettings.EnableCloudLocationsSync || UserSettings.DiscoverSharePointLocations ||
                 UserSettings.AllowCentralMetadataStoreIndexing || UserSettings.SharepointMetadataPopulatorEnabled || UserSettings.CentralIndexUploadEnabled || UserSettings.CentralIndexIndexerProjectwiseEnabled ||
+                UserSettings.HybridSearchEnabled || UserSettings.GraphSharepointScanningEnabled ||
                 UserSettings.Nowmode)
             {
                 credentialManagers.Add(new GraphCredentialManager());
