@@ -101,7 +101,7 @@ namespace ValvaRo.Authentication.Credential
                 int expiresIn;
                 // A missing or non-integer expires_in leaves expiresOn null; the base
                 // ShouldRefreshToken then never refreshes on expiry.
-                if (int.TryParse(json["expires_in"].ToString(), out expiresIn))
+                if (int.TryParse(json["expires_in"]?.ToString(), out expiresIn))
                 {
                     expiresOn = DateTime.UtcNow.AddSeconds(expiresIn);
                 }
