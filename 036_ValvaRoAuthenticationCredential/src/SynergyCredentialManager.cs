@@ -157,10 +157,10 @@ namespace ValvaRo.Authentication.Credential
 								{ "refreshToken", refreshToken },
 								{ "grant_type", granttype},
 							});
-							var response = await client.PostAsync(refreshTokenApiUrl, formContent);
+							var response = client.PostAsync(refreshTokenApiUrl, formContent).GetAwaiter().GetResult();
 							if (response.IsSuccessStatusCode)
 							{
-								var contentStream = await response.Content.ReadAsStringAsync();
+								var contentStream = response.Content.ReadAsStringAsync().GetAwaiter().GetResult();
 
 								JObject authObject = JObject.Parse(contentStream);
 								var aToken = authObject["accessToken"].ToString();
