@@ -207,10 +207,10 @@ namespace ValvaRo.Authentication.Credential
                 IntPtr pszUserName = IntPtr.Zero;
                 IntPtr pszDomain = IntPtr.Zero;
                 IntPtr pszPassword = IntPtr.Zero;
-                // The allocations take a byte count, so 255 characters get 255 bytes here.
-                pszUserName = Marshal.AllocCoTaskMem(userName);
-                pszDomain = Marshal.AllocCoTaskMem(domain);
-                pszPassword = Marshal.AllocCoTaskMem(password);
+                // The allocations take a byte count, so 255 characters get 510 bytes here.
+                pszUserName = Marshal.AllocCoTaskMem(userName * 2);
+                pszDomain = Marshal.AllocCoTaskMem(domain * 2);
+                pszPassword = Marshal.AllocCoTaskMem(password * 2);
 
                 if (!CredUnPackAuthenticationBuffer(fSave == true ? 1 : 0, authBuffer, authBufferSize, pszUserName, ref userName, pszDomain, ref domain, pszPassword, ref password))
                 {
@@ -222,9 +222,9 @@ namespace ValvaRo.Authentication.Credential
                     // retried.
                     if (lastError == 122)
                     {
-                        pszUserName = Marshal.ReAllocCoTaskMem(pszUserName, userName);
-                        pszDomain = Marshal.ReAllocCoTaskMem(pszDomain, domain);
-                        pszPassword = Marshal.ReAllocCoTaskMem(pszPassword, password);
+                        pszUserName = Marshal.ReAllocCoTaskMem(pszUserName, userName * 2);
+                        pszDomain = Marshal.ReAllocCoTaskMem(pszDomain, domain * 2);
+                        pszPassword = Marshal.ReAllocCoTaskMem(pszPassword, password * 2);
 
                         // A second failure is not retried and surfaces as a Win32Exception.
                         if (!CredUnPackAuthenticationBuffer(fSave == true ? 1 : 0, authBuffer, authBufferSize, pszUserName, ref userName, pszDomain, ref domain, pszPassword, ref password))
