@@ -55,9 +55,11 @@ namespace ValvaRo.LocationsStatus.Utilities
             foreach (var change in changeItems)
             {
                 change.datarow["Status"] = change.locationItem.Status;
-                // Value assumes every matched item has a scan time; a null one throws here.
+                // A matched item with no scan time is written back as DBNull.
                 // Example output: 2024-03-05 14:07:09.
-                change.datarow["LastScannedTime"] = change.locationItem.LastScannedTime.Value.ToString(dateFormat, CultureInfo.InvariantCulture);
+                change.datarow["LastScannedTime"] = change.locationItem.LastScannedTime.HasValue
+                    ? (object)change.locationItem.LastScannedTime.Value.ToString(dateFormat, CultureInfo.InvariantCulture)
+                    : DBNull.Value;
             }
         }
     }
