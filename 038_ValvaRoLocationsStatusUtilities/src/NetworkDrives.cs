@@ -64,7 +64,7 @@ namespace ValvaRo.LocationsStatus.Utilities
             }
             // The longest matching network path wins, so a drive on a share's subfolder beats one
             // on the share root.
-            var matchedDrive = expandedDrives.Where(key => uncPath.StartsWith(key.Value, StringComparison.OrdinalIgnoreCase)).OrderByDescending(key1 => key1.Value.Length).FirstOrDefault();
+            var matchedDrive = expandedDrives.Where(key => uncPath.StartsWith(key.Value, StringComparison.OrdinalIgnoreCase) && (uncPath.Length == key.Value.Length || key.Value.EndsWith("\\", StringComparison.Ordinal) || uncPath[key.Value.Length] == '\\')).OrderByDescending(key1 => key1.Value.Length).FirstOrDefault();
             if (matchedDrive.Key != null)
             {
                 // Replaces every case-insensitive occurrence of the share path, not just the
