@@ -243,6 +243,10 @@ namespace Pellenex.ValvaRo.Collections.Utilities.IO
             {
               System.Windows.MessageBox.Show("Collections experienced a problem while saving. Please try to save again.", "Collections", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
             }
+            else
+            {
+              System.Windows.MessageBox.Show("Collections experienced a problem while saving. Your changes were not saved.", "Collections", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
+            }
 
             transaction.Rollback();
           }
