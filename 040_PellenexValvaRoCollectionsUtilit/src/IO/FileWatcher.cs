@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.IO;
 using ValvaRo.LocationsStatus.Utilities;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 namespace Pellenex.ValvaRo.Collections.Utilities.IO
@@ -53,12 +54,20 @@ namespace Pellenex.ValvaRo.Collections.Utilities.IO
                 // braces stays Unknown.
                 if (path.StartsWith("{") && path.EndsWith("}"))
                 {
-                    JObject v2JSON = JObject.Parse(path);
+                    JObject v2JSON;
+                    try
+                    {
+                        v2JSON = JObject.Parse(path);
+                    }
+                    catch (JsonReaderException)
+                    {
+                        v2JSON = new JObject();
+                    }
                     var protocol = v2JSON["protocol"];
 
                     // Matching is case-sensitive and exact. "Projectwise" must be spelled this
                     // way, and an unlisted protocol leaves the status Unknown.
-                    switch (protocol.ToString())
+                    switch (protocol?.ToString())
                     {
                         case "SharePoint":
                             status = CollectionStatus.SharePoint;
