@@ -42,10 +42,10 @@ namespace Pellenex.ValvaRo.Collections.Utilities.IO
             // This isn't actually needed at the moment.
             string[] splitFile = fileDirLeafName.Split(new string[] { "\\", "/" }, StringSplitOptions.RemoveEmptyEntries);
             // For a document link, the item is reduced to its containing folder path. For "a/b/c",
-            // the code keeps only "a".
+            // the code keeps "a/b".
             if (splitFile.Length > 1)
             {
-              fileDirLeafName = string.Join("/", splitFile, 0, splitFile.Length - 2);
+              fileDirLeafName = string.Join("/", splitFile, 0, splitFile.Length - 1);
             }
             else if (splitFile.Length == 1)
             {
