@@ -112,7 +112,7 @@ namespace Pellenex.ValvaRo.Collections.Utilities.IO
 				{
 					var value = settings.GetValue("Collections.txt stamp");
 					if (value != null && !string.IsNullOrEmpty(value.ToString()))
-						retval = Path.GetDirectoryName(value.ToString());
+						retval = value.ToString();
 				}
 
 				return retval;
