@@ -237,6 +237,9 @@ namespace Pellenex.ValvaRo.Collections.Utilities.Model
             {
                 if (colindex == 3 && newvalue.TrimEnd() != ((EditableFilingLocation)this.GridView.SelectedItem).Path)
                 {
+                    List<EditableFilingLocation> prevlocs = new List<EditableFilingLocation>();
+                    prevlocs = this.GridView.SelectedItems.Cast<EditableFilingLocation>().Select(item => item.Clone()).ToList();
+
                     if (!FilingLocations.IsSearchableProtocol(newvalue.TrimEnd()))
                     {
                         ((EditableFilingLocation)this.GridView.SelectedItem).UsageType = FilingLocationUsageType.File;
@@ -247,8 +250,6 @@ namespace Pellenex.ValvaRo.Collections.Utilities.Model
                     }
 
                     this.UndoDone = false;
-                    List<EditableFilingLocation> prevlocs = new List<EditableFilingLocation>();
-                    prevlocs = this.GridView.SelectedItems.Cast<EditableFilingLocation>().ToList();
                     this.RedoUndo.PushintoUndo(Actions.Modify, prevlocs);
                 }
 
@@ -256,7 +257,7 @@ namespace Pellenex.ValvaRo.Collections.Utilities.Model
                 {
                     this.UndoDone = false;
                     List<EditableFilingLocation> prevlocs = new List<EditableFilingLocation>();
-                    prevlocs = this.GridView.SelectedItems.Cast<EditableFilingLocation>().ToList();
+                    prevlocs = this.GridView.SelectedItems.Cast<EditableFilingLocation>().Select(item => item.Clone()).ToList();
                     this.RedoUndo.PushintoUndo(Actions.Modify, prevlocs);
                 }
             }
@@ -1183,6 +1184,8 @@ namespace Pellenex.ValvaRo.Collections.Utilities.Model
                     dataSet.ReadXml(tempFile);
                     table = dataSet.Tables["store"];
                 }
+
+                File.Delete(tempFile);
             }
 
             return table;
@@ -1429,7 +1432,8 @@ namespace Pellenex.ValvaRo.Collections.Utilities.Model
         {
             return new Task(() =>
             {
-                Parallel.ForEach(this.Items, new ParallelOptions { MaxDegreeOfParallelism = 1 },
+                List<EditableFilingLocation> items = (List<EditableFilingLocation>)this.dispatcher.Invoke(new Func<List<EditableFilingLocation>>(() => this.Items.ToList()));
+                Parallel.ForEach(items, new ParallelOptions { MaxDegreeOfParallelism = 1 },
                     (EditableFilingLocation item, 
                     ParallelLoopState loopState) =>
                     {
