@@ -52,11 +52,12 @@ namespace Pellenex.ValvaRo.Collections.Utilities.Model
             // pattern syntax and an invalid pattern throws here.
             this.regex = new Regex(searchTerm, options);
 
-            CollectionViewSource.GetDefaultView(tabItem.Items);
+            var view = CollectionViewSource.GetDefaultView(tabItem.Items);
 
-            // Only the filter text is set here; the view refreshes only when this predicate is
+            // The filter text is set here; the view refreshes when this predicate is
             // applied to it.
             Filter = showFoundOnly ? searchTerm : string.Empty;
+            view.Filter = ActiveFilterCallback;
 
             FindFirst(searchTerm);
         }
