@@ -45,7 +45,7 @@ namespace MessageRenameHelper
                 }
                 else
                 {
-                    return args.RequestingAssembly;
+                    return null;
                 }
             }
             return result;
