@@ -69,7 +69,7 @@ namespace ValvaRo.ProjectWise.SearchUtilities
             // skipped and the downloaded copy stays on disk.
             var fileInfo = new FileInfo(filePath);
             item.Size = fileInfo.Length;
-            item.LastUpdated = fileInfo.LastAccessTimeUtc;
+            item.LastUpdated = fileInfo.LastWriteTimeUtc;
 
             var versionResult = base.Build(filePath, item);
 
