@@ -58,9 +58,8 @@ namespace ValvaRo.ProjectWise.SearchUtilities
             {
                 var fileInfo = new System.IO.FileInfo(filePath);
                 item.Size = fileInfo.Length;
-                // LastUpdated takes the local copy's last access time, which reflects the download
-                // rather than the stored item's edit time.
-                item.LastUpdated = fileInfo.LastAccessTimeUtc;
+                // LastUpdated takes the local copy's last write time, the item's modification time.
+                item.LastUpdated = fileInfo.LastWriteTimeUtc;
 
                 versionResult = base.Build(filePath, item);
 
