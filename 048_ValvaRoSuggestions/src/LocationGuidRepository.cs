@@ -101,8 +101,8 @@ namespace ValvaRo.Suggestions
         foreach(string smallConversationId in distinctConversationIds)
         {
           //Get Location Guids
-          ConversationIdQueryHelper conversationIdQueryHelper = new ConversationIdQueryHelper(index, conversationId);
-          currentConversationLocationPaths = conversationIdQueryHelper.GetFolderNames(filingType);
+          ConversationIdQueryHelper conversationIdQueryHelper = new ConversationIdQueryHelper(index, smallConversationId);
+          currentConversationLocationPaths.AddRange(conversationIdQueryHelper.GetFolderNames(filingType));
         }
 
         // A conversation ID of "warmup" is used only to run the query once; it returns no
