@@ -238,8 +238,9 @@ namespace Pellenex.ValvaRo.Workflow
         {
             var row = e.Row;
 
-            // A row with no message class would make the dictionary key null and fail on Add.
+            // A row with no message class is counted under an empty key, since a null key fails.
             string messageClass = row["MessageClass"];
+            if (messageClass == null) messageClass = String.Empty;
 
             lock (this.invalidMessageClasses)
             {
