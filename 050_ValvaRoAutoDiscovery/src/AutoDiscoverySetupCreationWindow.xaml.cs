@@ -1003,23 +1003,32 @@ namespace ValvaRo.AutoDiscovery
         }
 
         /// <summary>
-        /// This runs before BuildSetup, so the collection tags are cleared at the old collection
-        /// index. Level 1 is assumed to exist for the followed-sites flag.
+        /// This runs before BuildSetup, so the collection tags are cleared on every level. Level 1
+        /// is assumed to exist for the followed-sites flag.
         /// </summary>
         private void RemoveTags()
         {
-            _setupLevelDataList[_collectionLevelSelectedIndex].HasSearchOnlyCollections = false;
-            _setupLevelDataList[_collectionLevelSelectedIndex].HasUnloadedCollections = false;
+            foreach (var setupLevelData in _setupLevelDataList)
+            {
+                setupLevelData.HasSearchOnlyCollections = false;
+                setupLevelData.HasUnloadedCollections = false;
+            }
             _setupLevelDataList[1].DiscoverOnlyFollowedSites = false;
 
             for (int i = 1; i < _setupLevelDataList.Count; i++)
             {
                 // Levels still chosen as descriptions keep their flags, because the combo box
-                // handlers set those flags.
+                // handlers set those flags; the primary description drops the part flags left from
+                // an earlier choice as an additional description.
                 if (_primaryDescriptionSelectedIndex != i && _additionalDescription1SelectedIndex != i && _additionalDescription2SelectedIndex != i)
                 {
                     _setupLevelDataList[i].IsCollectionLevel = false;
                     _setupLevelDataList[i].IsDescriptionLevel = false;
+                    _setupLevelDataList[i].IsDescriptionPartLevel = false;
+                    _setupLevelDataList[i].IsDescriptionPartPrefix = false;
+                }
+                else if (_primaryDescriptionSelectedIndex == i)
+                {
                     _setupLevelDataList[i].IsDescriptionPartLevel = false;
                     _setupLevelDataList[i].IsDescriptionPartPrefix = false;
                 }
@@ -1317,8 +1326,8 @@ namespace ValvaRo.AutoDiscovery
         }
 
         /// <summary>
-        /// Suffix checked gives the [DS] tag. Otherwise the level is marked prefix but not as a
-        /// description part, so BuildSetup writes neither [DP] nor [DS] for it.
+        /// Suffix checked gives the [DS] tag. Otherwise the level is marked as a prefix
+        /// description part, so BuildSetup writes [DP] for it.
         /// </summary>
         private void SetPrefixAndSuffixTags(RadioButton radioButton, int selectedIndex)
         {
@@ -1330,7 +1339,7 @@ namespace ValvaRo.AutoDiscovery
             else
             {
                 _setupLevelDataList[selectedIndex].IsDescriptionPartPrefix = true;
-                _setupLevelDataList[selectedIndex].IsDescriptionPartLevel = false;
+                _setupLevelDataList[selectedIndex].IsDescriptionPartLevel = true;
             }
         }
         #endregion
