@@ -109,13 +109,14 @@ namespace ValvaRo.AutoDiscovery
                             {
                                 Logger.Log(LogProtocol.CentralDiscovery, "Error while creating an upload session");
                                 Logger.Log(LogProtocol.CentralDiscovery, ex);
+                                continue;
                             }
 
                             // 320 * 4 * 1024 = 1,310,720 bytes, a multiple of 320 KiB, which Graph
                             // requires for upload session chunks.
                             var maxChunkSize = 320 * 4 * 1024;
-                            // If creating the session failed, uploadSession is still null at this
-                            // point.
+                            // If creating the session failed, the loop has already moved on to the
+                            // next collection.
                             var provider = new LargeFileUploadTask<DriveItem>(uploadSession, fileStream, maxChunkSize, graphServiceClient.RequestAdapter);
 
                             try
