@@ -25,6 +25,7 @@ namespace ValvaRo.AutoDiscovery
             {
                 _setupList = SetupUtilities.LoadSetups(setupFile);
                 SetupFileLocationLabel.Text = setupFile;
+                ValidateSetupList();
             }
             
             if (Globals.Settings.AutoDiscovery.CentralMode)
@@ -56,6 +57,11 @@ namespace ValvaRo.AutoDiscovery
 
         private void DiscoverLocationsButton_Click(object sender, RoutedEventArgs e)
         {
+            if (_worker != null && _worker.IsBusy)
+            {
+                return;
+            }
+
             StartDiscoveryThread();
         }
 
