@@ -133,10 +133,9 @@ namespace ValvaRo.AutoDiscovery.Implementations.ProjectWise
                         if (worker.CancellationPending)
                         {
                             wasCancelled = true;
-                            // Breaking only leaves this data source's access-list loop; its
-                            // partial cache is still kept, logged out and saved, and later data
-                            // sources are still processed because wasCancelled is never checked in
-                            // the outer loop.
+                            // Breaking leaves this data source's access-list loop; the data
+                            // source is still logged out, then the outer loop stops and nothing
+                            // is saved.
                             break;
                         }
                     }
@@ -174,6 +173,18 @@ namespace ValvaRo.AutoDiscovery.Implementations.ProjectWise
                         userCache.Groups != null ? userCache.Groups.Count.ToString() : "None",
                         userCache.AccessLists != null ? userCache.AccessLists.Count.ToString() : "None"),
                     telemetryDictionary);
+
+                if (wasCancelled || worker.CancellationPending)
+                {
+                    wasCancelled = true;
+                    break;
+                }
+            }
+
+            if (wasCancelled)
+            {
+                worker.ReportProgress(99, GetProjectWiseUserCacheUserState(false));
+                return;
             }
 
             Logger.Log(LogProtocol.ProjectWiseUserCache, "Writing User Cache to JSON");
@@ -195,8 +206,8 @@ namespace ValvaRo.AutoDiscovery.Implementations.ProjectWise
             _securityStore.UpdateDatabaseFromUserCache(userCaches);
             Logger.Log(LogProtocol.ProjectWiseUserCache, "Finished CMS DB User Cache Update");
 
-            // A cancelled run still writes the JSON and updates the database, so 99 rather than
-            // 100 is the only signal that the cache may be incomplete.
+            // A cancelled run returns before writing the JSON or updating the database and
+            // reports 99 rather than 100.
             if (wasCancelled)
             {
                 worker.ReportProgress(99, GetProjectWiseUserCacheUserState(false));
