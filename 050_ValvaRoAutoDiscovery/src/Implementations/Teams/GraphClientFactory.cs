@@ -25,7 +25,7 @@ namespace ValvaRo.AutoDiscovery.Implementations.Teams
             // app registration.
             var redirectUri = "https://login.microsoftonline.com/common/oauth2/nativeclient";
 
-            var clientApplication = PublicClientApplicationBuilder.Create(clientId).WithRedirectUri(redirectUri).Build();
+            var clientApplication = PublicClientApplicationBuilder.Create(clientId).WithAuthority(authority).WithRedirectUri(redirectUri).Build();
             // The cast relies on Build returning the concrete PublicClientApplication.
             return new AuthProvider((PublicClientApplication)clientApplication, scopes.ToArray());
         }
