@@ -32,7 +32,7 @@ namespace ValvaRo.AutoDiscovery
         private void IterateMetadata_Click(object sender, RoutedEventArgs e)
         {
             // Nothing runs until a doc library file has been loaded with at least one entry.
-            if (_uniqueDocLibList.Count == 0) { return; }
+            if (_uniqueDocLibList.Count == 0 || (_worker != null && _worker.IsBusy)) { return; }
 
             ResetMetadataFields();
 
