@@ -86,6 +86,11 @@ namespace ValvaRo.AutoDiscovery
 
         private void DiscoverLocationsButton_Click(object sender, RoutedEventArgs e)
         {
+            if (_autoDiscoveryWorker != null && _autoDiscoveryWorker.IsBusy)
+            {
+                return;
+            }
+
             // The shared statistics are reset before a new discovery run so counts from an earlier
             // run do not carry over. The completion and cancel flags are not reset here.
             ResetProjectWiseFields();
@@ -354,6 +359,7 @@ namespace ValvaRo.AutoDiscovery
             // same time, and whichever finishes second triggers finalisation. When only discovery
             // runs, the cache flag stays false, so finalisation never happens here.
             if (_userCacheGenerationWorkCompleted &&
+                _userCacheGenerationWorker == null &&
                 _autoDiscoveryWorkCompleted)
             {
                 FinaliseCachesGeneration();
@@ -377,6 +383,7 @@ namespace ValvaRo.AutoDiscovery
             // This is the mirror of the check in the discovery handler. Both flags are set before
             // either worker can complete, because each worker blocks until its own flag is true.
             if (_userCacheGenerationWorkCompleted &&
+                _autoDiscoveryWorker == null &&
                 _autoDiscoveryWorkCompleted)
             {
                 FinaliseCachesGeneration();
@@ -459,17 +466,24 @@ namespace ValvaRo.AutoDiscovery
 
         /// <summary>
         /// This runs once both workers are done, including when either was cancelled. Import data
-        /// is copied into the security tables for each data source, and in TestRun mode the writes
-        /// are only logged.
+        /// is copied into the security tables for each data source only when neither worker failed
+        /// or was cancelled, and in TestRun mode the writes are only logged.
         /// </summary>
         private void FinaliseCachesGeneration()
         {
             string[] dataSources = Globals.Settings.AutoDiscovery.DataSources.Split(',');
+            bool importIncomplete = _errorEncountered || _autoDiscoveryCancelled || _userCacheGenerationCancelled;
 
             using (var cmsSecurityStore = new CmsSecurityStore())
             {
                 foreach (string dataSource in dataSources)
                 {
+                    if (importIncomplete)
+                    {
+                        Logger.Log(LogProtocol.ProjectWise, "Import data incomplete; CMS Security Tables not populated for " + dataSource);
+                        continue;
+                    }
+
                     Logger.Log(LogProtocol.ProjectWise, "Populating CMS Security Tables From Import Tables for " + dataSource);
 
                     try
@@ -571,6 +585,11 @@ namespace ValvaRo.AutoDiscovery
                 else
                 {
                     StartDiscoveryThread();
+                    _autoDiscoveryWorker.RunWorkerCompleted += (s, args) =>
+                    {
+                        DialogResult = true;
+                        Close();
+                    };
                 }
             }
             else
