@@ -27,11 +27,16 @@ namespace ValvaRo.AutoDiscovery
 		}
 
 		/// <summary>
-		/// No shown code blocks repeat clicks, so each click starts another worker and resets the
-		/// shared Teams statistics while an earlier run may still be counting.
+		/// Repeat clicks are ignored while an earlier worker is still busy, so the shared Teams
+		/// statistics are only reset between runs.
 		/// </summary>
 		private async void DiscoverLocationsButton_Click(object sender, RoutedEventArgs e)
 		{
+			if (_worker != null && _worker.IsBusy)
+			{
+				return;
+			}
+
 			ResetTeamsFields();
 
 			ProgressStateLabel.Content = "Discovery Running...";
