@@ -200,8 +200,8 @@ namespace ValvaRo.Search.Utilities
 				// Check the encoding
 				if (string.Compare(GetControlValue("Content-Transfer-Encoding"), "quoted-printable", StringComparison.OrdinalIgnoreCase) == 0)
 				{
-					// Decodes with the charset parameter; a missing or unknown charset makes
-					// Encoding.GetEncoding throw.
+					// Decodes with the charset parameter, or ASCII when it is missing; an unknown
+					// charset makes Encoding.GetEncoding throw.
 					m_content = new List<string>(BuildContentFromQuotedPrintable(body));
 				}
 				else
@@ -219,7 +219,8 @@ namespace ValvaRo.Search.Utilities
 
 		IEnumerable<string> BuildContentFromQuotedPrintable(IEnumerable<string> input)
 		{
-			return BuildContentFromQuotedPrintable(Encoding.GetEncoding(GetControlValue("Content-type", "charset")), input);
+			string charset = GetControlValue("Content-type", "charset");
+			return BuildContentFromQuotedPrintable(charset.Length > 0 ? Encoding.GetEncoding(charset) : Encoding.ASCII, input);
 		}
 
 		static KeyValuePair<string, string> SplitKeyValue(string input, int delimiterPosition)
