@@ -584,8 +584,8 @@ namespace Pellenex.ValvaRo.Locations
                 }
             }
 
-            // The last-result memo is only cleared when the same pair is asked again. It is not
-            // touched by ResetInternalCache, so it can hold a location from before a refresh.
+            // The last-result memo is replaced by each new pair and cleared by ResetInternalCache,
+            // so it does not hold a location from before a refresh.
             lock (lastLock)
             {
                 lastDirectory = directory;
@@ -1138,6 +1138,12 @@ namespace Pellenex.ValvaRo.Locations
         {
             ResetSearchableDirectories();
             ResetDirectoryCache();
+            lock (lastLock)
+            {
+                lastDirectory = null;
+                lastProtocol = null;
+                lastFilingLocation = null;
+            }
         }
         private void ResetDirectoryCache()
         {
