@@ -133,8 +133,8 @@ namespace Pellenex.SnapnSend.Modules.MarkupsRepository.DataAccess
         }
 
         /// <summary>
-        /// For each stored subdirectory, its file events fire first, then the key is removed, then
-        /// the directory event fires.
+        /// For the folder itself and each stored subdirectory, its file events fire first, then the
+        /// key is removed, then the directory event fires.
         /// </summary>
         public void RemoveFromSearchPath(string searchPath)
         {
@@ -142,6 +142,7 @@ namespace Pellenex.SnapnSend.Modules.MarkupsRepository.DataAccess
             {
                 var searchLocation = new DirectoryInfo(searchPath);
                 var directoryList = new List<DirectoryInfo>(searchLocation.GetDirectories("*", SearchOption.AllDirectories));
+                directoryList.Insert(0, searchLocation);
 
                 // remove all the files first.
                 foreach(var dirNameInfo in directoryList)
