@@ -123,9 +123,13 @@ namespace Pellenex.SnapnSend.Modules.MarkupsRepository.DataAccess
             else
             {
                 // For the same path, the old instance is removed and MarkupRemoved is raised. The
-                // new instance is stored without a rescan or MarkupAdded.
+                // new instance is stored without a rescan, and MarkupAdded is raised for it.
                 Remove(existingMarkup);
                 _markups.Add(markup);
+                if(MarkupAdded != null)
+                {
+                    MarkupAdded(this, new MarkupAddedEventArgs(markup));
+                }
             }
    
         }
