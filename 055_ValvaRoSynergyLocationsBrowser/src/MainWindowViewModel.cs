@@ -95,7 +95,16 @@ namespace ValvaRo.SynergyLocationsBrowser
             this.itemsList.Clear();
 
             //Get Organisations
-            var orgs = JArray.Parse(await GetOrganisations(this.AccessToken));
+            JArray orgs;
+            try
+            {
+                orgs = JArray.Parse(await GetOrganisations(this.AccessToken));
+            }
+            catch (Newtonsoft.Json.JsonReaderException)
+            {
+                _ = MessageBox.Show("Organisations could not be loaded. Please try again", "ValvaRo", MessageBoxButton.OK);
+                return;
+            }
 
             foreach (var orgToken in orgs)
             {
