@@ -66,6 +66,11 @@ namespace Pellenex.ValvaRo.Collections.Workflow
                 CollectionLogger.Instance.Log("Unknown error from GetTable()", exception, Diagnostics.ReportLevelType.Error);
                 CollectionsMessageBox.Show(exception.Message, "Collections");
             }
+            catch (OleDbException exception)
+            {
+                CollectionLogger.Instance.Log("Unknown error from GetTable()", exception, Diagnostics.ReportLevelType.Error);
+                CollectionsMessageBox.Show(exception.Message, "Collections");
+            }
 
             return dataTable;
         }
