@@ -87,10 +87,9 @@ namespace Pellenex.ValvaRo.Collections.Workflow
                     {
                         if (currentOption == EditorColumns.Both || currentOption == EditorColumns.Description)
                         {
-                            // Only rows not already Modified are snapshotted. After the
-                            // description edit sets Modified, the path check below skips a second
-                            // clone of the same row.
-                            if (Location.RowState != EditorRowState.Modified.ToString())
+                            // Each edited row is snapshotted once. After the description edit adds
+                            // the clone, the path check below skips a second clone of the same row.
+                            if (modifiedrecords.Count == 0 || !ReferenceEquals(modifiedrecords[modifiedrecords.Count - 1], e))
                             {
                                 modifiedrecords.Add(e);
                             }
@@ -107,7 +106,7 @@ namespace Pellenex.ValvaRo.Collections.Workflow
                     {
                         if (currentOption == EditorColumns.Both || currentOption == EditorColumns.Path)
                         {
-                            if (Location.RowState != EditorRowState.Modified.ToString())
+                            if (modifiedrecords.Count == 0 || !ReferenceEquals(modifiedrecords[modifiedrecords.Count - 1], e))
                             {
                                 modifiedrecords.Add(e);
                             }
@@ -123,7 +122,7 @@ namespace Pellenex.ValvaRo.Collections.Workflow
 
                 CollectionLogger.Instance.Log("Replace All in locations", string.Empty);
 
-                // Pushes nothing when no previously unchanged row was edited, so an empty undo
+                // Pushes nothing when no row was edited, so an empty undo
                 // entry is never created.
                 if (modifiedrecords.Count > 0)
                 {
