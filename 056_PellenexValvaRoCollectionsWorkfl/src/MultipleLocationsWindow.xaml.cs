@@ -230,7 +230,16 @@ namespace Pellenex.ValvaRo.Collections.Workflow
             if (isFileSystemFolder)
             {
                 // Add the sub directories
-                string[] subDirectories = Directory.GetDirectories(folderPath);
+                string[] subDirectories;
+                try
+                {
+                    subDirectories = Directory.GetDirectories(folderPath);
+                }
+                catch (System.UnauthorizedAccessException e)
+                {
+                    CollectionLogger.Instance.Log("Reading sub folders by Multiple Locations Window", e);
+                    subDirectories = new string[0];
+                }
                 // Directory.GetDirectories gives no guaranteed order, so the subfolders are sorted
                 // to keep the tree order stable.
                 System.Array.Sort(subDirectories);
