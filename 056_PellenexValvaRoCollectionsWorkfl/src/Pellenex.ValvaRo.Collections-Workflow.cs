@@ -304,14 +304,14 @@ namespace Pellenex.ValvaRo.Collections.Workflow {
             this.LocationsAdded?.Invoke(this, e);
 
         /// <summary>
-        /// Raised on whichever thread failed, so the report is queued onto the dispatcher captured
-        /// in the constructor. The ExceptionObject is not always an Exception; the cast yields null
-        /// in that case.
+        /// Raised on whichever thread failed, so the report is run on the dispatcher captured in
+        /// the constructor and waited for before the handler returns. The ExceptionObject is not
+        /// always an Exception; the cast yields null in that case.
         /// </summary>
         private void CurrentDomain_UnhandledException(
             object sender,
             UnhandledExceptionEventArgs e) =>
-            this.dispatcher.BeginInvoke(
+            this.dispatcher.Invoke(
                 new ErrorDelegate(this.OnUnhandledException),
                 e.ExceptionObject as Exception);
 
