@@ -300,7 +300,11 @@ namespace Pellenex.ValvaRo.Workflow
       BackgroundWorker worker = sender as BackgroundWorker;
       worker.Dispose();
 
-      if (!_cancelled)
+      if (e.Error != null)
+      {
+        UpdateLabelText = "Error: " + e.Error.Message;
+      }
+      else if (!_cancelled)
       {
         // A cancelled run does not save, even if some locations were already changed before the
         // cancel.
