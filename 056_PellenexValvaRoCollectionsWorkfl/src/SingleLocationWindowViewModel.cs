@@ -477,8 +477,15 @@ namespace Pellenex.ValvaRo.Collections.Workflow
         protected override System.Collections.ObjectModel.ReadOnlyCollection<EditableFilingLocation> BuildFilingLocation()
         {
             // Prefixing must happen before the location is built, because Folder is read
-            // afterwards.
+            // afterwards. Setting Folder resets the usage, so the user's choice is put back
+            // unless the prefixed location locks it.
+            var usageTypeIndex = this.FilingLocationUsageTypeIndex;
             this.AddProtocolToFolderPath();
+            if (this.IsUsageEnabled)
+            {
+                this.FilingLocationUsageTypeIndex = usageTypeIndex;
+            }
+
             var filingUsageType = FilingLocationUsageType.DefaultFiling;
             // Any index other than 1 or 2 falls back to DefaultFiling.
             if (this.FilingLocationUsageTypeIndex == 1)
