@@ -988,9 +988,8 @@ namespace Pellenex.ValvaRo.Collections.Workflow.ViewModel
         {
             CollectionLogger.Instance.Log("Ondrop");
             // Only dropped files with the .mmcollection extension are added, and only while new
-            // collections are allowed. The cast assumes the drop carries FileDrop data; other drag
-            // formats give null here.
-            foreach (string item in (((string[])parameter.Data.GetData(DataFormats.FileDrop))
+            // collections are allowed. Drops without FileDrop data, such as text, add nothing.
+            foreach (string item in (((parameter.Data.GetData(DataFormats.FileDrop) as string[]) ?? new string[0])
                 .Where(item => this.IsValidFormat(item))))
             {
                 this.Add(item, CollectionType.Unknown);
@@ -1140,13 +1139,13 @@ namespace Pellenex.ValvaRo.Collections.Workflow.ViewModel
         // check if it is true that alteast any of the selected items is loaded
         private bool SelectionHasLoadedItems()
         {
-            return (GridView.SelectedItems.Cast<CollectionPanelItem>().Where(i => i.LoadStatus.Equals("loaded", StringComparison.OrdinalIgnoreCase)).Count() > 0);
+            return (GridView != null && GridView.SelectedItems.Cast<CollectionPanelItem>().Where(i => i.LoadStatus.Equals("loaded", StringComparison.OrdinalIgnoreCase)).Count() > 0);
         }
 
         // check if it is true that alteast any of the selected items is unloaded
         private bool SelectionHasUnloadedItems()
         {
-            return (GridView.SelectedItems.Cast<CollectionPanelItem>().Where(i => i.LoadStatus.Equals("unloaded", StringComparison.OrdinalIgnoreCase)).Count() > 0);
+            return (GridView != null && GridView.SelectedItems.Cast<CollectionPanelItem>().Where(i => i.LoadStatus.Equals("unloaded", StringComparison.OrdinalIgnoreCase)).Count() > 0);
         }
 
         /// <summary>
