@@ -816,9 +816,8 @@ namespace Pellenex.ValvaRo.Collections.Workflow.ViewModel
             {
                 object item = TabItem.GridView.SelectedItem;
                 usageType = ((EditableFilingLocation)item).UsageType;
-                // IsFileOnlyLocation is true when the usage type is not File, which is the reverse
-                // of what its name suggests.
-                this.IsFileOnlyLocation = (((EditableFilingLocation)item).UsageType != FilingLocationUsageType.File);
+                // IsFileOnlyLocation is true when the usage type is File.
+                this.IsFileOnlyLocation = (((EditableFilingLocation)item).UsageType == FilingLocationUsageType.File);
             }
 
             if (this.UsageChangedFromEditor != null)
