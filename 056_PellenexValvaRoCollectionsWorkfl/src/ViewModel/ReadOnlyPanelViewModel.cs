@@ -68,6 +68,10 @@ namespace Pellenex.ValvaRo.Collections.Workflow.ViewModel
                 },
                 (e) =>
                 {
+                    if (SelectedItem == null)
+                    {
+                        return false;
+                    }
                     ReadOnlyLocation location = (ReadOnlyLocation)SelectedItem.TabItem.GridView.SelectedItem;
                     if (location == null)
                     {
@@ -185,12 +189,13 @@ namespace Pellenex.ValvaRo.Collections.Workflow.ViewModel
             }
             else if (collectionPanelItem.CollectionType == CollectionType.StoresDB)
             {
-                // IsLoadedLocationsAvailable is not reset on this branch or on the one below, so
-                // the value from the last StoresIDX load remains.
+                // Loaded locations do not apply to this branch or to the one below.
+                IsLoadedLocationsAvailable = false;
                 Message = "This is a read only Qeep collection.";
             }
             else
             {
+                IsLoadedLocationsAvailable = false;
                 Message = "Invalid collection type.";
             }
             SelectedItem = reader;
