@@ -117,9 +117,9 @@ namespace Pellenex.ValvaRo.Collections.Workflow.ViewModel
             set
             {
                 showSelectedCommand = value;
-                // The name raised here differs from the property name, so bindings to
-                // EditorShowSelectedCommand are not told of the change.
-                RaisePropertyChanged("ShowSelectedCommand");
+                // The name raised here matches the property name, so bindings to
+                // EditorShowSelectedCommand are told of the change.
+                RaisePropertyChanged("EditorShowSelectedCommand");
             }
         }
 
