@@ -52,6 +52,8 @@ namespace Pellenex.ValvaRo.Collections.Workflow.ViewModel
             this.window = window;
             // The window's own title matches the caption shown in the custom bar.
             this.window.Title = title;
+
+            this.UpdateControlBox(window.WindowState);
         }
 
         public TitleBarViewModel(Window window, string iconSource, string title, bool controlBox)
