@@ -72,11 +72,11 @@ namespace Pellenex.ValvaRo.Collections.Workflow.ViewModel
         }
 
         /// <summary>
-        /// Cancel closes the dialog with a true result by default.
+        /// Cancel closes the dialog with a false result by default.
         /// </summary>
         protected virtual void OnCancel(object parameter)
         {
-            this.Exit(true);
+            this.Exit(false);
         }
 
         protected virtual void OnClosing(CancelEventArgs parameter)
