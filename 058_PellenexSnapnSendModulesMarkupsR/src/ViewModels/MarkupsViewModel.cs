@@ -193,8 +193,11 @@ namespace Pellenex.SnapnSend.Modules.MarkupsRepository.ViewModels
                     markup.Dispose();
                     Items.Remove(markup);
 
-                    FileInfo previewImageInfo = new FileInfo(markup.PreviewImagePath);
-                    previewImageInfo.Delete();
+                    if (!string.IsNullOrEmpty(markup.PreviewImagePath))
+                    {
+                        FileInfo previewImageInfo = new FileInfo(markup.PreviewImagePath);
+                        previewImageInfo.Delete();
+                    }
                 }
                 catch (Exception exc)
                 {
@@ -360,14 +363,14 @@ namespace Pellenex.SnapnSend.Modules.MarkupsRepository.ViewModels
                 try
                 {
                     FileInfo fileInfo = new FileInfo(sortedItems[j].FilePath);
-                    FileInfo previewImageInfo = new FileInfo(sortedItems[j].PreviewImagePath);
+                    FileInfo previewImageInfo = string.IsNullOrEmpty(sortedItems[j].PreviewImagePath) ? null : new FileInfo(sortedItems[j].PreviewImagePath);
                     
                     // The item leaves Items and is disposed before its files are deleted, even if
                     // a delete then throws.
                     Items.Remove(sortedItems[j]);
                     sortedItems[j].Dispose();
                     fileInfo.Delete();
-                    previewImageInfo.Delete();
+                    previewImageInfo?.Delete();
                 }
                 catch (Exception exc)
                 {
