@@ -332,7 +332,7 @@ namespace Pellenex.ValvaRo.StoresDb
 
             using (SQLiteCommand getCollections = sqlStoresDb.CreateCommand())
             {
-                getCollections.CommandText = "SELECT path FROM Collections WHERE type=@type and path LIKE @protocol";
+                getCollections.CommandText = "SELECT collectionId FROM Collections WHERE type=@type and path LIKE @protocol";
                 getCollections.Parameters.AddWithValue("@type", type);
                 getCollections.Parameters.AddWithValue("@protocol", @"%""protocol"":%""" + protocol + @"""%");
 
