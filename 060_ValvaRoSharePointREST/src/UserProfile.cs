@@ -332,9 +332,9 @@ namespace ValvaRo.SharePoint.REST
                 IntPtr username = IntPtr.Zero;
                 IntPtr domain = IntPtr.Zero;
                 IntPtr password = IntPtr.Zero;
-                username = Marshal.AllocCoTaskMem(maxUserName);
-                domain = Marshal.AllocCoTaskMem(maxDomain);
-                password = Marshal.AllocCoTaskMem(maxPassword);
+                username = Marshal.AllocCoTaskMem(maxUserName * 2);
+                domain = Marshal.AllocCoTaskMem(maxDomain * 2);
+                password = Marshal.AllocCoTaskMem(maxPassword * 2);
 
                 if (!CredUnPackAuthenticationBuffer(
                         getAuthFlag ? 1 : 0,
@@ -356,9 +356,9 @@ namespace ValvaRo.SharePoint.REST
                     {
                         // The retry happens once only, using the sizes reported by the first call.
                         // Any second failure becomes a Win32Exception.
-                        username = Marshal.ReAllocCoTaskMem(username, maxUserName);
-                        domain = Marshal.ReAllocCoTaskMem(domain, maxDomain);
-                        password = Marshal.ReAllocCoTaskMem(password, maxPassword);
+                        username = Marshal.ReAllocCoTaskMem(username, maxUserName * 2);
+                        domain = Marshal.ReAllocCoTaskMem(domain, maxDomain * 2);
+                        password = Marshal.ReAllocCoTaskMem(password, maxPassword * 2);
                         if (!CredUnPackAuthenticationBuffer(getAuthFlag ? 1 : 0, outBuffer, outBufferSize, username, ref maxUserName, domain, ref maxDomain, password, ref maxPassword))
                         {
                             throw new Win32Exception(Marshal.GetLastWin32Error());
