@@ -322,15 +322,15 @@ namespace MmSearch
                     case Keys.Down:
                         OffsetIndex(1);
                         // OffsetIndex either moves to a location row or only opens the list. When
-                        // it only opens the list, SelectedItem is null and the text is left
-                        // unchanged.
-                        location = (Location)SelectedItem;
+                        // it only opens the list, SelectedItem is null or a header row, not a
+                        // location, and the text is left unchanged.
+                        location = SelectedItem as Location;
                         e.Handled = true;
                         break;
 
                     case Keys.Up:
                         OffsetIndex(-1);
-                        location = (Location)SelectedItem;
+                        location = SelectedItem as Location;
                         e.Handled = true;
                         break;
 
