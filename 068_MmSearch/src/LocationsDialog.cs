@@ -606,7 +606,7 @@ namespace MmSearch
                         // The range check stops a cell event for a row past the current list from
                         // indexing out of range. The bold font is created once from the first used
                         // cell's font, reused for later cells, and released in Dispose.
-                        if (e.RowIndex < visibleLocations.Count && (visibleLocations[e.RowIndex] as FilingLocation).Used)
+                        if (e.RowIndex >= 0 && e.RowIndex < visibleLocations.Count && (visibleLocations[e.RowIndex] as FilingLocation).Used)
                         {
                                 if (boldFont == null)
                                 {
@@ -654,9 +654,9 @@ namespace MmSearch
                 {
                         CheckDisposed();
 
-                        // Enter closes the dialog with OK. OnClosing still runs its confirmation
-                        // and may cancel the close.
-                        if (((e.KeyCode & Keys.KeyCode) == Keys.Return))
+                        // Enter closes the dialog with OK when a row is selected. OnClosing still
+                        // runs its confirmation and may cancel the close.
+                        if (((e.KeyCode & Keys.KeyCode) == Keys.Return) && locationsView.SelectedRows.Count > 0)
                         {
                                 this.DialogResult = DialogResult.OK;
                                 e.Handled = true;
