@@ -99,6 +99,7 @@ namespace MmSearch
 
             // processingLabelTimer settings
             this.processingLabelTimer = new System.Timers.Timer();
+            this.processingLabelTimer.SynchronizingObject = this;
             this.processingLabelTimer.Elapsed += ProcessingLabelTimer_Elapsed;
 
             this.searchTabControl.Deselected += SearchTabControl_Deselected;
@@ -1405,7 +1406,9 @@ namespace MmSearch
 
                 // An IOException here means the search index cannot be read. The user is told, and
                 // the application is asked to exit.
+                this.resultsView.LoadingResultsPicture.Visible = false;
                 Application.Exit();
+                return;
             }
             finally
             {
