@@ -80,7 +80,7 @@ namespace MmSearch
 
         #region ============================= Private methods =========================================
         /// <summary>
-        /// Only the timer is owned and released here.
+        /// Only the timer is owned and released here; the handlers wired to the shared objects are detached.
         /// </summary>
         private void Dispose(bool disposing)
         {
@@ -90,6 +90,12 @@ namespace MmSearch
                 {
                     this.userInputTimer.Dispose();
                 }
+
+                this.termBox.TextChanged -= this.TermBox_TextChanged;
+                this.optionsViewModel.PropertyChanged -= this.OptionsViewModel_PropertyChanged;
+                this.splitter.SplitterMoved -= this.OnSplitterMoved;
+                this.optionsViewModel.Options.Changed -= this.Options_Changed;
+                this.optionsViewModel.Collapsed -= this.Options_Collapsed;
 
                 this.disposed = true;
             }
