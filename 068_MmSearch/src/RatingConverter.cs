@@ -9,7 +9,8 @@ namespace MmSearch
 {
     /// <summary>
     /// Returns true when the bound rating equals the float given as ConverterParameter, so one star
-    /// control lights per value. ConvertBack writes that star's parameter back.
+    /// control lights per value. ConvertBack writes the checked star's parameter back; an
+    /// unchecked star changes nothing.
     /// </summary>
     class RatingConverter : IValueConverter
     {
@@ -25,7 +26,9 @@ namespace MmSearch
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            return parameter;
+            if (!(value is bool && (bool)value))
+                return Binding.DoNothing;
+            return float.Parse(parameter.ToString(), CultureInfo.InvariantCulture);
         }
     }
 }
