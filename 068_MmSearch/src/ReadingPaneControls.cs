@@ -41,9 +41,11 @@ namespace MmSearch
                         // Vertical orientation places the panels side by side, so the second panel
                         // sits on the right.
                         split.Orientation = Orientation.Vertical;
+                        split.Panel2Collapsed = false;
                         break;
                     case ReadingPane.Bottom:
                         split.Orientation = Orientation.Horizontal;
+                        split.Panel2Collapsed = false;
                         break;
                     case ReadingPane.Off:
                         split.Panel2Collapsed = true;
