@@ -662,8 +662,8 @@ namespace MmSearch {
 
       ExecuteBusy(() => {
         lock (this.results) {
-          // The finally block clears updatingResults and raises ProcessFinished even when the
-          // search was cancelled or the restore throws.
+          // The finally block hides the loading picture, clears updatingResults and raises
+          // ProcessFinished even when the search was cancelled or the restore throws.
           try {
             // If the search has not been cancelled, sort and update results display
             if (!sender.Finish) {
@@ -671,10 +671,10 @@ namespace MmSearch {
               // Restore runs after the row count is set, because selection and scroll positions
               // need the rows to exist.
               this.RestoreView();
-              loadingResultsPicture.Visible = false;
             }
           }
           finally {
+            loadingResultsPicture.Visible = false;
             this.updatingResults = false;
             this.OnProcessFinished(sender);
           }
@@ -1054,9 +1054,11 @@ namespace MmSearch {
         if (e.RowIndex < 0 || e.ColumnIndex < 0)
           return;
         
-        // Opening runs on a pool thread, so failures inside it are not caught by the handler
-        // below.
-        Task.Factory.StartNew(() => this.filerCacheOperations.OpenLocations(this.SelectedLocations));
+        // Opening runs on a pool thread; its failures are reported by the continuation, not by
+        // the handler below.
+        List<ValvaRo.Search.Location> locations = this.SelectedLocations.ToList();
+        Task.Factory.StartNew(() => this.filerCacheOperations.OpenLocations(locations))
+          .ContinueWith(t => this.OnAnnounce(new Report(ReportLevelType.Error, this, "Error opening emails", t.Exception.GetBaseException().Message)), CancellationToken.None, TaskContinuationOptions.OnlyOnFaulted, TaskScheduler.FromCurrentSynchronizationContext());
 
       }
       catch (Exception ex) {
@@ -1140,6 +1142,8 @@ namespace MmSearch {
       // 1 cycle later
       int row = e.RowIndex;
       int count = this.rowHeaders.Count;
+      if (row < 0)
+        return;
       // Formatting can arrive for rows not yet covered by the header list; it is reported and
       // skipped.
       if (row >= count) {
@@ -1163,7 +1167,9 @@ namespace MmSearch {
 
       // ENTER key pressed
       if ((e.KeyCode & Keys.KeyCode) == Keys.Return) {
-        Task.Factory.StartNew(() => this.filerCacheOperations.OpenLocations(this.SelectedLocations));
+        List<ValvaRo.Search.Location> locations = this.SelectedLocations.ToList();
+        Task.Factory.StartNew(() => this.filerCacheOperations.OpenLocations(locations))
+          .ContinueWith(t => this.OnAnnounce(new Report(ReportLevelType.Error, this, "Error opening emails", t.Exception.GetBaseException().Message)), CancellationToken.None, TaskContinuationOptions.OnlyOnFaulted, TaskScheduler.FromCurrentSynchronizationContext());
 
         // Flag as handled
         return true;
