@@ -236,10 +236,17 @@ namespace MmSearch
                 // values are ignored.
                 if (key.GetValueKind(value) == RegistryValueKind.String)
                 {
-                    // A blank path or a missing file throws out of this loop, so the remaining
-                    // values under the key are not processed.
+                    // A blank path throws out of this loop, so the remaining values under the key
+                    // are not processed; a missing file is reported as a warning and skipped.
                     var script = (string)key.GetValue(value);
-                    ExecuteScript(script);
+                    try
+                    {
+                        ExecuteScript(script);
+                    }
+                    catch (IOException)
+                    {
+                        OnAnnounce(new Report(ReportLevelType.Warning, this, PrivacyLevelType.None, "Script not found", script));
+                    }
                 }
             }
         }
