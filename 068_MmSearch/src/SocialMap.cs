@@ -277,7 +277,11 @@ namespace MmSearch
         /// <param name="e">Event arguments.</param>
         private void Control_SwitchToPreviewTab(object sender, ReportEventArgs e)
         {
-            this.SwitchToPreviewTab(sender, e);
+            var handler = this.SwitchToPreviewTab;
+            if (handler != null)
+            {
+                handler(sender, e);
+            }
         }
 
         /// <summary>
