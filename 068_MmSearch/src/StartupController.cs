@@ -110,11 +110,11 @@ namespace MmSearch
                 this.OnAnnounce(new Report(this, "Begin closing sub-controllers"));
                 // This is the reverse of the creation order in Start, so a later controller is
                 // closed before an earlier one.
-                this.controllerProtocols.Dispose();
-                this.controllerIndexerComponents.Dispose();
-                this.controllerCacheFiler.Dispose();
-                this.controllerShellExtension.Dispose();
-                this.controllerCyredor.Dispose();
+                if (this.controllerProtocols != null) this.controllerProtocols.Dispose();
+                if (this.controllerIndexerComponents != null) this.controllerIndexerComponents.Dispose();
+                if (this.controllerCacheFiler != null) this.controllerCacheFiler.Dispose();
+                if (this.controllerShellExtension != null) this.controllerShellExtension.Dispose();
+                if (this.controllerCyredor != null) this.controllerCyredor.Dispose();
                 this.OnAnnounce(new Report(this, "Finished closing sub-controllers"));
 
                 this.disposed = true;
