@@ -397,9 +397,13 @@ namespace Pellenex.SnapnSendCustomControlLib.MarkupGraphicalViewEdit
 		{
 			if(_itemsPanel != null)
 			{
-				// PresentationSource is null while the panel is not in a shown window, and this
-				// line does not guard against that.
+				// PresentationSource is null while the panel is not in a shown window; no snapshot
+				// is taken then.
 				var source = PresentationSource.FromVisual(_itemsPanel);
+				if(source == null)
+				{
+					return;
+				}
 				// TransformToDevice scales device-independent units to pixels; at 144 DPI M11 is
 				// 1.5, so a 400-unit-wide panel gives a 600-pixel bitmap rendered at 144 DPI.
 				System.Windows.Media.Matrix transform = source.CompositionTarget.TransformToDevice;
