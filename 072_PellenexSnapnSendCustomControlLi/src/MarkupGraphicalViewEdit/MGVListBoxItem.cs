@@ -483,7 +483,7 @@ namespace Pellenex.SnapnSendCustomControlLib.MarkupGraphicalViewEdit
 
 				// Clicking an unselected item moves only that item. Clicking a selected item in
 				// multi-select mode moves every selected container.
-				if (!IsSelected)
+				if (!IsSelected || _parent.SelectionMode == SelectionMode.Single)
 					_selectedItems.Add(this);
 				else
 					if (_parent.SelectionMode != SelectionMode.Single)
