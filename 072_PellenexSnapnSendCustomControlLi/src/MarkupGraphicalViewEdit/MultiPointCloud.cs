@@ -44,6 +44,7 @@ namespace Pellenex.SnapnSendCustomControlLib.MarkupGraphicalViewEdit
 		public MultiPointCloud()
 			: base()
 		{
+			SetCurrentValue(PointsProperty, new List<Point>());
 		}
 
 		/// <summary>
