@@ -33,6 +33,7 @@ namespace Pellenex.SnapnSendCustomControlLib.MarkupTextViewEdit
                         // Ctrl is checked before Shift, so Ctrl+Shift toggles rather than
                         // extending a range.
                         Selector.SetIsSelected(this, !Selector.GetIsSelected(this));
+                        e.Handled = true;
                     }
                     else if (Keyboard.IsKeyDown(Key.LeftShift) || Keyboard.IsKeyDown(Key.RightShift))
                     {
@@ -51,6 +52,7 @@ namespace Pellenex.SnapnSendCustomControlLib.MarkupTextViewEdit
                         // such as ones virtualized off screen.
                         for (int i = 0; i < ParentListBox.Items.Count; i++)
                         {
+                            if (ParentListBox.ItemContainerGenerator.ContainerFromIndex(i) == null) continue;
                             if (i < max) Selector.SetIsSelected(ParentListBox.ItemContainerGenerator.ContainerFromIndex(i), false);
                             else if (i <= min) Selector.SetIsSelected(ParentListBox.ItemContainerGenerator.ContainerFromIndex(i), true);
                             else Selector.SetIsSelected(ParentListBox.ItemContainerGenerator.ContainerFromIndex(i), false);
@@ -63,6 +65,7 @@ namespace Pellenex.SnapnSendCustomControlLib.MarkupTextViewEdit
                         {
                             // Every other container is cleared before this one is set, so exactly
                             // one item stays selected.
+                            if (ParentListBox.ItemContainerGenerator.ContainerFromIndex(i) == null) continue;
                             if (i != itemIndex) Selector.SetIsSelected(ParentListBox.ItemContainerGenerator.ContainerFromIndex(i), false);
                         }
                         Selector.SetIsSelected(this, true);
