@@ -238,7 +238,7 @@ internal class GraphEngine
                 {
                     // The id is looked up by the sending guid only while it is still unknown. Once
                     // found, it is kept for later rounds so the search is not repeated.
-                    if (messageId == null)
+                    if (string.IsNullOrEmpty(messageId))
                     {
                         Message message = await this.FindMessageBySendingItemGuidAsync(sendingItemGuid);
                         messageId = ((message != null) ? message.Id : null);
