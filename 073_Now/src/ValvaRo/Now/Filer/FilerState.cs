@@ -22,7 +22,7 @@ namespace ValvaRo.Now.Filer
             {
                 // CreateSubKey opens the key or creates it, so the first write needs no setup.
                 // Failures are only logged, which means a reader can see the previous value.
-                using (var key = Registry.CurrentUser.CreateSubKey(FilerStateKey))
+                using (var key = Registry.CurrentUser.CreateSubKey(FilerStateKey, RegistryKeyPermissionCheck.ReadWriteSubTree, RegistryOptions.Volatile))
                 {
                     // DWORD 1 means disconnected and 0 means connected.
                     key?.SetValue(NowDisconnectedValue, disconnected ? 1 : 0, RegistryValueKind.DWord);
