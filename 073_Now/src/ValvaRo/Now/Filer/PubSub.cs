@@ -666,8 +666,18 @@ namespace ValvaRo.Now.Filer
                         return false;
                     }
 
+                    if (_isDisposed)
+                    {
+                        return false;
+                    }
+
                     // Create new client with fresh URI
                     await RecreateClient(clientAccessUri).ConfigureAwait(false);
+                    if (_isDisposed)
+                    {
+                        await _client.StopAsync().ConfigureAwait(false);
+                        return false;
+                    }
                     Util.Log($"Successfully reconnected via {trigger}!");
                     _needsReconnection = false;
                     _reconnectionAttemptCount = 0;
@@ -685,7 +695,14 @@ namespace ValvaRo.Now.Filer
                 // Cleared before the lock is released, so the next waiter does not see a stale
                 // true and give up.
                 _isReconnecting = false;
-                _reconnectionLock.Release();
+                try
+                {
+                    _reconnectionLock.Release();
+                }
+                catch (ObjectDisposedException)
+                {
+                    // The lock was disposed during the attempt; nothing is left to release.
+                }
             }
         }
 
