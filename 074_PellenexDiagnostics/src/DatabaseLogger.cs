@@ -164,12 +164,12 @@ namespace Pellenex.Diagnostics
 
                 if (maxMessageId != -1)
                 {
-                    // Only a long is formatted into this SQL. SELECT * also copies the source
-                    // MessageId values, so both Messages tables must have the same column order.
+                    // Only a long is formatted into this SQL. MessageId is not copied, so
+                    // AUTOINCREMENT assigns new IDs in source order.
                     string insertCommandValue = string.Format(
                         CultureInfo.InvariantCulture,
-                        "INSERT INTO Messages " +
-                        "\tSELECT * FROM source.Messages" +
+                        "INSERT INTO Messages (Time, ReportLevel, Context, PrivacyLevel, Message, Data, Thread) " +
+                        "\tSELECT Time, ReportLevel, Context, PrivacyLevel, Message, Data, Thread FROM source.Messages" +
                         "\t\tWHERE " +
                         "\t\t\tReportLevel IN ('Critical', 'Error') " +
                         "\t\t\tOR " +
@@ -563,8 +563,8 @@ namespace Pellenex.Diagnostics
         }
 
         /// <summary>
-        /// The caller must hold MessageFlushLock. This drains the queue until it is empty,
-        /// including reports enqueued meanwhile, and writes them all in one transaction.
+        /// The caller must hold MessageFlushLock. This writes the reports queued when it starts in
+        /// one transaction and removes them from the queue only after the commit.
         /// </summary>
         protected virtual void FlushMessageBufferUnlocked()
         {
@@ -576,19 +576,26 @@ namespace Pellenex.Diagnostics
 
                 using (SQLiteTransaction transaction = connection.BeginTransaction())
                 {
+                    int writtenCount = 0 ;
                     using (SQLiteCommand insertCommand = CreateInsertMessageCommand(connection, transaction))
                     {
-                        Tuple<DateTime, Report> messageRecord ;
-                        while (this.MessageBuffer.TryDequeue(out messageRecord))
+                        foreach (Tuple<DateTime, Report> messageRecord in this.MessageBuffer)
                         {
                             DateTime timestamp = messageRecord.Item1 ;
                             Report message = messageRecord.Item2 ;
 
                             InsertMessage(insertCommand, timestamp, message) ;
+                            writtenCount++ ;
                         }
                     }
 
                     transaction.Commit() ;
+
+                    Tuple<DateTime, Report> committedRecord ;
+                    for (int i = 0; i < writtenCount; i++)
+                    {
+                        this.MessageBuffer.TryDequeue(out committedRecord) ;
+                    }
                 }
             }
         }
