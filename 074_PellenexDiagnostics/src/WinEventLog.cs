@@ -236,9 +236,11 @@ namespace Pellenex.Diagnostics
 
                 command.Parameters.AddWithValue("@timegenerated", entry.TimeGenerated);
                 command.Parameters.AddWithValue("@source", entry.Source);
+                string exceptionInfo;
+                dictionary.TryGetValue("Exception Info", out exceptionInfo);
                 command.Parameters.AddWithValue("@application", dictionary["Application"]);
                 command.Parameters.AddWithValue("@level", entry.EntryType.ToString());
-                command.Parameters.AddWithValue("@exceptioninfo", dictionary["Exception Info"]);
+                command.Parameters.AddWithValue("@exceptioninfo", (object)exceptionInfo ?? DBNull.Value);
                 command.Parameters.AddWithValue("@message", entry.Message);
 
                 command.ExecuteNonQuery();
