@@ -34,12 +34,12 @@ namespace ValvaRo.AuthenticationUI
 
 			this.InitializeComponent();
 
-			// The legacy browser gets its handler here, but nothing in this class navigates it;
-			// AuthorizationUri is used only on the WebView2 path.
+			// The legacy browser gets its handler here and is pointed at AuthorizationUri.
 			if (!UserSettings.EnableWebview2Authentication)
 			{
 				this.webBrowser.Visibility = Visibility.Visible;
 				this.webBrowser.Navigated += this.WebBrowser_Navigated;
+				this.webBrowser.Source = this.AuthorizationUri;
 			}
 
 			// A blank or null title falls back to the generic Graph caption.
