@@ -19,6 +19,7 @@ namespace Pellenex.ValvaRo.Search.Graph
 		private readonly LyncClient client;
 
 		private IAsyncResult contactSearch;
+		private readonly System.Threading.ManualResetEvent contactSearchDone = new System.Threading.ManualResetEvent(false);
 		private Contact contact;
 		private bool buildContact;
 
@@ -65,7 +66,7 @@ namespace Pellenex.ValvaRo.Search.Graph
 				{
 					// Blocks until the asynchronous search has completed; the flag stays true if
 					// the search found no contact.
-					while (!this.contactSearch.AsyncWaitHandle.WaitOne())
+					while (!this.contactSearchDone.WaitOne())
 					{
 						;
 					}
@@ -199,19 +200,26 @@ namespace Pellenex.ValvaRo.Search.Graph
 			// UI thread.
 			contactSearch = this.client.ContactManager.BeginSearch(this.emailAddress, result =>
 				{
-					OnAnnounce(new Report(ReportLevelType.Information, this, "Finding contact", this.emailAddress)); // Not localized
-					var searchResults = this.client.ContactManager.EndSearch(result);
-					var contacts = searchResults.Contacts;
-					if (contacts.Count > 0)
+					try
 					{
-						// Assume that the first contact is correct.
-						this.contact = contacts[0];
-						this.contact.ContactInformationChanged += Contact_ContactInformationChanged;
-						this.buildContact = false;
-						this.buildImage = true;
-						this.buildContactCard = true;
-						this.buildContactAvailability = true;
-						OnStatusChanged();
+						OnAnnounce(new Report(ReportLevelType.Information, this, "Finding contact", this.emailAddress)); // Not localized
+						var searchResults = this.client.ContactManager.EndSearch(result);
+						var contacts = searchResults.Contacts;
+						if (contacts.Count > 0)
+						{
+							// Assume that the first contact is correct.
+							this.contact = contacts[0];
+							this.contact.ContactInformationChanged += Contact_ContactInformationChanged;
+							this.buildContact = false;
+							this.buildImage = true;
+							this.buildContactCard = true;
+							this.buildContactAvailability = true;
+							OnStatusChanged();
+						}
+					}
+					finally
+					{
+						this.contactSearchDone.Set();
 					}
 				}, null);
 		}
@@ -241,6 +249,7 @@ namespace Pellenex.ValvaRo.Search.Graph
 						this.image.BeginInit();
 						try
 						{
+							this.image.CacheOption = Media.Imaging.BitmapCacheOption.OnLoad;
 							this.image.StreamSource = source;
 						}
 						finally
