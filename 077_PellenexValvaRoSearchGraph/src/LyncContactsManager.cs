@@ -67,25 +67,28 @@ namespace Pellenex.ValvaRo.Search.Graph
 		{
 			CheckDisposed();
 			
-			if (this.subscription != null)
+			lock (this.contactsLock)
 			{
-				// Existing contacts are unsubscribed and disposed so a new document set starts
-				// with an empty cache.
-				this.subscription.Unsubscribe();
-				foreach (var contact in this.subscription.Contacts)
+				if (this.subscription != null)
 				{
-					this.subscription.RemoveContact(contact);
+					// Existing contacts are unsubscribed and disposed so a new document set starts
+					// with an empty cache.
+					this.subscription.Unsubscribe();
+					foreach (var contact in this.subscription.Contacts)
+					{
+						this.subscription.RemoveContact(contact);
+					}
 				}
+				foreach (var contact in this.contacts.Values)
+				{
+					contact.Announce -= RelayAnnounce;
+					contact.Dispose();
+				}
+				this.contacts.Clear();
+				// Sign-in state is re-read so contacts created after a state change use or skip the
+				// client accordingly.
+				this.signedIn = (Client != null) && (Client.State == ClientState.SignedIn);
 			}
-			foreach (var contact in this.contacts.Values)
-			{
-				contact.Announce -= RelayAnnounce;
-				contact.Dispose();
-			}
-			this.contacts.Clear();
-			// Sign-in state is re-read so contacts created after a state change use or skip the
-			// client accordingly.
-			this.signedIn = (Client != null) && (Client.State == ClientState.SignedIn);
 		}
 
 		public void BeginLoadingContacts()
@@ -102,7 +105,12 @@ namespace Pellenex.ValvaRo.Search.Graph
 			{
 				// Reading Contact blocks until each contact's search completes; contacts with no
 				// match are left out of the subscription.
-				var contacts = this.Contacts.Values.Select(value =>
+				List<LyncContact> values;
+				lock (this.contactsLock)
+				{
+					values = this.Contacts.Values.ToList();
+				}
+				var contacts = values.Select(value =>
 						new {value, contact = value.Contact}).Where(e => e.contact != null).Select(e => e.contact).ToList();
 				this.subscription.AddContacts(contacts);
 
@@ -115,17 +123,20 @@ namespace Pellenex.ValvaRo.Search.Graph
 		{
 			CheckDisposed();
 
-			LyncContact contact;
-			if (this.contacts.TryGetValue(emailAddress, out contact))
+			lock (this.contactsLock)
 			{
+				LyncContact contact;
+				if (this.contacts.TryGetValue(emailAddress, out contact))
+				{
+					return contact;
+				}
+
+				// While signed out the contact gets no client, so it never searches.
+				contact = new LyncContact(emailAddress, (this.signedIn) ? this.Client : null);
+				contact.Announce += RelayAnnounce;
+				this.Contacts.Add(emailAddress, contact);
 				return contact;
 			}
-
-			// While signed out the contact gets no client, so it never searches.
-			contact = new LyncContact(emailAddress, (this.signedIn) ? this.Client : null);
-			contact.Announce += RelayAnnounce;
-			this.Contacts.Add(emailAddress, contact);
-			return contact;
 		}
 
 		/// <summary>
@@ -205,5 +216,7 @@ namespace Pellenex.ValvaRo.Search.Graph
 		}
 
 		private readonly Dictionary<string, LyncContact> contacts = new Dictionary<string, LyncContact>(StringComparer.OrdinalIgnoreCase);
+
+		private readonly object contactsLock = new object();
 	}
 }
