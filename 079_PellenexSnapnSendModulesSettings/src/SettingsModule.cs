@@ -17,6 +17,7 @@ namespace Pellenex.SnapnSend.Modules.Settings
     {
         private readonly IEventAggregator _eventAggregator;
         private readonly IRegionManager _regionManager;
+        private bool _settingsViewRegistered;
 
         /// <summary>
         /// The container is accepted but not kept; only the region manager and event aggregator are
@@ -42,7 +43,12 @@ namespace Pellenex.SnapnSend.Modules.Settings
 
         private void OnEditSettings(object parameter)
         {
-            // Each publish registers the view type with the shell region again.
+            // The view type is registered with the shell region on the first publish only.
+            if (_settingsViewRegistered)
+            {
+                return;
+            }
+            _settingsViewRegistered = true;
             _regionManager.RegisterViewWithRegion("ShellWindowRegion", typeof(SettingsView));
         }
     }
