@@ -28,14 +28,14 @@ namespace ValvaRo.Mmo365
         {
             registry = Registry.CurrentUser.OpenSubKey(@"Software\brineLix\ValvaRo\Mmo365");
 
-            object o = registry.GetValue("Reference");
+            object o = registry?.GetValue("Reference");
             if (o != null)
             {
                 account = o.ToString();
             }
             logger.Log("EwsHandler connecting", account, ReportLevelType.Verbose);
 
-            o = registry.GetValue("Password");
+            o = registry?.GetValue("Password");
             if (o != null)
             {
                 password = o.ToString();
@@ -63,13 +63,17 @@ namespace ValvaRo.Mmo365
         {
             service = new ExchangeService(ExchangeVersion.Exchange2013);
 
-            if (ewsToken != "")
+            if (!string.IsNullOrEmpty(ewsToken))
             {
                 service.HttpHeaders.Add("Authorization", "bearer " + ewsToken);
                 Console.WriteLine("EwsHandler using bearer token");
             }
+            else
+            {
+                service.Credentials = new WebCredentials(account, password);
+            }
 
-            service.TraceEnabled = true;
+            service.TraceEnabled = false;
             service.TraceFlags = (TraceFlags)Int64.MaxValue;
 
             service.Url = new Uri(global::Common.Registry.UserSettings.ExchangeWebServicesUrl);

@@ -44,6 +44,20 @@ namespace Microsoft.Exchange.WebServices.Data
         internal override string AuthorizationHeader => "Bearer " + token;
     }
 
+    public sealed class WebCredentials : ExchangeCredentials
+    {
+        private readonly string username;
+        private readonly string password;
+
+        public WebCredentials(string username, string password)
+        {
+            this.username = username;
+            this.password = password;
+        }
+
+        internal override string AuthorizationHeader => "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(username + ":" + password));
+    }
+
     public class ServerBusyException : Exception
     {
         public ServerBusyException(string message, int backOffMilliseconds)
