@@ -115,7 +115,7 @@ namespace ValvaRo.Mmo365
                     "the%20%23MicrosoftGraph%20Connect%20app%20%40OfficeDev&amp;url=https://github.com/microsoftgraph/nodejs-connect-rest-sample'>Share on Twitter</a> </td> " +
                     "</tr> </tbody> </table> </div>" +
                     "</body> </html>",
-                    messageAddress);
+                    messageAddress).Wait();
 
                 Console.WriteLine("\nEmail sent! \n");
                 Console.WriteLine();
