@@ -269,6 +269,13 @@ namespace Pellenex.ValvaRo.Indexer
 			if (disposing && !this.disposed)
 			{
 				this.Stop();
+				if (this.indexView != null)
+				{
+					this.indexView.Closing -= this.IndexerStatusView_Closing;
+					this.indexView.Close();
+					this.indexView = null;
+				}
+
 				this.disposed = true;
 			}
 		}
