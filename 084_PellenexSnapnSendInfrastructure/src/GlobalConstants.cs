@@ -120,8 +120,8 @@ namespace Pellenex.SnapnSend.Infrastructure
         public string FileDialogFilterString_ScreenSnapFile
         {
             // SnapnSendFileExtension already starts with a dot, so this produces
-            // "(..ssfx)|*..ssfx".
-            get { return Pellenex.SnapnSend.Infrastructure.Properties.Resources.SnapnSendFile + " (." + SnapnSendFileExtension + ")|*." + SnapnSendFileExtension; }
+            // "(.ssfx)|*.ssfx".
+            get { return Pellenex.SnapnSend.Infrastructure.Properties.Resources.SnapnSendFile + " (" + SnapnSendFileExtension + ")|*" + SnapnSendFileExtension; }
         }
 
         public List<double> SupportedFontSizes
