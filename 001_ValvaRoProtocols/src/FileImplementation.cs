@@ -252,7 +252,7 @@ namespace ValvaRo.Protocols
         var threadId = -1;
         using (var task = new Task(() =>
                {
-                 threadId = Thread.CurrentThread.ManagedThreadId;
+                 threadId = AppDomain.GetCurrentThreadId();
                  exists = ItemExists(path);
                }))
         {

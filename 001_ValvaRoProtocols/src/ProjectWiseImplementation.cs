@@ -280,9 +280,9 @@ namespace ValvaRo.Protocols
             try
             {
                 threadId = -1;
-                // The worker records its managed thread id so a stalled File.Exists call can be
+                // The worker records its native thread id so a stalled File.Exists call can be
                 // cancelled from outside.
-                using (var task = new Task(delegate { threadId = System.Threading.Thread.CurrentThread.ManagedThreadId; exists = File.Exists(path); }))
+                using (var task = new Task(delegate { threadId = AppDomain.GetCurrentThreadId(); exists = File.Exists(path); }))
                 {
                     task.Start();
                     // If the timeout passes, the result stays false unless the cancelled call had
