@@ -110,14 +110,13 @@ namespace Pellenex.ValvaRo.Collections.Utilities.IO
 
       try
       {
-        // Only UnauthorizedAccessException is caught; other IO failures, such as a sharing
-        // violation, propagate to the caller.
+        // A denied open and other IO failures, such as a sharing violation, leave it unreadable.
         using (FileStream fileStream = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.Read))
         {
           readable = true;
         }
       }
-      catch (UnauthorizedAccessException unauthorized)
+      catch (Exception ex) when (ex is UnauthorizedAccessException || ex is IOException)
       {
         readable = false;
       }
