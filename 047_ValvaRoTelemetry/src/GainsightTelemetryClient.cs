@@ -131,8 +131,8 @@ namespace ValvaRo.Telemetry
                 _identified = true;
                 Track("session_started", new Dictionary<string, object>
                 {
-                    { "date", DateTime.UtcNow.ToString("yyyy-MM-dd") },
-                    { "time", DateTime.UtcNow.ToString("HH:mm:ss") }
+                    { "date", DateTime.UtcNow.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture) },
+                    { "time", DateTime.UtcNow.ToString("HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture) }
                 });
                 LogTelemetry("Identified: " + pxUserId);
             }
