@@ -26,11 +26,16 @@ namespace ValvaRo.AutoDiscovery
 		}
 
 		/// <summary>
-		/// Every click builds a new worker, and no shown code disables the button, so a second
-		/// click while one runs starts a second discovery over the same statistics.
+		/// Repeat clicks are ignored while an earlier worker is still busy, so the shared OneDrive
+		/// statistics are only reset between runs.
 		/// </summary>
 		private async void DiscoverLocationsButton_Click(object sender, RoutedEventArgs e)
 		{
+			if (_worker != null && _worker.IsBusy)
+			{
+				return;
+			}
+
 			ResetOneDriveFields();
 
 			ProgressStateLabel.Content = "Discovery Running...";

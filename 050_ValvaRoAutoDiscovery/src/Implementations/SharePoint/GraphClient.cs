@@ -101,6 +101,7 @@ namespace ValvaRo.AutoDiscovery.Implementations.SharePoint
         private static Microsoft.Kiota.Abstractions.Authentication.IAuthenticationProvider CreateAuthorizationProvider(string clientId, string authority, string[] scopes)
         {
             var clientApplication = PublicClientApplicationBuilder.Create(clientId)
+                                                    .WithAuthority(authority)
                                                     .WithRedirectUri("https://login.microsoftonline.com/common/oauth2/nativeclient")
                                                     .Build();
 
@@ -143,6 +144,7 @@ namespace ValvaRo.AutoDiscovery.Implementations.SharePoint
         public static async Task<string> RetrieveAuthToken(string clientId, string authority, string[] scopes)
         {
             var clientApplication = PublicClientApplicationBuilder.Create(clientId)
+                                                                  .WithAuthority(authority)
                                                                   .WithRedirectUri("https://login.microsoftonline.com/common/oauth2/nativeclient")
                                                                   .Build();
 
