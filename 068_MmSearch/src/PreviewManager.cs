@@ -289,16 +289,9 @@ namespace MmSearch
         /// <returns>The highlighted content</returns>
         private string HighlightFieldContents(QueryProcessor queryProcessor, string field, Metadata document)
         {
-            // The highlighted text is encoded as a whole so that markup inside the field shows as
-            // text. Then only the encoded highlight tags are turned back into markup. For "a<b"
-            // with a match on b, the highlighter yields a<, start tag, b, end tag. Encoding turns
-            // every < into &lt;, and the two replaces restore the tags, leaving "a&lt;" as text.
-            // The encoded form of HighlightStart carries its quotes as &quot;, so the replace
-            // still matches it.
-            string encoded = WebUtility.HtmlEncode(this.highlighter.Highlight(queryProcessor, document, field));
-            return encoded
-                .Replace(WebUtility.HtmlEncode(HighlightStart), HighlightStart)
-                .Replace(WebUtility.HtmlEncode(HighlightEnd), HighlightEnd);
+            // The highlighter returns the field HTML-escaped, with only the highlight tags as
+            // markup, so markup inside the field shows as text.
+            return this.highlighter.Highlight(queryProcessor, document, field);
         }
     }
 }
