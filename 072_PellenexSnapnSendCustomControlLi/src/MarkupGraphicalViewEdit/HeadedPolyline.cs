@@ -24,15 +24,19 @@ namespace Pellenex.SnapnSendCustomControlLib.MarkupGraphicalViewEdit
         public static readonly DependencyProperty LineHeadAtStartProperty = DependencyProperty.Register("LineHeadAtStart", typeof(LineHeadType), typeof(HeadedPolyline), new FrameworkPropertyMetadata(LineHeadType.None, FrameworkPropertyMetadataOptions.AffectsMeasure, new PropertyChangedCallback(OnLineHeadAtStartChanged)));
         public static readonly DependencyProperty LineHeadLengthProperty = DependencyProperty.Register("LineHeadLength", typeof(double), typeof(HeadedPolyline), new FrameworkPropertyMetadata(12.0, FrameworkPropertyMetadataOptions.AffectsMeasure));
         /// <summary>
-        /// The default list is one instance shared by every HeadedPolyline that never sets Points,
-        /// so adding to it in place affects them all. In-place edits also raise no change callback,
-        /// so BoundingRectangle and layout go stale. Assign a new list instead.
+        /// Each HeadedPolyline starts with a list of its own. In-place edits raise no change
+        /// callback, so BoundingRectangle and layout go stale. Assign a new list instead.
         /// </summary>
         public static readonly DependencyProperty PointsProperty = DependencyProperty.Register("Points", typeof(List<Point>), typeof(HeadedPolyline), new FrameworkPropertyMetadata(new List<Point>(), new PropertyChangedCallback(OnPointsChanged)));
         private readonly GeometryGroup _geometryGroup = new GeometryGroup();
         private readonly PathFigure _polyLinePathFigure = new PathFigure();
         private readonly PathGeometry _polyLinePathGeometry = new PathGeometry();
         private readonly PolyLineSegment _polyLineSegment = new PolyLineSegment();
+
+        public HeadedPolyline()
+        {
+            SetCurrentValue(PointsProperty, new List<Point>());
+        }
 
         public Rect BoundingRectangle
         {
