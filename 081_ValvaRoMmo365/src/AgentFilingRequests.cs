@@ -37,19 +37,19 @@ namespace ValvaRo.Mmo365
             registryout = Registry.CurrentUser.OpenSubKey(@"Software\brineLix\ValvaRo\Mmo365\out");
 
             server = "https://valvaro.example";
-            object o = registry.GetValue("Server");
+            object o = registry?.GetValue("Server");
             if (o != null)
             {
                 server = o.ToString();
             }
-            o = registry.GetValue("Reference");
+            o = registry?.GetValue("Reference");
             if (o != null)
             {
                 reference = o.ToString();
             }
 
             bool ignoreValidationFailure = false;
-            o = registry.GetValue("Ignore Server Validation Failure");
+            o = registry?.GetValue("Ignore Server Validation Failure");
             if (o != null)
             {
                 ignoreValidationFailure = Convert.ToBoolean(o);
@@ -135,7 +135,7 @@ namespace ValvaRo.Mmo365
         {
             MailItemFilingInformation mifi = new MailItemFilingInformation();
 
-            object o = registryout.GetValue("StoreEntryID");
+            object o = registryout?.GetValue("StoreEntryID");
             if (o != null)
             {
                 mifi.StoreEntryID = o.ToString();
@@ -175,7 +175,7 @@ namespace ValvaRo.Mmo365
         {
             MailItemFilingInformation mifi = new MailItemFilingInformation();
 
-            object o = registryout.GetValue("StoreEntryID");
+            object o = registryout?.GetValue("StoreEntryID");
             if (o != null)
             {
                 mifi.StoreEntryID = o.ToString();
@@ -210,7 +210,7 @@ namespace ValvaRo.Mmo365
 
             MailItemFilingInformation mifi = new MailItemFilingInformation();
 
-            object o = registryout.GetValue("StoreEntryID");
+            object o = registryout?.GetValue("StoreEntryID");
             if (o != null)
             {
                 mifi.StoreEntryID = o.ToString();
