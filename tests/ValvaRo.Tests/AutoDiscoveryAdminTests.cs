@@ -145,5 +145,20 @@ namespace ValvaRo.Tests
             Assert.Equal(new[] { 2 }, access["u"].Select(u => (int)u));
             Assert.Equal(new[] { 1 }, access["g"].Select(g => (int)g));
         }
+
+        [Fact]
+        public void ProjectWiseUserCache_CancelledRun_WritesNoCache()
+        {
+            DataSource("Projects");
+            object generator = New("ValvaRo.AutoDiscovery.Implementations.ProjectWise.ProjectWiseUserCacheGenerator", (object)new[] { "srv:ds", "srv:ds" });
+
+            Assert.Equal(99, Run(worker =>
+            {
+                worker.CancelAsync();
+                return Call("ValvaRo.AutoDiscovery.Implementations.ProjectWise.ProjectWiseUserCacheGenerator", "RunUserCacheGeneration", generator, worker);
+            }));
+
+            Assert.False(File.Exists(Path.Combine(folder, "CentralAutoDiscovery", "ProjectWise", "Collections", "UserCache.json")));
+        }
     }
 }

@@ -223,6 +223,27 @@ namespace ValvaRo.Tests
         }
 
         [Fact]
+        public void SequentialFiling_NumbersAnItemOnItsRetryAfterACopyFailed()
+        {
+            string found = Locations(out _);
+            string numbered = Path.Combine(root, "Projects", "Report0001.msg");
+            string itemGuid = Guid.NewGuid().ToString();
+            using (var processor = new Processor())
+            {
+                processor.QueueForFiling(Mail("Report"), itemGuid, found, AfterFilingOptions.AF_MoveAfterFiling, FilingMethod.Default);
+                Cache(itemGuid, "Report__SEQUENTIAL_NUMBER__");
+                using (new FileStream(numbered, FileMode.Create, FileAccess.ReadWrite, FileShare.None))
+                    processor.FileItems(false, false);
+                Assert.Equal("Cached", Status(itemGuid));
+
+                processor.FileItems(false, true);
+            }
+
+            Assert.Equal("Uploaded", Status(itemGuid));
+            Assert.Equal("Report__SEQUENTIAL_NUMBER__", new MsgReader.Outlook.Storage.Message(numbered).Subject);
+        }
+
+        [Fact]
         public void PurgingTheCache_DeletesOnlyFilesNoItemRefersTo()
         {
             string itemGuid = Guid.NewGuid().ToString();

@@ -142,5 +142,23 @@ namespace ValvaRo.Tests
 
             Assert.Equal(new[] { "recent" }, Read(path, "SELECT Message FROM Messages"));
         }
+
+        [Fact]
+        public void DatabaseLogger_PopulateFromAddsTheSourceRowsToALogThatHasRows()
+        {
+            string source = Path.Combine(folder, "source.s3db"), target = Path.Combine(folder, "target.s3db");
+            using (var logger = new DatabaseLogger(source, TimeSpan.FromHours(1), 7))
+            {
+                logger.Log(new Report(ReportLevelType.Warning, "ctx", PrivacyLevelType.Open, "from source", null));
+            }
+
+            using (var logger = new DatabaseLogger(target, TimeSpan.FromHours(1), 7))
+            {
+                logger.Log(new Report(ReportLevelType.Warning, "ctx", PrivacyLevelType.Open, "in target", null));
+                logger.PopulateFrom(source, 10);
+            }
+
+            Assert.Equal(new[] { "in target", "from source" }, Read(target, "SELECT Message FROM Messages ORDER BY MessageId"));
+        }
     }
 }

@@ -94,6 +94,16 @@ namespace ValvaRo.Tests
         }
 
         [Fact]
+        public void DocumentsPreview_IsSentAsHtml()
+        {
+            string location = Start(("Crane report", 3));
+            string handle = (string)Call(SearchManager.DocumentsQuery, "DocumentsQueryRequest", new { LocationIds = new[] { location } })["Handle"];
+
+            string preview = (string)Call(SearchManager.DocumentsPreview, "DocumentsPreviewRequest", new { Handle = handle, Index = 0 })["Html"];
+            Assert.Contains("<h1 class=\"mm-preview__title\">Crane report</h1>", preview);
+        }
+
+        [Fact]
         public void DocumentsResults_RefusesAPageOutsideTheResults_AndCutsTheLastPageShort()
         {
             string location = Start(Enumerable.Range(1, 25).Select(day => ("Item " + day, day)).ToArray());

@@ -122,6 +122,23 @@ namespace ValvaRo.Tests
         }
 
         [Fact]
+        public void SaveTable_WritesBackScannedAndNeverScannedLocationsTogether()
+        {
+            string scanned = Folder(true), unscanned = Folder(true);
+            string scannedGuid = Guid.NewGuid().ToString(), unscannedGuid = Guid.NewGuid().ToString();
+            StoresDatabase.SaveCollection("Unscanned", false, StoresDatabase.Store(scannedGuid, "Scanned", scanned), StoresDatabase.Store(unscannedGuid, "Unscanned", unscanned));
+            var statusDb = new LocationsStatusDB();
+            var items = LocationUtility.DataTableToLocationItems(statusDb.StatusTable).Where(item => item.LocationPath == scanned || item.LocationPath == unscanned).ToList();
+            new UpdateStatus(items.Where(item => item.LocationPath == scanned).ToList()).RetrieveStatus();
+
+            statusDb.SaveTable(items);
+            var rows = statusDb.StatusTable.AsEnumerable().ToDictionary(row => (string)row["LocationGUID"]);
+
+            Assert.Equal(LocationStatus.ReadWrite, StatusOf(rows[scannedGuid]));
+            Assert.Equal(DBNull.Value, rows[unscannedGuid]["LastScannedTime"]);
+        }
+
+        [Fact]
         public void LoadedCollectionChecks_SeeACollectionAddedThenUnloaded()
         {
             StoresDatabase.SaveCollection("Loaded", false, StoresDatabase.Store(Guid.NewGuid().ToString(), "Loaded", Folder(true)));

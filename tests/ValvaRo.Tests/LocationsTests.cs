@@ -28,6 +28,21 @@ namespace ValvaRo.Tests
         }
 
         [Fact]
+        public void DirectoryLookup_AfterARefreshRemovedTheLocation_FindsItNoMore()
+        {
+            string guid = Guid.NewGuid().ToString();
+            int id = StoresDatabase.SaveCollection("Refreshed", false, StoresDatabase.Store(guid, "Gone", @"K:\Gone"));
+            var manager = StoresDatabase.LoadManager();
+            Assert.Equal(guid, manager.GetFilingLocation("File", @"K:\Gone\2020").Guid);
+
+            using (var stores = new Pellenex.ValvaRo.StoresDb.Stores())
+                stores.UpdateAutoDiscoveryLocations(id, false, new Tuple<string, string, string, bool?>[0]);
+            StoresDatabase.Reload(manager);
+
+            Assert.False(manager.TryGetFilingLocation("File", @"K:\Gone\2020", out _));
+        }
+
+        [Fact]
         public void PinAndUnpin_MarkLocationsUsedAndUnusedInTheDatabase()
         {
             string first = Guid.NewGuid().ToString(), second = Guid.NewGuid().ToString();

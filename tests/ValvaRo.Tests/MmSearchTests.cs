@@ -99,5 +99,37 @@ namespace ValvaRo.Tests
                 Assert.Equal(new[] { "Crane report" }, subjects);
             }
         }
+
+        [Fact]
+        public void StartupScripts_AMovedRegisteredScriptDoesNotStopTheOthers()
+        {
+            string company = "Scripts" + Guid.NewGuid().ToString("N");
+            string folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), company);
+            string script = System.IO.Path.Combine(folder, "filters.py");
+            System.IO.Directory.CreateDirectory(folder);
+            System.IO.File.WriteAllText(script, "");
+            try
+            {
+                using (var key = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(@"Software\" + company + @"\ValvaRo\Search\Scripts\1.0"))
+                {
+                    key.SetValue("Moved", System.IO.Path.Combine(folder, "moved.py"));
+                    key.SetValue("Filters", script);
+                }
+
+                // The runner as the form's start makes it, with this run's own company name.
+                Type runnerType = typeof(QueryBuilder).Assembly.GetType("MmSearch.ScriptRunner");
+                object runner = Activator.CreateInstance(runnerType, folder, "1.0", company, "ValvaRo", new List<Tuple<string, object>>(), false);
+                var executed = new List<string>();
+                runnerType.GetEvent("Announce").AddEventHandler(runner, new EventHandler<Pellenex.Diagnostics.ReportEventArgs>((s, e) => { if (e.Message.Message == "Executing script") executed.Add(e.Message.Data); }));
+                runnerType.GetMethod("ExecuteScripts").Invoke(runner, null);
+
+                Assert.Equal(new[] { script }, executed);
+            }
+            finally
+            {
+                Microsoft.Win32.Registry.CurrentUser.DeleteSubKeyTree(@"Software\" + company, false);
+                System.IO.Directory.Delete(folder, true);
+            }
+        }
     }
 }

@@ -263,5 +263,24 @@ namespace ValvaRo.Tests
                 Restore(PellenexKey + @"\Info", "LicType", saved);
             }
         }
+
+        [Fact]
+        public void AnAdvancedPageIsFoundByItsDescription()
+        {
+            const string mirror = global::Common.Registry.MirroredSettings.MirrorPath;
+            object saved = Read(mirror, "AllowAdminPreferencesWindow");
+            try
+            {
+                Restore(mirror, "AllowAdminPreferencesWindow", "1");
+                var pages = new SettingPages();
+                pages.Generate();
+
+                Assert.Equal("Advanced Filename Attachment", pages[SettingPage.AdvancedAttachment]?.Name);
+            }
+            finally
+            {
+                Restore(mirror, "AllowAdminPreferencesWindow", saved);
+            }
+        }
     }
 }

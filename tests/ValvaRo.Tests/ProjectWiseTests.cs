@@ -315,5 +315,22 @@ namespace ValvaRo.Tests
                 folders.Select(f => f.ProjectWiseItemFullPath).OrderBy(p => p));
             Assert.Equal(new bool?[] { true, false }, folders.OrderBy(f => f.ProjectWiseItemFullPath).Select(f => f.ReadOnly));
         }
+
+        [Fact]
+        public void ALaterDiscoveryChecksTheWriteAccessOfFoldersNotYetInTheStores()
+        {
+            Directory.CreateDirectory(Path.Combine(Datasource, "Jobs", "Emails"));
+            Directory.CreateDirectory(Path.Combine(Datasource, "Bids", "Emails"));
+            File.SetAttributes(Path.Combine(Datasource, "Bids", "Emails"), FileAttributes.Directory | FileAttributes.ReadOnly);
+            using (var adapter = new ProjectWiseAdapter())
+                adapter.GetNamedFolders("Emails");
+
+            // The data source is now marked discovered, but neither folder is a stored location.
+            IList<ProjectWiseItem> folders;
+            using (var adapter = new ProjectWiseAdapter())
+                folders = adapter.GetNamedFolders("Emails");
+
+            Assert.Equal(new bool?[] { true, false }, folders.OrderBy(f => f.ProjectWiseItemFullPath).Select(f => f.ReadOnly));
+        }
     }
 }

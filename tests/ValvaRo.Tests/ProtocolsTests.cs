@@ -201,6 +201,19 @@ namespace ValvaRo.Tests
         }
 
         [Fact]
+        public void ASharePointItemNamedInItsFolderIsDeletedOnAnyHost()
+        {
+            string site = server.CreateSite("Mail");
+            string mail = Eml("agenda.eml", "Agenda");
+            Assert.True(RestUploader.Upload(site + "/Shared Documents/Mail", mail, "agenda.eml", new Dictionary<string, string>()));
+            var item = new Location("Sharepoint", site + "/Shared Documents/Mail*", "/agenda.eml", "*");
+
+            ProtocolHandlers.ProtocolActions[item.Protocol].Delete(new[] { item });
+
+            Assert.False(File.Exists(Stored(site, "agenda.eml")));
+        }
+
+        [Fact]
         public void CopyingFilesPutsThemOnTheClipboardToBePasted()
         {
             string first = Eml("a.eml", "A");

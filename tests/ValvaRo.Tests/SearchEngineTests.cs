@@ -185,6 +185,21 @@ namespace ValvaRo.Tests
         }
 
         [Fact]
+        public void Metadata_ReadsAFieldsNewValueAfterItIsChanged()
+        {
+            string docs = IndexMail();
+            Index index = owned.OfType<Index>().Single();
+            using (var runner = new QueryRunner(index, new TextQuery(new[] { FolderLocation(docs) }, "", "rental")))
+            {
+                Metadata hit = Run(runner).Single();
+                hit.LoadDocument(new List<string> { "Protocol", "Location", "Body" });
+                Assert.Equal("Invoice for the crane rental.", hit["Body"]);
+                hit.ChangeFields("Body", "Invoice for the forklift.");
+                Assert.Equal("Invoice for the forklift.", hit["Body"]);
+            }
+        }
+
+        [Fact]
         public void QuerySimilarityRunner_RanksItemsSharingTermsWithAnItemOrAText()
         {
             string docs = Folder("docs");

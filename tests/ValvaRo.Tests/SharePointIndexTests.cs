@@ -158,6 +158,28 @@ namespace ValvaRo.Tests
         }
 
         [Fact]
+        public void TheTimerRescanGoesOnAfterAFolderScanFailed()
+        {
+            string site = server.CreateSite("Mail");
+            string folder = site + "/Shared Documents/Mail";
+            Upload(folder, "old.eml", f => Eml(f, "Old", "old"));
+            SharePointLocationManager.Instance.AddLocationStatsToDictionary(new SharePointLocationStatistics { Location = folder + "*" });
+
+            var scanned = new BlockingCollection<string>();
+            using (var scanner = new SharePointProtocolScanner(new Dictionary<string, DateTime>(), TimeSpan.FromSeconds(1)))
+            {
+                scanner.ItemScan += (s, e) => scanned.Add(Path.GetFileName(e.Item.ItemName));
+                scanner.ScanFolder(new Location("Sharepoint", folder + "*", "*"));
+                scanner.ScanFolder(new Location("Sharepoint", site + "/Shared Documents/Missing*", "*"));
+                Assert.True(scanned.TryTake(out _));
+
+                Upload(folder, "new.eml", f => Eml(f, "New", "new"));
+                Assert.True(scanned.TryTake(out string rescanned, TimeSpan.FromSeconds(30)));
+                Assert.Equal("new.eml", rescanned);
+            }
+        }
+
+        [Fact]
         public void ListItemsOfALargeLibraryAreReadPageByPage_KeepingTheMailOfTheFolderOnly()
         {
             string site = server.CreateSite("Mail");

@@ -122,6 +122,19 @@ namespace ValvaRo.Tests
         }
 
         [Fact]
+        public void ConversationIds_EachIdFindsTheFolderItsConversationWasFiledTo()
+        {
+            string[] guids = Locations("Wharf", "Jetty");
+            Filed("Wharf", 1, "first", "CAFE" + tag);
+            Filed("Jetty", 1, "other", "F00D" + tag);
+            ProductIndex.Value.RefreshSearcher();
+
+            Dictionary<string, int> scores = Repository().GetLocationGuidFromConversationID("CAFE" + tag + " F00D" + tag, FilingType.ManualFiling);
+
+            Assert.Equal(guids.OrderBy(guid => guid), scores.Keys.OrderBy(guid => guid));
+        }
+
+        [Fact]
         public void AutoFiling_NeedsTheMergedScoreToReachTheThreshold()
         {
             string[] guids = Locations("Roads", "Bridges");

@@ -94,6 +94,16 @@ namespace ValvaRo.Tests
         }
 
         [Fact]
+        public void CopyingSeveralItemsPutsThemAllOnTheClipboard()
+        {
+            var items = new[] { "minutes.eml", "site visit.msg" }.Select(name => new ValvaRo.Search.Location("Synergy", Inbound + "\\", name, "\\")).ToList();
+
+            Protocols.ProtocolHandlers.ProtocolActions["Synergy"].Copy(items);
+
+            Assert.Equal(new[] { "minutes", "visit" }, System.Windows.Forms.Clipboard.GetFileDropList().Cast<string>().Select(File.ReadAllText));
+        }
+
+        [Fact]
         public void AFiledMailIsUploadedAndDownloadedBack()
         {
             string folder = "Acme\"\\\"Tower A\"\\\"Emails";

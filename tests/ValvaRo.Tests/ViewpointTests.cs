@@ -109,6 +109,16 @@ namespace ValvaRo.Tests
         }
 
         [Fact]
+        public void FiledEmlMailIsDownloadedBackByName()
+        {
+            string mail = MailFile("quote body");
+            Uploader.Upload(Folder, mail, "quote.eml");
+
+            Assert.Equal("quote body", File.ReadAllText(new ViewpointManager(new ViewpointAdapter(Folder)).GetEmail(Folder, "quote.eml")));
+            File.Delete(mail);
+        }
+
+        [Fact]
         public void SameNameIsSkippedUnlessOverwriteIsAsked()
         {
             string first = MailFile("first"), second = MailFile("second");
