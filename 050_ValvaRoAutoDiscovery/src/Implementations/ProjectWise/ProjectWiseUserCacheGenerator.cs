@@ -181,6 +181,8 @@ namespace ValvaRo.AutoDiscovery.Implementations.ProjectWise
                 }
             }
 
+            // A cancelled run returns before writing the JSON or updating the database and
+            // reports 99 rather than 100.
             if (wasCancelled)
             {
                 worker.ReportProgress(99, GetProjectWiseUserCacheUserState(false));
@@ -206,16 +208,7 @@ namespace ValvaRo.AutoDiscovery.Implementations.ProjectWise
             _securityStore.UpdateDatabaseFromUserCache(userCaches);
             Logger.Log(LogProtocol.ProjectWiseUserCache, "Finished CMS DB User Cache Update");
 
-            // A cancelled run returns before writing the JSON or updating the database and
-            // reports 99 rather than 100.
-            if (wasCancelled)
-            {
-                worker.ReportProgress(99, GetProjectWiseUserCacheUserState(false));
-            }
-            else
-            {
-                worker.ReportProgress(100, GetProjectWiseUserCacheUserState(false));
-            }
+            worker.ReportProgress(100, GetProjectWiseUserCacheUserState(false));
         }
 
         /// <summary>
