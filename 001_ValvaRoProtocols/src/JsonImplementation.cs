@@ -365,14 +365,10 @@ namespace ValvaRo.Protocols
                     // cancelled, and again after each further timeout until the task ends, so a
                     // worker that started late is cancelled too and the using block never
                     // disposes a running task.
-                    if (!checkExistsTask.Wait(timeout))
+                    while (!checkExistsTask.Wait(timeout))
                     {
                         // This will ensure the task thread exits
                         Wrappers.CancelSynchronousIo((uint)threadId);
-                        while (!checkExistsTask.Wait(timeout))
-                        {
-                            Wrappers.CancelSynchronousIo((uint)threadId);
-                        }
                     }
                 }
             }
