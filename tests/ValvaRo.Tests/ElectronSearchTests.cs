@@ -19,9 +19,17 @@ namespace ValvaRo.Tests
     [Collection("StoresDb")]
     public class ElectronSearchTests : IDisposable
     {
-        /// <summary>Ends the session each test starts, stopping the controllers its Initialize opened.</summary>
-        public void Dispose() =>
-            ((IDisposable)typeof(SearchManager).GetField("startupController", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null))?.Dispose();
+        /// <summary>
+        /// Ends the session each test starts, stopping the controllers and the indexer client its Initialize opened,
+        /// so that no client of an ended session pings on and recreates its queue under a later indexer test.
+        /// </summary>
+        public void Dispose()
+        {
+            ((IDisposable)Session("startupController"))?.Dispose();
+            ((Pellenex.ValvaRo.Indexer.Communication.SqlClient)Session("clientCommunicator"))?.Dispose();
+        }
+
+        static object Session(string field) => typeof(SearchManager).GetField(field, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
 
         static JObject Call(Func<string, string> api, string type, object fields)
         {
