@@ -147,6 +147,8 @@ namespace ValvaRo.Tests
             {
                 scanner.ItemScan += (s, e) => scanned.Add(Path.GetFileName(e.Item.ItemName));
                 scanner.ScanFolder(new Location("Sharepoint", folder + "*", "*"));
+                // A folder scan that fails stops no later rescan.
+                scanner.ScanFolder(new Location("Sharepoint", site + "/Shared Documents/Missing*", "*"));
                 Assert.Equal(new[] { "old.eml" }, scanned.ToArray());
                 Assert.True(scanned.TryTake(out _));
 
@@ -154,28 +156,6 @@ namespace ValvaRo.Tests
                 Assert.True(scanned.TryTake(out string rescanned, TimeSpan.FromSeconds(30)));
                 Assert.Equal("new.eml", rescanned);
                 Assert.False(scanned.TryTake(out _, TimeSpan.FromSeconds(3)));
-            }
-        }
-
-        [Fact]
-        public void TheTimerRescanGoesOnAfterAFolderScanFailed()
-        {
-            string site = server.CreateSite("Mail");
-            string folder = site + "/Shared Documents/Mail";
-            Upload(folder, "old.eml", f => Eml(f, "Old", "old"));
-            SharePointLocationManager.Instance.AddLocationStatsToDictionary(new SharePointLocationStatistics { Location = folder + "*" });
-
-            var scanned = new BlockingCollection<string>();
-            using (var scanner = new SharePointProtocolScanner(new Dictionary<string, DateTime>(), TimeSpan.FromSeconds(1)))
-            {
-                scanner.ItemScan += (s, e) => scanned.Add(Path.GetFileName(e.Item.ItemName));
-                scanner.ScanFolder(new Location("Sharepoint", folder + "*", "*"));
-                scanner.ScanFolder(new Location("Sharepoint", site + "/Shared Documents/Missing*", "*"));
-                Assert.True(scanned.TryTake(out _));
-
-                Upload(folder, "new.eml", f => Eml(f, "New", "new"));
-                Assert.True(scanned.TryTake(out string rescanned, TimeSpan.FromSeconds(30)));
-                Assert.Equal("new.eml", rescanned);
             }
         }
 
