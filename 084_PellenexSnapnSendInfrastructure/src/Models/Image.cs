@@ -86,11 +86,13 @@ namespace Pellenex.SnapnSend.Infrastructure.Models
                 if (File.Exists(value))
                 {
                     FileName = Path.GetFileName(value);
+                    BitmapImage oldBitmap = bitmapImageField;
                     bitmapImageField = new BitmapImage();
                     bitmapImageField.CacheOption = BitmapCacheOption.OnLoad;
                     bitmapImageField.BeginInit();
                     bitmapImageField.UriSource = new Uri(value);
                     bitmapImageField.EndInit();
+                    RaisePropertyChanged("BitmapImage", oldBitmap, bitmapImageField);
                 }
                 filePathField = value;
                 RaisePropertyChanged("FilePath", oldValue, filePathField);
