@@ -30,7 +30,6 @@ namespace Pellenex.SnapnSend.Infrastructure.Models
         }
 
         /// <remarks/>
-        [XmlIgnore()]
         [XmlElement(Form = System.Xml.Schema.XmlSchemaForm.Unqualified)]
         public Line Line
         {
