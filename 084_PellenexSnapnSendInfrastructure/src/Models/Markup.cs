@@ -160,7 +160,7 @@ namespace Pellenex.SnapnSend.Infrastructure.Models
             UndoRedoManager.LockUndoRedo();
             try
             {
-                using (Package package = Package.Open(filePath, FileMode.Open))
+                using (Package package = Package.Open(filePath, FileMode.Open, FileAccess.Read, FileShare.Read))
                 {
                     Uri partUri = PackUriHelper.CreatePartUri(new Uri(ZipDocumentFilePath, UriKind.Relative));
                     PackagePart documentPart = package.GetPart(partUri);
