@@ -1,3 +1,4 @@
+using System.Collections.Specialized;
 using System.ComponentModel;
 using Pellenex.SnapnSend.Infrastructure.Models;
 using Pellenex.SnapnSend.Infrastructure.UndoRedo;
@@ -7,17 +8,19 @@ namespace ValvaRo.Tests
 {
     /// <summary>
     /// Snap'n'Send's markup document and its undo history, as the editor drives them: one history per open
-    /// markup, the annotations bound (so their changes are recorded), restyles grouped into one step.
+    /// markup, its objects and annotations bound (so their changes are recorded), restyles grouped into one step.
     /// </summary>
     public class SnapnSendTests
     {
         private static readonly PropertyChangedEventHandler Bound = (sender, e) => { };
+        private static readonly NotifyCollectionChangedEventHandler Shown = (sender, e) => { };
 
         private static Markup OpenSession()
         {
             var markup = new Markup();
             UndoRedoManager.InitializeSession(markup);
             UndoRedoManager.SetCurrent(markup);
+            markup.SSFObjects.CollectionChanged += Shown;
             return markup;
         }
 
@@ -101,9 +104,13 @@ namespace ValvaRo.Tests
 
                 UndoRedoManager.InitializeSession(other);
                 UndoRedoManager.SetCurrent(other);
+                // Filled before anything shows it: no undo step takes that content out again.
+                other.SSFObjects.Add(new RectangleAnnotation());
+                other.SSFObjects.CollectionChanged += Shown;
                 other.SSFObjects.Add(new RectangleAnnotation());
                 UndoRedoManager.Undo();
-                Assert.Empty(other.SSFObjects);
+                Assert.Single(other.SSFObjects);
+                Assert.False(UndoRedoManager.CanUndo);
                 Assert.Equal(2, edited.SSFObjects.Count);
 
                 UndoRedoManager.SetCurrent(edited);
@@ -132,5 +139,6 @@ namespace ValvaRo.Tests
                 UndoRedoManager.TerminateSession(markup);
             }
         }
+
     }
 }
