@@ -18,8 +18,8 @@ namespace Pellenex.SnapnSend.Infrastructure.UndoRedo
                 throw new NotSupportedException();
 
             _collection = collection;
-            // The item lists and indexes are kept as they were reported; Move, which passes this
-            // check, fails later on undo and redo.
+            // The item lists and indexes are kept as they were reported; Move is reversed by
+            // moving the item between the two indexes.
             _oldItems = args.OldItems;
             _oldIndex = args.OldStartingIndex;
             _newItems = args.NewItems;
@@ -61,6 +61,9 @@ namespace Pellenex.SnapnSend.Infrastructure.UndoRedo
                         _collection.Insert(index++, newItem);
                     }
                     break;
+                case NotifyCollectionChangedAction.Move:
+                    _collection.Move(_oldIndex, _newIndex);
+                    break;
                 case NotifyCollectionChangedAction.Replace:
                     int index1 = _newIndex;
                     foreach (T newItem in _newItems)
@@ -97,6 +100,9 @@ namespace Pellenex.SnapnSend.Infrastructure.UndoRedo
                     {
                         _collection.Remove(newItem);
                     }
+                    break;
+                case NotifyCollectionChangedAction.Move:
+                    _collection.Move(_newIndex, _oldIndex);
                     break;
                 case NotifyCollectionChangedAction.Replace:
                     int index1 = _oldIndex;
