@@ -257,25 +257,30 @@ namespace Pellenex.SnapnSend.Infrastructure.UndoRedo
 
         private void OnUndo()
         {
-            // If an item throws, this flag stays set and every later Add is ignored.
+            // The flag is cleared even if an item throws, so later Add calls are still recorded.
             _isUndoRedoing = true;
 
-            if (_undoTransactions.Count > 0)
+            try
             {
-                Stack<IUndoRedo> previoustTransaction = _undoTransactions.Pop();
-                var redoStack = new Stack<IUndoRedo>();
-                while (previoustTransaction.Count > 0)
+                if (_undoTransactions.Count > 0)
                 {
-                    IUndoRedo item = previoustTransaction.Pop();
-                    item.Undo();
-                    redoStack.Push(item);
+                    Stack<IUndoRedo> previoustTransaction = _undoTransactions.Pop();
+                    var redoStack = new Stack<IUndoRedo>();
+                    while (previoustTransaction.Count > 0)
+                    {
+                        IUndoRedo item = previoustTransaction.Pop();
+                        item.Undo();
+                        redoStack.Push(item);
+                    }
+                    _redoTransactions.Push(redoStack);
+
+                    OnRaiseUndoRedoChanged();
                 }
-                _redoTransactions.Push(redoStack);
-
-                OnRaiseUndoRedoChanged();
             }
-
-            _isUndoRedoing = false;
+            finally
+            {
+                _isUndoRedoing = false;
+            }
         }
 
         #region Fields
