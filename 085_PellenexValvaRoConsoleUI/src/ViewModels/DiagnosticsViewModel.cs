@@ -155,8 +155,8 @@ namespace Pellenex.ValvaRo.ConsoleUI.ViewModels
         }
 
         /// <summary>
-        /// True whenever GetFileStream returns without throwing. Its found result and the stream
-        /// are not inspected. Any exception is logged and gives false.
+        /// True when GetFileStream reports the file as found. The stream is not inspected. Any
+        /// exception is logged and gives false.
         /// </summary>
         private bool CheckSetupFileStreamExists(string sharepointFolderPath)
         {
@@ -165,7 +165,7 @@ namespace Pellenex.ValvaRo.ConsoleUI.ViewModels
                 var sharePointSearchManager = new global::ValvaRo.SharePoint.SearchUtilities.SharePointManager();
                 Stream stream;
                 var fileStreamFound = sharePointSearchManager.GetFileStream(sharepointFolderPath, "AutoDiscoverySharePoint.txt", out stream);
-                return true;
+                return fileStreamFound == true;
             }
             catch (Exception exception)
             {
