@@ -1295,9 +1295,9 @@ namespace Pellenex.ValvaRo.ConsoleUI.ViewModels
         /// <returns>Name of the filing item in cache</returns>
         private string GetCacheFileName(FilingItem item)
         {
-            // The cache name is the item guid plus the filed file's extension. For example, guid
-            // "abc" and "Report.msg" give "abc.msg" in the cache directory.
-            string originalFileName = item.ItemGuid + Path.GetExtension(item.Filename);
+            // The cache filer keeps each message as the item guid plus ".msg", whatever name it
+            // was filed under: guid "abc" filed as "Report.eml" is "abc.msg" in the cache directory.
+            string originalFileName = item.ItemGuid + ".msg";
             return Path.Combine(FilerDb.CacheDirectory, originalFileName);
         }
 
@@ -1927,7 +1927,10 @@ namespace Pellenex.ValvaRo.ConsoleUI.ViewModels
                 {
                     // Scroll offsets are used as row indexes. For example, offset 10.4 and
                     // viewport 15.0 give rows 10 to 24, a count of 15.
-                    this.ItemsInView = collectionView.OfType<FilingItem>().ToList().GetRange(firstRow, lastRow - firstRow);
+                    var allItems = collectionView.OfType<FilingItem>().ToList();
+                    int start = Math.Min(Math.Max(firstRow, 0), allItems.Count);
+                    int end = Math.Min(Math.Max(lastRow, start), allItems.Count);
+                    this.ItemsInView = allItems.GetRange(start, end - start);
                 }
             }
         }
