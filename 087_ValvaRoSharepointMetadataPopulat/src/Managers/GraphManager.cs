@@ -286,11 +286,15 @@ namespace ValvaRo.Sharepoint.MetadataPopulator.Managers
 
         /// <summary>
         /// Cuts a string to at most length characters. For example, 300 characters with length 255
-        /// keeps the first 255. Non-string input becomes null before Substring runs.
+        /// keeps the first 255. Missing or non-string input gives null.
         /// </summary>
         private static string Truncate(object field, int length)
         {
             var text = field as string;
+            if (text == null)
+            {
+                return null;
+            }
             var result = text.Substring(0, Math.Min(length, text.Length));
             return result;
         }
