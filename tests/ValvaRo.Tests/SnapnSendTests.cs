@@ -139,6 +139,5 @@ namespace ValvaRo.Tests
                 UndoRedoManager.TerminateSession(markup);
             }
         }
-
     }
 }
