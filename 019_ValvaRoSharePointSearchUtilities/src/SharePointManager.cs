@@ -718,9 +718,9 @@ namespace ValvaRo.SharePoint.SearchUtilities
                 else
                 {
                     // this function won't get called for onpremise user as currently we are not supporting on premise users to download and rescan libraries above 5000 items .
-                    SharePointOnlineCredentials czar = new SharePointOnlineCredentials(sharePointCredentials.Credentials.UserName, Downloader.PtrToSecureString(sharePointCredentials.Credentials.CredentialBlob));
+                    SharePointOnlineCredentials credentials = new SharePointOnlineCredentials(sharePointCredentials.Credentials.UserName, Downloader.PtrToSecureString(sharePointCredentials.Credentials.CredentialBlob));
 
-                    sp = new SharepointHttpClient(new Uri(getListUrl), czar, FormatType.Json);
+                    sp = new SharepointHttpClient(new Uri(getListUrl), credentials, FormatType.Json);
                 }
 
                 int itemCount = 0;
@@ -786,8 +786,8 @@ namespace ValvaRo.SharePoint.SearchUtilities
                 else
                 {
                     // this function won't get called for onpremise user as currently we are not supporting on premise users to download and rescan libraries above 5000 items .
-                    SharePointOnlineCredentials czar = new SharePointOnlineCredentials(sharePointCredentials.Credentials.UserName, Downloader.PtrToSecureString(sharePointCredentials.Credentials.CredentialBlob));
-                    sp = new SharepointHttpClient(new Uri(urlWithListId), czar, FormatType.Json);
+                    SharePointOnlineCredentials credentials = new SharePointOnlineCredentials(sharePointCredentials.Credentials.UserName, Downloader.PtrToSecureString(sharePointCredentials.Credentials.CredentialBlob));
+                    sp = new SharepointHttpClient(new Uri(urlWithListId), credentials, FormatType.Json);
                 }
 
                 IList<SharepointListItem> sharePointListItems = new List<SharepointListItem>();
@@ -933,16 +933,16 @@ namespace ValvaRo.SharePoint.SearchUtilities
         /// </summary>
         private string ExtractListItems(string cacheIdentifier, string nextUrl, IList<SharepointListItem> sharePointListItems, SharePointUserCredentials sharePointUserCredentials, string documentLibraryRelativePath)        {
             SharepointHttpClient sharepoint = null;
-            Uri xparve = new Uri(nextUrl);
+            Uri nextPageUri = new Uri(nextUrl);
 
             if (AuthenticationUtility.IsCredManagerEnabled)
             {
-                sharepoint = new SharepointHttpClient(xparve, sharePointUserCredentials.AuthTokenAsString, FormatType.Json);
+                sharepoint = new SharepointHttpClient(nextPageUri, sharePointUserCredentials.AuthTokenAsString, FormatType.Json);
             }
             else
             {
-                SharePointOnlineCredentials czar = new SharePointOnlineCredentials(sharePointUserCredentials.Credentials.UserName, Downloader.PtrToSecureString(sharePointUserCredentials.Credentials.CredentialBlob));
-                sharepoint = new SharepointHttpClient(xparve, czar, FormatType.Json);
+                SharePointOnlineCredentials credentials = new SharePointOnlineCredentials(sharePointUserCredentials.Credentials.UserName, Downloader.PtrToSecureString(sharePointUserCredentials.Credentials.CredentialBlob));
+                sharepoint = new SharepointHttpClient(nextPageUri, credentials, FormatType.Json);
             }
 
             JToken odataNextLinkAttribute = null;
