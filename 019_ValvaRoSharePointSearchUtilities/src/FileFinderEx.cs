@@ -120,8 +120,7 @@ namespace ValvaRo.SharePoint.SearchUtilities
             // used here, and an empty directory makes strSplit[0] throw.
             string[] strSplit = directory.Split(new Char[] { '*' }, StringSplitOptions.RemoveEmptyEntries);
             SharePointManager spManager = new SharePointManager();
-            IList<SharepointListItem> lstDeletedItems = spManager.GetDeletedItems(strSplit[0], lastScannedTime);
-            return lstDeletedItems;
+            return spManager.GetDeletedItems(strSplit[0], lastScannedTime);
         }
         // Search file in sharepoint
         private void GetFiles(string directory, DateTime modifiedSince)
