@@ -78,8 +78,7 @@ namespace Pellenex.ValvaRo.CacheFiler
         {
             get
             {
-                string appDir = Path.Combine(LocalApplicationDataDirectory, "mmFiler.db");
-                return appDir;
+                return Path.Combine(LocalApplicationDataDirectory, "mmFiler.db");
             }
         }
 
@@ -961,10 +960,10 @@ namespace Pellenex.ValvaRo.CacheFiler
                 {
                     while (dr.Read())
                     {
-                        var could = (String)dr.GetValue(0);
-                        var would = dr.GetInt32(1);
-                        var should = (String)dr.GetValue(2);
-                        results.Add(new Tuple<string, int, string>(could, would, should));
+                        var filename = (String)dr.GetValue(0);
+                        var attachmentIndex = dr.GetInt32(1);
+                        var attachmentFolder = (String)dr.GetValue(2);
+                        results.Add(new Tuple<string, int, string>(filename, attachmentIndex, attachmentFolder));
                     }
                 }
             }
