@@ -225,8 +225,7 @@ namespace Pellenex.ValvaRo.CacheFiler
             List<string> allItemsIds = getAllItemsIds(transaction);
             List<string> filesPathList = new List<string>(filePaths);
             // Except is a set difference, so a name appearing twice in the input is returned once.
-            List<string> unreferncedFiles = filesPathList.Except(allItemsIds).ToList();
-            return unreferncedFiles;
+            return filesPathList.Except(allItemsIds).ToList();
         }
 
         public static List<string> getAllItemsIds(SQLiteTransaction transaction)
