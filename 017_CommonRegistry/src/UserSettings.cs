@@ -1736,10 +1736,10 @@ namespace Common.Registry
             get
             {
                 int value;
-                var eback = ReadMirroredInt32("CloudLocationsUsagePushThreshold");
+                var threshold = ReadMirroredInt32("CloudLocationsUsagePushThreshold");
                 // Zero is accepted, while negative values fall back to the default. For example,
                 // -1 gives 3, 0 gives 0, and 7 gives 7.
-                if (eback != null && (value = eback.GetValueOrDefault()) >= 0)
+                if (threshold != null && (value = threshold.GetValueOrDefault()) >= 0)
                 {
                     return value;
                 }
