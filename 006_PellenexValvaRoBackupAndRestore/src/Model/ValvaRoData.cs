@@ -318,9 +318,9 @@ namespace Pellenex.ValvaRo.BackupAndRestore.Model
         /// </param>
         private void CopyfromTempDirToActualLocation(string tempoutputDirectory)
         {
-            foreach (string cursor in File.ReadAllLines(tempoutputDirectory + "\\" + this.copiedfilesLog))
+            foreach (string eachLine in File.ReadAllLines(tempoutputDirectory + "\\" + this.copiedfilesLog))
             {
-                string[] tempMap = cursor.Split('?');
+                string[] tempMap = eachLine.Split('?');
 
                 if (tempMap.Count() != 2)
                 {
@@ -582,9 +582,9 @@ namespace Pellenex.ValvaRo.BackupAndRestore.Model
                 if (ZipFile.IsZipFile(this.zipFilePath))
                 {
                     validateZipFile = ZipFile.Read(this.zipFilePath);
-                    foreach (string cursor in this.copiedFilesMap)
+                    foreach (string eachLine in this.copiedFilesMap)
                     {
-                        string[] tempMap = cursor.Split('?');
+                        string[] tempMap = eachLine.Split('?');
                         string sourceFileLocation = tempMap[0];
                         string backupFileZip = tempMap[1];
                         BackupRestoreLogger.Instance.Log("Validating data of the entry", sourceFileLocation, ReportLevelType.Info);
@@ -992,8 +992,7 @@ namespace Pellenex.ValvaRo.BackupAndRestore.Model
         private int GetFileCount(string folderPath)
         {
             DirectoryInfo dInfo = new DirectoryInfo(folderPath);
-            int count = dInfo.EnumerateFiles("*", SearchOption.AllDirectories).Count();
-            return count;
+            return dInfo.EnumerateFiles("*", SearchOption.AllDirectories).Count();
         }
 
         private delegate void ExtractEntryProgress(ExtractProgressEventArgs e);
