@@ -868,8 +868,7 @@ namespace ValvaRo.SharePoint.SearchUtilities
                         // if parse failed ..locating as unspecified kind..
                         mt = DateTime.SpecifyKind(mt,DateTimeKind.Utc);
                     }
-                    var mtu=mt.ToUniversalTime();
-                    messageItem.TimeLastModified = mtu;
+                    messageItem.TimeLastModified = mt.ToUniversalTime();
                 }
                 else
                                 {
@@ -1827,8 +1826,7 @@ namespace ValvaRo.SharePoint.SearchUtilities
                 }
                 else
                 {
-                    var credentials = FetchSharePointCredentials(userCredentials);
-                    clientContext.Credentials = credentials;
+                    clientContext.Credentials = FetchSharePointCredentials(userCredentials);
                     clientContext.ExecuteQuery();
                 }
 
