@@ -37,7 +37,7 @@ namespace ValvaRo.AutoDiscoveryLocations
             Collection collection = new Collection("Viewpoint for Projects", Protocol.ViewPoint, false, false);
             // Each tuple is (container ID, display title, full path), which maps directly onto the
             // Location constructor.
-            IEnumerable<Tuple<string, string, string>> locations = (IEnumerable<Tuple<string, string, string>>)this.GetLocations();
+            IEnumerable<Tuple<string, string, string>> locations = this.GetLocations();
             List<Location> locationList = new List<Location>();
             foreach (Tuple<string, string, string> tuple in locations)
                 locationList.Add(new Location(tuple.Item1, tuple.Item2, tuple.Item3, Protocol.ViewPoint));
