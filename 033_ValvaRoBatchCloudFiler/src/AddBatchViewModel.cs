@@ -286,7 +286,7 @@ namespace ValvaRo.BatchCloudFiler
                     out var folderName2,
                     out var filingRoot);
 
-                var ddd = string.Empty;
+                var collectionName = string.Empty;
 
                 // The collection name comes from the filing root's last segment, or from the
                 // folder name when there is no root. For example, "/sites/team/Shared Documents"
@@ -294,19 +294,19 @@ namespace ValvaRo.BatchCloudFiler
                 // Substring(0) returns the whole root.
                 if (string.IsNullOrEmpty(filingRoot))
                 {
-                    ddd = folderName2;
+                    collectionName = folderName2;
                 }
                 else
                 {
                     int indexOfLastBackSlash = filingRoot.LastIndexOf('/');
-                    ddd = filingRoot.Substring(indexOfLastBackSlash + 1);
+                    collectionName = filingRoot.Substring(indexOfLastBackSlash + 1);
                 }
 
                 // The names SharePointImportLocation reads, as the cloud locations give them: the web
                 // address, the library's server-relative address and the folder in the library.
                 var sharePointImportLocation = new SharePointImportLocation(JsonConvert.SerializeObject(new
                 {
-                    collection = ddd,
+                    collection = collectionName,
                     site = webTitle,
                     path = new Uri(webTitle).PathAndQuery + '/' + folderName2,
                     folder = filingRoot,

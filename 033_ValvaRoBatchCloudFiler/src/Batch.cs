@@ -163,9 +163,9 @@ namespace ValvaRo.BatchCloudFiler
             {
                 // Throws on null ImportInfo; a missing path gives a null Path and hides the
                 // destination.
-                var annotation = JsonConvert.DeserializeObject<SharePointImportLocation>(ImportInfo);
+                var importLocation = JsonConvert.DeserializeObject<SharePointImportLocation>(ImportInfo);
 
-                if (string.IsNullOrEmpty(annotation.Path))
+                if (string.IsNullOrEmpty(importLocation.Path))
                 {
                     return Visibility.Collapsed;
                 }
