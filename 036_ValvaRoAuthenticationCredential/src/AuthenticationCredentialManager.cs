@@ -918,7 +918,7 @@ namespace ValvaRo.Authentication.Credential
                 // The retry loop then stops, and HasAuthentcationAttemptExceeded skips this row on
                 // every later pass. The dictionary is static, so only a new process clears it,
                 // which is what the message tells the user.
-                IncrementAuthenticationAttemptCount(missingAuthenticationInfo, 3);
+                IncrementAuthenticationAttemptCount(missingAuthenticationInfo, MAX_AUTHENTICATION_ATTEMPT_COUNT);
                 CustomMessageBox.Show($"You will be prompted for\n{missingAuthenticationInfo.CredentialSourceName}\nthe next time you restart Outlook", true, "ValvaRo - Sign-in credentials", MessageBoxIcon.Warning);
                 AuthenticationLogger.Instance.Log($"Error occured while generating credentials for {GetAuthenticationInfoKey(missingAuthenticationInfo)}", ex, ReportLevelType.Error);
             }
@@ -986,7 +986,7 @@ namespace ValvaRo.Authentication.Credential
             {
                 // Same as the token path: a cancelled dialog adds 3 so the row is parked for the
                 // rest of the process lifetime.
-                IncrementAuthenticationAttemptCount(missingAuthenticationInfo, 3);
+                IncrementAuthenticationAttemptCount(missingAuthenticationInfo, MAX_AUTHENTICATION_ATTEMPT_COUNT);
                 CustomMessageBox.Show($"You will be prompted for\n{missingAuthenticationInfo.CredentialSourceName}\nthe next time you restart Outlook", true, "ValvaRo - Sign-in credentials", MessageBoxIcon.Warning);
                 AuthenticationLogger.Instance.Log($"Error occured while generating credentials for {GetAuthenticationInfoKey(missingAuthenticationInfo)}", ex, ReportLevelType.Error);
             }

@@ -241,7 +241,7 @@ namespace ValvaRo.Authentication.Credential
 
                 #endregion
                 
-                var userNameStr = (string)Marshal.PtrToStringUni(pszUserName);
+                var userNameStr = Marshal.PtrToStringUni(pszUserName);
                 userCredential = new CREDENTIAL();
                 userCredential.TargetName = "ValvaRo:" + serverPath;
                 userCredential.UserName = userNameStr;
