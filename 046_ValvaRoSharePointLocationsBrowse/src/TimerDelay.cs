@@ -82,15 +82,15 @@ namespace ValvaRo.SharePointLocationsBrowser
         }
 
         /// <summary>
-        /// Function to call the beHalf event with new stub time.
+        /// Function to call the DelayElapsed event with new stub time.
         /// </summary>
         private void OnTimerDelayElapsed()
         {
             this.CheckDisposed();
-            EventHandler behalf = DelayElapsed;
-            if (behalf != null)
+            EventHandler handler = DelayElapsed;
+            if (handler != null)
             {
-                behalf(this, EventArgs.Empty);
+                handler(this, EventArgs.Empty);
             }
         }
 
