@@ -22,8 +22,7 @@ namespace ValvaRo.Authentication.Credential
 		{
 			SecureString password = PtrToSecureString(credentialSource.CredentialBlob);
 
-			var networkCredential = new NetworkCredential(credentialSource.UserName, password);
-			return networkCredential;
+			return new NetworkCredential(credentialSource.UserName, password);
 		}
 
 		public override ICredentials FetchCredentials(string credentialFilter)
