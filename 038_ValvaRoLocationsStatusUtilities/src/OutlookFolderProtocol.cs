@@ -41,8 +41,7 @@ namespace ValvaRo.LocationsStatus.Utilities
 
         public override bool CanExecute(object parameter)
         {
-            var valid = base.CanExecute(parameter);
-            return valid;
+            return base.CanExecute(parameter);
         }
 
         /// <summary>
