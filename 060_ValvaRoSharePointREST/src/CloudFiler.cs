@@ -187,12 +187,12 @@ namespace ValvaRo.SharePoint.REST
             {
                 client.DefaultRequestHeaders.Add("Authorization", "Bearer " + accessToken);
                 Newtonsoft.Json.Linq.JObject data = new Newtonsoft.Json.Linq.JObject();
-                var plab = HexString2B64String(itemEntryId);
+                var base64EntryId = HexString2B64String(itemEntryId);
                 // Makes the Base64 URL-safe, then appends the count of stripped "=" padding
                 // characters as a digit; e.g. "QUJD==" becomes "QUJD2".
-                var urlsafeEncoded = plab.Replace('+', '-').Replace('/', '_').TrimEnd('=');
+                var urlsafeEncoded = base64EntryId.Replace('+', '-').Replace('/', '_').TrimEnd('=');
 
-                int equalsRemoved = plab.Length - urlsafeEncoded.Length;
+                int equalsRemoved = base64EntryId.Length - urlsafeEncoded.Length;
                 var equals = equalsRemoved > 0 ? equalsRemoved.ToString() : string.Empty;
                 urlsafeEncoded = $"{urlsafeEncoded}{equals}";
                 data.Add("inputIds", Newtonsoft.Json.Linq.JToken.FromObject(new string[] { urlsafeEncoded }));

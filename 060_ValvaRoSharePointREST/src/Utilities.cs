@@ -192,14 +192,14 @@ namespace ValvaRo.SharePoint.REST
             }
 
             //Ticket id#5291936 - For folders with name UAT and & in Sharepoint
-            var encodedHTMLString = System.Net.WebUtility.UrlDecode(inputPath);
+            var decodedPath = System.Net.WebUtility.UrlDecode(inputPath);
 
             // The decoded form is used only when decoding changes more than '+' to space, since
             // WebUtility.UrlDecode also turns '+' into a space. For example, "A%26B" becomes
             // "A&B", while "A+B" stays "A+B" and keeps its plus sign.
-            if (!inputPath.Equals(encodedHTMLString, StringComparison.OrdinalIgnoreCase) && (!inputPath.Replace("+", " ").Equals(encodedHTMLString, StringComparison.OrdinalIgnoreCase)))
+            if (!inputPath.Equals(decodedPath, StringComparison.OrdinalIgnoreCase) && (!inputPath.Replace("+", " ").Equals(decodedPath, StringComparison.OrdinalIgnoreCase)))
             {
-                inputPath = encodedHTMLString;
+                inputPath = decodedPath;
             }
 
             // Single quotes are doubled so the path can sit inside a quoted OData string literal.
