@@ -534,9 +534,9 @@ namespace Pellenex.ValvaRo.Collections.Workflow
             items.MoveNext();
             string pName = ((FilingLocation)items.Current).Description;
             string message = "\"" + pName + "\" is an edited value. Do you want to change this?";
-            bool emptyOut;
-            e.Handled = CollectionsMessageBox.Show(message, MessageBoxButton.YesNo, out emptyOut, "Collections", Visibility.Visible);
-            e.ApplytoAll = emptyOut;
+            bool applyToAll;
+            e.Handled = CollectionsMessageBox.Show(message, MessageBoxButton.YesNo, out applyToAll, "Collections", Visibility.Visible);
+            e.ApplytoAll = applyToAll;
         }
 
         /// <summary>

@@ -1453,10 +1453,10 @@ namespace Pellenex.ValvaRo.Collections.Workflow.ViewModel
         /// <param name="e">The Event Arguments</param>
         private void Worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            var tempList = sender as BackgroundWorker;
+            var worker = sender as BackgroundWorker;
             // Both workers share this handler, which only disposes the worker; any exception
             // raised in DoWork is not examined here.
-            tempList.Dispose();
+            worker.Dispose();
         }
     }
 }
