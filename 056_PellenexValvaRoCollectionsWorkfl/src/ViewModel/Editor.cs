@@ -632,7 +632,7 @@ namespace Pellenex.ValvaRo.Collections.Workflow.ViewModel
                         List<EditableFilingLocation> _filingLocation = new List<EditableFilingLocation>();
                         foreach (EditableFilingLocation _location in selectedLocations)
                         {
-                            _filingLocation.Add(((EditableFilingLocation)_location).Clone());
+                            _filingLocation.Add(_location.Clone());
                         }
 
                         // The undo entry is only pushed when the button has content. A click on an
