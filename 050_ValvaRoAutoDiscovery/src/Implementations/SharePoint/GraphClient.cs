@@ -133,8 +133,7 @@ namespace ValvaRo.AutoDiscovery.Implementations.SharePoint
                 });
             }
 
-            var authProvider = new AuthProvider((PublicClientApplication)clientApplication, scopes.ToArray());
-            return authProvider;
+            return new AuthProvider((PublicClientApplication)clientApplication, scopes.ToArray());
         }
 
         /// <summary>

@@ -15,8 +15,7 @@ namespace ValvaRo.AutoDiscovery.Implementations.Teams
         public static GraphServiceClient GetGraphServiceClient(string clientId, string authority, string[] scopes)
         {
             var authenticationProvider = CreateAuthorizationProvider(clientId, authority, scopes);
-            GraphServiceClient graphClient = new GraphServiceClient(Microsoft.Graph.GraphClientFactory.Create(finalHandler: new HttpClientHandler()), authenticationProvider, global::Common.Registry.UserSettings.GraphBaseUrl);
-            return graphClient;
+            return new GraphServiceClient(Microsoft.Graph.GraphClientFactory.Create(finalHandler: new HttpClientHandler()), authenticationProvider, global::Common.Registry.UserSettings.GraphBaseUrl);
         }
 
         private static Microsoft.Kiota.Abstractions.Authentication.IAuthenticationProvider CreateAuthorizationProvider(string clientId, string authority, string[] scopes)
