@@ -13,20 +13,17 @@ namespace Pellenex.ProjectWise
         /// </summary>
         public static Dictionary<int, string> GetDictionaryIntString(this DataTable dt, int iKeyColumnIndex, int iValueColumnIndex)
         {
-            var dictionary = dt.AsEnumerable().ToDictionary<DataRow, int, string>(row => row.Field<int>(iKeyColumnIndex), row => row.Field<string>(iValueColumnIndex));
-            return dictionary;
+            return dt.AsEnumerable().ToDictionary<DataRow, int, string>(row => row.Field<int>(iKeyColumnIndex), row => row.Field<string>(iValueColumnIndex));
         }
 
         public static Dictionary<string, string> GetDictionaryStringString(this DataTable dt, int iKeyColumnIndex, int iValueColumnIndex)
         {
-            var dictionary = dt.AsEnumerable().ToDictionary<DataRow, string, string>(row => row.Field<string>(iKeyColumnIndex), row => row.Field<string>(iValueColumnIndex));
-            return dictionary;
+            return dt.AsEnumerable().ToDictionary<DataRow, string, string>(row => row.Field<string>(iKeyColumnIndex), row => row.Field<string>(iValueColumnIndex));
         }
 
         public static Dictionary<string, int> GetDictionaryStringInt(this DataTable dt, int iKeyColumnIndex, int iValueColumnIndex)
         {
-            var dictionary = dt.AsEnumerable().ToDictionary<DataRow, string, int>(row => row.Field<string>(iKeyColumnIndex), row => row.Field<int>(iValueColumnIndex));
-            return dictionary;
+            return dt.AsEnumerable().ToDictionary<DataRow, string, int>(row => row.Field<string>(iKeyColumnIndex), row => row.Field<int>(iValueColumnIndex));
         }
 
         /// <summary>
