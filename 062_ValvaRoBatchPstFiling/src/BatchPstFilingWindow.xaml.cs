@@ -170,8 +170,7 @@ namespace ValvaRo.BatchPstFiling
         private void CanExecuteOpenLogButton(object sender, CanExecuteRoutedEventArgs e)
         {
             // Open log is disabled until the log has content.
-            var canExecute = _viewModel.Log.Contents.Length > 0;
-            e.CanExecute = canExecute;
+            e.CanExecute = _viewModel.Log.Contents.Length > 0;
             e.Handled = true;
         }
 
