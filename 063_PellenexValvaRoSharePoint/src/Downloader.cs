@@ -222,7 +222,6 @@ namespace Pellenex.ValvaRo.SharePoint
         /// <param name="sourceFileUrl">URL of document to download</param>
         public static byte[] GetItemContent(Uri documentLibraryUrl, Uri sourceFileUrl)
         {
-            byte[] success;
             SharePointPathUtility.ValidateUrl(documentLibraryUrl);
 
             Base.WebServiceCopy.Copy copyService = new Base.WebServiceCopy.Copy();
@@ -251,8 +250,7 @@ namespace Pellenex.ValvaRo.SharePoint
             {
                 ExceptionHelper.RethrowException(documentLibraryUrl, ex);
             }
-            success = fileContents;
-            return success;
+            return fileContents;
         }
 
         /// <summary>

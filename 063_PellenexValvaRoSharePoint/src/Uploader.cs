@@ -291,12 +291,12 @@ namespace Pellenex.ValvaRo.SharePoint
 
             // XPath 1.0 does not match namespaced elements without a prefix, so 'sp' is bound to
             // the namespace of the GetList response.
-            XmlNamespaceManager xdn = new XmlNamespaceManager(listInformation.OwnerDocument.NameTable);
-            xdn.AddNamespace("sp", "http://schemas.microsoft.com/sharepoint/soap/");
+            XmlNamespaceManager namespaceManager = new XmlNamespaceManager(listInformation.OwnerDocument.NameTable);
+            namespaceManager.AddNamespace("sp", "http://schemas.microsoft.com/sharepoint/soap/");
 
             const string fieldsToUpdateSelector = "sp:Fields/sp:Field";
 
-            XmlNodeList fieldList = listInformation.SelectNodes(fieldsToUpdateSelector, xdn);
+            XmlNodeList fieldList = listInformation.SelectNodes(fieldsToUpdateSelector, namespaceManager);
             for (int currentField = 0; currentField < fieldList.Count; currentField++)
             {
                 // The match is case-insensitive and the first one wins. Every Field must carry
