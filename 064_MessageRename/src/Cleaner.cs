@@ -164,8 +164,7 @@ namespace MessageRename
             string subject = message.Subject;
 
             // A null subject is passed on as an empty string.
-            string expansion = Pellenex.ValvaRo.BatchFiling.Expansions.BuildBaseName(message, subject ?? String.Empty, folder);
-            return expansion;
+            return Pellenex.ValvaRo.BatchFiling.Expansions.BuildBaseName(message, subject ?? String.Empty, folder);
         }
 
         private static string GetCategories(MailItem message)
