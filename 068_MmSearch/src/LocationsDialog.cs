@@ -62,9 +62,9 @@ namespace MmSearch
                         this.optionsComboBox.DrawItem += new DrawItemEventHandler(this.OptionsComboBox_DrawItem);
                         // Heights are given at 96 DPI and scaled to the screen DPI; at 144 DPI,
                         // for example, 24 becomes 36 and 30 becomes 45.
-                        this.optionsComboBox.ItemHeight = (int)((float)g.DpiX * 24.0f / 96.0f);
+                        this.optionsComboBox.ItemHeight = (int)(g.DpiX * 24.0f / 96.0f);
 
-                        this.locationsView.RowTemplate.Height = this.locationsView.ColumnHeadersHeight= (int)((float)g.DpiX * 30.0f / 96.0f);
+                        this.locationsView.RowTemplate.Height = this.locationsView.ColumnHeadersHeight= (int)(g.DpiX * 30.0f / 96.0f);
                         this.locationsView.ColumnHeadersDefaultCellStyle.Font = new Font(this.Font, FontStyle.Bold);
                         // The context menu belongs to the row template, so this single
                         // subscription covers every row.
