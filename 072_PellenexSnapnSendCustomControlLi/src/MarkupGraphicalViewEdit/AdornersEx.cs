@@ -243,13 +243,13 @@ namespace Pellenex.SnapnSendCustomControlLib.MarkupGraphicalViewEdit
 
             // Dragging left (a negative HorizontalChange) widens the element; the result never
             // falls below the thumb width and is rounded up to a whole unit.
-            double widthDeltaFirst       = Math.Ceiling(Math.Max(adornedElement.Width - args.HorizontalChange, hitThumb.DesiredSize.Width)) - adornedElement.Width;
-            double widthDeltaSecond      = args.VerticalChange + adornedElement.Height;
+            double widthDelta            = Math.Ceiling(Math.Max(adornedElement.Width - args.HorizontalChange, hitThumb.DesiredSize.Width)) - adornedElement.Width;
+            double newHeight             = args.VerticalChange + adornedElement.Height;
 
             // The height follows the drag downward, with the thumb height as its floor.
-            double heightDelta           = Math.Ceiling(Math.Max(widthDeltaSecond, hitThumb.DesiredSize.Height)) - adornedElement.Height;
+            double heightDelta           = Math.Ceiling(Math.Max(newHeight, hitThumb.DesiredSize.Height)) - adornedElement.Height;
 
-            adornedElement.Width  += widthDeltaFirst;
+            adornedElement.Width  += widthDelta;
             adornedElement.Height += heightDelta;
 
             // Containers are looked up per item; ContainerFromItem can return null for an item
@@ -259,7 +259,7 @@ namespace Pellenex.SnapnSendCustomControlLib.MarkupGraphicalViewEdit
             {
                 // Growing from the left edge shifts every item right by the same width change, so
                 // their positions stay put relative to the new left edge.
-                listBoxItem.Move(widthDeltaFirst, 0);
+                listBoxItem.Move(widthDelta, 0);
             }
         }
 
@@ -276,12 +276,12 @@ namespace Pellenex.SnapnSendCustomControlLib.MarkupGraphicalViewEdit
             EnforceSize(adornedElement);
 
             // Only the right and bottom edges move here, so no item has to be shifted.
-            double widthDeltaFirst       = Math.Ceiling(Math.Max(adornedElement.Width + args.HorizontalChange, hitThumb.DesiredSize.Width)) - adornedElement.Width;
-            double widthDeltaSecond      = args.VerticalChange + adornedElement.Height;
+            double widthDelta            = Math.Ceiling(Math.Max(adornedElement.Width + args.HorizontalChange, hitThumb.DesiredSize.Width)) - adornedElement.Width;
+            double newHeight             = args.VerticalChange + adornedElement.Height;
 
-            double heightDelta           = Math.Ceiling(Math.Max(widthDeltaSecond, hitThumb.DesiredSize.Height)) - adornedElement.Height;
+            double heightDelta           = Math.Ceiling(Math.Max(newHeight, hitThumb.DesiredSize.Height)) - adornedElement.Height;
 
-            adornedElement.Width  += widthDeltaFirst;
+            adornedElement.Width  += widthDelta;
             adornedElement.Height += heightDelta;
         }
 
@@ -299,11 +299,11 @@ namespace Pellenex.SnapnSendCustomControlLib.MarkupGraphicalViewEdit
 
             // Both the left and top edges move, so each delta is taken against the opposite
             // direction of the drag.
-            double widthDeltaFirst        = Math.Ceiling(Math.Max(adornedElement.Width - args.HorizontalChange, hitThumb.DesiredSize.Width)) - adornedElement.Width;
-            double widthDeltaSecond       = Math.Ceiling(Math.Max(adornedElement.Height - args.VerticalChange, hitThumb.DesiredSize.Height)) - adornedElement.Height;
+            double widthDelta             = Math.Ceiling(Math.Max(adornedElement.Width - args.HorizontalChange, hitThumb.DesiredSize.Width)) - adornedElement.Width;
+            double heightDelta            = Math.Ceiling(Math.Max(adornedElement.Height - args.VerticalChange, hitThumb.DesiredSize.Height)) - adornedElement.Height;
             
-            adornedElement.Width  += widthDeltaFirst;
-            adornedElement.Height += widthDeltaSecond;
+            adornedElement.Width  += widthDelta;
+            adornedElement.Height += heightDelta;
 
             IEnumerable<MGVListBoxItem> items          = _parentMGVListBoxEx.Items.Cast<object>().Select(item => _parentMGVListBoxEx.ItemContainerGenerator.ContainerFromItem(item) as MGVListBoxItem);
 
@@ -311,7 +311,7 @@ namespace Pellenex.SnapnSendCustomControlLib.MarkupGraphicalViewEdit
             {
                 // Items are shifted on both axes by the growth, keeping them aligned when the
                 // top-left origin moves.
-                listBoxItem.Move(widthDeltaFirst, widthDeltaSecond);
+                listBoxItem.Move(widthDelta, heightDelta);
             }
         }
 
@@ -327,18 +327,18 @@ namespace Pellenex.SnapnSendCustomControlLib.MarkupGraphicalViewEdit
 
             EnforceSize(adornedElement);
 
-            double widthDeltaFirst     = Math.Ceiling(Math.Max(adornedElement.Width + args.HorizontalChange, hitThumb.DesiredSize.Width)) - adornedElement.Width;
+            double widthDelta          = Math.Ceiling(Math.Max(adornedElement.Width + args.HorizontalChange, hitThumb.DesiredSize.Width)) - adornedElement.Width;
             // Dragging up grows the height; only the top edge moves, so items shift vertically
             // only.
-            double widthDeltaSecond    = Math.Ceiling(Math.Max(adornedElement.Height - args.VerticalChange, hitThumb.DesiredSize.Height)) - adornedElement.Height;
+            double heightDelta         = Math.Ceiling(Math.Max(adornedElement.Height - args.VerticalChange, hitThumb.DesiredSize.Height)) - adornedElement.Height;
             
-            adornedElement.Width  += widthDeltaFirst;
-            adornedElement.Height += widthDeltaSecond;
+            adornedElement.Width  += widthDelta;
+            adornedElement.Height += heightDelta;
 
             IEnumerable<MGVListBoxItem> items = _parentMGVListBoxEx.Items.Cast<object>().Select(item => _parentMGVListBoxEx.ItemContainerGenerator.ContainerFromItem(item) as MGVListBoxItem);
             foreach (MGVListBoxItem listBoxItem in items)
             {
-                listBoxItem.Move(0, widthDeltaSecond);
+                listBoxItem.Move(0, heightDelta);
             }
         }
 
