@@ -513,14 +513,14 @@ namespace ValvaRo.Now.Filer
 
                 // Parse the API response
                 using var apiDocument = JsonDocument.Parse(apiJson);
-                var atom = apiDocument.RootElement;
+                var apiRoot = apiDocument.RootElement;
 
                 // Expects a body shaped like {"success": true, "data": {"clientAccessUri":
                 // "..."}}. A missing "success" or "data" property throws and is handled by the
                 // catch block.
-                if (atom.GetProperty("success").GetBoolean())
+                if (apiRoot.GetProperty("success").GetBoolean())
                 {
-                    var data = atom.GetProperty("data");
+                    var data = apiRoot.GetProperty("data");
                     var clientAccessUriFromApi = data.GetProperty("clientAccessUri").GetString();
 
                     if (string.IsNullOrEmpty(clientAccessUriFromApi))

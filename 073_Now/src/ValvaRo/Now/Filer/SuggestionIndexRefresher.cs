@@ -14,7 +14,7 @@ namespace ValvaRo.Now.Filer
     // is still running, and per-tick failures are logged rather than propagated.
     internal sealed class SuggestionIndexRefresher : IDisposable
     {
-        private readonly object _gateway = new object();
+        private readonly object _gate = new object();
         private Timer _timer;
         private bool _running;
         private bool _disposed;
@@ -52,7 +52,7 @@ namespace ValvaRo.Now.Filer
 
         private void Refresh()
         {
-            lock (_gateway)
+            lock (_gate)
             {
                 // Checked under the lock, so a tick racing with Dispose does nothing. A refresh
                 // that is already running still finishes.
@@ -75,7 +75,7 @@ namespace ValvaRo.Now.Filer
             finally
             {
                 // Cleared in finally so that a failed refresh does not block every later one.
-                lock (_gateway)
+                lock (_gate)
                 {
                     _running = false;
                 }
