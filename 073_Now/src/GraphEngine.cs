@@ -152,9 +152,8 @@ internal class GraphEngine
             ConversationId = GraphEngine.NormalizeConversationId(item.ConversationId),
             BodyPreview = item.BodyPreview
         };
-        Message message2 = message;
         PubSubSender pubSubEmailAddress = item.From;
-        message2.From = ((pubSubEmailAddress == null) ?
+        message.From = ((pubSubEmailAddress == null) ?
                 null :
                 new Recipient
                 {
