@@ -192,11 +192,11 @@ namespace ValvaRo.AuthenticationUI
         {
             // Reads all cookies for the address, including HttpOnly ones that page script cannot
             // see.
-            List<CoreWebView2Cookie> ex = await webView2.CoreWebView2.CookieManager.GetCookiesAsync(navigateUri);
+            List<CoreWebView2Cookie> cookies = await webView2.CoreWebView2.CookieManager.GetCookiesAsync(navigateUri);
 
-            CoreWebView2Cookie rtFacookie = ex.FirstOrDefault(c => c.Name.Equals("rtFa", StringComparison.OrdinalIgnoreCase));
-            CoreWebView2Cookie fedAuthCookie = ex.FirstOrDefault(c => c.Name.Equals("FedAuth", StringComparison.OrdinalIgnoreCase));
-            CoreWebView2Cookie edgeAccessCookie = ex.FirstOrDefault(c => c.Name.Equals("edgeaccesscookie", StringComparison.OrdinalIgnoreCase));
+            CoreWebView2Cookie rtFacookie = cookies.FirstOrDefault(c => c.Name.Equals("rtFa", StringComparison.OrdinalIgnoreCase));
+            CoreWebView2Cookie fedAuthCookie = cookies.FirstOrDefault(c => c.Name.Equals("FedAuth", StringComparison.OrdinalIgnoreCase));
+            CoreWebView2Cookie edgeAccessCookie = cookies.FirstOrDefault(c => c.Name.Equals("edgeaccesscookie", StringComparison.OrdinalIgnoreCase));
 
             string returnString = string.Empty;
             // rtFa and FedAuth together take precedence; edgeaccesscookie is used only if either
