@@ -1475,7 +1475,7 @@ namespace Pellenex.ValvaRo.ConsoleUI.ViewModels
             if (this.SelectedItems != null)
             {
                 var items = (from FilingItem i in this.SelectedItems select i).ToList<FilingItem>();
-                using (var candidates = new Pellenex.ValvaRo.StoresDb.Stores())
+                using (var stores = new Pellenex.ValvaRo.StoresDb.Stores())
                 {
                     foreach (var item in items)
                     {
@@ -1483,7 +1483,7 @@ namespace Pellenex.ValvaRo.ConsoleUI.ViewModels
                         // decides. Under EditLocation the && short-circuit after IsLocationActive
                         // limits this to a single item. A store database is opened on every
                         // CanExecute query.
-                        isAutoDiscovery = candidates.GetStoreCollectionType(item.LocationGuid) == "autodiscovery";
+                        isAutoDiscovery = stores.GetStoreCollectionType(item.LocationGuid) == "autodiscovery";
                     }
                 }
             }
