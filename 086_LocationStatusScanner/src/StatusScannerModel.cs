@@ -447,9 +447,8 @@ namespace LocationStatusScanner
                     // LastScannedTime is set from DateTime.UtcNow in FetchStatus, so it must be
                     // compared against UTC here as well.
                     TimeSpan? timeInterval = DateTime.UtcNow - item.LastScannedTime;
-                    TimeSpan barTime = thresholdTime;
 
-                    if (timeInterval >= barTime)
+                    if (timeInterval >= thresholdTime)
                     {
                         itemsList.Add(item);
                     }
