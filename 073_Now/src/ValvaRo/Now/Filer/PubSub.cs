@@ -88,7 +88,7 @@ namespace ValvaRo.Now.Filer
 
                 // The failure kind is not used here. GetClientAccessUriAsync already reports it
                 // through PersistentFailureNotifier.
-                var (clientAccessUri, failedClientAccessUri) = await GetClientAccessUriAsync();
+                var (clientAccessUri, failure) = await GetClientAccessUriAsync();
 
                 if (string.IsNullOrEmpty(clientAccessUri))
                 {
@@ -659,7 +659,7 @@ namespace ValvaRo.Now.Filer
                 try
                 {
                     // Get a fresh URI
-                    var (clientAccessUri, failedClientAccessUri) = await GetClientAccessUriAsync().ConfigureAwait(false);
+                    var (clientAccessUri, failure) = await GetClientAccessUriAsync().ConfigureAwait(false);
                     if (string.IsNullOrEmpty(clientAccessUri))
                     {
                         Util.Log("Failed to get client access URI");
