@@ -293,7 +293,7 @@ internal class GraphEngine
             // and GET. All three calls send the same header so the ids agree.
             requestConfiguration.Headers.Add("Prefer", new string[]
             {
-                "IdType=\"ImmutableId\""
+                GraphEngine.ImmutableIdPreferHeader
             });
             requestConfiguration.QueryParameters.Select = new string[]
             {
@@ -336,7 +336,7 @@ internal class GraphEngine
             {
                 new SingleValueLegacyExtendedProperty
                 {
-                    Id = "String {00020386-0000-0000-C000-000000000046} Name mmfiledby",
+                    Id = GraphEngine.FiledByPropertyId,
                     Value = filedByName
                 }
             }
@@ -345,7 +345,7 @@ internal class GraphEngine
         {
             requestConfiguration.Headers.Add("Prefer", new string[]
             {
-                "IdType=\"ImmutableId\""
+                GraphEngine.ImmutableIdPreferHeader
             });
         }, default(CancellationToken));
     }
@@ -362,7 +362,7 @@ internal class GraphEngine
             {
                 requestConfiguration.Headers.Add("Prefer", new string[]
                 {
-                    "IdType=\"ImmutableId\""
+                    GraphEngine.ImmutableIdPreferHeader
                 });
                 requestConfiguration.QueryParameters.Select = new string[]
                 {
