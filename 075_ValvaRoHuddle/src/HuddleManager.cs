@@ -45,9 +45,7 @@ namespace ValvaRo.Huddle
         /// </summary>
         public IList<HuddleItem> GetAllEmails(DateTime lastScannedTime)
         {
-            var fullSync = Utilities.GetEmails(FolderUri, lastScannedTime).Result;
-
-            return fullSync;
+            return Utilities.GetEmails(FolderUri, lastScannedTime).Result;
         }
 
         public string DownloadDocumentFromId(string documentId)
