@@ -78,10 +78,10 @@ namespace ValvaRo.Mmo365
         private void ApplyServerCertificateValidationOverride()
         {
             bool ignoreServerCertificateValidationFailure = false;
-            var ApproachListKey = Registry.CurrentUser.OpenSubKey(regkey);
-            if (ApproachListKey != null)
+            var key = Registry.CurrentUser.OpenSubKey(regkey);
+            if (key != null)
             {
-                object regValue = ApproachListKey.GetValue("Ignore Server Validation Failure");
+                object regValue = key.GetValue("Ignore Server Validation Failure");
                 if (regValue != null)
                 {
                     ignoreServerCertificateValidationFailure = Convert.ToBoolean(regValue);
