@@ -33,8 +33,7 @@ namespace Pellenex.ValvaRo.Indexer.Converters
 			var inUse = (bool)value;
 			// False maps to null, not an empty string, so a bound text shows nothing for locations
 			// not in use.
-			object result = inUse ? "Active" : null;
-			return result;
+			return inUse ? "Active" : null;
 		}
 
 		/// <summary>
