@@ -287,9 +287,9 @@ namespace Pellenex.SnapnSend.Infrastructure
 			return PdfAnnotation.CreateSquareCircle(_writer, ToiTextSharpRectangle(rectangleAnnotation.BoundingRect), string.Empty, true);
 		}
 
-		private PdfAnnotation CreatePdfShapeAnnotation(EllipseAnnotation rectangleAnnotation)
+		private PdfAnnotation CreatePdfShapeAnnotation(EllipseAnnotation ellipseAnnotation)
 		{
-			return PdfAnnotation.CreateSquareCircle(_writer, ToiTextSharpRectangle(rectangleAnnotation.BoundingRect), string.Empty, false);
+			return PdfAnnotation.CreateSquareCircle(_writer, ToiTextSharpRectangle(ellipseAnnotation.BoundingRect), string.Empty, false);
 		}
 
 		private BaseColor ToITextSharpColor(Color ssfColor)
