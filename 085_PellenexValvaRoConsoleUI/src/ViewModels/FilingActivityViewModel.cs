@@ -333,13 +333,13 @@ namespace Pellenex.ValvaRo.ConsoleUI.ViewModels
                 return new RelayCommand<object>(
                     (paramter) =>
                        {
-                           var e = (this.SelectedItems?.Cast<FilingItem>()).ToList();
-                           if (e != null)
+                           var selectedItems = (this.SelectedItems?.Cast<FilingItem>()).ToList();
+                           if (selectedItems != null)
                            {
                                logger.Profile();
                                // Only cancellable items are sent. Others in the selection are
                                // skipped.
-                               var items = (from item in e where item.CanBeCancelled select item).ToList();
+                               var items = (from item in selectedItems where item.CanBeCancelled select item).ToList();
                                if (this.CacheProcessor != null)
                                {
                                    try
