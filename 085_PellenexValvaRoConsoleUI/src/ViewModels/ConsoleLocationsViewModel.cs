@@ -176,8 +176,7 @@ namespace Pellenex.ValvaRo.ConsoleUI.ViewModels
             get
             {
                 ConsoleLocationManager.Instance.Refresh();
-                ReadOnlyCollection<ConsoleDialogLocation> locations = ConsoleLocationManager.Instance.AllLocations;
-                return locations;
+                return ConsoleLocationManager.Instance.AllLocations;
             }
         }
         #endregion
