@@ -295,8 +295,7 @@ namespace ValvaRo.Sharepoint.MetadataPopulator.Managers
             {
                 return null;
             }
-            var result = text.Substring(0, Math.Min(length, text.Length));
-            return result;
+            return text.Substring(0, Math.Min(length, text.Length));
         }
 
         public async Task<string> DownloadFileToTempArea(string siteId, string listId, string listItemId, string fileName)
@@ -392,8 +391,7 @@ namespace ValvaRo.Sharepoint.MetadataPopulator.Managers
             var base64Value = Convert.ToBase64String(Encoding.UTF8.GetBytes(url));
             var encodedUrl = "u!" + base64Value.TrimEnd('=').Replace('/', '_').Replace('+', '-');
             Action<SiteQuery> options = r => r.QueryParameters.Select = new[] { "Id", "WebUrl", "SharepointIds", "Name", "ParentReference" };
-            var site = await graphServiceClient.Shares[encodedUrl].Site.GetAsync(options);
-            return site;
+            return await graphServiceClient.Shares[encodedUrl].Site.GetAsync(options);
         }
 
         /// <summary>

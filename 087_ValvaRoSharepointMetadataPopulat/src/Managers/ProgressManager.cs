@@ -27,8 +27,7 @@ namespace ValvaRo.Sharepoint.MetadataPopulator.Managers
         public Progress Read()
         {
             // Reads the whole file on each call; a malformed file throws here.
-            Progress progress = JsonConvert.DeserializeObject<Progress>(File.ReadAllText(filePath));
-            return progress;
+            return JsonConvert.DeserializeObject<Progress>(File.ReadAllText(filePath));
         }
 
         public void Write(Progress progress)

@@ -24,8 +24,7 @@ namespace ValvaRo.Sharepoint.MetadataPopulator.Managers
         public Settings Read()
         {
             // A file holding only "null" deserializes to null rather than throwing.
-            Settings settings = JsonConvert.DeserializeObject<Settings>(File.ReadAllText(filePath));
-            return settings;
+            return JsonConvert.DeserializeObject<Settings>(File.ReadAllText(filePath));
         }
 
         public void Write(Settings settings)
