@@ -628,7 +628,7 @@ namespace Pellenex.ValvaRo.ProjectWise
                     var accessMask = (PwDotNet.AccessMasks)PwDotNet.aaApi_GetProjectNumericProperty(PwDotNet.ProjectProperty.AccessMask, projectIndex);
                     // Either the authorization right or the add/delete right is enough to count as
                     // writable.
-                    if (!((PwDotNet.AccessMasks)accessMask).HasFlag(PwDotNet.AccessMasks.AuthorizationMask) && !((PwDotNet.AccessMasks)accessMask).HasFlag(PwDotNet.AccessMasks.AddDeleteMask))                
+                    if (!accessMask.HasFlag(PwDotNet.AccessMasks.AuthorizationMask) && !accessMask.HasFlag(PwDotNet.AccessMasks.AddDeleteMask))                
                     {
                        ProjectWiseLogger.Instance.Log("No write access folder", projectId.ToString(), Diagnostics.ReportLevelType.MethodTrace);
                         projectReadOnlyStatus = true;
