@@ -1012,8 +1012,7 @@ namespace Pellenex.ValvaRo.Indexer.Communication
                 key = message.Substring(0, index);
                 value = message.Substring(index + 1);
             }
-            var pair = new KeyValuePair<string, string>(key, value);
-            return pair;
+            return new KeyValuePair<string, string>(key, value);
         }
         public static KeyValuePair<string, string> ExtractCommand(string message)
         {
