@@ -340,16 +340,16 @@ namespace ValvaRo.Viewpoint
                 return;
             }
 
-            var response = new FourProjectsAPI.QueryListService.QueryListRequestInfo();
-            response.SearchString = "select id, name from enterprise";
+            var request = new FourProjectsAPI.QueryListService.QueryListRequestInfo();
+            request.SearchString = "select id, name from enterprise";
             // The all-F guid is used as the search context for listing enterprises and as the root
             // when no enterprise matches.
-            response.SearchContext = new Guid("FFFFFFFF-FFFF-FFFF-FFFF-FFFFFFFFFFFF");
-            response.RecursiveSearch = false;
-            response.LatestRevisionOnly = true;
+            request.SearchContext = new Guid("FFFFFFFF-FFFF-FFFF-FFFF-FFFFFFFFFFFF");
+            request.RecursiveSearch = false;
+            request.LatestRevisionOnly = true;
 
             string enterpriseId = string.Empty;
-            var result = SdkQueryList.Search(response, token);
+            var result = SdkQueryList.Search(request, token);
             if (result.Success)
             {
                 var dictionary = SdkQueryList.ResponseToDictionary((FourProjectsAPI.QueryListService.QueryListResponseInfo)result.ResultObject);
