@@ -221,9 +221,9 @@ namespace Pellenex.ValvaRo.Preferences.Model
             {
                 // Throws if DisableEditingSharedConfigPath is null, so LoadSettings must run
                 // before this getter is read.
-                bool isTrimEnabled = PellenexConvert.StringToBoolean(this.DisableEditingSharedConfigPath.Value);                
+                bool isEditingDisabled = PellenexConvert.StringToBoolean(this.DisableEditingSharedConfigPath.Value);                
 
-                return !(RegistrySettings.SharedConfigPathLock | isTrimEnabled);
+                return !(RegistrySettings.SharedConfigPathLock | isEditingDisabled);
             }
         }
 
@@ -415,8 +415,7 @@ namespace Pellenex.ValvaRo.Preferences.Model
 
         private bool GetEnableStatus()
         {
-            bool isAdminReadOnly = ExeMode.IsAdmin ? this.AlwaysFileWithAdvancedFilingDialogValue : this.AlwaysFileWithAdvancedFilingDialogData.IsEnabled && this.AlwaysFileWithAdvancedFilingDialogValue;
-            return isAdminReadOnly;
+            return ExeMode.IsAdmin ? this.AlwaysFileWithAdvancedFilingDialogValue : this.AlwaysFileWithAdvancedFilingDialogData.IsEnabled && this.AlwaysFileWithAdvancedFilingDialogValue;
         }
 
         // DisableEditingSharedConfigPath
