@@ -66,8 +66,7 @@ namespace Pellenex.ValvaRo.Preferences.Model
         {
             get
             {
-                var retVal = PellenexConvert.StringToBoolean(this.EnableNowmode.Value);
-                return retVal;
+                return PellenexConvert.StringToBoolean(this.EnableNowmode.Value);
             }
 
             set
@@ -110,8 +109,7 @@ namespace Pellenex.ValvaRo.Preferences.Model
         {
             get
             {
-                var retVal = PellenexConvert.StringToBoolean(this.EnableNowFilerDiagnostics.Value);
-                return retVal;
+                return PellenexConvert.StringToBoolean(this.EnableNowFilerDiagnostics.Value);
             }
 
             set

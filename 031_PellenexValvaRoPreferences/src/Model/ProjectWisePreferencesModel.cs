@@ -211,8 +211,7 @@ namespace Pellenex.ValvaRo.Preferences.Model
         {
             get
             {
-                bool value = PellenexConvert.StringToBoolean(FinalData.DiscoverProjectWiseLocations.Value);
-                return value;
+                return PellenexConvert.StringToBoolean(FinalData.DiscoverProjectWiseLocations.Value);
             }
 
             set
@@ -236,8 +235,7 @@ namespace Pellenex.ValvaRo.Preferences.Model
                 // Admins may edit whenever discovery is on; other users also need the folder name
                 // pair itself to be enabled. Example: discovery "true" with IsEnabled false gives
                 // true for an admin and false for anyone else.
-                bool value = ExeMode.IsAdmin ? PellenexConvert.StringToBoolean(this.DiscoverProjectWiseLocations.Value) : this.ProjectWiseEmailsFolderName.IsEnabled && PellenexConvert.StringToBoolean(this.DiscoverProjectWiseLocations.Value);
-                return value;
+                return ExeMode.IsAdmin ? PellenexConvert.StringToBoolean(this.DiscoverProjectWiseLocations.Value) : this.ProjectWiseEmailsFolderName.IsEnabled && PellenexConvert.StringToBoolean(this.DiscoverProjectWiseLocations.Value);
             }
         }
 
@@ -268,8 +266,7 @@ namespace Pellenex.ValvaRo.Preferences.Model
         {
             get
             {
-                bool value = PellenexConvert.StringToBoolean(FinalData.ProjectWiseDataSource.Value);
-                return value;
+                return PellenexConvert.StringToBoolean(FinalData.ProjectWiseDataSource.Value);
             }
 
             set
@@ -292,8 +289,7 @@ namespace Pellenex.ValvaRo.Preferences.Model
             {
                 // Same rule as the folder name: admins need only discovery on; other users also
                 // need the data source pair enabled.
-                bool value = ExeMode.IsAdmin ? PellenexConvert.StringToBoolean(this.DiscoverProjectWiseLocations.Value) : this.ProjectWiseDataSource.IsEnabled && PellenexConvert.StringToBoolean(this.DiscoverProjectWiseLocations.Value);
-                return value;
+                return ExeMode.IsAdmin ? PellenexConvert.StringToBoolean(this.DiscoverProjectWiseLocations.Value) : this.ProjectWiseDataSource.IsEnabled && PellenexConvert.StringToBoolean(this.DiscoverProjectWiseLocations.Value);
             }
         }
     }

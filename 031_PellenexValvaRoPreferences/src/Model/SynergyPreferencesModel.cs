@@ -144,8 +144,7 @@ namespace Pellenex.ValvaRo.Preferences.Model
         {
             get
             {
-                bool value = PellenexConvert.StringToBoolean(FinalData.DiscoverSynergyLocations.Value);
-                return value;
+                return PellenexConvert.StringToBoolean(FinalData.DiscoverSynergyLocations.Value);
             }
 
             set
@@ -168,8 +167,7 @@ namespace Pellenex.ValvaRo.Preferences.Model
                 // Admins can edit the folder name whenever discovery is on; other users also need
                 // the folder name pair enabled. Example: discovery "false" gives false for
                 // everyone.
-                bool value = ExeMode.IsAdmin ? PellenexConvert.StringToBoolean(this.DiscoverSynergyLocations.Value) : this.SynergyEmailsFolderName.IsEnabled && PellenexConvert.StringToBoolean(this.DiscoverSynergyLocations.Value);
-                return value;
+                return ExeMode.IsAdmin ? PellenexConvert.StringToBoolean(this.DiscoverSynergyLocations.Value) : this.SynergyEmailsFolderName.IsEnabled && PellenexConvert.StringToBoolean(this.DiscoverSynergyLocations.Value);
             }
         }
     }

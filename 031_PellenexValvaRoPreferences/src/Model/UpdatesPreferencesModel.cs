@@ -97,8 +97,7 @@ namespace Pellenex.ValvaRo.Preferences.Model
         {
             get
             {
-                var retVal = PellenexConvert.StringToBoolean(this.EnableCheckForUpdates.Value);
-                return retVal;
+                return PellenexConvert.StringToBoolean(this.EnableCheckForUpdates.Value);
             }
 
             set
@@ -122,8 +121,7 @@ namespace Pellenex.ValvaRo.Preferences.Model
         {
             get
             {
-                var retVal = PellenexConvert.StringToBoolean(this.EnableUpdateSilently.Value);
-                return retVal;
+                return PellenexConvert.StringToBoolean(this.EnableUpdateSilently.Value);
             }
 
             set

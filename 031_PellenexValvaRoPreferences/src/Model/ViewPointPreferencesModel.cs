@@ -234,8 +234,7 @@ namespace Pellenex.ValvaRo.Preferences.Model
                 // Admins get the control whenever discovery is on. Other users also need the
                 // setting's IsEnabled. For example, with discovery "true" and IsEnabled false,
                 // this gives true for an admin and false for everyone else.
-                bool status = ExeMode.IsAdmin ? PellenexConvert.StringToBoolean(DiscoverViewPointLocations.Value) : (ViewPointEmailsFolderName.IsEnabled && PellenexConvert.StringToBoolean(DiscoverViewPointLocations.Value));
-                return status;
+                return ExeMode.IsAdmin ? PellenexConvert.StringToBoolean(DiscoverViewPointLocations.Value) : (ViewPointEmailsFolderName.IsEnabled && PellenexConvert.StringToBoolean(DiscoverViewPointLocations.Value));
             }
         }
 
@@ -248,8 +247,7 @@ namespace Pellenex.ValvaRo.Preferences.Model
             {
                 // Same rule as ViewPointEmailsFolderNameEnabled, gated by the max-level setting's
                 // IsEnabled for non-admins.
-                bool status = ExeMode.IsAdmin ? PellenexConvert.StringToBoolean(DiscoverViewPointLocations.Value) : (ViewPointDiscoveryMaxLevel.IsEnabled && PellenexConvert.StringToBoolean(DiscoverViewPointLocations.Value));
-                return status;
+                return ExeMode.IsAdmin ? PellenexConvert.StringToBoolean(DiscoverViewPointLocations.Value) : (ViewPointDiscoveryMaxLevel.IsEnabled && PellenexConvert.StringToBoolean(DiscoverViewPointLocations.Value));
             }
         }
     }

@@ -29,9 +29,7 @@ namespace Pellenex.ValvaRo
             int intValue = Convert.ToInt32(value, CultureInfo.InvariantCulture);
             // Zero becomes false and any nonzero value becomes true. After the checks above, only
             // 1 reaches this as nonzero.
-            bool returnValue = Convert.ToBoolean(intValue, CultureInfo.InvariantCulture);
-
-            return returnValue;
+            return Convert.ToBoolean(intValue, CultureInfo.InvariantCulture);
         }
 
         /// <summary>
