@@ -298,7 +298,7 @@ namespace Pellenex.ValvaRo.Preferences.Model
             {
                 if (this.activeWindow is System.Windows.Window)
                 {
-                    ((System.Windows.Window)mainWindow).Owner = (System.Windows.Window)(System.Windows.Window)this.activeWindow;
+                    ((System.Windows.Window)mainWindow).Owner = (System.Windows.Window)this.activeWindow;
                 }
                 else
                 {
