@@ -8,7 +8,7 @@ namespace ValvaRo.SharePointSiteCollections.Logger
         #region constants
         //Log file title
         private const string LogFileTitle = "SharePointSiteCollectionsLogger";
-        private static TimeSpan m_LOG_FILE_MAX_SIZE = new TimeSpan(0, 0, 10);
+        private static TimeSpan m_LOG_FLUSH_INTERVAL = new TimeSpan(0, 0, 10);
 
         private static volatile SharePointSiteCollectionsLogger uniqueLoggerInstance;
         
@@ -19,7 +19,7 @@ namespace ValvaRo.SharePointSiteCollections.Logger
         /// Constructor for class
         /// </summary>
         /// <param name="logFileTitle">title of the log file</param>
-        private SharePointSiteCollectionsLogger(string logFileTitle) : base(logFileTitle, m_LOG_FILE_MAX_SIZE) { }
+        private SharePointSiteCollectionsLogger(string logFileTitle) : base(logFileTitle, m_LOG_FLUSH_INTERVAL) { }
 
         /// <summary>
         /// This creates a single instance of this class. 
