@@ -56,8 +56,8 @@ namespace ValvaRo.Protocols
 
                 // UseShellExecute hands the URL to the default browser; with it set to false,
                 // Process.Start would try to run the URL as an executable.
-                var some = new ProcessStartInfo() { FileName = urlPath, UseShellExecute = true };
-                Process.Start(some);
+                var startInfo = new ProcessStartInfo() { FileName = urlPath, UseShellExecute = true };
+                Process.Start(startInfo);
             }
         }
 

@@ -208,8 +208,8 @@ namespace ValvaRo.Protocols
                 // "<Protocol>:<FolderName>". Each path gets its own Uploader.
                 var normalisedPath = location.Protocol + @":\" + location.NormalisedPath;
                 var pWFolderName = location.Protocol + ":" + path.FolderName;
-                var linker = new Uploader();
-                linker.DeleteItem(normalisedPath, pWFolderName);
+                var uploader = new Uploader();
+                uploader.DeleteItem(normalisedPath, pWFolderName);
             }
         }
 

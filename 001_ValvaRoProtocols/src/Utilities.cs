@@ -202,11 +202,11 @@ namespace ValvaRo.Protocols
         private static string BuildDisplayValueFromAddress(InternetAddressList internetAddressList)
         {
             string displayValue = string.Empty;
-            foreach (var auth in internetAddressList)
+            foreach (var address in internetAddressList)
             {
                 // The display name is used when present, otherwise the address text; a named
                 // sender plus a nameless mailbox gives "Name, address".
-                displayValue += string.IsNullOrEmpty(auth.Name) ? auth.ToString() + ", " : auth.Name + ", ";
+                displayValue += string.IsNullOrEmpty(address.Name) ? address.ToString() + ", " : address.Name + ", ";
             }
             // Strips the trailing ", " left by the loop. An empty list yields an empty string.
             return displayValue.TrimEnd().TrimEnd(',');
