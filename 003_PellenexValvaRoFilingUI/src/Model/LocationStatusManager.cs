@@ -116,7 +116,7 @@ namespace Pellenex.ValvaRo.FilingUI.Model
 
         // A fetched location matches on its exact bare path or, ignoring case, on a known protocol
         // prefix plus the item's path. Items that match nothing keep their previous availability.
-        var efine = LocationwithStatus.Where((location) => 
+        var matchingLocations = LocationwithStatus.Where((location) => 
           location.IsStatusFetched &&
           (location.LocationPath == item.Path ||
           string.Equals(location.LocationPath, "Outlook:" + item.Path, System.StringComparison.OrdinalIgnoreCase) ||
@@ -127,10 +127,10 @@ namespace Pellenex.ValvaRo.FilingUI.Model
           string.Equals(location.LocationPath, "Json:" + item.Path, System.StringComparison.OrdinalIgnoreCase) ||
           string.Equals(location.LocationPath, "Synergy:" + item.Path, System.StringComparison.OrdinalIgnoreCase) ||
           string.Equals(location.LocationPath, "Huddle:" + item.Path, System.StringComparison.OrdinalIgnoreCase)));
-        if (efine.Count() > 0 && item.Path != null)
+        if (matchingLocations.Count() > 0 && item.Path != null)
         {
           // When several fetched locations match, the first one's status wins.
-          item.IsAvailable = efine.First().Status;
+          item.IsAvailable = matchingLocations.First().Status;
         }
       }
     }
