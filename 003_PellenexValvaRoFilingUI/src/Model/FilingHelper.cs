@@ -161,7 +161,7 @@ namespace Pellenex.ValvaRo.FilingUI.Model
             MailItemFilingInformation mailItemFilingInformation = null;
             var entryId = mailItem.EntryID;
             var subject = mailItem.Subject;
-            var body = GetBody((MailItem)mailItem);
+            var body = GetBody(mailItem);
             var messageClass = mailItem.MessageClass;
             var propertyAccessor = mailItem.PropertyAccessor;
             try

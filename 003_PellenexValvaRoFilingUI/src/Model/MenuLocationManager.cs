@@ -144,8 +144,7 @@ namespace Pellenex.ValvaRo.FilingUI.Model
             Body = body,
          };
          MailItemLocationRetriever suggestedLocationRetriever = new MailItemLocationRetriever( filingInformation );
-         var result = suggestedLocationRetriever.GetLocationGuids( global::ValvaRo.Suggestions.Enums.FilingType.ManualFiling );
-         return result;
+         return suggestedLocationRetriever.GetLocationGuids( global::ValvaRo.Suggestions.Enums.FilingType.ManualFiling );
       }
 
       public void FilterLocations()
