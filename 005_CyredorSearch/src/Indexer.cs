@@ -533,7 +533,7 @@
 
         // Go over all items that belong to the folder and work out which
         // need deletion.
-        string path;
+        string text;
         // The extra items are computed under the tracker lock, but the deletions run after it is
         // released; each DeleteItem takes the lock again.
         foreach (string item in this.CalculateExtraItems(folderLocation, items.Keys)) {
@@ -544,7 +544,7 @@
           // Create an actual location instance over the same protocol and folder path, and then toss in the id, then log
           // this item as being deleted.
           Location dudoc = new Location(folderLocation.Protocol, ValvaRo.Search.PathInformation.CombineLocation(folderLocation.Path, item, folderLocation.FolderSeparator), folderLocation.FolderSeparator);
-          { path = "Extra item found in folder"; this.OnAnnounce(new Report(this, path, dudoc.ToString())); };
+          { text = "Extra item found in folder"; this.OnAnnounce(new Report(this, text, dudoc.ToString())); };
 
           // Queue the document for deletion.
           this.DeleteItem(dudoc);

@@ -159,9 +159,9 @@ namespace Cyredor.Search {
         // TryPeek is used here because Peek could throw again on the same broken queue. The
         // topmost item is logged only when it can still be read.
         if (TryPeek(ref topmost)) {
-          string success = "Queue error, unable to remove topmost item";
+          string message = "Queue error, unable to remove topmost item";
           OnAnnounce(
-            new Report(ReportLevelType.Error, this, success, topmost.ToString())
+            new Report(ReportLevelType.Error, this, message, topmost.ToString())
             );
         }
         // The exception is rethrown so that the retry in Work can reorder the queue.

@@ -121,46 +121,46 @@ namespace Cyredor.Search.Export
                 {
                     // The stored value must already be of the configured type; a mismatch throws
                     // InvalidCastException from the unboxing cast.
-                    double kind = (double) m_document[field];
-                    result = this.GenerateContent(kind);
+                    double value = (double) m_document[field];
+                    result = this.GenerateContent(value);
                     break;
                 }
                 case FieldType.Single:
                 {
-                    float kind = (float) m_document[field];
-                    result = this.GenerateContent(kind);
+                    float value = (float) m_document[field];
+                    result = this.GenerateContent(value);
                     break;
                 }
                 case FieldType.Int:
                 {
-                    int kind = (int) m_document[field];
-                    result = this.GenerateContent(kind);
+                    int value = (int) m_document[field];
+                    result = this.GenerateContent(value);
                     break;
                 }
                 case FieldType.Long:
                 {
-                    long kind = (long) m_document[field];
-                    result = this.GenerateContent(kind);
+                    long value = (long) m_document[field];
+                    result = this.GenerateContent(value);
                     break;
                 }
                 case FieldType.DateTime:
                 {
-                    DateTime kind = (DateTime) m_document[field];
-                    result = this.GenerateContent(kind);
+                    DateTime value = (DateTime) m_document[field];
+                    result = this.GenerateContent(value);
                     break;
                 }
                 case FieldType.Text:
                 {
                     // A missing text value is null after the cast and is rejected by
                     // GenerateContent(string).
-                    String kind = (String) m_document[field];
-                    result = this.GenerateContent(kind);
+                    String value = (String) m_document[field];
+                    result = this.GenerateContent(value);
                     break;
                 }
                 case FieldType.Binary:
                 {
-                    byte[] kind = (byte[]) m_document[field];
-                    result = this.GenerateContent(kind);
+                    byte[] value = (byte[]) m_document[field];
+                    result = this.GenerateContent(value);
                     break;
                 }
                 default:
