@@ -274,8 +274,7 @@ namespace Cyredor.Search
 			string formatter = "({0}:{{0}}* OR {0}:{{0}})";
 			string queryFormat = String.Format(CultureInfo.InvariantCulture, formatter, field);
 
-			string data = BuildAndClauseFormattedQuery(matches, queryFormat);
-			return data;
+			return BuildAndClauseFormattedQuery(matches, queryFormat);
 		}
 
 		/// <summary>
