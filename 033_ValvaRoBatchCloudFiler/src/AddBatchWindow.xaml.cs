@@ -72,7 +72,9 @@ namespace ValvaRo.BatchCloudFiler
                 BatchId = batch.Id,
                 SelectedTypeIndex = (int)batch.ExportProtocol,
                 SelectedExportProtocol = batch.ExportProtocol,
-                SelectedExportLocation = SharedMailboxExportLocation.FromJson(batch.ExportInfo),
+                SelectedExportLocation = batch.ExportProtocol == ExportProtocol.ExchangeSharedMailboxGraph
+                    ? SharedMailboxExportLocation.FromJson(batch.ExportInfo)
+                    : (ExportLocation)new PublicFolderExportLocation(batch.ExportInfo),
                 SelectedImportLocation = JsonConvert.DeserializeObject<SharePointImportLocation>(batch.ImportInfo),
                 RetainHierarchy = batch.RetainHierarchy,
                 SelectedExportLocationNames = selectedLocationNames
