@@ -278,7 +278,7 @@ namespace ValvaRo.BatchCloudFiler
                         Logger.Log("FILING START: " + _migrationList[i].ItemId, true);
 
                         // Tokens are fetched again for every item, so a long run picks up renewed
-                        // tokens. A missing token throws, and the outer catch ends this pass.
+                        // tokens. A missing token throws, and the outer catch ends the batch.
                         _graphToken = AuthTokens.GetForFirstTenant("Graph");
                         if (string.IsNullOrWhiteSpace(_graphToken))
                         {
@@ -390,7 +390,7 @@ namespace ValvaRo.BatchCloudFiler
                         }
 
                         // After a WebException response is null, and the status check throws, which
-                        // ends this pass.
+                        // ends the batch.
                         if (response.StatusCode == HttpStatusCode.OK)
                         {
                             Logger.Log("SUCCESS", false);
@@ -576,9 +576,11 @@ namespace ValvaRo.BatchCloudFiler
                 }
                 catch (Exception exception)
                 {
-                    // A failure here ends only this pass. MigrateBatch loops again unless
-                    // _allFilingCompleted has been set.
+                    // A failure here ends the batch with an error, so MigrateBatch does not loop
+                    // again at once; a later start resumes it from the stored records.
                     Logger.Log(exception);
+                    _allFilingCompleted = true;
+                    worker.ReportProgress(0);
                     return;
                 }
             }
