@@ -142,6 +142,11 @@ namespace Pellenex.ValvaRo.ConsoleUI
 			{
 				ConsoleUILogger.Instance.Log("Unexpected problem occurred while showing the Dashboard UI",
 					ex, ReportLevelType.Error);
+				// A first show that failed is forgotten, so the next call builds the window again.
+				if (!uiConstructed)
+				{
+					uniqueConsoleUIInstance = null;
+				}
 				// Rethrown after logging so the caller still sees the failure.
 				throw;
 			}
