@@ -271,13 +271,40 @@ namespace Pellenex.ValvaRo.BackupAndRestore.Model
         /// Checks whether a relative path resolves to a location inside the given directory
         /// </summary>
         /// <param name="baseDirectory">The directory the path must stay in</param>
-        /// <param name="relativePath">The path relative to the directory</param>
+        /// <param name="relativePath">The path relative to the directory, or a full path</param>
         /// <returns>True if the resolved path is inside the directory else returns false</returns>
         private static bool IsWithinDirectory(string baseDirectory, string relativePath)
         {
             string basePath = Path.GetFullPath(baseDirectory).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
             string fullPath = Path.GetFullPath(Path.Combine(baseDirectory, relativePath));
             return fullPath.StartsWith(basePath, StringComparison.OrdinalIgnoreCase);
+        }
+
+        /// <summary>
+        /// Checks whether a backup entry is restored where its part of the backup belongs: the preferences file, the
+        /// stores database and the index and filing cache folders stay inside their own folders, and a collection,
+        /// which the user keeps in any local folder, is restored only as a collection file
+        /// </summary>
+        /// <param name="backupFileZip">The entry's name in the backup, under the folder of its part</param>
+        /// <param name="location">The location the entry is restored to</param>
+        /// <returns>True if the location belongs to the entry's part else returns false</returns>
+        private bool IsLocationOfEntry(string backupFileZip, string location)
+        {
+            string fullPath = Path.GetFullPath(location);
+            switch (backupFileZip.Split('\\', '/')[0])
+            {
+                case "Collections":
+                    return Path.GetExtension(fullPath).Equals(".mmcollection", StringComparison.OrdinalIgnoreCase);
+                case "UserPreferenceFile":
+                    return IsWithinDirectory(Path.Combine(this.applicationDataPath, "Pellenex", "ValvaRo"), fullPath);
+                case "StoresDatabase":
+                    return IsWithinDirectory(Path.GetDirectoryName(Stores.DatabasePath), fullPath);
+                case "SearchIndex":
+                case "FilingCache":
+                    return IsWithinDirectory(Path.Combine(this.localApplicationDataPath, "Pellenex", "ValvaRo"), fullPath);
+                default:
+                    return false;
+            }
         }
 
         /// <summary>
@@ -334,7 +361,7 @@ namespace Pellenex.ValvaRo.BackupAndRestore.Model
                 string actualFileLocation = tempMap[0];
                 string actualLocationinLocalDrive = this.ReplaceBackLocalAndRoamingPath(actualFileLocation);
                 string backupFileZip = tempMap[1];
-                if (!IsWithinDirectory(tempoutputDirectory, backupFileZip))
+                if (!IsWithinDirectory(tempoutputDirectory, backupFileZip) || !this.IsLocationOfEntry(backupFileZip, actualLocationinLocalDrive))
                 {
                     BackupRestoreLogger.Instance.Log(string.Format("File {0} cannot be imported", backupFileZip), string.Empty, ReportLevelType.Warning);
 
