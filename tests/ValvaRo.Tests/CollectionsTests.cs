@@ -226,5 +226,15 @@ namespace ValvaRo.Tests
 
             Assert.Throws<FormatException>(() => Read(file));
         }
+
+        [Fact]
+        public void CollectionFile_OpenForReadingInAnotherProgram_IsRatedReadOnly()
+        {
+            string file = WriteCollection("Held", @"C:\Projects\Alpha");
+
+            using (File.OpenRead(file))
+                Assert.Equal(CollectionStatus.ReadOnly, FileSystem.CheckFileAvailable(file));
+            Assert.Equal(CollectionStatus.ReadWrite, FileSystem.CheckFileAvailable(file));
+        }
     }
 }

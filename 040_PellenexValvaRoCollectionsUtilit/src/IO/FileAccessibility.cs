@@ -89,9 +89,9 @@ namespace Pellenex.ValvaRo.Collections.Utilities.IO
             status = CollectionStatus.ReadWrite;
           }
         }
-        catch (UnauthorizedAccessException ex)
+        catch (Exception ex) when (ex is UnauthorizedAccessException || ex is IOException)
         {
-          // Readable but not writable.
+          // Readable but not writable, or held open by another program that shares it for reading only.
           status = CollectionStatus.ReadOnly;
         }
       }
