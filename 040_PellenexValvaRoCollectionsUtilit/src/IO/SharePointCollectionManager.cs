@@ -54,7 +54,7 @@ namespace Pellenex.ValvaRo.Collections.Utilities.IO
             using (var fileStream = GetFileStream(FileName))
             {
                 // GetFileStream logs its own errors and returns null instead of throwing, so a
-                // failed download only shows up here.
+                // failed download shows up here as a null stream.
                 if (fileStream == null)
                 {
                     throw new FormatException(string.Format("Unable to get Collection file from Sharepoint: '{0}'", FileName));
@@ -169,7 +169,7 @@ namespace Pellenex.ValvaRo.Collections.Utilities.IO
             if (destinationcollectionType == CollectionType.standardcollection)
             {
                 var localTempFileName = Path.GetTempFileName();
-                using (var sourceStream = GetFileStream(FileName))
+                using (var sourceStream = GetFileStream(FileName) ?? throw new FileNotFoundException(string.Format("Unable to get Collection file from Sharepoint: '{0}'", FileName)))
                 {
                     using (var destinationStream = File.Create(localTempFileName))
                     {
@@ -204,7 +204,7 @@ namespace Pellenex.ValvaRo.Collections.Utilities.IO
             else if (destinationcollectionType == CollectionType.viewpointcollection)
             {
                 var localTempFileName = Path.GetTempFileName();
-                using (var sourceStream = GetFileStream(FileName))
+                using (var sourceStream = GetFileStream(FileName) ?? throw new FileNotFoundException(string.Format("Unable to get Collection file from Sharepoint: '{0}'", FileName)))
                 {
                     using (var destinationStream = File.Create(localTempFileName))
                     {
@@ -235,7 +235,7 @@ namespace Pellenex.ValvaRo.Collections.Utilities.IO
             else if (destinationcollectionType == CollectionType.sharepointcollection)
             {
                 var localTempFileName = Path.GetTempFileName();
-                using (var sourceStream = GetFileStream(FileName))
+                using (var sourceStream = GetFileStream(FileName) ?? throw new FileNotFoundException(string.Format("Unable to get Collection file from Sharepoint: '{0}'", FileName)))
                 {
                     using (var destinationStream = File.Create(localTempFileName))
                     {
