@@ -9,6 +9,7 @@ using Pellenex.Diagnostics;
 using Pellenex.ValvaRo.Locations;
 
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -24,12 +25,12 @@ namespace ValvaRo.Huddle
         public static string apiURL = global::Common.Registry.UserSettings.HuddleApiEndPoint;
         public static string uidprefix = "cae8ac11-4f77-1033-b110-";
         /// <summary>
-        /// These static caches are plain dictionaries with no locking. Concurrent scans of
-        /// different folders can write to them at the same time.
+        /// These static caches are concurrent dictionaries, so concurrent scans of different
+        /// folders can write to them at the same time.
         /// </summary>
-        public static Dictionary<string, DateTimeOffset> folderModificationTimes = new Dictionary<string, DateTimeOffset>();
-        public static Dictionary<string, DateTime> ThrottledTimes = new Dictionary<string, DateTime>();
-        public static Dictionary<string, List<HuddleItem>> huddleItemsDictionary = new Dictionary<string, List<HuddleItem>>();
+        public static ConcurrentDictionary<string, DateTimeOffset> folderModificationTimes = new ConcurrentDictionary<string, DateTimeOffset>();
+        public static ConcurrentDictionary<string, DateTime> ThrottledTimes = new ConcurrentDictionary<string, DateTime>();
+        public static ConcurrentDictionary<string, List<HuddleItem>> huddleItemsDictionary = new ConcurrentDictionary<string, List<HuddleItem>>();
 
         public static async Task<List<Tuple<string, string, string>>> GetLocations()
         {
@@ -280,7 +281,7 @@ namespace ValvaRo.Huddle
                 {
                     if (!folderModificationTimes.ContainsKey(folderURi))
                     {
-                        folderModificationTimes.Add(folderURi, folderscanResponse.Content.Headers.LastModified.Value);
+                        folderModificationTimes.TryAdd(folderURi, folderscanResponse.Content.Headers.LastModified.Value);
                     }
                     else
                     {
