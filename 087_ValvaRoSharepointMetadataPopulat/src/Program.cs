@@ -98,7 +98,8 @@ namespace ValvaRo.Sharepoint.MetadataPopulator
                             metadataColumnsManager,
                             metadataManager,
                             0,
-                            0);
+                            0,
+                            documentLibraries == null || !documentLibraries.Any());
                         totalProcessedCount += processedCount;
                         totalErrorCount += errorCount;
                     }
@@ -118,13 +119,15 @@ namespace ValvaRo.Sharepoint.MetadataPopulator
                             metadataColumnsManager,
                             metadataManager,
                             0,
-                            0);
+                            0,
+                            documentLibraries.IndexOf(documentLibrary) == documentLibraries.Count - 1);
                             totalProcessedCount += processedCount;
                             totalErrorCount += errorCount;
                         }
                     }
                     // The end time is only written after every source has finished, so a crash
-                    // part-way leaves the last batch checkpoint in place for the next run.
+                    // part-way leaves the last source's latest batch checkpoint (or, before that
+                    // source, the checkpoint the run began from) in place for the next run.
                     progress.CurrentLastModifiedTime = progress.EndLastModifiedTime;
                     progressManager.Write(progress);
                     Logger.Instance.Log($"Finished processing items {totalProcessedCount}, errors {totalErrorCount}", string.Empty, ReportLevelType.Info);
@@ -157,7 +160,9 @@ namespace ValvaRo.Sharepoint.MetadataPopulator
 
         /// <summary>
         /// Pages through one source from the current to the end modified time, and returns the
-        /// processed and error counts added to the starting values passed in.
+        /// processed and error counts added to the starting values passed in. Only the last
+        /// source saves its checkpoints: every source resumes from the saved one, and the sources
+        /// after an earlier one have not reached that earlier one's checkpoint yet.
         /// </summary>
         private static async Task<(int, int)> ProcessBatchLoop(
             object data,
@@ -168,7 +173,8 @@ namespace ValvaRo.Sharepoint.MetadataPopulator
             Managers.MetadataColumnsManager metadataColumnsManager,
             Managers.MetadataManager metadataManager,
             int _processedCount,
-            int _errorCount)
+            int _errorCount,
+            bool lastSource)
         {
             var processedCount = _processedCount;
             var errorCount = _errorCount;
@@ -259,8 +265,12 @@ namespace ValvaRo.Sharepoint.MetadataPopulator
                     }
                 }
 
-                // Progress is saved once per batch, so a crash repeats at most the current batch.
-                progressManager.Write(progressCopy);
+                // Progress is saved once per batch, so a crash in the last source repeats at most
+                // its current batch.
+                if (lastSource)
+                {
+                    progressManager.Write(progressCopy);
+                }
                 Logger.Instance.Log($"Processed items {processedCount}, errors {errorCount} ( {batchInfo.FileInfos.Count} of {batchInfo.TotalFileInfos} )", string.Empty, ReportLevelType.Info);
                 Console.WriteLine($"Processed items {processedCount}, errors {errorCount} ( {batchInfo.FileInfos.Count} of {batchInfo.TotalFileInfos} ) at {DateTime.Now}");
             }

@@ -66,9 +66,9 @@ namespace ValvaRo.Tests
 
         /// <summary>
         /// Runs the program unattended (input redirected, no key given) with its settings and temp folders below the work
-        /// folder; returns its output.
+        /// folder; returns its output. Given crashAt, the program is killed at its first output line that begins so.
         /// </summary>
-        private string Run()
+        private string Run(string crashAt = null)
         {
             string exe = Path.Combine(Path.GetDirectoryName(new Uri(typeof(MetadataPopulatorTests).Assembly.CodeBase).LocalPath), "ValvaRo.Sharepoint.MetadataPopulator.exe");
             var start = new ProcessStartInfo("mono", "\"" + exe + "\"")
@@ -84,7 +84,17 @@ namespace ValvaRo.Tests
             using (var program = Process.Start(start))
             {
                 var errors = program.StandardError.ReadToEndAsync();
-                string output = program.StandardOutput.ReadToEnd();
+                string output = string.Empty;
+                for (string line = program.StandardOutput.ReadLine(); line != null; line = program.StandardOutput.ReadLine())
+                {
+                    output += line + "\n";
+                    if (crashAt != null && line.StartsWith(crashAt))
+                    {
+                        program.Kill();
+                        crashAt = null;
+                    }
+                }
+
                 Assert.True(program.WaitForExit(120000), output);
                 // An unattended run ends without asking for a key.
                 Assert.DoesNotContain("Press any key", output);
@@ -148,6 +158,26 @@ namespace ValvaRo.Tests
             string second = Run();
 
             Assert.True(second.Contains("Successfully processed: second.msg") && !second.Contains("Successfully processed: first.msg"), second);
+        }
+
+        [Fact]
+        public void AfterACrashInALaterLibraryTheNextRunStillTakesAllOfItsFiles()
+        {
+            Upload("crash-earlier", "old.msg", "Old");
+            // SharePoint keeps times to the second: the later library's mail is newer than the earlier library's.
+            System.Threading.Thread.Sleep(1100);
+            var names = Enumerable.Range(1, 10).Select(i => "new" + i + ".msg").ToList();
+            string later = null;
+            foreach (string name in names)
+                later = Upload("crash-later", name, "New");
+            File.WriteAllText(Path.Combine(work, "local", "ValvaRo", "Data", "SharepointMetadataPopulator", "settings.json"),
+                "{\"SiteUrls\":[],\"DocumentLibraries\":[\"https://contoso.sharepoint.com/sites/crash-earlier/Documents\",\"https://contoso.sharepoint.com/sites/crash-later/Documents\"],\"BatchSize\":100}");
+
+            // The run ends abruptly once the earlier library is done, while the later one's mail is being processed.
+            Run("Processed items");
+            string output = Run();
+
+            Assert.True(Enumerable.Range(1, names.Count).All(id => "New" == (string)Graph("GET", "/sites/" + later + "/lists/Documents/items/" + id + "/fields")["EmSubject"]), output);
         }
 
         [Fact]
