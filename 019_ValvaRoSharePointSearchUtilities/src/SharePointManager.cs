@@ -348,8 +348,13 @@ namespace ValvaRo.SharePoint.SearchUtilities
                         if (!File.Exists(destinationFolderPath + @"\" + fileget.MessageSubject) || !(fileget.TimeLastModified <= File.GetLastWriteTimeUtc(destinationFolderPath + @"\" + fileget.MessageSubject)))                        {
                             var urlBuilder = new SharePointUrlBuilder(serverPath);
                             var downloadUrl = urlBuilder.GetListItemDownloadUrl(fileget.RelativeUri);
-                            var sharepointCredentials = FetchSharePointCredentials(sharepointUserCredentials);
-                            Downloader.DownloadDocument(downloadUrl, destinationFolderPath + @"\" + fileget.MessageSubject, sharepointCredentials);
+                            // An online site holds only its auth token, as in SynchronizeFile.
+                            if (IsOnlineSite(path))                            {
+                                Downloader.DownloadDocument(downloadUrl, destinationFolderPath + @"\" + fileget.MessageSubject, sharepointUserCredentials.AuthTokenAsString);
+                            }                            else                            {
+                                var sharepointCredentials = FetchSharePointCredentials(sharepointUserCredentials);
+                                Downloader.DownloadDocument(downloadUrl, destinationFolderPath + @"\" + fileget.MessageSubject, sharepointCredentials);
+                            }
                             returnValue = true;
                         }
                     }

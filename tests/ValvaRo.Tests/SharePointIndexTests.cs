@@ -194,6 +194,24 @@ namespace ValvaRo.Tests
         }
 
         [Fact]
+        public void AnOnlineFolderIsSynchronisedWithTheStoredSignIn()
+        {
+            // A folder whose address names sharepoint.com is an online one.
+            string site = server.CreateSite("Mail.sharepoint.com");
+            string folder = site + "/Shared Documents/Mail.sharepoint.com";
+            File.WriteAllText(Path.Combine(Library(site), "Mail.sharepoint.com", "quay.eml"), "quay");
+            string target = Path.Combine(root, "synced");
+            Directory.CreateDirectory(target);
+
+            using (new AuthStoreFolder())
+            {
+                AuthStoreFolder.SignIn(new Uri(site).Host, "sharepoint", SharePointTests.SignIn(site));
+                Assert.True(new SharePointManager().SynchronizeFolder(folder, new Uri(site).AbsolutePath + "/Shared Documents/Mail.sharepoint.com", target));
+            }
+            Assert.Equal("quay", File.ReadAllText(Path.Combine(target, "quay.eml")));
+        }
+
+        [Fact]
         public void AFolderTheSiteLacksIsReportedAndNotEndedAsScanned()
         {
             string site = server.CreateSite("Mail");

@@ -109,7 +109,7 @@ namespace ValvaRo.Tests
             return file;
         }
 
-        private static string SignIn(string site)
+        internal static string SignIn(string site)
         {
             var password = new SecureString();
             foreach (char c in "secret")
