@@ -112,10 +112,9 @@ namespace Pellenex.ValvaRo.ProjectWise
                     var fileFromProjectFolder =
                         PwDotNet.GetDocumentNamePath(projectId, documentId);
 
-                    // The match is a substring test against the local path, so the first stored
-                    // name contained in filePath wins. A short name such as "a.msg" also matches
-                    // "data.msg".
-                    if (filePath.Contains(fileFromProjectFolder))
+                    // The stored name path must end filePath after a separator, so a stored "a.msg"
+                    // matches neither "data.msg" nor "a.msg.msg", and an empty name matches nothing.
+                    if (filePath.EndsWith("\\" + fileFromProjectFolder, StringComparison.Ordinal))
                     {
                         break;
                     }

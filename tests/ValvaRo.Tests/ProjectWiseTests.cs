@@ -171,6 +171,19 @@ namespace ValvaRo.Tests
         }
 
         [Fact]
+        public void DeletingAMailLeavesTheDocumentWhoseNameItsNameBeginsWith()
+        {
+            Write(Emails, "Minutes", "notes");
+            Write(Emails, "Minutes.msg", "mail");
+
+            string item = new Location("Pw", Folder + @"\Minutes.msg", @"\").NormalisedPath;
+            ProjectWiseManager.DeleteItem(@"Pw:\" + item, "Pw:" + Folder);
+
+            Assert.True(File.Exists(Path.Combine(Emails, "Minutes")));
+            Assert.False(File.Exists(Path.Combine(Emails, "Minutes.msg")));
+        }
+
+        [Fact]
         public void ALinkToAFiledMailIsRescannedWithItsFolderAndDocumentIds()
         {
             // The link the filer sends for indexing: folder, name, then the folder id and the document id.
