@@ -85,10 +85,9 @@ namespace Pellenex.ValvaRo.ProjectWise
 
                 this.CheckDisposed();
 
-                // Here the login path is the local file path, not a ProjectWise path. The
-                // credential prompt takes the data source from the sixth character of this string
-                // onward, so its format decides which stored credential is used.
-                this.LoginToProjectWise(filePath);
+                // The login path is the ProjectWise folder, as for uploads. The credential prompt
+                // takes the data source from the sixth character of this string onward.
+                this.LoginToProjectWise(projectWiseLocation);
 
                 var projectId = PwDotNet.GetProjectIdByExactPath(projectWiseLocation);
 

@@ -184,6 +184,27 @@ namespace ValvaRo.Tests
         }
 
         [Fact]
+        public void ADeleteSignsInToTheDatasourceOfItsFolder()
+        {
+            Directory.CreateDirectory(Path.Combine(root, "srv", "locked", "Jobs"));
+            File.WriteAllText(Path.Combine(root, "srv", "locked", ".users"), "someone-else\n");
+            Setting("EnableProjectWiseCredentialsPrompt", "true");
+            try
+            {
+                using (var uploader = new Uploader())
+                    Assert.Throws<InvalidOperationException>(() => uploader.LoginToProjectWise(@"Pw:\\srv:locked\Documents\Jobs\a.msg"));
+
+                // The attempts refused for the datasource count for the delete too.
+                var error = Assert.ThrowsAny<Exception>(() => ProjectWiseManager.DeleteItem(@"Pw:\srv:locked\Documents\Jobs\a.msg", @"Pw:\\srv:locked\Documents\Jobs"));
+                Assert.Contains("Login attempts", error.Message);
+            }
+            finally
+            {
+                Setting("EnableProjectWiseCredentialsPrompt", null);
+            }
+        }
+
+        [Fact]
         public void ALinkToAFiledMailIsRescannedWithItsFolderAndDocumentIds()
         {
             // The link the filer sends for indexing: folder, name, then the folder id and the document id.
