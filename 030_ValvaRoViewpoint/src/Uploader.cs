@@ -83,9 +83,9 @@ namespace ValvaRo.Viewpoint
                     string extension = Path.GetExtension(destinationFilename);
                     // Truncation uses the configured maximum length, not the 100 in the test, and
                     // keeps the extension. With a maximum of 100 and ".msg", the stem is cut to 95
-                    // characters, giving 99 in all. A maximum smaller than the extension length
-                    // plus one makes Substring throw.
-                    destinationFilename = destinationFilename.Substring(0, (UserSettings.ViewPointFileNameMaximumLength - extension.Length-1)) + extension;
+                    // characters, giving 99 in all; a name already shorter than that is kept. A
+                    // maximum smaller than the extension length plus one makes Substring throw.
+                    destinationFilename = destinationFilename.Substring(0, Math.Min(destinationFilename.Length - extension.Length, UserSettings.ViewPointFileNameMaximumLength - extension.Length-1)) + extension;
 
                     ViewpointLogger.Instance.Log("Destination Filename is more than 100 characters", destinationFilename, Pellenex.Diagnostics.ReportLevelType.Warning);
                 }

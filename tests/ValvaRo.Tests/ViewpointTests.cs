@@ -169,6 +169,29 @@ namespace ValvaRo.Tests
         }
 
         [Fact]
+        public void DatedNameLongerThanAHundredButUnderTheConfiguredMaximumIsKept()
+        {
+            const string Mirror = @"Software\brineLix\ValvaRo\EmailSettingsCfg Mirror";
+            RegistryData.CreateUserWriter(Mirror).Write("ReceivedFilenamePattern", "%Sent_Y%-%Sent_m%-%Sent_d%_%Sent_H%%Sent_M%%Sent_S%_%Subject%");
+            RegistryData.CreateUserWriter(Mirror).Write("ViewPointFileNameMaximumLength", "200");
+            try
+            {
+                string name = "2024-05-01_093000_" + new string('x', 100) + ".msg";
+                Uploader.Upload(Folder, MailFile("long"), name, out Guid id);
+
+                Assert.Equal(id, new ViewpointManager(new ViewpointAdapter(Folder)).GetViewPointItem(Folder, name).ScannedDocumentId);
+            }
+            finally
+            {
+                using (var key = Registry.CurrentUser.CreateSubKey(Mirror))
+                {
+                    key.DeleteValue("ReceivedFilenamePattern", false);
+                    key.DeleteValue("ViewPointFileNameMaximumLength", false);
+                }
+            }
+        }
+
+        [Fact]
         public void ScannerAnnouncesEachMailOfTheFolderWithItsDocumentId()
         {
             var scanned = new List<ScannedLocation>();
