@@ -78,7 +78,8 @@ namespace ValvaRo.Viewpoint
             {
                 // if Filename pattern starts with Date/Time field and we have received file name more than valid length, we need to truncate the filename.
                 string datePattern = "%Sent_Y%-%Sent_m%-%Sent_d%_%Sent_H%%Sent_M%%Sent_S%";
-                if (UserSettings.ReceivedFilenamePattern.StartsWith(datePattern, StringComparison.OrdinalIgnoreCase))
+                // An unset pattern is the default one, which starts with the date too.
+                if ((UserSettings.ReceivedFilenamePattern ?? datePattern).StartsWith(datePattern, StringComparison.OrdinalIgnoreCase))
                 {
                     string extension = Path.GetExtension(destinationFilename);
                     // Truncation uses the configured maximum length, not the 100 in the test, and

@@ -192,6 +192,15 @@ namespace ValvaRo.Tests
         }
 
         [Fact]
+        public void LongNameIsCutToTheMaximumWhenNoNamePatternIsSet()
+        {
+            string name = "2024-05-01_093000_" + new string('y', 100) + ".msg";
+            Uploader.Upload(Folder, MailFile("long"), name, out Guid id);
+
+            Assert.Equal(id, new ViewpointManager(new ViewpointAdapter(Folder)).GetViewPointItem(Folder, name.Substring(0, 95) + ".msg").ScannedDocumentId);
+        }
+
+        [Fact]
         public void ScannerAnnouncesEachMailOfTheFolderWithItsDocumentId()
         {
             var scanned = new List<ScannedLocation>();
