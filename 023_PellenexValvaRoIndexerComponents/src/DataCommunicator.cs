@@ -1,11 +1,16 @@
 namespace Pellenex.ValvaRo.Indexer.Components
 {
     using System;
+    using System.Collections.Generic;
     using System.Data.SQLite;
     using System.Globalization;
     using System.IO;
     using System.IO.Compression;
+    using System.Runtime.Serialization;
     using System.Runtime.Serialization.Formatters.Binary;
+    using Cyredor.Search;
+    using global::ValvaRo.CentralMetadataStore.Models;
+    using global::ValvaRo.Search;
 
     /// <summary>
     /// The data transfer communicator for the software's indexer.
@@ -187,7 +192,10 @@ namespace Pellenex.ValvaRo.Indexer.Components
             using (var memoryStream = new MemoryStream(bytes))
             using (var deflateStream = new DeflateStream(memoryStream, CompressionMode.Decompress))
             {
+                // Any process can write to the queue file, so only the types of the statistics
+                // written here are read back.
                 var binaryFormatter = new BinaryFormatter();
+                binaryFormatter.Binder = new StatisticsBinder();
                 return binaryFormatter.Deserialize(deflateStream);
             }
         }
@@ -340,6 +348,56 @@ namespace Pellenex.ValvaRo.Indexer.Components
             { }
 
             return message;
+        }
+
+        /// <summary>
+        /// Binds only the types that make up the indexer statistics written to the queue, and
+        /// refuses every other type.
+        /// </summary>
+        private sealed class StatisticsBinder : SerializationBinder
+        {
+            /// <summary>
+            /// The statistics, their tuning and filing locations, and the members that may be
+            /// written by their declared types when empty. The scanner tuning's announcements are
+            /// relayed to the tuning, so that handler is written as a delegate with its method.
+            /// </summary>
+            private static readonly HashSet<Type> ExpectedTypes = new HashSet<Type>
+            {
+                typeof(IndexStatistics),
+                typeof(IndexerTuning),
+                typeof(ScannerQueueTuning),
+                typeof(BuilderQueueTuning),
+                typeof(List<IndexerFilingLocation>),
+                typeof(IndexerFilingLocation),
+                typeof(OutlookLocationType),
+                typeof(Location),
+                typeof(ScannedLocation),
+                typeof(IndexDocument),
+                typeof(List<TimeSpan>),
+                typeof(DateTime?),
+                typeof(bool?),
+                typeof(Guid),
+                typeof(object),
+                Type.GetType("System.DelegateSerializationHolder"),
+                Type.GetType("System.DelegateSerializationHolder+DelegateEntry"),
+                Type.GetType("System.Reflection.MemberInfoSerializationHolder"),
+                typeof(Type[]),
+            };
+
+            /// <summary>
+            /// Returns the named type when it is one of the expected types.
+            /// </summary>
+            /// <param name="assemblyName">The assembly name of the serialized type.</param>
+            /// <param name="typeName">The name of the serialized type.</param>
+            /// <returns>The type.</returns>
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                Type type = Type.GetType(typeName + ", " + assemblyName, false);
+                if (type == null || !ExpectedTypes.Contains(type))
+                    throw new SerializationException("Unexpected type in the queue: " + typeName);
+
+                return type;
+            }
         }
     }
 }

@@ -267,6 +267,29 @@ namespace ValvaRo.Tests
             }
         }
 
+        [Fact]
+        public void TheStatisticsQueueReadsBackTheIndexersStatisticsAndNoOtherType()
+        {
+            var communicator = new DataCommunicator(Path.Combine(temp, "queues"));
+            communicator.Create();
+            using (var tuning = IndexerTuning.Create())
+            {
+                var statistics = new IndexStatistics(tuning);
+                var location = Location(tuning, "Tenders");
+                location.StartBuildItemTimer();
+                location.StopBuildItemTimer();
+                location.LastBuilt = new ScannedLocation(new ValvaRo.Search.Location("File", @"C:\Tenders\a.eml", @"\"), DateTime.UtcNow, 5);
+                statistics.ReplaceFilingLocations(new[] { location });
+                communicator.Serialize(statistics);
+
+                Assert.Equal("Tenders", ((IndexStatistics)communicator.Deserialize()).FilingLocations.Single().Description);
+            }
+
+            // Any process may write the queue file; a record of another type is not read.
+            communicator.Serialize(new System.Collections.ArrayList { "Tenders" });
+            Assert.Throws<System.Runtime.Serialization.SerializationException>(() => communicator.Deserialize());
+        }
+
         static IndexerFilingLocation Location(IndexerTuning tuning, string name) =>
             new IndexerFilingLocation(tuning, new Pellenex.ValvaRo.Locations.FilingLocation(Guid.NewGuid().ToString(), 0L, "Indexed", name, "File", @"C:\" + name + @"\", @"\", DateTime.UtcNow));
 
