@@ -122,10 +122,9 @@ namespace Pellenex.ValvaRo.Indexer.Components
             if (location == null)
                 throw new ArgumentNullException("location");
 
-            // The time lists are shared with the source, not copied: adding to, clearing or
-            // trimming either instance changes both.
-            this.itemBuildTimes = location.itemBuildTimes;
-            this.itemPauseTimes = location.itemPauseTimes;
+            // The time lists are copied, so each instance keeps its own history.
+            this.itemBuildTimes = new List<TimeSpan>(location.itemBuildTimes);
+            this.itemPauseTimes = new List<TimeSpan>(location.itemPauseTimes);
             this.tuning = location.tuning;
             this.watching = location.watching;
             this.lastScannedTime = location.lastScannedTime;
@@ -526,7 +525,7 @@ namespace Pellenex.ValvaRo.Indexer.Components
                     throw new ArgumentNullException("value");
 
                 // The list is refilled in place rather than replaced, because the field is
-                // readonly and may be shared with another instance.
+                // readonly.
                 this.itemBuildTimes.Clear();
                 this.itemBuildTimes.AddRange(value);
 
@@ -1137,9 +1136,7 @@ namespace Pellenex.ValvaRo.Indexer.Components
 
             this.LastBuilt = source.LastBuilt;
 
-            // The setter clears this list and then adds from the source. If the source shares the
-            // same list, which happens for instances made with the copying constructor, the clear
-            // empties both lists and nothing comes back.
+            // The setter clears this list and then adds from the source.
             this.ItemBuildTimes = source.ItemBuildTimes;
             this.ItemPauseTimes = source.ItemPauseTimes;
 

@@ -290,6 +290,26 @@ namespace ValvaRo.Tests
             Assert.Throws<System.Runtime.Serialization.SerializationException>(() => communicator.Deserialize());
         }
 
+        [Fact]
+        public void ACopiedLocationKeepsItsOwnBuildTimesAndIsRefreshedFromItsSource()
+        {
+            using (var tuning = IndexerTuning.Create())
+            {
+                var source = Location(tuning, "Tenders");
+                source.StartBuildItemTimer();
+                source.StopBuildItemTimer();
+                var copy = new IndexerFilingLocation(source);
+
+                // Refreshing the copy from its source keeps the source's history in both.
+                copy.UpdateFrom(source);
+                Assert.Equal(source.ItemBuildTimes, copy.ItemBuildTimes);
+                Assert.Single(source.ItemBuildTimes);
+
+                copy.ResetCounters();
+                Assert.Single(source.ItemBuildTimes);
+            }
+        }
+
         static IndexerFilingLocation Location(IndexerTuning tuning, string name) =>
             new IndexerFilingLocation(tuning, new Pellenex.ValvaRo.Locations.FilingLocation(Guid.NewGuid().ToString(), 0L, "Indexed", name, "File", @"C:\" + name + @"\", @"\", DateTime.UtcNow));
 
