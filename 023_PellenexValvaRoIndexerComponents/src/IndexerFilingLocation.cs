@@ -738,9 +738,9 @@ namespace Pellenex.ValvaRo.Indexer.Components
         {
             get
             {
-                // Active is true whenever Subordinate holds a value, whether that value is true or
-                // false. Only null makes the location inactive.
-                return this.Subordinate != null;
+                // Only a location among the active ones (false) is active; a subordinate location
+                // (true) is scanned with its parent, and one outside the active set (null) is not.
+                return this.Subordinate == false;
             }
         }
 

@@ -310,6 +310,20 @@ namespace ValvaRo.Tests
             }
         }
 
+        [Fact]
+        public void OnlyActiveLocationsNotInsideAnotherAreShownActive()
+        {
+            using (var tuning = IndexerTuning.Create())
+            {
+                IndexerFilingLocation tenders = Location(tuning, "Tenders"), old = Location(tuning, @"Tenders\Old"), minutes = Location(tuning, "Minutes");
+
+                // The scanner marks its active locations as it starts; one inside another is scanned with its parent.
+                IndexerFilingLocationManager.RunLocationSubordinateStartAdjustments(new[] { tenders, old, minutes }, new[] { tenders, old });
+
+                Assert.Equal(new[] { true, false, false }, new[] { tenders.Active, old.Active, minutes.Active });
+            }
+        }
+
         static IndexerFilingLocation Location(IndexerTuning tuning, string name) =>
             new IndexerFilingLocation(tuning, new Pellenex.ValvaRo.Locations.FilingLocation(Guid.NewGuid().ToString(), 0L, "Indexed", name, "File", @"C:\" + name + @"\", @"\", DateTime.UtcNow));
 
