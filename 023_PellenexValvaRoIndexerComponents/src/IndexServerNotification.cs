@@ -125,11 +125,14 @@ namespace Pellenex.ValvaRo.Indexer.Components
         // We can safely ignore attempts to timeout (we set this for faster responses) and communications errors.
         catch (WebException e)
         {
-          var response = e.Response as HttpWebResponse;
-          if (response != null)
-            OnAnnounce(new Report(ReportLevelType.Error, this, PrivacyLevelType.Private, "Index server responded", response.StatusDescription));
-          else
-            OnAnnounce(new Report(ReportLevelType.Error, this, PrivacyLevelType.Private, "Index server communication problem", e.Message));
+          // The error response holds its connection until it is closed.
+          using (var response = e.Response as HttpWebResponse)
+          {
+            if (response != null)
+              OnAnnounce(new Report(ReportLevelType.Error, this, PrivacyLevelType.Private, "Index server responded", response.StatusDescription));
+            else
+              OnAnnounce(new Report(ReportLevelType.Error, this, PrivacyLevelType.Private, "Index server communication problem", e.Message));
+          }
         }
     }
 
@@ -185,16 +188,18 @@ namespace Pellenex.ValvaRo.Indexer.Components
       {
         var abort = false;
         var response = t.Response as HttpWebResponse;
-        // A 404 means the server does not know this location; it is only reported, so the
-        // remaining locations are still sent.
+        // A 404 means the server does not know this location; it is only reported and its
+        // response closed, so the remaining locations are still sent.
         if (response != null)
           if (response.StatusCode == HttpStatusCode.NotFound)
           {
             var fullPath = string.Format(CultureInfo.InvariantCulture, "{0}:{1}", protocol, directory);
             OnAnnounce(new Report(ReportLevelType.Information, this, "Location isn't known on index server", fullPath));
+            response.Close();
             abort = true;
           }
-        // Any other failure is rethrown and reaches the catch in the batch loop.
+        // Any other failure is rethrown and reaches the catch in the batch loop, which closes its
+        // response.
         if (!abort)
           throw;
       }
