@@ -87,7 +87,7 @@ namespace Pellenex.ValvaRo.Collections.Workflow
 
             try
             {
-                string IsFirstRowHeaderValue = isFirstRowHeader ? "Yes" : "No";
+                string IsFirstRowHeaderValue = isFirstRowHeader ? "True" : "False";
 
                 string pathOnly = Path.GetDirectoryName(path);
                 string fileName = Path.GetFileName(path);
@@ -99,9 +99,9 @@ namespace Pellenex.ValvaRo.Collections.Workflow
                 connectionBuilder.Driver = "Microsoft Text Driver (*.txt; *.csv)";
                 connectionBuilder["Dbq"] = pathOnly ?? string.Empty;
 
-                // Extended Properties is added to the string by hand, so the header flag reaches
-                // the driver in its own format.
-                using (OdbcConnection con = new OdbcConnection(connectionBuilder.ConnectionString + ";Extended Properties=\"Text;HDR=" + IsFirstRowHeaderValue + "\""))
+                // The text driver takes the header flag as its own ColNameHeader keyword; the
+                // OLE DB "Extended Properties" (HDR) mean nothing to it.
+                using (OdbcConnection con = new OdbcConnection(connectionBuilder.ConnectionString + ";ColNameHeader=" + IsFirstRowHeaderValue))
                 {
                     using (OdbcDataAdapter adapter = new OdbcDataAdapter(query, con))
                     {
