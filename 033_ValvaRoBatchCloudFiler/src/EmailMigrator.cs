@@ -851,7 +851,10 @@ namespace ValvaRo.BatchCloudFiler
                 }
                 catch (Exception exception)
                 {
+                    // A later page that cannot be listed ends the folder's listing; the pages
+                    // already found are kept and its subfolders are still listed.
                     Logger.Log(exception);
+                    break;
                 }
                 
                 emailFolder.EmailIdList.AddRange(results.Items.Select(email => email.Id.ToString()).ToList());
