@@ -190,7 +190,10 @@ namespace ValvaRo.Mmo365
                 // Combine the destination directory with the file name to get the full destination path
                 string destinationPath = System.IO.Path.Combine(destination, fileName);
 
-                var driveitem = graphClient.Drives[graphClient.Me.Drive.GetAsync().Result.Id].Root.ItemWithPath(source).GetAsync().Result;
+                // The source is the file's address on its SharePoint site, reached through Graph's
+                // shares id: "u!" followed by unpadded base64url of the address.
+                string sharingUrl = "u!" + Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(source)).TrimEnd('=').Replace('/', '_').Replace('+', '-');
+                var driveitem = graphClient.Shares[sharingUrl].DriveItem.GetAsync().Result;
                 if (driveitem.Id == null)
                 {
                     Console.WriteLine(source + " not found");
@@ -200,7 +203,7 @@ namespace ValvaRo.Mmo365
                 Console.WriteLine(source + " id: " + driveitem.Id);
 
 
-                    using (var stream = graphClient.Drives[graphClient.Me.Drive.GetAsync().Result.Id].Root.ItemWithPath(source).Content.GetAsync().Result)
+                    using (var stream = graphClient.Shares[sharingUrl].DriveItem.Content.GetAsync().Result)
                     {
                         // Handle the file content here
                         using (var fileStream = new FileStream(destinationPath, FileMode.Create))
