@@ -430,14 +430,14 @@ namespace Pellenex.ValvaRo.Indexer.Communication {
 
     /// <summary>
     /// Reads and dispatches all waiting messages, retrying the whole read after any failure until a
-    /// pass completes.
+    /// pass completes or the worker is told to finish.
     /// </summary>
     private void ProcessMessages() {
       this.CheckDisposed();
 
       if (!this.Finish) {
         bool successful = false;
-        while (!successful) {
+        while (!successful && !this.Finish) {
           try {
             foreach (string message in this.ReadMessages()) {
               // Stopping here drops the rest of the list, and those rows were already deleted
@@ -451,8 +451,8 @@ namespace Pellenex.ValvaRo.Indexer.Communication {
 
             successful = true;
           } catch (Exception ex) {
-            // Each failure is reported and then retried without limit, so a persistent fault keeps
-            // this thread reporting once a second.
+            // Each failure is reported and then retried until the worker is told to finish, so a
+            // persistent fault keeps this thread reporting once a second.
             this.OnAnnounce(new Report(ReportLevelType.Error, this, PrivacyLevelType.Public, ex.Message, ex.StackTrace));
 
             // We know that there was a problem with the system and writing back immediately may simply throw another exception. Settle for a while.

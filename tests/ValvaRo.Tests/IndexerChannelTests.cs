@@ -82,6 +82,21 @@ namespace ValvaRo.Tests
         }
 
         [Fact]
+        public void AListeningQueueWhoseDatabaseFileIsGoneStillStops()
+        {
+            var owner = SqlCommunicator.Create(root, "Queue");
+            owner.Listen();
+            File.Delete(Path.Combine(root, "Queue", "queue.s3db"));
+            Assert.ThrowsAny<Exception>(() => Own(SqlCommunicator.Attach(root, "Queue")).SendMessage("text"));
+            Thread.Sleep(1500);
+
+            var stopping = new Thread(owner.Dispose) { IsBackground = true };
+            stopping.Start();
+
+            Assert.True(stopping.Join(Wait));
+        }
+
+        [Fact]
         public void IndexerStartRemovesOnlyClientFoldersIdleForADay()
         {
             string stale = ClientFolder(1, DateTime.UtcNow.AddDays(-2)), recent = ClientFolder(2, DateTime.UtcNow.AddHours(-1));
