@@ -87,7 +87,7 @@ namespace Pellenex.ValvaRo.SharePoint.Base
 
             lock (spAuthCookieCollection)
             {
-                spAuthCookieCollection[webUri.AbsolutePath] = spCookie;
+                spAuthCookieCollection[webUri.GetLeftPart(UriPartial.Path)] = spCookie;
             }
         }
 
@@ -157,9 +157,9 @@ namespace Pellenex.ValvaRo.SharePoint.Base
         {
             if(spAuthCookieCollection != null)
             lock (spAuthCookieCollection)
-            if (spAuthCookieCollection.ContainsKey(webUri.AbsolutePath))
+            if (spAuthCookieCollection.ContainsKey(webUri.GetLeftPart(UriPartial.Path)))
             {
-                SharePointCookieInfo existingSPCookie = spAuthCookieCollection[webUri.AbsolutePath];
+                SharePointCookieInfo existingSPCookie = spAuthCookieCollection[webUri.GetLeftPart(UriPartial.Path)];
                 // Age is measured in UTC. A cookie created 29 minutes ago is reused; one created
                 // 30 minutes ago is not. An expired entry stays in the dictionary until a new
                 // sign-in overwrites it.

@@ -311,6 +311,20 @@ namespace ValvaRo.Tests
         }
 
         [Fact]
+        public void ASignInCookieIsKeptForItsOwnServerWhenAnotherServerHasTheSamePath()
+        {
+            var password = new SecureString();
+            password.AppendChar('p');
+            var credentials = new SharePointOnlineCredentials("user@example.test", password);
+
+            using (var other = new SharePointServer())
+            {
+                RestUtilities.HttpGetRequest(credentials, new Uri(server.Root + "/_api/web/title"), false);
+                Assert.NotEmpty(RestUtilities.HttpGetRequest(credentials, new Uri(other.Root + "/_api/web/title"), false));
+            }
+        }
+
+        [Fact]
         public void StoredCookieStringBindsRtFaToEveryTenantHost()
         {
             var tenant = new Uri("https://contoso.sharepoint.com/sites/a");
