@@ -327,7 +327,7 @@ namespace Pellenex.ValvaRo.CacheFiler
                     {
                         quickFilingItemData.ItemId = dr.GetInt32(0);
                         quickFilingItemData.ItemGuid = (String)dr.GetValue(1);
-                        quickFilingItemData.ItemKey = (String)dr.GetValue(2);
+                        quickFilingItemData.ItemKey = dr.GetValue(2) as string;
                         quickFilingItemData.LocationGuid = (String)dr.GetValue(3);
                     }
                 }

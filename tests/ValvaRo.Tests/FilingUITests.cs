@@ -69,6 +69,18 @@ namespace ValvaRo.Tests
         }
 
         [Fact]
+        public void FiledLocationMenu_OfAMailQueuedButNotYetCached_OffersItsLocation()
+        {
+            string guid = Location("Contracts", out _);
+            MailItem mail = Mail("Lease " + guid);
+            new FilingProcessor().FileMessagesWithDefaultSettings(new ObservableCollection<object> { mail }, guid, FilingMode.ExplorerFiling);
+
+            string xml = QuickFileHelper.GetFiledLocationDynamicMenuXml(new ObservableCollection<object> { mail }, RibbonMode.Explorer);
+
+            Assert.Contains(System.Xml.Linq.XElement.Parse(xml).Elements(), e => ((string)e.Attribute("id")).EndsWith(guid));
+        }
+
+        [Fact]
         public void FilingWithTags_WritesATagRepeatedInTheTagsOnce()
         {
             MailItem mail = Mail("Tower survey");
