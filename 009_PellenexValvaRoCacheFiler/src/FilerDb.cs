@@ -1002,8 +1002,8 @@ namespace Pellenex.ValvaRo.CacheFiler
         }
 
         /// <summary>
-        /// Tuple order is filename, attachment index, folder text, attachment name. The third item
-        /// holds the folder text, not its id.
+        /// Tuple order is filename (null until one is set), attachment index, folder text,
+        /// attachment name. The third item holds the folder text, not its id.
         /// </summary>
         public static IEnumerable<Tuple<string, int, string, string>> GetAttachmentsInformation(SQLiteTransaction transaction, string itemGuid)
         {
@@ -1019,7 +1019,7 @@ namespace Pellenex.ValvaRo.CacheFiler
                 {
                     while (dr.Read())
                     {
-                        var fileName = (String)dr.GetValue(0);
+                        var fileName = dr.GetValue(0) as string;
                         var attachmentIndex = dr.GetInt32(1);
                         var attachmentFolderId = (String)dr.GetValue(2);
                         var attachmentName = (String)dr.GetValue(3);

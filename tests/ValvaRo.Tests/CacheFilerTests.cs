@@ -223,6 +223,24 @@ namespace ValvaRo.Tests
         }
 
         [Fact]
+        public void CopyingAQueuedItemToAnotherLocation_QueuesItsAttachmentsForTheCopy()
+        {
+            string itemGuid = Guid.NewGuid().ToString(), copy = Guid.NewGuid().ToString();
+            using (var processor = new Processor())
+                processor.QueueForFiling(Mail("Drawings"), itemGuid, Guid.NewGuid().ToString(), new ReadOnlyCollection<AttachmentFilingInformation>(new[] { new AttachmentFilingInformation(1, string.Empty, "plan.txt", null) }), new FilingOptions(false, false, AfterFilingOptions.AF_MoveAfterFiling, FileAttachmentOptions.SelectedAttachments), FilingMethod.Default);
+
+            // As the dashboard's Copy queues the item under a new guid.
+            using (var db = new FilerDb())
+            using (var transaction = db.BeginTransaction())
+            {
+                FilerDb.InsertItem(transaction, copy, Guid.NewGuid().ToString(), "Cached", "entry", string.Empty, string.Empty, ExtraOptions.None, string.Empty);
+                FilerDb.QueueAttachmentsInformation(transaction, FilerDb.GetAttachmentsInformation(transaction, itemGuid), copy);
+
+                Assert.Equal("plan.txt", FilerDb.RetrieveAttachments(transaction, copy).Single().Item1);
+            }
+        }
+
+        [Fact]
         public void SequentialFiling_NumbersAnItemOnItsRetryAfterACopyFailed()
         {
             string found = Locations(out _);
