@@ -288,13 +288,17 @@ namespace Pellenex.ValvaRo.CacheFiler
             {
                 ManageCache(transaction, mblimit);
                 transaction.Commit();
+
+                // The files of the deleted items go only once their deletion is committed.
+                this.PurgeUnreferencedCacheCommand();
             }
         }
 
         /// <summary>
         /// Trims the cache toward mblimit megabytes by deleting finished items in batches of 100. A
         /// limit of 0 or less keeps deleting until no finished items remain or the time runs out.
-        /// Nothing happens if the cache directory is absent.
+        /// Nothing happens if the cache directory is absent. No file is deleted here: the files
+        /// that no item refers to any more go in PurgeUnreferencedCacheCommand after the commit.
         /// </summary>
         public void ManageCache(SQLiteTransaction transaction, int mblimit)
         {
@@ -324,27 +328,30 @@ namespace Pellenex.ValvaRo.CacheFiler
             {
                 delete.Transaction = transaction;
                 // Each pass deletes at most the 100 lowest itemIDs with a finished status,
-                // including 'Cancel'. Only rows are deleted here. Their files go in the
-                // unreferenced-file purge at the top of the next pass, or after the loop.
+                // including 'Cancel'. Only rows are deleted here, and their files are not
+                // counted in the size of the next pass.
                 delete.CommandText = "DELETE FROM Items WHERE (itemId) IN (SELECT itemID FROM Items WHERE status=='Completed' or status=='Cancelled' or status=='Cancel' ORDER BY itemID ASC LIMIT 100)";
 
                 bool itemsToBeRemoved;
                 do
                 {
-                    // remove any cache files that are not referenced in the database.
                     totalSize = 0;
 
                     itemsToBeRemoved = false;
 
-                    this.PurgeUnreferencedCacheCommand();
-
                     // limit the delete time as the directory could have 1 million entries
                     if (DateTime.Now - start < timeOutPeriod)
                     {
+                        // leave out any cache files that are not referenced in the database.
+                        HashSet<string> unreferencedFiles = new HashSet<string>(findUnreferencedCacheFiles(transaction, Directory.GetFiles(sourcepath, "*.msg")
+                            .Select(f => Path.GetFileNameWithoutExtension(f).ToLower())
+                            .ToArray()));
+
                         // Find the total size of the cache files
                         foreach (FileInfo file in new DirectoryInfo(sourcepath).GetFiles())
                         {
-                            totalSize += file.Length;
+                            if (file.Extension.ToLower() != ".msg" || !unreferencedFiles.Contains(Path.GetFileNameWithoutExtension(file.Name).ToLower()))
+                                totalSize += file.Length;
                         }
 
                         // Check if the cache size is over the limit
@@ -371,9 +378,6 @@ namespace Pellenex.ValvaRo.CacheFiler
                     }
                 } while (itemsToBeRemoved);
             }
-
-            // This removes the files of the last batch deleted inside the loop.
-            this.PurgeUnreferencedCacheCommand();
         }
 
         #region protected

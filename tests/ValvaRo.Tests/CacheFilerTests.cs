@@ -281,6 +281,24 @@ namespace ValvaRo.Tests
         }
 
         [Fact]
+        public void TrimmingTheCacheInATransactionThatIsRolledBack_KeepsTheFilesOfTheItemsItKeeps()
+        {
+            string itemGuid = Guid.NewGuid().ToString();
+            using (var processor = new Processor())
+                processor.QueueForFiling(Mail("Filed"), itemGuid, Guid.NewGuid().ToString(), AfterFilingOptions.AF_MoveAfterFiling, FilingMethod.Default);
+            Cache(itemGuid, "Filed");
+            using (var db = new FilerDb())
+                db.UpdateStatus(itemGuid, "Completed");
+
+            using (var sanitiser = new Sanitiser())
+            using (var transaction = sanitiser.BeginTransaction())
+                sanitiser.ManageCache(transaction, 0);
+
+            Assert.Equal("Completed", Status(itemGuid));
+            Assert.True(File.Exists(Path.Combine(FilerDb.CacheDirectory, itemGuid + ".msg")));
+        }
+
+        [Fact]
         public void StatusWindow_CancelsAnItemAndListsOnlyUnfinishedItemsAtTheNowRange()
         {
             string cancelled = Guid.NewGuid().ToString(), queued = Guid.NewGuid().ToString();
