@@ -343,12 +343,14 @@ namespace Pellenex.ValvaRo.CacheFiler
                     if (DateTime.Now - start < timeOutPeriod)
                     {
                         // leave out any cache files that are not referenced in the database.
-                        HashSet<string> unreferencedFiles = new HashSet<string>(findUnreferencedCacheFiles(transaction, Directory.GetFiles(sourcepath, "*.msg")
-                            .Select(f => Path.GetFileNameWithoutExtension(f).ToLower())
+                        FileInfo[] files = new DirectoryInfo(sourcepath).GetFiles();
+                        HashSet<string> unreferencedFiles = new HashSet<string>(findUnreferencedCacheFiles(transaction, files
+                            .Where(f => f.Extension.ToLower() == ".msg")
+                            .Select(f => Path.GetFileNameWithoutExtension(f.Name).ToLower())
                             .ToArray()));
 
                         // Find the total size of the cache files
-                        foreach (FileInfo file in new DirectoryInfo(sourcepath).GetFiles())
+                        foreach (FileInfo file in files)
                         {
                             if (file.Extension.ToLower() != ".msg" || !unreferencedFiles.Contains(Path.GetFileNameWithoutExtension(file.Name).ToLower()))
                                 totalSize += file.Length;
